@@ -1,0 +1,5 @@
+namespace Entities.Abstractions.Generics {
+	public interface IReadOnlyEventList : IEventCollection {
+		object this[int index] { get; }
+	}
+}

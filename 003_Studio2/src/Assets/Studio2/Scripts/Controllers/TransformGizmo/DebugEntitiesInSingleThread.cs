@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Studio2.Scripts.Controllers.TransformGizmo
+{
+	public class DebugEntitiesInSingleThread : MonoBehaviour
+	{
+	}
+}

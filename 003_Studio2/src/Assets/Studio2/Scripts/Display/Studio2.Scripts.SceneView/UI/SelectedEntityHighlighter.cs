@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace Studio2.Scripts.SceneView.UI
+{
+    public class SelectedEntityHighlighter : MonoBehaviour { }
+}

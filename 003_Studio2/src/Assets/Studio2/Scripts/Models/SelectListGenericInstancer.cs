@@ -1,0 +1,6 @@
+namespace Studio2.Scripts.Models
+{
+    public class SelectListGenericInstancer : SelectListEntryGenericInstancer<IEntrySelectable>
+    {
+    }
+}

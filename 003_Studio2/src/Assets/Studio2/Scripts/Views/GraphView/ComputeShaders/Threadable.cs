@@ -1,0 +1,53 @@
+using System;
+using System.Collections.Generic;
+using Assets.Studio2.Scripts.Managers;
+using Entities.Abstractions.Helper;
+using Serilog;
+using UnityEngine;
+
+namespace Studio2.Scripts.Views.GraphView.ComputeShaders
+{
+    public class Threadable : MonoBehaviour {
+        private List<Action> tasks = new List<Action>();
+        private object thisLock = new object();
+        private Serilog.ILogger _logger;
+
+        protected virtual void Awake()
+        {
+            this._logger = Entities.Abstractions.Helper.Logger.GetLogger<Threadable>().WithUnityContext(this);
+        }
+
+        protected void Update()
+        {
+            if (this.tasks.Count <= 0)
+                return;
+            lock (this.thisLock)
+            {
+                foreach (Action task in this.tasks)
+                {
+                    try
+                    {
+                        task.Invoke();
+                    }
+                    catch (Exception ex)
+                    {
+                        this._logger.Error(ex, "Failed to execute task");
+                    }
+                }
+
+                this.tasks.Clear();
+            }
+        }
+
+        protected void AddTaskToMainThread(Action task)
+        {
+            lock (this.thisLock)
+                this.tasks.Add(task);
+        }
+
+        protected void OnDestroy()
+        {
+            this.tasks.Clear();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using Studio2.Scripts.DependencyInjection;
+
+public class InjectableMonoBehaviour : SerializedSealedMonoBehaviour
+{
+    protected override void Awake()
+    {
+        DependencySolver.Solve(this);
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public enum TimelineElementsPanel
+{
+    Graphs,
+    LacsElements
+}

@@ -1,0 +1,10 @@
+public enum ActorBodyFilters
+{
+    LOCOMOTION = 1,
+    TOEBEND = 2,
+    TREADMILL = 3,
+    KNEEPOP = 4,
+    LEGACY_LOCOMOTION_ENGINE = 5,
+    AUTO_DRIFT_FIX = 6,
+    COILPRO_POSE_STABILIZATION = 7
+}

@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public enum MainStudioCanvas
+{
+    Dashboard,
+    Scene
+}

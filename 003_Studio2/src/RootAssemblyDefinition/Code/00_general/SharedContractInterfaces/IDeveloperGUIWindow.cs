@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public interface IDeveloperGUIWindow
+{
+    Vector2 GetWindowSize();
+    void Render(Rect windowRect);
+}

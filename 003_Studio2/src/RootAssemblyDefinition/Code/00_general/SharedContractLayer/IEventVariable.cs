@@ -1,0 +1,10 @@
+using System;
+
+public interface IEventVariable<T>
+{
+    event EventHandler<T> onValueChanged;
+
+    T Value { get; }
+
+    void RaiseEvent();
+}

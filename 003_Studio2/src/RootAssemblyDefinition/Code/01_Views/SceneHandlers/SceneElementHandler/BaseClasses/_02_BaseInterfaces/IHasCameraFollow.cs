@@ -1,0 +1,9 @@
+namespace Assets.Studio2.Scripts.Views.SceneView
+{
+    public interface IHasCameraFollow : ISceneOutlinerItem
+    {
+        bool IsFollowedByCamera { get; }
+
+        void SetIsFollowedByCamera(bool isFollowedByCamera);
+    }
+}

@@ -1,0 +1,6 @@
+namespace Studio2.Scripts.Views.Messages
+{
+	public class FinalizePostProcessCommand
+	{
+	}
+}

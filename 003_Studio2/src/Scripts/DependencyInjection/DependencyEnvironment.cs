@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Studio2.Scripts.DependencyInjection
+{
+    public abstract class DependencyEnvironment : MonoBehaviour
+    {
+    }
+}

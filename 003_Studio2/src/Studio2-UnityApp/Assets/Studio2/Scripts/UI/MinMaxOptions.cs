@@ -1,0 +1,8 @@
+namespace Studio2.Scripts.UI
+{
+	public enum MinMaxOptions
+	{
+		Min,
+		Max
+	}
+}

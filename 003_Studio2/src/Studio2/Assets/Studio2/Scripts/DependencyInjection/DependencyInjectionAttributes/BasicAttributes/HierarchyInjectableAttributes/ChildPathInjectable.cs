@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Studio2.Scripts.DependencyInjection
+{
+    public interface IChildPathInjectableAttribute
+    {
+        string GetPath();
+    }
+}

@@ -1,0 +1,10 @@
+using Jalvorix.Core.AttributesAndCustomDrawers.Scripts.AttributesAndDrawers.Core;
+using Studio.Scripts.Jalvorix.UI.Panels;
+
+namespace Studio2.Scripts.DependencyInjection
+{
+    public interface IScriptableObjectInitializer
+    {
+        object Scriptable { get; }
+    }
+}

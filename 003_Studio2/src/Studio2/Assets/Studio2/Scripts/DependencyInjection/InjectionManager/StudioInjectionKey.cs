@@ -1,0 +1,37 @@
+using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels.FloatingPanelShared;
+using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels;
+using Studio.Scripts.SimpleDlls;
+using Studio2.Scripts.Managers;
+using Studio2.Scripts.Utils.Conventions;
+using Studio2.Scripts.Views.SceneView.UI;
+using Studio2.Scripts.Views.UI.ObjectPool.PlannedForRefactoring;
+using Studio.Scripts.Studio.WorldAnimator;
+
+namespace Studio2.Scripts.DependencyInjection
+{
+    public enum StudioInjectionKey
+    {
+        VAR_MAIN_WORLD = 10,
+        
+        VAR_FIRMWARE_FOLDER_PATH = 5200,
+        ILoginAPI,
+        IStudioSceneManager,
+        ILibraryAssetDownloader,
+        ISceneAssetDownloader,
+        IMotionLibraryManager,
+        ICommercialManager,
+        IInfoManager,
+        IPresetsManager,
+        IInternetConnectivityManager,
+        IRemoteApiDeviceManager,
+        IIncidentManager,
+        IMixPanelTrackingManager,
+        WorldAnimatorController,
+        DragAndDropManager,
+        IInputPairingManager,
+        ISyncFrameworkManager,
+        IJalvorixDeviceManager,
+        DashboardAPI,
+        TeamAPI,
+    }
+}

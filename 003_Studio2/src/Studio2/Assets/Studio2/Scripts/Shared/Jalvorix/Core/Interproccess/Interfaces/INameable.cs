@@ -1,0 +1,7 @@
+namespace Jalvorix
+{
+    public interface INameable
+    {
+        string Name { get; }
+    }
+}

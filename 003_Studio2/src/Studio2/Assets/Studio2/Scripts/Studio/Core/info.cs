@@ -1,0 +1,14 @@
+using Studio2.Scripts.Data.GlobalActorSetups;
+using Studio2.Scripts.Data.GlobalActors;
+using Studio2.Scripts.Data.RecordingCreation;
+using Studio2.Scripts.Utils;
+using JalvorixSession.models;
+using Studio2.Scripts.Generated;
+
+namespace Studio2.Scripts.Generated
+{
+    public static class LicenseInfo
+    {
+        public const string Version = "2.0.1";
+    }
+}

@@ -1,0 +1,8 @@
+using JalvorixSession.models;
+using Studio2.Scripts.FilteredEventLists.Rules.Generic;
+
+namespace Studio2.Scripts.FilteredEventLists.Rules;
+
+
+public class LimitInstancedLibraryAssetElementsRule :
+    MaxInstancedElementsRuleGeneric<MotionLibraryAssetViewData>;

@@ -1,0 +1,5 @@
+using Studio2.Scripts.FilteredEventLists.Rules.Generic;
+
+namespace Studio2.Scripts.FilteredEventLists.Rules;
+
+public class MaxInstancedStringElements : MaxInstancedElementsRuleGeneric<string>;

@@ -1,0 +1,29 @@
+using System.Collections.Generic;
+using System.Linq;
+using GarmeDor.models;
+using StudioRuntimes;
+
+namespace Studio2.Scripts.FilteredEventLists.Rules;
+
+
+public class SelectedTeamRule : FilteredEventListRule<RmpTeam>
+{
+    #region FilteredEventListRule<RmpTeam>
+    
+    public override IEnumerable<RmpTeam> FilterList(IEnumerable<RmpTeam> listToFilter)
+    {
+        return listToFilter;
+    }
+
+    public override IEnumerable<RmpTeam> LimitList(IEnumerable<RmpTeam> listToLimit)
+    {
+        return listToLimit;
+    }
+
+    public override IEnumerable<RmpTeam> SortList(IEnumerable<RmpTeam> listToSort)
+    {
+        return listToSort.OrderBy(x => x.team_id == StudioRuntimeUnity.selectedTeamId ? 0 : 1);
+    }
+    
+    #endregion
+}

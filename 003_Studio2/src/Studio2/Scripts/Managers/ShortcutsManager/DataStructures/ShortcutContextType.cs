@@ -1,0 +1,12 @@
+namespace Studio2.Scripts.Managers.ShortcutsManager.DataStructures {
+    public enum ShortcutContextType {
+        Undefined,
+        DashboardContext,
+        DashboardAssetsViewContext,
+        SceneContext = 4,
+        LiveViewContext,
+        ClipViewContext,
+        DashboardAssetViewContext = 8,
+        Global
+    }
+}

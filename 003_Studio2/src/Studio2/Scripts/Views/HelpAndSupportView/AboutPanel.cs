@@ -1,0 +1,11 @@
+using UnityEngine;
+using Jalvorix.Smartsuit.Studio;
+using Jalvorix.UI;
+
+namespace Assets.Studio2.Scripts.Views.HelpAndSupportView
+{
+    public class AboutPanel : PopupFloatingPanelSerializedProperty
+    {
+        public override FloatingPanelIdentity Identity => FloatingPanelIdentity.ABOUT_PANEL;
+    }
+}

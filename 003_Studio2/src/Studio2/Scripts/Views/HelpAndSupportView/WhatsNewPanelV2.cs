@@ -1,0 +1,11 @@
+using UnityEngine;
+using Jalvorix.UI;
+using Jalvorix.Smartsuit.Studio;
+
+namespace Assets.Studio2.Scripts.Views.HelpAndSupportView
+{
+    public class WhatsNewPanelV2 : PopupFloatingPanelSerializedProperty
+    {
+        public override FloatingPanelIdentity Identity => FloatingPanelIdentity.WHATS_NEW_PANEL_V2;
+    }
+}

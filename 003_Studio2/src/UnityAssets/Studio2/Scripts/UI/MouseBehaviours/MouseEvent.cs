@@ -1,0 +1,10 @@
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace Studio2.Scripts.UI.MouseBehaviours
+{
+    [System.Serializable]
+    public class MouseEvent : UnityEvent<BaseEventData>
+    {
+    }
+}

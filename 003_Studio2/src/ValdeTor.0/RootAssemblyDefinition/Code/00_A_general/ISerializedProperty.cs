@@ -1,0 +1,9 @@
+using System;
+using UnityEngine;
+
+public interface ISerializedProperty
+{
+    event EventHandler onValueChanged;
+    
+    GameObject gameObject { get; }
+}

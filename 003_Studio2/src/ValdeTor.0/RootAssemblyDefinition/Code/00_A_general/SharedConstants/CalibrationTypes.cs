@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public enum CalibrationTypes
+{
+    Pose = 1,
+    Position = 2
+}

@@ -1,0 +1,4 @@
+public interface ITooltipActor
+{
+    string GetTooltip();
+}

@@ -1,0 +1,4 @@
+public enum ActorHandsFilters
+{
+    SMOOTHING = 1,
+}

@@ -1,0 +1,68 @@
+using System.Linq;
+using Studio2.Scripts.UI.ColorManagement;
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+public class ObjectHighlighter : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
+{
+    [SerializeField] private bool setOnMouseHover = true;
+
+    private Material[] _objectMaterials;
+
+    private Color _originalColor;
+    private bool _isHighlighted;
+
+    public bool IsHighlighted => _isHighlighted;
+
+    private void Awake()
+    {
+        _objectMaterials = GetComponent<Renderer>().materials;
+
+        _originalColor = _objectMaterials.FirstOrDefault()?.GetColor("_BaseColor") ?? Color.magenta;
+    }
+
+    public void OnPointerEnter(PointerEventData eventData)
+    {
+        if (setOnMouseHover)
+            StartHighlight();
+    }
+
+    public void OnPointerExit(PointerEventData eventData)
+    {
+        if (setOnMouseHover)
+            StopHighlight();
+    }
+
+    public void StartHighlight()
+    {
+        foreach (var mat in _objectMaterials)
+        {
+            mat.SetColor("_BaseColor", StudioColorManager.GetColor(StudioColorTags.SignalYellow500));
+        }
+
+        _isHighlighted = true;
+    }
+
+    public void StopHighlight()
+    {
+        foreach (var mat in _objectMaterials)
+        {
+            mat.SetColor("_BaseColor", _originalColor);
+
+        }
+
+        _isHighlighted = false;
+    }
+
+    public void ToggleHighlight(bool toggle)
+    {
+        if (toggle)
+        {
+            StartHighlight();
+        }
+        else
+        {
+            StopHighlight();
+        }
+    }
+}

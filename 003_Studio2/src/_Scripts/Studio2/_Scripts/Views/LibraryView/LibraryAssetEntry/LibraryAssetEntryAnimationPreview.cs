@@ -1,0 +1,7 @@
+namespace Studio2.Scripts.Views.LibraryView.LibraryAssetEntry
+{
+    public enum DefaultPreviewCharacter
+    {
+        NEWTON
+    }
+}

@@ -1,0 +1,11 @@
+using DorvaTix.Data;
+using Unity.Profiling;
+
+namespace DorvaTix.Profilers
+{
+    public class TotalReservedMemoryProfiler : BaseUnityProfilerRecorderOneValueCountProfiler
+    {
+        public TotalReservedMemoryProfiler() : base(ProfilerCategory.Memory, "Total Reserved Memory")
+        { }
+    }
+}

@@ -1,0 +1,24 @@
+using System.IO;
+using System.Text;
+using Microsoft.Extensions.Configuration;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace Jalvorix.Configuration
+{
+    public static class SettingsExtensions
+    {
+        public static  IConfiguration GetConfiguration(this ISettings settings, string sectionName)
+        {
+
+            var json = new JObject
+            {
+                { sectionName, settings.GetValue<JToken>(sectionName, null) }
+            };       
+         
+            var str = new MemoryStream (Encoding.UTF8.GetBytes (json.ToString ()));
+            var configuration = new ConfigurationBuilder ().AddJsonStream (str).Build ();
+            return configuration;
+        }
+    }
+}

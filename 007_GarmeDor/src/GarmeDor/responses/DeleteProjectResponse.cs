@@ -1,0 +1,5 @@
+namespace GarmeDor.models.responses {
+	internal class DeleteProjectResponse {
+		public RmpProject DeleteProject { get; set; }
+	}
+}

@@ -1,0 +1,5 @@
+namespace GarmeDor.models.responses {
+	internal class DeleteSceneResponse {
+		public RmpScene DeleteScene { get; set; }
+	}
+}

@@ -1,0 +1,5 @@
+namespace GarmeDor.models.responses {
+	internal class DeleteTeamPresetResponse {
+		public RmpPreset DeleteTeamPreset { get; set; }
+	}
+}

@@ -1,0 +1,5 @@
+namespace GarmeDor.models.responses {
+	internal class DeleteTeamUsersLastSeenResponse {
+		public RmpTeamUsersLastSeen DeleteTeamUsersLastSeen { get; set; }
+	}
+}

@@ -1,0 +1,5 @@
+namespace GarmeDor.models.responses {
+	internal class DeleteTextureResponse {
+		public RmpTexture DeleteTexture { get; set; }
+	}
+}

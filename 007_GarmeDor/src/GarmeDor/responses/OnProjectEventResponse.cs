@@ -1,0 +1,5 @@
+namespace GarmeDor.models.responses {
+	internal class OnProjectEventResponse {
+		public RmpProject OnProjectEvent { get; set; }
+	}
+}

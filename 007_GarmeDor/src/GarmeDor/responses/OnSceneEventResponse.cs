@@ -1,0 +1,5 @@
+namespace GarmeDor.models.responses {
+	internal class OnSceneEventResponse {
+		public RmpScene OnSceneEvent { get; set; }
+	}
+}

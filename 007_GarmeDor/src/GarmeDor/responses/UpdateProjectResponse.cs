@@ -1,0 +1,5 @@
+namespace GarmeDor.models.responses {
+	internal class UpdateProjectResponse {
+		public RmpProject UpdateProject { get; set; }
+	}
+}

@@ -1,0 +1,5 @@
+namespace GarmeDor.models.responses {
+	internal class UpdateSceneResponse {
+		public RmpScene UpdateScene { get; set; }
+	}
+}

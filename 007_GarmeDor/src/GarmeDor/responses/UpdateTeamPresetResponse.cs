@@ -1,0 +1,5 @@
+namespace GarmeDor.models.responses {
+	internal class UpdateTeamPresetResponse {
+		public RmpPreset UpdateTeamPreset { get; set; }
+	}
+}

@@ -1,0 +1,5 @@
+namespace GarmeDor.models.responses {
+	internal class UpdateTextureResponse {
+		public RmpTexture UpdateTexture { get; set; }
+	}
+}

@@ -1,0 +1,5 @@
+namespace GarmeDor.models.responses {
+	internal class UploadSceneOrProjectThumbnailResponse {
+		public RmpProjectSceneThumbnail UploadSceneOrProjectThumbnail { get; set; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace GarmeDor.models.responses
+{
+    internal class UploadUserAvatarResponse
+    {
+        public RmpUserAvatar UploadUserAvatar { get; set; }
+    }
+}
