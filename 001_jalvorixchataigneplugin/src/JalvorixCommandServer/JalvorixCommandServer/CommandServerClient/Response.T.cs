@@ -1,0 +1,7 @@
+namespace Jalvorix.CommandServerClient
+{
+    public class Response<T> : Response
+    {
+        public T Data { get; set; }
+    }
+}
