@@ -1,0 +1,7 @@
+namespace Jalvorix.LiveStreamService
+{
+    public interface ILiveStreamEndpoint
+    {
+        void Send(byte[] bytes);
+    }
+}
