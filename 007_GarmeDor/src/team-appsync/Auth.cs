@@ -16,6 +16,7 @@ using GarmeDor.models.auth;
 using GarmeDor.models.inputs;
 using GarmeDor.models.ValueObjects;
 using Serilog;
+using ILogger = Serilog.ILogger;
 
 namespace GarmeDor
 {
@@ -145,6 +146,16 @@ namespace GarmeDor
                         cognitoUserPoolId = "<production-user-pool-id>",
                         cognitoClientId = Trans("¯åµÝÝçâñ±ð´¬éïìµµê±°Ý¯ìáïã", -124),
                         cognitoClientSecret = Trans("ɫȵȷɩɲɨɸɴȺȲɥɬȻȳɱɮɴɨɥȷɱɱɮȺɣɰɪɷɸɩɶɷɩɪȴȲɫɶȵɤȲɯȺɱɤɧȺɪȻɭɬ", -514)
+                    };
+                case AuthEnvironment.LocalHost:
+                    return new AwsCognitoConfig()
+                    {
+                        environmentId = "localhost",
+                        domain = "localhost",
+                        cognitoServiceUrl = JalvorixUrls.Local("CognitoUrl"),
+                        cognitoUserPoolId = "local-user-pool",
+                        cognitoClientId = "studio-local",
+                        cognitoClientSecret = null
                     };
                 default:
                     return null;

@@ -1,6 +1,7 @@
 using System;
 using Newtonsoft.Json;
 using GarmeDor.models.ValueObjects;
+using Jalvorix.Smartsuit.Studio;
 
 namespace GarmeDor.models
 {

@@ -1,4 +1,3 @@
-using EntityTypes;
 using Newtonsoft.Json;
 using GarmeDor.models.ValueObjects;
 using GarmeDorUtil;

@@ -1,0 +1,7 @@
+namespace GarmeDor.models.auth
+{
+	public enum AuthConsumer
+	{
+		Studio
+	}
+}

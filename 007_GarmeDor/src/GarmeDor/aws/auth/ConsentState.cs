@@ -1,0 +1,9 @@
+namespace GarmeDor.models.auth
+{
+	public enum ConsentState
+	{
+		Unknown,
+		Accepted,
+		Declined
+	}
+}

@@ -1,0 +1,13 @@
+namespace GarmeDor.models.auth
+{
+	public enum OrganizationSize
+	{
+		OrgSizeNotSelected,
+		One,
+		TwoPlus,
+		ElevenPlus,
+		FiftyPlus,
+		TwoHundredPlus,
+		FiveHundredPlus
+	}
+}

@@ -1,0 +1,10 @@
+namespace GarmeDor.models
+{
+	public enum AccessExportFileFormat
+	{
+		FBX,
+		BVH,
+		GLTF,
+		CSV
+	}
+}

@@ -1,0 +1,7 @@
+namespace GarmeDor.models
+{
+	public interface IUpdateableAsset<T>
+	{
+		void UpdateFrom(T value);
+	}
+}

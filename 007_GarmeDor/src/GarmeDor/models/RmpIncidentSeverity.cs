@@ -1,0 +1,12 @@
+namespace GarmeDor.models
+{
+	public enum RmpIncidentSeverity
+	{
+		info,
+		maintenance,
+		notice,
+		minor,
+		major,
+		critical
+	}
+}

@@ -1,0 +1,9 @@
+namespace GarmeDor.models
+{
+	public enum RmpPresetType
+	{
+		EXPORT,
+		ACTOR,
+		FACE_FILTER
+	}
+}

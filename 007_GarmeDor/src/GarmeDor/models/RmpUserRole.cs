@@ -1,0 +1,11 @@
+namespace GarmeDor.models
+{
+	public enum RmpUserRole
+	{
+		Owner,
+		Admin,
+		Creator,
+		Member,
+		Viewer
+	}
+}

@@ -1,0 +1,8 @@
+namespace GarmeDor.models
+{
+	public enum SourceType
+	{
+		Undefined,
+		MotionLibrary
+	}
+}

@@ -1,0 +1,9 @@
+namespace GarmeDor.models.assets
+{
+	public enum RmpAssetSubType
+	{
+		Undefined,
+		Biped,
+		Humanoid
+	}
+}

@@ -1,0 +1,7 @@
+namespace GarmeDor.models.assets
+{
+	public enum UploadStatus
+	{
+		Pending
+	}
+}

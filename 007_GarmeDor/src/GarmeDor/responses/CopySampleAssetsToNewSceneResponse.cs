@@ -1,0 +1,7 @@
+using GarmeDor.models.assets;
+
+namespace GarmeDor.models.responses {
+	internal class CopySampleAssetsToNewSceneResponse {
+		public RmpCopySampleAssetsResult CopySampleAssetsToNewScene { get; set; }
+	}
+}

@@ -1,0 +1,5 @@
+namespace GarmeDor.models.responses {
+	internal class CopySceneResponse {
+		public RmpScene CopyScene { get; set; }
+	}
+}

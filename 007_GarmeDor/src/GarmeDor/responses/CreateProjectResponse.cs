@@ -1,0 +1,5 @@
+namespace GarmeDor.models.responses {
+	internal class CreateProjectResponse {
+		public RmpProject CreateProject { get; set; }
+	}
+}

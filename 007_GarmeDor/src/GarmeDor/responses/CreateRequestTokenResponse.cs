@@ -1,0 +1,5 @@
+namespace GarmeDor.models.responses {
+	internal class CreateRequestTokenResponse {
+		public RmpRequestTokenInfo CreateRequestToken { get; set; }
+	}
+}

@@ -1,0 +1,5 @@
+namespace GarmeDor.models.responses {
+	internal class CreateSceneResponse {
+		public RmpScene CreateScene { get; set; }
+	}
+}

@@ -1,0 +1,7 @@
+using GarmeDor.models.assets;
+
+namespace GarmeDor.models.responses {
+	internal class CreateTeamAssetResponse {
+		public RmpAsset CreateTeamAsset { get; set; }
+	}
+}

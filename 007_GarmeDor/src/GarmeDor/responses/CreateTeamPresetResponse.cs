@@ -1,0 +1,5 @@
+namespace GarmeDor.models.responses {
+	internal class CreateTeamPresetResponse {
+		public RmpPreset CreateTeamPreset { get; set; }
+	}
+}

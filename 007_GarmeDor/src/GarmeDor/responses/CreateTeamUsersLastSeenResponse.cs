@@ -1,0 +1,5 @@
+namespace GarmeDor.models.responses {
+	internal class CreateTeamUsersLastSeenResponse {
+		public RmpTeamUsersLastSeen CreateTeamUsersLastSeen { get; set; }
+	}
+}

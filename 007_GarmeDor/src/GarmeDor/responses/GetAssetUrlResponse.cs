@@ -1,0 +1,5 @@
+namespace GarmeDor.models.responses {
+	internal class GetAssetUrlResponse {
+		public string GetAssetUrl { get; set; }
+	}
+}

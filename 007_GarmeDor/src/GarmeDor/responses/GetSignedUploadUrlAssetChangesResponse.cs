@@ -1,0 +1,5 @@
+namespace GarmeDor.models.responses {
+	internal class GetSignedUploadUrlAssetChangesResponse {
+		public string GetSignedUploadUrlAssetChanges { get; set; }
+	}
+}

@@ -1,0 +1,5 @@
+namespace GarmeDor.models.responses {
+	internal class GetTeamAvatarResponse {
+		public RmpTeamAvatar GetTeamAvatar { get; set; }
+	}
+}

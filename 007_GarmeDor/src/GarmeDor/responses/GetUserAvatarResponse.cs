@@ -1,0 +1,5 @@
+namespace GarmeDor.models.responses {
+	internal class GetUserAvatarResponse {
+		public RmpUserAvatar GetUserAvatar { get; set; }
+	}
+}

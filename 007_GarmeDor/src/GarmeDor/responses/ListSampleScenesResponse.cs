@@ -1,0 +1,7 @@
+using System.Collections.Generic;
+
+namespace GarmeDor.models.responses {
+	internal class ListSampleScenesResponse {
+		public List<RmpScene> ListSampleScenes { get; set; }
+	}
+}

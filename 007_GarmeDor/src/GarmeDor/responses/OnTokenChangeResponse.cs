@@ -1,0 +1,5 @@
+namespace GarmeDor.models.responses {
+	internal class OnTokenChangeResponse {
+		public RmpRequestTokenInfo OnTokenChange { get; set; }
+	}
+}

@@ -1,0 +1,5 @@
+namespace GarmeDor.models.responses {
+	internal class RmpTeamAssetCountResponse {
+		public RmpTeamAssetCount GetTeamAssetsCount { get; set; }
+	}
+}

@@ -1,0 +1,24 @@
+// Stand-in for the AWS SDK core types that Auth.cs names (Amazon.RegionEndpoint, Amazon.Runtime credentials).
+// Sign-in runs against Stubs.Cognito.UserPoolStore in this process, so they only carry their values.
+namespace Amazon
+{
+    public sealed class RegionEndpoint
+    {
+        public static readonly RegionEndpoint USEast1 = new RegionEndpoint("us-east-1");
+
+        public string SystemName { get; }
+
+        private RegionEndpoint(string systemName) => SystemName = systemName;
+    }
+}
+
+namespace Amazon.Runtime
+{
+    public abstract class AWSCredentials
+    {
+    }
+
+    public class AnonymousAWSCredentials : AWSCredentials
+    {
+    }
+}
