@@ -34,6 +34,12 @@ namespace Stubs.Cognito
             lock (s_lock) return token != null && s_accessTokens.TryGetValue(token, out var sub) ? sub : null;
         }
 
+        /// <summary>A user's attribute (email, given_name, ...), or null.</summary>
+        public static string Attribute(string sub, string name)
+        {
+            lock (s_lock) return Find(sub)?.Attributes.GetValueOrDefault(name);
+        }
+
         public static void RevokeRefreshToken(string token)
         {
             lock (s_lock) s_refreshTokens.Remove(token ?? "");
