@@ -332,7 +332,7 @@ namespace Stubs.AppSync
                     var ids = (input["asset_ids"] as JArray ?? new JArray()).Select(i => (string)i).ToList();
                     foreach (JObject asset in input["assets"] as JArray ?? new JArray())
                     {
-                        foreach (var k in new[] { "team_id", "project_id", "scene_id" }) asset[k] ??= input[k];
+                        foreach (var k in new[] { "team_id", "project_id", "scene_id" }) if (S(asset, k) == null) asset[k] = input[k];
                         ids.Add(S(AssetEvent(events, CreateAsset(asset, user)), "asset_id"));
                     }
                     group.Remove("assets");
@@ -352,7 +352,7 @@ namespace Stubs.AppSync
                 case "createTeamPreset":
                 {
                     var preset = Create("presets", "preset_id", input, user);
-                    preset["user_id"] ??= user;
+                    if (S(preset, "user_id") == null) preset["user_id"] = user;
                     return preset;
                 }
                 case "updateTeamPreset": return Update("presets", "preset_id", input);
