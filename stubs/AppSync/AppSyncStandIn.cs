@@ -58,6 +58,9 @@ namespace Stubs.AppSync
         /// <summary>Analytics events received (trackEvents, trackInMixpanel).</summary>
         public JArray TrackedEvents { get; } = new JArray();
 
+        /// <summary>The request id of the last browser sign-in started (what the browser page would be opened with).</summary>
+        public string LastRequestId { get; private set; }
+
         public int Port { get; }
         public string BaseUrl => $"http://127.0.0.1:{Port}";
 
@@ -402,7 +405,8 @@ namespace Stubs.AppSync
                 {
                     var now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
                     var token = new JObject { ["request_id"] = Guid.NewGuid().ToString(), ["client_id"] = V("client_id"), ["created_at"] = now, ["last_modified"] = now };
-                    return _tables["requestTokens"][(string)token["request_id"]] = token;
+                    LastRequestId = (string)token["request_id"];
+                    return _tables["requestTokens"][LastRequestId] = token;
                 }
 
                 // Licences, devices, trials, status and analytics (RmpSchema).

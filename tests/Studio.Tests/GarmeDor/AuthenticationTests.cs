@@ -54,6 +54,24 @@ namespace Studio.Tests.GarmeDor
         }
 
         [Fact]
+        public async Task Browser_sign_in_hands_the_tokens_over_by_request_id()
+        {
+            var user = (await SignedIn("Bo")).Session;
+            var sso = NewAuth().SignInSSO();
+            using var browser = new System.Net.Http.HttpClient();
+            for (var i = 0; i < 50 && !sso.IsCompleted; i++)
+            {
+                if (Server.LastRequestId != null)
+                    await browser.GetAsync($"{Server.BaseUrl}/login?request_id={Server.LastRequestId}&email={user.email}&password={PASSWORD}");
+                await Task.WhenAny(sso, Task.Delay(100));
+            }
+            var (result, session) = await sso;
+            Assert.Equal(CognitoResult.Success, result);
+            Assert.Equal(user.userId, session.userId);
+            Assert.Equal("Bo", session.givenName);
+        }
+
+        [Fact]
         public async Task Analytics_opt_in_and_names_are_user_attributes()
         {
             var auth = await SignedIn("Ada");

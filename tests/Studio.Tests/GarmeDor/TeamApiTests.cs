@@ -187,6 +187,18 @@ namespace Studio.Tests.GarmeDor
         }
 
         [Fact]
+        public async Task A_cached_query_answers_from_the_cache_until_this_client_makes_a_change()
+        {
+            var (api, _, team) = await Team();
+            var other = new global::GarmeDor.TeamApi(Logger, global::GarmeDor.models.auth.AuthEnvironment.LocalHost) { AuthToken = api.AuthToken };
+            Assert.Equal(0, (await api.GetTeamAssetsCount(team)).asset_count);
+            await other.CreateAsset(new RmpCreateAsset(RmpAssetType.Prop) { team_id = team });
+            Assert.Equal(0, (await api.GetTeamAssetsCount(team)).asset_count);
+            await api.CreateAsset(new RmpCreateAsset(RmpAssetType.Prop) { team_id = team });
+            Assert.Equal(2, (await api.GetTeamAssetsCount(team)).asset_count);
+        }
+
+        [Fact]
         public async Task Errors_give_null_or_throw_when_asked()
         {
             var (api, _, team) = await Team();
