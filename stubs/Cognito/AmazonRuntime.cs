@@ -4,11 +4,7 @@ namespace Amazon
 {
     public sealed class RegionEndpoint
     {
-        public static readonly RegionEndpoint USEast1 = new RegionEndpoint("us-east-1");
-
-        public string SystemName { get; }
-
-        private RegionEndpoint(string systemName) => SystemName = systemName;
+        public static readonly RegionEndpoint USEast1 = new RegionEndpoint();
     }
 }
 

@@ -12,13 +12,8 @@ namespace Amazon.Extensions.CognitoAuthentication
 {
     public class CognitoUserPool
     {
-        public string PoolID { get; }
-        public string ClientID { get; }
-
         public CognitoUserPool(string poolID, string clientID, AmazonCognitoIdentityProviderClient provider, string clientSecret = null)
         {
-            PoolID = poolID;
-            ClientID = clientID;
         }
 
         public Task SignUpAsync(string userID, string password, IDictionary<string, string> userAttributes, IDictionary<string, string> validationData) =>
@@ -27,19 +22,13 @@ namespace Amazon.Extensions.CognitoAuthentication
 
     public class CognitoUserSession
     {
-        public string IdToken { get; }
         public string AccessToken { get; }
         public string RefreshToken { get; }
-        public DateTime IssuedTime { get; }
-        public DateTime ExpirationTime { get; }
 
         public CognitoUserSession(string idToken, string accessToken, string refreshToken, DateTime issuedTime, DateTime expirationTime)
         {
-            IdToken = idToken;
             AccessToken = accessToken;
             RefreshToken = refreshToken;
-            IssuedTime = issuedTime;
-            ExpirationTime = expirationTime;
         }
     }
 

@@ -15,11 +15,8 @@ namespace Amazon.CognitoIdentityProvider
 
     public class AmazonCognitoIdentityProviderClient : IDisposable
     {
-        public AmazonCognitoIdentityProviderConfig Config { get; }
-
         public AmazonCognitoIdentityProviderClient(Amazon.Runtime.AWSCredentials credentials, AmazonCognitoIdentityProviderConfig config)
         {
-            Config = config;
         }
 
         public void Dispose()
@@ -29,12 +26,8 @@ namespace Amazon.CognitoIdentityProvider
 
     public sealed class AuthFlowType
     {
-        public static readonly AuthFlowType REFRESH_TOKEN = new AuthFlowType("REFRESH_TOKEN");
-        public static readonly AuthFlowType REFRESH_TOKEN_AUTH = new AuthFlowType("REFRESH_TOKEN_AUTH");
-
-        public string Value { get; }
-
-        private AuthFlowType(string value) => Value = value;
+        public static readonly AuthFlowType REFRESH_TOKEN = new AuthFlowType();
+        public static readonly AuthFlowType REFRESH_TOKEN_AUTH = new AuthFlowType();
     }
 }
 

@@ -1,0 +1,8 @@
+namespace GarmeDor.models
+{
+	/// <summary>The program a user works in (sent with update checks).</summary>
+	public enum RmpUserPlatform
+	{
+		STUDIO
+	}
+}
