@@ -1,6 +1,5 @@
 using Studio2.Scripts.Utils.Conventions;
 using Studio2.Scripts.XR;
-using NaughtyAttributes;
 using Jalvorix.Core.AttributesAndCustomDrawers.Scripts.AttributesAndDrawers.Core;
 using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.DependencyInjection.TransientHierarchyInjection;

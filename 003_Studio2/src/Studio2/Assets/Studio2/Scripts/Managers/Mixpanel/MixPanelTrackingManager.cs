@@ -23,7 +23,6 @@ using Studio.Scripts.Embedded.Jalvorix.Live.Forwarders;
 using Mixpanel;
 using Studio2.Scripts.Data.RecordingCreation;
 using Studio2.Scripts.Generated;
-using RTLUnity;
 
 namespace Studio2.Scripts.Managers
 {

@@ -5,7 +5,6 @@ using StudioRuntimes;
 using Studio2.Scripts.FilteredEventLists.Rules.Generic;
 using StudioRuntimes.FileAPI;
 using StudioRuntimes.Settings;
-using Zenject;
 
 namespace Studio2.Scripts.FilteredEventLists.Rules
 {

@@ -5,7 +5,6 @@ using Studio2.Scripts.FilteredEventLists.Rules.Generic;
 using StudioRuntimes;
 using StudioRuntimes.FileAPI;
 using StudioRuntimes.Settings;
-using Zenject;
 
 namespace Studio2.Scripts.FilteredEventLists.Rules
 {

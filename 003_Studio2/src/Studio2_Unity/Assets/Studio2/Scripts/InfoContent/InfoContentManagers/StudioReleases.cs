@@ -7,7 +7,6 @@ using Assets.Studio2.Scripts.UI;
 using Studio2.Scripts.Utilities;
 using StudioRuntimes;
 using UnityEngine;
-using UnityEngine.Networking;
 
 namespace Studio2.Scripts.InfoContent
 {

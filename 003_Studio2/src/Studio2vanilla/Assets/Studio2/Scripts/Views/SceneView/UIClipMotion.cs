@@ -6,7 +6,6 @@ using Entities.Helper;
 using EntityTypes;
 using StudioRuntimes.Utilities;
 using Studio2.Scripts.Utilities;
-using UnityEngine.Playables;
 
 namespace Assets.Studio2.Scripts.Views.SceneView
 {

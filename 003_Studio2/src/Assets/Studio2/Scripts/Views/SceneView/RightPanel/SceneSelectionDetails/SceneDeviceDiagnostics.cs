@@ -22,7 +22,6 @@ using Studio2.Scripts.Views.SceneView;
 using StudioRuntimes.JalvorixDevices;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Device;
 using UnityEngine.EventSystems;
 using UnityEngine.Serialization;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using RTLUnity;
 using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels;
 using Studio.Scripts.SimpleDlls;
 using Studio2.Scripts.Controllers.XR;

@@ -8,7 +8,6 @@ using Studio2.Scripts.Views.UI.Localization;
 using Studio2.Scripts.Views.UI.ObjectPool.View;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 

@@ -1,4 +1,3 @@
-using NaughtyAttributes;
 using Jalvorix.Core.AttributesAndCustomDrawers.Scripts.AttributesAndDrawers.Core;
 using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels;
 using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels.FloatingPanelShared;
@@ -13,7 +12,6 @@ using Studio2.Scripts.Views.UI.ContextMenu;
 using Studio2.Scripts.Views.UI.ObjectPool.ViewWithData;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem.UI;
 using UnityEngine.UI;

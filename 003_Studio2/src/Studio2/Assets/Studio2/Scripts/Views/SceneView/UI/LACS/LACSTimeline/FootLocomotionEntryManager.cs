@@ -6,7 +6,6 @@ using Entities.Abstractions.Generics;
 using EntityTypes;
 using Studio2.Scripts.Models;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.EventSystems;
 using Utilities.Helpers.Unity;
 using Studio2.Scripts.Models.Sources.ContextMenu;

@@ -1,0 +1,117 @@
+// Stands in for UnityEngine's renderer side (Shader, Material, MaterialPropertyBlock, ComputeShader,
+// ComputeBuffer, Camera, Renderer, MeshRenderer, SkinnedMeshRenderer, Graphics): each holds the values
+// set on it and draws nothing.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Shader : Object { }
+
+    /// <summary>Named float, colour, vector and texture properties, as a material or a property block holds them.</summary>
+    public class PropertySheet
+    {
+        internal readonly Dictionary<string, object> values = new Dictionary<string, object>();
+        public void SetFloat(string name, float value) => values[name] = value;
+        public void SetInt(string name, int value) => values[name] = value;
+        public void SetColor(string name, Color value) => values[name] = value;
+        public void SetVector(string name, Vector4 value) => values[name] = value;
+        public void SetTexture(string name, Texture value) => values[name] = value;
+        public float GetFloat(string name) => values.TryGetValue(name, out var v) && v is float f ? f : 0;
+        public Color GetColor(string name) => values.TryGetValue(name, out var v) && v is Color c ? c : default;
+    }
+
+    public class Material : Object
+    {
+        readonly PropertySheet sheet = new PropertySheet();
+        public Material(Shader shader) { this.shader = shader; }
+        public Material(Material source) { shader = source.shader; foreach (var p in source.sheet.values) sheet.values[p.Key] = p.Value; }
+        public Shader shader { get; set; }
+        public int renderQueue { get; set; } = 2000;
+        public void SetFloat(string name, float value) => sheet.SetFloat(name, value);
+        public void SetColor(string name, Color value) => sheet.SetColor(name, value);
+        public void SetVector(string name, Vector4 value) => sheet.SetVector(name, value);
+        public void SetTexture(string name, Texture value) => sheet.SetTexture(name, value);
+        public float GetFloat(string name) => sheet.GetFloat(name);
+        public Color GetColor(string name) => sheet.GetColor(name);
+    }
+
+    public sealed class MaterialPropertyBlock : PropertySheet
+    {
+        public void Clear() => values.Clear();
+    }
+
+    public sealed class ComputeBuffer : IDisposable
+    {
+        public ComputeBuffer(int count, int stride) { this.count = count; this.stride = stride; }
+        public int count { get; }
+        public int stride { get; }
+        internal Array data;
+        public void SetData(Array data) => this.data = data;
+        public void Release() => data = null;
+        public void Dispose() => Release();
+    }
+
+    public class ComputeShader : Object
+    {
+        readonly List<string> kernels = new List<string>();
+        internal readonly PropertySheet values = new PropertySheet();
+        public int FindKernel(string name)
+        {
+            if (!kernels.Contains(name)) kernels.Add(name);
+            return kernels.IndexOf(name);
+        }
+        public void SetFloat(string name, float value) => values.SetFloat(name, value);
+        public void SetInt(string name, int value) => values.SetInt(name, value);
+        public void SetBool(string name, bool value) => values.SetInt(name, value ? 1 : 0);
+        public void SetVector(string name, Vector4 value) => values.SetVector(name, value);
+        public void SetTexture(int kernel, string name, Texture value) => values.SetTexture(name, value);
+        public void SetBuffer(int kernel, string name, ComputeBuffer buffer) => values.values[name] = buffer;
+        /// <summary>No GPU here: the kernel does not run.</summary>
+        public void Dispatch(int kernel, int x, int y, int z) { }
+    }
+
+    public static class Graphics
+    {
+        public static void CopyTexture(Texture src, Texture dst) { dst.width = src.width; dst.height = src.height; }
+    }
+
+    public class Renderer : Component
+    {
+        public bool enabled { get; set; } = true;
+        public Material[] materials { get; set; } = Array.Empty<Material>();
+        public Material material { get => materials.Length > 0 ? materials[0] : null; set => materials = new[] { value }; }
+        MaterialPropertyBlock block;
+        public void SetPropertyBlock(MaterialPropertyBlock properties) => block = properties;
+        public void GetPropertyBlock(MaterialPropertyBlock dest)
+        {
+            dest.Clear();
+            if (block != null) foreach (var p in block.values) dest.values[p.Key] = p.Value;
+        }
+    }
+
+    public class MeshRenderer : Renderer { }
+
+    public class SkinnedMeshRenderer : Renderer
+    {
+        public Mesh sharedMesh { get; set; }
+        public Transform[] bones { get; set; } = Array.Empty<Transform>();
+        public Transform rootBone { get; set; }
+        public Bounds localBounds { get; set; }
+        readonly Dictionary<int, float> blendShapeWeights = new Dictionary<int, float>();
+        public void SetBlendShapeWeight(int index, float value) => blendShapeWeights[index] = value;
+    }
+
+    public class Camera : Behaviour
+    {
+        /// <summary>The first enabled camera tagged MainCamera.</summary>
+        public static Camera main => System.Linq.Enumerable.FirstOrDefault(FindObjectsOfType<Camera>(), c => c.enabled && c.tag == "MainCamera");
+        public RenderTexture targetTexture { get; set; }
+        public float fieldOfView { get; set; } = 60;
+        public float aspect { get; set; } = 16f / 9f;
+        public Matrix4x4 projectionMatrix { get; set; }
+        public void ResetProjectionMatrix() => projectionMatrix = default;
+        /// <summary>Nothing is drawn.</summary>
+        public void Render() { }
+    }
+}

@@ -1,0 +1,26 @@
+// Stands in for UnityEngine.Rendering (OnDemandRendering, RenderPipelineManager, ScriptableRenderContext)
+// and UnityEngine.Rendering.Universal's renderer data: settings held, nothing rendered, so the camera
+// rendering events never fire.
+using System;
+
+namespace UnityEngine.Rendering
+{
+    public static class OnDemandRendering
+    {
+        public static int renderFrameInterval { get; set; } = 1;
+    }
+
+    public struct ScriptableRenderContext { }
+
+    public static class RenderPipelineManager
+    {
+        public static event Action<ScriptableRenderContext, Camera> beginCameraRendering;
+        public static event Action<ScriptableRenderContext, Camera> endCameraRendering;
+    }
+}
+
+namespace UnityEngine.Rendering.Universal
+{
+    public class ScriptableRendererData : ScriptableObject { }
+    public class UniversalRendererData : ScriptableRendererData { }
+}

@@ -1,0 +1,31 @@
+// Stands in for UnityEngine's Canvas, CanvasGroup and UnityEngine.UI's CanvasScaler, AspectRatioFitter and
+// RectMask2D: they hold their settings; a CanvasGroup that is not interactable makes the controls under
+// it not interactable.
+using UnityEngine.EventSystems;
+
+namespace UnityEngine
+{
+    public sealed class Canvas : Behaviour
+    {
+        public int sortingOrder { get; set; }
+        public bool overrideSorting { get; set; }
+        public float scaleFactor { get; set; } = 1;
+    }
+
+    public sealed class CanvasGroup : Behaviour
+    {
+        public float alpha { get; set; } = 1;
+        public bool interactable { get; set; } = true;
+        public bool blocksRaycasts { get; set; } = true;
+    }
+}
+
+namespace UnityEngine.UI
+{
+    public class AspectRatioFitter : UIBehaviour
+    {
+        public float aspectRatio { get; set; } = 1;
+    }
+
+    public class RectMask2D : UIBehaviour { }
+}

@@ -1,0 +1,43 @@
+// Stands in for UnityEngine.UI.Slider and Scrollbar: the value is kept within its range (whole numbers if
+// asked) and a change fires onValueChanged.
+using System;
+using UnityEngine.Events;
+
+namespace UnityEngine.UI
+{
+    public class Slider : Selectable
+    {
+        [Serializable] public class SliderEvent : UnityEvent<float> { }
+
+        float valueField, min, max = 1;
+        public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+        public float minValue { get => min; set { min = value; Set(valueField, true); } }
+        public float maxValue { get => max; set { max = value; Set(valueField, true); } }
+        public bool wholeNumbers { get; set; }
+        public float value { get => valueField; set => Set(value, true); }
+        public void SetValueWithoutNotify(float input) => Set(input, false);
+
+        void Set(float input, bool notify)
+        {
+            var v = Mathf.Clamp(input, min, max);
+            if (wholeNumbers) v = Mathf.Round(v);
+            if (v == valueField) return;
+            valueField = v;
+            if (notify) onValueChanged.Invoke(v);
+        }
+    }
+
+    public class Scrollbar : Selectable
+    {
+        [Serializable] public class ScrollEvent : UnityEvent<float> { }
+
+        float valueField, sizeField = 0.2f;
+        public ScrollEvent onValueChanged { get; set; } = new ScrollEvent();
+        public float size { get => sizeField; set => sizeField = Mathf.Clamp01(value); }
+        public float value
+        {
+            get => valueField;
+            set { var v = Mathf.Clamp01(value); if (v == valueField) return; valueField = v; onValueChanged.Invoke(v); }
+        }
+    }
+}
