@@ -10,7 +10,7 @@ using UnityEngine.UI;
 namespace TMPro
 {
 
-    public class TMP_InputField : Selectable, IPointerClickHandler, ISelectHandler, IDeselectHandler
+    public class TMP_InputField : Selectable, IPointerClickHandler
     {
         public enum ContentType { Standard, Password = 7 }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
@@ -22,7 +22,6 @@ namespace TMPro
         public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
         public SelectionEvent onSelect { get; set; } = new SelectionEvent();
-        public TMP_Text textComponent { get; set; }
         public ContentType contentType { get; set; }
         public Color caretColor { get; set; } = Color.white;
         public Color selectionColor { get; set; } = new Color(0.66f, 0.8f, 1f, 0.75f);
@@ -36,23 +35,20 @@ namespace TMPro
             input ??= "";
             if (input == textValue) return;
             textValue = input;
-            ForceLabelUpdate();
             if (notify) onValueChanged.Invoke(textValue);
         }
 
-        /// <summary>Shows the text (or its mask for a password) in the text component.</summary>
-        public void ForceLabelUpdate()
-        {
-            if (textComponent != null) textComponent.text = contentType == ContentType.Password ? new string('*', textValue.Length) : textValue;
-        }
+        /// <summary>Nothing is drawn: there is no label to bring up to date.</summary>
+        public void ForceLabelUpdate() { }
 
         public virtual void OnPointerClick(PointerEventData eventData)
         {
             if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable()) OnSelect(eventData);
         }
 
-        public virtual void OnSelect(BaseEventData eventData)
+        public override void OnSelect(BaseEventData eventData)
         {
+            base.OnSelect(eventData);
             if (isFocused) return;
             isFocused = true;
             EventSystem.current?.SetSelectedGameObject(gameObject);
@@ -60,7 +56,11 @@ namespace TMPro
         }
 
         /// <summary>Losing the selection ends the edit.</summary>
-        public virtual void OnDeselect(BaseEventData eventData) => EndEdit();
+        public override void OnDeselect(BaseEventData eventData)
+        {
+            base.OnDeselect(eventData);
+            EndEdit();
+        }
 
         void EndEdit()
         {

@@ -12,7 +12,7 @@ namespace TMPro
     {
         public virtual string text { get; set; } = "";
         public FontStyles fontStyle { get; set; }
-        public float fontSize { get; set; } = 36;
+        const float fontSize = 36;
         public float preferredWidth
         {
             get

@@ -46,7 +46,7 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
     public sealed class ContextMenu : Attribute
     {
-        public readonly string menuItem;
+        internal readonly string menuItem;
         public ContextMenu(string itemName) { menuItem = itemName; }
     }
 
@@ -75,7 +75,7 @@ namespace UnityEngine.Serialization
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public class FormerlySerializedAsAttribute : Attribute
     {
-        public readonly string oldName;
+        internal readonly string oldName;
         public FormerlySerializedAsAttribute(string oldName) { this.oldName = oldName; }
     }
 }

@@ -20,7 +20,9 @@ namespace UnityEngine
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
+        public T GetComponentInParent<T>(bool includeInactive = false) => gameObject.GetComponentInParent<T>(includeInactive);
+        public Component GetComponentInChildren(Type type) => gameObject.GetComponentInChildren(type);
+        public Component GetComponentInParent(Type type) => gameObject.GetComponentInParent(type);
 
         internal virtual bool Runs => true;
 

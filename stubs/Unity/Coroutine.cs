@@ -28,10 +28,8 @@ namespace UnityEngine
 
     public class AsyncOperation : YieldInstruction
     {
-        public bool isDone { get; internal set; }
-        public float progress => isDone ? 1f : 0f;
-        public event Action<AsyncOperation> completed;
-        internal void Complete() { isDone = true; completed?.Invoke(this); }
+        internal bool isDone;
+        internal void Complete() => isDone = true;
     }
 
     public sealed class Coroutine : YieldInstruction

@@ -104,14 +104,18 @@ namespace UnityEngine
             found.AddRange(go.components.OfType<T>());
             foreach (var child in go.transform.children) Collect(child.gameObject, includeInactive, found);
         }
-        public T GetComponentInParent<T>()
+        public Component GetComponentInChildren(Type type, bool includeInactive = false)
+        {
+            var found = new List<Component>();
+            Collect(this, includeInactive, found);
+            return found.FirstOrDefault(type.IsInstanceOfType);
+        }
+        public T GetComponentInParent<T>(bool includeInactive = false) => (T)(object)GetComponentInParent(typeof(T), includeInactive);
+        public Component GetComponentInParent(Type type, bool includeInactive = false)
         {
             for (var t = transform; t != null; t = t.parent)
-            {
-                var c = t.gameObject.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return default;
+                if ((includeInactive || t.gameObject.activeInHierarchy) && t.gameObject.GetComponent(type) is Component c) return c;
+            return null;
         }
 
         public static GameObject Find(string name) => all.FirstOrDefault(g => g.name == name && g.activeInHierarchy);

@@ -21,7 +21,7 @@ namespace UnityEngine
 
         /// <summary>The host types characters ('\b' erases, '\n' is Enter) that arrive with the next frame.</summary>
         public static void TypeText(string characters) => typed = (characters, Time.frameCount + 1);
-        public static string inputString => typed.frame == Time.frameCount ? typed.text : "";
+        internal static string inputString => typed.frame == Time.frameCount ? typed.text : "";
 
         /// <summary>The host presses (true) or releases (false) a key or mouse button before the next frame.</summary>
         public static void SetKey(KeyCode key, bool down)

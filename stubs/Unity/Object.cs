@@ -9,6 +9,9 @@ namespace UnityEngine
     public class Object
     {
         internal bool destroyed;
+        static int lastId;
+        readonly int id = System.Threading.Interlocked.Decrement(ref lastId);
+        public int GetInstanceID() => id;
         public string name { get; set; }
 
         public static bool operator ==(Object a, Object b)
@@ -52,8 +55,6 @@ namespace UnityEngine
                 default: obj.destroyed = true; break;
             }
         }
-
-        public static void DontDestroyOnLoad(Object target) { }
 
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object

@@ -6,6 +6,8 @@ namespace UnityEngine
 {
     public sealed class RectTransform : Transform
     {
+        public enum Edge { Left, Right, Top, Bottom }
+
         Vector2 anchorMinValue = new Vector2(0.5f, 0.5f), anchorMaxValue = new Vector2(0.5f, 0.5f);
         Vector2 sizeDeltaValue = new Vector2(100, 100), pivotValue = new Vector2(0.5f, 0.5f);
 

@@ -1,4 +1,4 @@
-// Stands in for UnityEngine's renderer side (Shader, Material, MaterialPropertyBlock, ComputeShader,
+// Stands in for UnityEngine's renderer side (Material, MaterialPropertyBlock, ComputeShader,
 // ComputeBuffer, Camera, Renderer, MeshRenderer, SkinnedMeshRenderer, Graphics): each holds the values
 // set on it and draws nothing.
 using System;
@@ -6,8 +6,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Shader : Object { }
-
     /// <summary>Named float, colour, vector and texture properties, as a material or a property block holds them.</summary>
     public class PropertySheet
     {
@@ -24,9 +22,7 @@ namespace UnityEngine
     public class Material : Object
     {
         readonly PropertySheet sheet = new PropertySheet();
-        public Material(Shader shader) { this.shader = shader; }
-        public Material(Material source) { shader = source.shader; foreach (var p in source.sheet.values) sheet.values[p.Key] = p.Value; }
-        public Shader shader { get; set; }
+        public Material(Material source) { foreach (var p in source.sheet.values) sheet.values[p.Key] = p.Value; }
         public int renderQueue { get; set; } = 2000;
         public void SetFloat(string name, float value) => sheet.SetFloat(name, value);
         public void SetColor(string name, Color value) => sheet.SetColor(name, value);
@@ -43,9 +39,7 @@ namespace UnityEngine
 
     public sealed class ComputeBuffer : IDisposable
     {
-        public ComputeBuffer(int count, int stride) { this.count = count; this.stride = stride; }
-        public int count { get; }
-        public int stride { get; }
+        public ComputeBuffer(int count, int stride) { }
         internal Array data;
         public void SetData(Array data) => this.data = data;
         public void Release() => data = null;
@@ -111,6 +105,21 @@ namespace UnityEngine
         public float aspect { get; set; } = 16f / 9f;
         public Matrix4x4 projectionMatrix { get; set; }
         public void ResetProjectionMatrix() => projectionMatrix = default;
+
+        /// <summary>Perspective projection through the camera's transform onto the Screen's pixels; z is the depth.</summary>
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            var v = Quaternion.Inverse(transform.rotation) * (position - transform.position);
+            float h = (float)Math.Tan(fieldOfView * Mathf.Deg2Rad / 2) * v.z;
+            return new Vector3((v.x / (h * aspect) + 1) / 2 * Screen.width, (v.y / h + 1) / 2 * Screen.height, v.z);
+        }
+
+        public Ray ScreenPointToRay(Vector3 pos)
+        {
+            float t = (float)Math.Tan(fieldOfView * Mathf.Deg2Rad / 2);
+            var d = new Vector3((pos.x / Screen.width * 2 - 1) * t * aspect, (pos.y / Screen.height * 2 - 1) * t, 1);
+            return new Ray(transform.position, transform.rotation * d);
+        }
         /// <summary>Nothing is drawn.</summary>
         public void Render() { }
     }

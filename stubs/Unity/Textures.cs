@@ -47,6 +47,13 @@ namespace UnityEngine
             }
             return false;
         }
+        /// <summary>Nothing is drawn, so there are no pixels to read: the texture keeps its size.</summary>
+        public void ReadPixels(Rect source, int destX, int destY) { }
+        /// <summary>The texture as a JPEG: its size, and black, since nothing is drawn.</summary>
+        public byte[] EncodeToJPG(int quality) => JpegWriter.Black(width, height);
+        /// <summary>No GPU copy to update.</summary>
+        public void Apply() { }
+
         static int BigEndian(byte[] d, int at) => d[at] << 24 | d[at + 1] << 16 | d[at + 2] << 8 | d[at + 3];
     }
 
@@ -59,7 +66,6 @@ namespace UnityEngine
         public bool enableRandomWrite { get; set; }
         public bool autoGenerateMips { get; set; }
         public int antiAliasing { get; set; } = 1;
-        public bool IsCreated() => created;
         bool created;
         public bool Create() => created = true;
         public void Release() => created = false;

@@ -52,7 +52,8 @@ namespace UnityEngine
             if (wasActive != gameObject.activeInHierarchy) ActivationChanged(!wasActive);
         }
 
-        public void Translate(Vector3 translation) => position += rotation * translation;
+        public void Translate(Vector3 translation) => Translate(translation, Space.Self);
+        public void Translate(Vector3 translation, Space relativeTo) => position += relativeTo == Space.Self ? rotation * translation : translation;
         public void RotateAround(Vector3 point, Vector3 axis, float angle)
         {
             var q = Quaternion.AngleAxis(angle, axis);

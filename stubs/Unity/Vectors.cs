@@ -56,6 +56,7 @@ namespace UnityEngine
         public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
         public Vector3 normalized { get { var m = magnitude; return m > 1e-5f ? this / m : zero; } }
 
+        public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
         public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
         public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
@@ -67,7 +68,7 @@ namespace UnityEngine
             var sq = Dot(onNormal, onNormal);
             return sq < 1e-12f ? zero : onNormal * (Dot(v, onNormal) / sq);
         }
-        public static float Angle(Vector3 from, Vector3 to)
+        static float Angle(Vector3 from, Vector3 to)
         {
             var d = (float)Math.Sqrt(Dot(from, from) * Dot(to, to));
             return d < 1e-15f ? 0 : (float)Math.Acos(Mathf.Clamp(Dot(from, to) / d, -1, 1)) * Mathf.Rad2Deg;

@@ -19,17 +19,14 @@ namespace UnityEngine.EventSystems
 
     public class BaseEventData
     {
-        public BaseEventData(EventSystem eventSystem) { currentInputModule = eventSystem; }
-        internal readonly EventSystem currentInputModule;
+        public BaseEventData(EventSystem eventSystem) { }
         public bool used { get; private set; }
         public void Use() => used = true;
     }
 
     public struct RaycastResult
     {
-        public GameObject gameObject;
         public Vector3 worldPosition;
-        public Vector2 screenPosition;
     }
 
     public class PointerEventData : BaseEventData

@@ -13,7 +13,7 @@ namespace UnityEngine.EventSystems
         protected virtual void OnDisable() { }
         protected virtual void OnDestroy() { }
         protected virtual void OnRectTransformDimensionsChange() { }
-        public virtual bool IsActive() => isActiveAndEnabled;
+        internal bool IsActive() => isActiveAndEnabled;
     }
 
     public class EventSystem : UIBehaviour

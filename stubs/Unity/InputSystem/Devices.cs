@@ -59,7 +59,6 @@ namespace UnityEngine.InputSystem.Controls
             pressed = down;
             changedFrame = Time.frameCount + 1;
         }
-        public bool isPressed => pressed;
         public bool wasPressedThisFrame => pressed && changedFrame == Time.frameCount;
         public bool wasReleasedThisFrame => !pressed && changedFrame == Time.frameCount;
     }

@@ -1,6 +1,5 @@
-// Stands in for UnityEngine.Rendering (OnDemandRendering, RenderPipelineManager, ScriptableRenderContext)
-// and UnityEngine.Rendering.Universal's renderer data: settings held, nothing rendered, so the camera
-// rendering events never fire.
+// Stands in for UnityEngine.Rendering (OnDemandRendering, RenderPipelineManager, ScriptableRenderContext):
+// settings are held, nothing is rendered, so the camera rendering events never fire.
 using System;
 
 namespace UnityEngine.Rendering
@@ -17,10 +16,4 @@ namespace UnityEngine.Rendering
         public static event Action<ScriptableRenderContext, Camera> beginCameraRendering;
         public static event Action<ScriptableRenderContext, Camera> endCameraRendering;
     }
-}
-
-namespace UnityEngine.Rendering.Universal
-{
-    public class ScriptableRendererData : ScriptableObject { }
-    public class UniversalRendererData : ScriptableRendererData { }
 }

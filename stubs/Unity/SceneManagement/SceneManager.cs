@@ -11,9 +11,8 @@ namespace UnityEngine.SceneManagement
 
     public struct Scene
     {
-        public int buildIndex { get; internal set; }
+        internal int buildIndex;
         public string name => buildIndex >= 0 && buildIndex < SceneManager.ScenesInBuildSettings.Count ? SceneManager.ScenesInBuildSettings[buildIndex] : null;
-        public bool isLoaded => SceneManager.loaded.Contains(buildIndex);
     }
 
     public static class SceneManager
@@ -24,8 +23,6 @@ namespace UnityEngine.SceneManagement
 
         public static int sceneCountInBuildSettings => ScenesInBuildSettings.Count;
         public static event UnityEngine.Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
-
-        public static Scene GetActiveScene() => new Scene { buildIndex = loaded.DefaultIfEmpty(0).Min() };
 
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => Loaded(Checked(sceneBuildIndex), mode);
 

@@ -1,4 +1,4 @@
-// Stands in for UnityEngine's Canvas, CanvasGroup and UnityEngine.UI's CanvasScaler, AspectRatioFitter and
+// Stands in for UnityEngine's Canvas, CanvasGroup and UnityEngine.UI's CanvasScaler, GraphicRaycaster, AspectRatioFitter and
 // RectMask2D: they hold their settings; a CanvasGroup that is not interactable makes the controls under
 // it not interactable.
 using UnityEngine.EventSystems;
@@ -16,7 +16,6 @@ namespace UnityEngine
     {
         public float alpha { get; set; } = 1;
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
     }
 }
 
@@ -28,4 +27,15 @@ namespace UnityEngine.UI
     }
 
     public class RectMask2D : UIBehaviour { }
+}
+
+namespace UnityEngine.UI
+{
+    public class CanvasScaler : UIBehaviour
+    {
+        public float scaleFactor { get; set; } = 1;
+    }
+
+    /// <summary>Marks a canvas as one the pointer's raycasts reach.</summary>
+    public class GraphicRaycaster : UIBehaviour { }
 }

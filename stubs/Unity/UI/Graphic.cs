@@ -9,8 +9,12 @@ namespace UnityEngine.UI
     {
         public virtual Color color { get; set; } = Color.white;
         public virtual Material material { get; set; }
-        public bool raycastTarget { get; set; } = true;
+        internal bool raycastTarget = true;
         public RectTransform rectTransform => (RectTransform)transform;
+
+        /// <summary>Nothing animates on screen: the colour is set at once (without its alpha unless useAlpha).</summary>
+        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
+            => color = useAlpha ? targetColor : new Color(targetColor.r, targetColor.g, targetColor.b, color.a);
     }
 
     public abstract class MaskableGraphic : Graphic { }

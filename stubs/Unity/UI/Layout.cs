@@ -12,13 +12,12 @@ namespace UnityEngine.UI
     public class RectOffset
     {
         public int left, right, top, bottom;
-        public int horizontal => left + right;
-        public int vertical => top + bottom;
+        internal int horizontal => left + right;
+        internal int vertical => top + bottom;
     }
 
     public class LayoutElement : UIBehaviour
     {
-        public bool ignoreLayout { get; set; }
         public float minWidth { get; set; } = -1;
         public float minHeight { get; set; } = -1;
         public float preferredWidth { get; set; } = -1;
@@ -27,8 +26,6 @@ namespace UnityEngine.UI
         public float flexibleHeight { get; set; } = -1;
     }
 
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-
     [RequireComponent(typeof(RectTransform))]
     public abstract class LayoutGroup : UIBehaviour
     {
@@ -36,7 +33,6 @@ namespace UnityEngine.UI
         readonly float[] min = new float[2], preferred = new float[2], flexible = new float[2];
 
         public RectOffset padding { get; set; } = new RectOffset();
-        public TextAnchor childAlignment { get; set; }
         protected RectTransform rectTransform => (RectTransform)transform;
         protected List<RectTransform> rectChildren { get; } = new List<RectTransform>();
 
@@ -49,11 +45,11 @@ namespace UnityEngine.UI
         protected override void OnRectTransformDimensionsChange() => SetDirty();
         protected void SetDirty() => dirty.Add(this);
 
-        public virtual void CalculateLayoutInputHorizontal()
+        void CalculateLayoutInputHorizontal()
         {
             rectChildren.Clear();
             foreach (Transform child in rectTransform)
-                if (child is RectTransform rt && child.gameObject.activeInHierarchy && !(child.GetComponent<LayoutElement>()?.ignoreLayout ?? false))
+                if (child is RectTransform rt && child.gameObject.activeInHierarchy)
                     rectChildren.Add(rt);
         }
         public abstract void CalculateLayoutInputVertical();

@@ -12,13 +12,12 @@ namespace UnityEngine.UI
 
         public RectTransform content { get; set; }
         public RectTransform viewport { get; set; }
-        public float scrollSensitivity { get; set; } = 1;
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
 
         RectTransform View => viewport != null ? viewport : (RectTransform)transform;
         float Hidden(int axis) => Math.Max(0, content.rect.size[axis] - View.rect.size[axis]);
 
-        public Vector2 normalizedPosition => new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition);
+        Vector2 normalizedPosition => new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition);
         public float horizontalNormalizedPosition
         {
             get => Hidden(0) <= 0 ? 0 : Mathf.Clamp01(-content.anchoredPosition.x / Hidden(0));
@@ -42,7 +41,7 @@ namespace UnityEngine.UI
         public virtual void OnScroll(PointerEventData data)
         {
             if (!IsActive() || content == null) return;
-            Move(1, Mathf.Clamp(content.anchoredPosition.y - data.scrollDelta.y * scrollSensitivity, 0, Hidden(1)));
+            Move(1, Mathf.Clamp(content.anchoredPosition.y - data.scrollDelta.y, 0, Hidden(1)));
         }
 
         /// <summary>Keeps the content within the range it can scroll over.</summary>

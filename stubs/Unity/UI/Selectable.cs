@@ -1,5 +1,5 @@
-// Stands in for UnityEngine.UI.Selectable, ColorBlock and Button: a control that is interactable or not,
-// tracks hover and press, and (Button) fires onClick when clicked while active and interactable.
+// Stands in for UnityEngine.UI.Selectable, ColorBlock, Navigation and Button: a control that is interactable
+// or not, tracks hover, press and selection (and tells its state transition), and (Button) fires onClick when clicked while active and interactable.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -11,7 +11,7 @@ namespace UnityEngine.UI
     {
         public Color normalColor, highlightedColor, pressedColor, selectedColor, disabledColor;
         public float colorMultiplier, fadeDuration;
-        public static ColorBlock defaultColorBlock => new ColorBlock
+        internal static ColorBlock defaultColorBlock => new ColorBlock
         {
             normalColor = Color.white, highlightedColor = new Color(0.96f, 0.96f, 0.96f), pressedColor = new Color(0.78f, 0.78f, 0.78f),
             selectedColor = new Color(0.96f, 0.96f, 0.96f), disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f),
@@ -19,18 +19,41 @@ namespace UnityEngine.UI
         };
     }
 
-    public class Selectable : UIBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler
+    public struct Navigation
+    {
+        public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
+        public Mode mode { get; set; }
+    }
+
+    public class Selectable : UIBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler, ISelectHandler, IDeselectHandler
     {
         public enum Transition { None, ColorTint, SpriteSwap, Animation }
+        protected enum SelectionState { Normal, Highlighted, Pressed, Selected, Disabled }
 
-        bool interactableValue = true;
-        public bool interactable { get => interactableValue; set => interactableValue = value; }
+        bool interactableValue = true, hasSelection;
+        public bool interactable { get => interactableValue; set { interactableValue = value; Evaluate(false); } }
+        public Navigation navigation { get; set; } = new Navigation { mode = Navigation.Mode.Automatic };
         public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
         public Transition transition { get; set; } = Transition.ColorTint;
-        public Graphic targetGraphic { get; set; }
-        public Image image { get => targetGraphic as Image; set => targetGraphic = value; }
         protected bool isPointerInside { get; private set; }
         protected bool isPointerDown { get; private set; }
+
+        protected SelectionState currentSelectionState
+            => !IsInteractable() ? SelectionState.Disabled : isPointerDown ? SelectionState.Pressed
+             : hasSelection ? SelectionState.Selected : isPointerInside ? SelectionState.Highlighted : SelectionState.Normal;
+
+        protected override void OnEnable() => Evaluate(true);
+
+        void Evaluate(bool instant)
+        {
+            if (gameObject != null && isActiveAndEnabled) DoStateTransition(currentSelectionState, instant);
+        }
+
+        /// <summary>Where a control shows its state; the plain control has no graphic to show it on.</summary>
+        protected virtual void DoStateTransition(SelectionState state, bool instant) { }
+
+        public virtual void OnSelect(BaseEventData eventData) { hasSelection = true; Evaluate(false); }
+        public virtual void OnDeselect(BaseEventData eventData) { hasSelection = false; Evaluate(false); }
 
         public virtual bool IsInteractable()
         {
@@ -44,17 +67,20 @@ namespace UnityEngine.UI
 
         public virtual void Select() => EventSystem.current?.SetSelectedGameObject(gameObject);
 
-        public virtual void OnPointerEnter(PointerEventData eventData) => isPointerInside = true;
-        public virtual void OnPointerExit(PointerEventData eventData) => isPointerInside = false;
+        public virtual void OnPointerEnter(PointerEventData eventData) { isPointerInside = true; Evaluate(false); }
+        public virtual void OnPointerExit(PointerEventData eventData) { isPointerInside = false; Evaluate(false); }
         public virtual void OnPointerDown(PointerEventData eventData)
         {
             if (eventData.button != PointerEventData.InputButton.Left) return;
             if (IsInteractable()) Select();
             isPointerDown = true;
+            Evaluate(false);
         }
         public virtual void OnPointerUp(PointerEventData eventData)
         {
-            if (eventData.button == PointerEventData.InputButton.Left) isPointerDown = false;
+            if (eventData.button != PointerEventData.InputButton.Left) return;
+            isPointerDown = false;
+            Evaluate(false);
         }
     }
 

@@ -1,5 +1,5 @@
-// Stands in for UnityEngine.UI.Slider and Scrollbar: the value is kept within its range (whole numbers if
-// asked) and a change fires onValueChanged.
+// Stands in for UnityEngine.UI.Slider and Scrollbar: the value is kept within its range and a change fires
+// onValueChanged.
 using System;
 using UnityEngine.Events;
 
@@ -13,14 +13,12 @@ namespace UnityEngine.UI
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
         public float minValue { get => min; set { min = value; Set(valueField, true); } }
         public float maxValue { get => max; set { max = value; Set(valueField, true); } }
-        public bool wholeNumbers { get; set; }
         public float value { get => valueField; set => Set(value, true); }
         public void SetValueWithoutNotify(float input) => Set(input, false);
 
         void Set(float input, bool notify)
         {
             var v = Mathf.Clamp(input, min, max);
-            if (wholeNumbers) v = Mathf.Round(v);
             if (v == valueField) return;
             valueField = v;
             if (notify) onValueChanged.Invoke(v);

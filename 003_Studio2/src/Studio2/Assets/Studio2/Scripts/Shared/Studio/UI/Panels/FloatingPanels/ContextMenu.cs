@@ -13,7 +13,6 @@ using Studio2.Scripts.Views.UI.ObjectPool.ViewWithData;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.InputSystem.UI;
 using UnityEngine.UI;
 
 namespace Jalvorix.Smartsuit.Studio
