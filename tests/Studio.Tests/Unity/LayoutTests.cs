@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Assets.Studio2.Scripts.UI;
 using Studio.Tests.Support;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Studio.Tests.Unity
@@ -49,6 +50,30 @@ namespace Studio.Tests.Unity
             ((RectTransform)behaviour.transform).sizeDelta = new Vector2(300, 20);
 
             Assert.Equal(1, changes);
+        }
+    
+        [Fact]
+        public void Zoom_handles_widen_the_timeline_content_and_scroll_to_the_visible_part()
+        {
+            var scroll = new GameObject("timeline", typeof(RectTransform)).AddComponent<ScrollRect>();
+            scroll.viewport = (RectTransform)scroll.transform;
+            scroll.viewport.sizeDelta = new Vector2(500, 100);
+            scroll.content = (RectTransform)new GameObject("content", typeof(RectTransform)).transform;
+            scroll.content.SetParent(scroll.viewport, false);
+            var zoom = Create<ScrollBarZoomHandlesController>(z => Set(z, "scrollRectsHorizontal", new[] { scroll }));
+            float width = 0;
+            zoom.onContentWidthChanged += (_, w) => width = w;
+            zoom.Init();
+            Assert.Equal(500, width);
+
+            zoom.SetMaxHandle(0.5f);
+            zoom.SetMinHandle(0.25f);
+
+            Assert.Equal(2000, scroll.content.sizeDelta.x);
+            Assert.Equal(0.25f, zoom.ZoomLevelPercentage);
+            Assert.Equal(1f / 3, scroll.horizontalNormalizedPosition, 3);
+            Assert.Equal(0.5f, zoom.transform.Find("maxSlider").GetComponent<Slider>().value);
+            Object.DestroyImmediate(scroll.gameObject);
         }
     }
 }
