@@ -1,5 +1,5 @@
 // Stands in for UnityEngine.Application: the host sets the paths; Quit asks the wantsToQuit handlers
-// first, as Unity does, then raises quitting; OpenURL prints the address.
+// first, as Unity does, then sends OnApplicationQuit; OpenURL prints the address.
 using System;
 using System.IO;
 using System.Linq;
@@ -18,7 +18,13 @@ namespace UnityEngine
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Jalvorix", "Studio");
         public static bool isPlaying => true;
         public static bool isEditor => false;
-        public static bool isFocused { get; set; } = true;
+        static bool focused = true;
+        /// <summary>Set by the host when the window gains or loses focus; behaviours get OnApplicationFocus.</summary>
+        public static bool isFocused
+        {
+            get => focused;
+            set { if (focused == value) return; focused = value; Component.Broadcast("OnApplicationFocus", value); }
+        }
         public static int targetFrameRate { get; set; } = -1;
         public static RuntimePlatform platform => OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer
             : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
@@ -26,7 +32,6 @@ namespace UnityEngine
         public static event LogCallback logMessageReceived;
         public static event LogCallback logMessageReceivedThreaded;
         public static event Func<bool> wantsToQuit;
-        public static event Action quitting;
         /// <summary>True once a Quit went through; the host's loop stops then.</summary>
         public static bool HasQuit { get; private set; }
 
@@ -40,7 +45,7 @@ namespace UnityEngine
         {
             if (wantsToQuit != null && !wantsToQuit.GetInvocationList().Cast<Func<bool>>().All(h => h())) return;
             HasQuit = true;
-            quitting?.Invoke();
+            Component.Broadcast("OnApplicationQuit");
         }
 
         /// <summary>No browser here: the address is printed for the person to open.</summary>

@@ -2,6 +2,7 @@
 // lifecycle messages (Awake, OnEnable, Start, OnDisable, OnDestroy) Unity sends to it.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
@@ -47,17 +48,27 @@ namespace UnityEngine
         static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
 
         /// <summary>Calls the most derived parameterless method of that name, whatever its access, as Unity's messages do.</summary>
-        internal object Send(string message)
+        internal object Send(string message, params object[] args)
         {
             var type = GetType();
             if (!messages.TryGetValue((type, message), out var method))
             {
+                var parameters = Array.ConvertAll(args, a => a.GetType());
                 for (var t = type; t != null && method == null; t = t.BaseType)
-                    method = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                    method = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, parameters, null);
                 messages[(type, message)] = method;
             }
-            try { return method?.Invoke(this, null); }
+            try { return method?.Invoke(this, args); }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException); return null; }
+        }
+
+        /// <summary>Sends a message to every behaviour of every active object, as Unity does for application events.</summary>
+        internal static void Broadcast(string message, params object[] args)
+        {
+            foreach (var go in GameObject.all.ToArray())
+                if (go.activeInHierarchy)
+                    foreach (var c in go.components.ToArray())
+                        if (c is MonoBehaviour && c.awoken) c.Send(message, args);
         }
     }
 

@@ -1,6 +1,5 @@
 // Stands in for UnityEngine.RectTransform: a UI rectangle laid out against its parent's rectangle by
-// anchors, pivot and size; a change of size tells the object's UI behaviours (OnRectTransformDimensionsChange).
-using UnityEngine.EventSystems;
+// anchors, pivot and size; a change of size tells the object's behaviours (OnRectTransformDimensionsChange).
 
 namespace UnityEngine
 {
@@ -69,7 +68,7 @@ namespace UnityEngine
         void SizeChanged()
         {
             foreach (var c in gameObject.components.ToArray())
-                if (c is UIBehaviour && c.awoken) c.Send("OnRectTransformDimensionsChange");
+                if (c is MonoBehaviour && c.awoken) c.Send("OnRectTransformDimensionsChange");
             foreach (var child in children.ToArray())
                 if (child is RectTransform rt) rt.SizeChanged();
         }
