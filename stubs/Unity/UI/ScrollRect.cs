@@ -1,4 +1,4 @@
-// Stands in for UnityEngine.UI.ScrollRect: the content's offset inside the viewport as normalized
+// Stands in for UnityEngine.UI.ScrollRect and CanvasUpdate: the content's offset inside the viewport as normalized
 // positions; moving it (or scrolling over it) fires onValueChanged.
 using System;
 using UnityEngine.Events;
@@ -6,6 +6,8 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+    public enum CanvasUpdate { PostLayout = 2 }
+
     public class ScrollRect : UIBehaviour, IScrollHandler
     {
         [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
@@ -42,6 +44,12 @@ namespace UnityEngine.UI
         {
             if (!IsActive() || content == null) return;
             Move(1, Mathf.Clamp(content.anchoredPosition.y - data.scrollDelta.y, 0, Hidden(1)));
+        }
+
+        /// <summary>After layout, the content is brought back within the range it can scroll over.</summary>
+        public virtual void Rebuild(CanvasUpdate executing)
+        {
+            if (executing == CanvasUpdate.PostLayout) LateUpdate();
         }
 
         /// <summary>Keeps the content within the range it can scroll over.</summary>
