@@ -3,7 +3,9 @@ using Entities.Abstractions.Generics;
 using Studio.Tests.Support;
 using Studio2.Scripts.Models;
 using Studio2.Scripts.Views.Entities3DView;
+using Studio2.Scripts.TemporaryScripts;
 using Studio2.Scripts.Views.GraphView.ComputeShaders;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -54,6 +56,37 @@ namespace Studio.Tests.Unity
             mirror.UnLinkAndClear();
             source.Add("d");
             Assert.Empty(mirror);
+        }
+    
+        [Fact]
+        public void Gizmo_handle_highlight_sets_the_emission_colour_of_its_renderer_and_clears_it()
+        {
+            var handle = Create<HandleHighLighter>(h => { h.gameObject.AddComponent<MeshRenderer>(); h.hightlightColor = Color.yellow; });
+            var seen = new MaterialPropertyBlock();
+
+            handle.StartHighlight();
+            handle.meshRenderer.GetPropertyBlock(seen);
+            Assert.Equal(Color.yellow, seen.GetColor("_EmissionColor"));
+            handle.StopHighlight();
+            handle.meshRenderer.GetPropertyBlock(seen);
+            Assert.Equal(default, seen.GetColor("_EmissionColor"));
+            Assert.False(handle._isHighlighted);
+        }
+
+        [Fact]
+        public void Resolution_tool_shows_the_screen_size_when_resized_at_most_every_half_second()
+        {
+            var tool = Create<TestUpdateResolution>();
+            var text = tool.GetComponentInChildren<TextMeshProUGUI>();
+            var rect = (RectTransform)tool.transform;
+
+            rect.sizeDelta = new Vector2(640, 480);
+            Assert.Equal("", text.text);
+            PlayerLoop.RunFrames(40);
+            Screen.SetResolution(1280, 720, FullScreenMode.Windowed);
+            rect.sizeDelta = new Vector2(1280, 720);
+            Assert.Equal("Resolution: 1280x720", text.text);
+            Screen.SetResolution(1920, 1080, FullScreenMode.Windowed);
         }
     }
 }
