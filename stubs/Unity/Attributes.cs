@@ -5,12 +5,11 @@ using System;
 
 namespace UnityEngine
 {
-    [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute { }
 
-    [AttributeUsage(AttributeTargets.Field)]
     public sealed class HideInInspector : Attribute { }
 
+    [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
     public abstract class PropertyAttribute : Attribute { }
 
     public class HeaderAttribute : PropertyAttribute
@@ -43,14 +42,13 @@ namespace UnityEngine
         public InspectorNameAttribute(string displayName) { this.displayName = displayName; }
     }
 
-    [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
+    [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
     public sealed class ContextMenu : Attribute
     {
         internal readonly string menuItem;
         public ContextMenu(string itemName) { menuItem = itemName; }
     }
 
-    [AttributeUsage(AttributeTargets.Class)]
     public sealed class CreateAssetMenuAttribute : Attribute
     {
         public string fileName { get; set; }
@@ -58,11 +56,10 @@ namespace UnityEngine
         public int order { get; set; }
     }
 
-    [AttributeUsage(AttributeTargets.Class)]
     public sealed class ExecuteAlways : Attribute { }
 
     /// <summary>AddComponent adds the named component too when the object lacks it.</summary>
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
         internal readonly Type type;
@@ -72,7 +69,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Serialization
 {
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
+    [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
     public class FormerlySerializedAsAttribute : Attribute
     {
         internal readonly string oldName;
