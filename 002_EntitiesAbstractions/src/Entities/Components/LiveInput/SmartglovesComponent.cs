@@ -1,0 +1,58 @@
+using System;
+using System.Numerics;
+
+namespace Entities.Components.LiveInput {
+    /// <summary>A Smartglove, and the Coil Pro it is assigned to for positional tracking.</summary>
+    public class SmartglovesComponent : BaseLiveInputComponent {
+        private bool _isRight;
+        private Guid _assignedCoilProGuid;
+        private bool _hasArmSensorPose;
+        private Vector3 _armSensorPosition;
+        private Quaternion _armSensorRotation = Quaternion.Identity;
+
+        public bool IsRight {
+            get => _isRight;
+            set => SetProperty(ref _isRight, value, nameof(IsRight));
+        }
+
+        public void AssignCoilPro(CoilProComponent coilPro) {
+            _assignedCoilProGuid = coilPro?.guid ?? Guid.Empty;
+            RaisePropertyChanged(nameof(AssignCoilPro));
+        }
+
+        public bool TryGetAssignedCoilPro(out CoilProComponent coilPro) {
+            coilPro = null;
+            if (_assignedCoilProGuid == Guid.Empty || entity?.world == null)
+                return false;
+            foreach (var candidate in entity.world.GetComponents<CoilProComponent>())
+                if (candidate.guid == _assignedCoilProGuid)
+                    coilPro = candidate;
+            return coilPro != null;
+        }
+
+        /// <summary>The glove tracks against a Coil Pro when its assigned coil is live.</summary>
+        public bool IsCoilProAvailable() => TryGetAssignedCoilPro(out var coilPro) && coilPro.IsLive;
+
+        /// <summary>The arm sensor's pose relative to the coil, as the last live frame gave it.</summary>
+        public void SetArmSensorPose(Vector3 position, Quaternion rotation) {
+            _armSensorPosition = position;
+            _armSensorRotation = rotation;
+            _hasArmSensorPose = true;
+        }
+
+        public bool TryGetArmSensorPosition(out Vector3 position, out Quaternion rotation) {
+            position = _armSensorPosition;
+            rotation = _armSensorRotation;
+            return _hasArmSensorPose;
+        }
+
+        /// <summary>Whether the arm sensor is inside the coil's minimum range; gives the distance.</summary>
+        public bool IsCoilProTooClose(out float distance) {
+            distance = float.MaxValue;
+            if (!TryGetAssignedCoilPro(out var coilPro) || !_hasArmSensorPose)
+                return false;
+            distance = _armSensorPosition.Length();
+            return distance < coilPro.MinimumRange;
+        }
+    }
+}

@@ -1,0 +1,5 @@
+namespace Entities.Components {
+    /// <summary>A mesh read from a resource or an import.</summary>
+    public class MeshComponent : MeshBaseComponent {
+    }
+}

@@ -1,0 +1,163 @@
+using System;
+using System.Linq;
+using System.Numerics;
+using Entities.Components.Animation;
+using Entities.Components.LiveInput;
+using EntityTypes.CommandApiTypes;
+
+namespace Entities.Components {
+    /// <summary>An actor (Newton): its skeleton and profile, the live input devices paired to it, and its
+    /// calibration state.</summary>
+    public class NewtonComponent : EntityComponent {
+        private Guid _bodyCaptureGuid;
+        private Guid _smartgloveLeftGuid;
+        private Guid _smartgloveRightGuid;
+        private Guid _faceCaptureGuid;
+        private bool _isCalibrated;
+        private bool _showNewtonFace = true;
+
+        public HumanoidComponent humanoidComponent => entity?.GetComponentInChildren<HumanoidComponent>();
+        public ActorProfileComponent actorProfileComponent => entity?.root.GetComponentInChildren<ActorProfileComponent>();
+        public AnimatableComponent animatableComponent => entity?.GetComponentInChildren<AnimatableComponent>();
+
+        public bool GetShowNewtonFace() => _showNewtonFace;
+
+        public void SetShowNewtonFace(bool show) => SetProperty(ref _showNewtonFace, show, nameof(_showNewtonFace));
+
+        #region Pairing
+
+        /// <summary>Pairs a device: gloves to their hand, face capture to the face, anything else as the body capture.</summary>
+        public void Pair(BaseLiveInputComponent device) {
+            switch (device) {
+                case SmartglovesComponent glove when glove.IsRight:
+                    _smartgloveRightGuid = glove.guid;
+                    break;
+                case SmartglovesComponent glove:
+                    _smartgloveLeftGuid = glove.guid;
+                    break;
+                case FaceCaptureComponent face:
+                    _faceCaptureGuid = face.guid;
+                    break;
+                case CoilProComponent:
+                    throw new ArgumentException("A Coil Pro attaches to an actor through its Smartgloves, not by pairing.");
+                default:
+                    _bodyCaptureGuid = device.guid;
+                    break;
+            }
+            _isCalibrated = false;
+            RaisePropertyChanged(nameof(Pair));
+        }
+
+        /// <summary>Unpairs a device from whichever slot holds it.</summary>
+        public bool Unpair(BaseLiveInputComponent device) {
+            var found = true;
+            if (_bodyCaptureGuid == device.guid) _bodyCaptureGuid = Guid.Empty;
+            else if (_smartgloveLeftGuid == device.guid) _smartgloveLeftGuid = Guid.Empty;
+            else if (_smartgloveRightGuid == device.guid) _smartgloveRightGuid = Guid.Empty;
+            else if (_faceCaptureGuid == device.guid) _faceCaptureGuid = Guid.Empty;
+            else found = false;
+            if (found)
+                RaisePropertyChanged(nameof(Pair));
+            return found;
+        }
+
+        private bool TryGetPaired<T>(Guid deviceGuid, bool onlyLive, out PairedSensorhubDevice<T> paired) where T : BaseLiveInputComponent {
+            paired = null;
+            if (deviceGuid == Guid.Empty || entity?.world == null)
+                return false;
+            var device = entity.world.GetComponents<T>().FirstOrDefault(c => c.guid == deviceGuid);
+            if (device == null || (onlyLive && !device.IsLive))
+                return false;
+            paired = new PairedSensorhubDevice<T>(device);
+            return true;
+        }
+
+        public bool TryGetPairedBodyCapture(out PairedSensorhubDevice<BaseLiveInputComponent> paired, bool onlyLive = false, bool includeGloves = false) {
+            if (TryGetPaired(_bodyCaptureGuid, onlyLive, out paired))
+                return true;
+            if (!includeGloves)
+                return false;
+            if (TryGetPaired(_smartgloveLeftGuid, onlyLive, out PairedSensorhubDevice<SmartglovesComponent> glove) ||
+                TryGetPaired(_smartgloveRightGuid, onlyLive, out glove))
+                paired = new PairedSensorhubDevice<BaseLiveInputComponent>(glove.device);
+            return paired != null;
+        }
+
+        public bool TryGetPairedFaceCapture(out PairedSensorhubDevice<FaceCaptureComponent> paired, bool onlyLive = false) =>
+            TryGetPaired(_faceCaptureGuid, onlyLive, out paired);
+
+        public bool TryGetPairedSmartgloveLeft(out PairedSensorhubDevice<SmartglovesComponent> paired, bool onlyLive = false) =>
+            TryGetPaired(_smartgloveLeftGuid, onlyLive, out paired);
+
+        public bool TryGetPairedSmartgloveRight(out PairedSensorhubDevice<SmartglovesComponent> paired, bool onlyLive = false) =>
+            TryGetPaired(_smartgloveRightGuid, onlyLive, out paired);
+
+        public PairedSensorhubDevice<SmartglovesComponent> GetPairedSmartgloveLeft() => TryGetPairedSmartgloveLeft(out var p) ? p : null;
+
+        public PairedSensorhubDevice<SmartglovesComponent> GetPairedSmartgloveRight() => TryGetPairedSmartgloveRight(out var p) ? p : null;
+
+        /// <summary>The Coil Pro the actor's gloves are assigned to.</summary>
+        public bool TryGetPairedCoilPro(out PairedSensorhubDevice<CoilProComponent> paired, bool onlyLive = false) {
+            paired = null;
+            foreach (var glove in new[] { GetPairedSmartgloveLeft(), GetPairedSmartgloveRight() }) {
+                if (glove != null && glove.device.TryGetAssignedCoilPro(out var coilPro) && (!onlyLive || coilPro.IsLive)) {
+                    paired = new PairedSensorhubDevice<CoilProComponent>(coilPro);
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        public bool IsPairedToBodyCapture(bool onlyLive) => TryGetPairedBodyCapture(out _, onlyLive);
+
+        public bool IsPairedToSmartsuitPro() => IsPairedToBodyCapture(false);
+
+        /// <summary>Both hands have a glove paired.</summary>
+        public bool IsPairedToSmartgloves(bool onlyLive) => TryGetPairedSmartgloveLeft(out _, onlyLive) && TryGetPairedSmartgloveRight(out _, onlyLive);
+
+        public bool IsCoilProAttached(out CoilProComponent coilPro) {
+            coilPro = TryGetPairedCoilPro(out var paired) ? paired.device : null;
+            return coilPro != null;
+        }
+
+        public bool IsCoilProConnected(out CoilProComponent coilPro) {
+            coilPro = TryGetPairedCoilPro(out var paired, true) ? paired.device : null;
+            return coilPro != null;
+        }
+
+        #endregion
+
+        #region Calibration
+
+        public bool isCalibrated => _isCalibrated;
+
+        /// <summary>Calibration needs a live body capture or live gloves.</summary>
+        public bool IsCalibrationAllowed(out string reason) {
+            reason = null;
+            if (IsPairedToBodyCapture(true) || TryGetPairedSmartgloveLeft(out _, true) || TryGetPairedSmartgloveRight(out _, true))
+                return true;
+            reason = $"{entity?.root.name} has no live input device paired";
+            return false;
+        }
+
+        public bool IsCalibratable(out string reason) => IsCalibrationAllowed(out reason);
+
+        /// <summary>Live devices are paired and the actor was not calibrated since they were.</summary>
+        public bool NeedsCalibration() => !_isCalibrated && IsCalibrationAllowed(out _);
+
+        public void SetCalibrationState(bool state, CommandAPICalibrationInput input = null) {
+            SetProperty(ref _isCalibrated, state, nameof(isCalibrated));
+        }
+
+        #endregion
+
+        /// <summary>The mean of the bound bones' world positions, or the entity's position when none are bound.</summary>
+        public Vector3 GetCenterOfMass() {
+            var humanoid = humanoidComponent;
+            var bones = humanoid == null
+                ? Array.Empty<Vector3>()
+                : humanoid.boneGuids.Keys.Select(b => humanoid.GetBoneEntity(b)).Where(e => e != null).Select(e => e.transform.position).ToArray();
+            return bones.Length == 0 ? entity.transform.position : bones.Aggregate(Vector3.Zero, (a, b) => a + b) / bones.Length;
+        }
+    }
+}

@@ -1,0 +1,105 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using Entities.Components;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
+
+namespace Entities.Persistence.Serializer {
+    /// <summary>Writes a world to JSON and reads it back: every entity (parents before children) with its
+    /// components, each component as its fields under its type name.</summary>
+    public static class WorldSerializer {
+        private static readonly JsonSerializerSettings s_settings = new() {
+            TypeNameHandling = TypeNameHandling.Auto,
+            ContractResolver = new ComponentFieldsResolver(),
+            Formatting = Formatting.Indented,
+        };
+
+        private class WorldData {
+            public string name;
+            public List<EntityData> entities = new();
+        }
+
+        private class EntityData {
+            public Guid guid;
+            public string name;
+            public Guid? parent;
+            public List<EntityComponent> components;
+        }
+
+        public static string Serialize(WorldBase world) {
+            var data = new WorldData { name = world.Name };
+            foreach (var entity in world.Entities)
+                data.entities.Add(new EntityData {
+                    guid = entity.guid, name = entity.name, parent = entity.parent?.guid, components = entity.components.ToList()
+                });
+            return JsonConvert.SerializeObject(data, s_settings);
+        }
+
+        public static World Deserialize(string json) {
+            var data = JsonConvert.DeserializeObject<WorldData>(json, s_settings)
+                       ?? throw new InvalidDataException("The world data is empty.");
+            var world = new World(data.name);
+            var byGuid = new Dictionary<Guid, Entity>();
+            foreach (var entityData in data.entities) {
+                var entity = new Entity(entityData.name, entityData.guid, entityData.components ?? new List<EntityComponent>());
+                byGuid[entity.guid] = entity;
+                if (entityData.parent is Guid parentGuid) {
+                    if (!byGuid.TryGetValue(parentGuid, out var parent))
+                        throw new InvalidDataException($"Entity '{entity.name}' comes before its parent {parentGuid}.");
+                    entity.SetParent(parent);
+                }
+                else
+                    world.AddEntityAsRoot(entity);
+            }
+            world.OnDeserialize();
+            return world;
+        }
+
+        public static byte[] SerializeToBytes(WorldBase world) => Encoding.UTF8.GetBytes(Serialize(world));
+
+        public static World DeserializeFromBytes(byte[] bytes) {
+            if (bytes == null || bytes.Length == 0)
+                throw new InvalidDataException("The world data is empty.");
+            return Deserialize(Encoding.UTF8.GetString(bytes));
+        }
+
+        public static void SaveToFileWorld(string path, WorldBase world) => File.WriteAllText(path, Serialize(world));
+
+        /// <summary>Saves a world as a resource file, named after the world when the path is a folder.</summary>
+        public static void SaveWorldResource(string path, WorldBase world) {
+            if (Directory.Exists(path))
+                path = Path.Combine(path, (string.IsNullOrEmpty(world.Name) ? "world" : world.Name) + ".entities");
+            SaveToFileWorld(path, world);
+        }
+
+        public static World LoadFromFileWorld(string path) => Deserialize(File.ReadAllText(path));
+
+        /// <summary>Components are saved as their fields (public or not, of the whole class chain), never their
+        /// events nor their entity, as Unity saves serialized fields.</summary>
+        private class ComponentFieldsResolver : DefaultContractResolver {
+            protected override List<MemberInfo> GetSerializableMembers(Type objectType) {
+                if (!typeof(EntityComponent).IsAssignableFrom(objectType))
+                    return base.GetSerializableMembers(objectType);
+                var members = new List<MemberInfo>();
+                for (var t = objectType; t != typeof(object); t = t.BaseType)
+                    members.AddRange(t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                        .Where(f => !typeof(Delegate).IsAssignableFrom(f.FieldType) && f.FieldType != typeof(Entity) && !f.IsNotSerialized));
+                return members;
+            }
+
+            protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization) {
+                var property = base.CreateProperty(member, memberSerialization);
+                if (member is FieldInfo field && typeof(EntityComponent).IsAssignableFrom(field.DeclaringType)) {
+                    property.Readable = true;
+                    property.Writable = true;
+                    property.PropertyName = field.Name.Replace("<", "").Replace(">k__BackingField", "");
+                }
+                return property;
+            }
+        }
+    }
+}

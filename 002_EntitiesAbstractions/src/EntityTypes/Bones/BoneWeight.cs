@@ -1,0 +1,13 @@
+namespace EntityTypes.Bones {
+    /// <summary>Up to four bone influences of one vertex.</summary>
+    public struct BoneWeight {
+        public int boneIndex0;
+        public int boneIndex1;
+        public int boneIndex2;
+        public int boneIndex3;
+        public float weight0;
+        public float weight1;
+        public float weight2;
+        public float weight3;
+    }
+}
