@@ -57,6 +57,8 @@ namespace Entities {
             internal set => _world = value;
         }
 
+        public bool IsRoot() => _parent == null;
+
         public Entity GetChild(int index) => children[index];
 
         public void Rename(string newName) {

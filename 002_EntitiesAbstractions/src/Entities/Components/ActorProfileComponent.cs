@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Entities.Helper;
 using EntityTypes.Color;
+using Entities.ExposedDetails.Methods;
 
 namespace Entities.Components {
     /// <summary>An actor's profile on its root entity: colour and body measurements, which shape its skeleton.</summary>
@@ -47,12 +48,13 @@ namespace Entities.Components {
             if (!string.IsNullOrEmpty(data.Name))
                 entity?.root.Rename(data.Name);
             color = data.Color;
-            _dimensions = new Dictionary<ActorDimension, float>(data.Dimensions);
+            _dimensions = new Dictionary<ActorDimension, float>(data.Measurements);
             RaisePropertyChanged(nameof(EnteredDimensions));
             ApplyProfileToSkeleton();
         }
 
         /// <summary>Moves the bones of the entity's humanoid to the T-pose the measurements give, parents first.</summary>
+        [ExposedMethod]
         public void ApplyProfileToSkeleton() {
             var humanoid = entity?.root.GetComponentInChildren<HumanoidComponent>();
             if (humanoid == null)

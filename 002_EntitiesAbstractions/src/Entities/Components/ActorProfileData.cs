@@ -8,14 +8,14 @@ namespace Entities.Components {
     public class ActorProfileData : IHaveActorDimensions {
         public string Name;
         public Color Color;
-        public Dictionary<ActorDimension, float> Dimensions = new();
+        public Dictionary<ActorDimension, float> Measurements = new();
 
         public ActorProfileData() { }
 
         public ActorProfileData(string name, Color color, Dictionary<ActorDimension, float> dimensions) {
             Name = name;
             Color = color;
-            Dimensions = new Dictionary<ActorDimension, float>(dimensions);
+            Measurements = new Dictionary<ActorDimension, float>(dimensions);
         }
 
         public ActorProfileData(ActorProfileComponent component)
@@ -24,13 +24,13 @@ namespace Entities.Components {
         public float GetTotalHeight() => GetDimensionValue(ActorDimension.TotalHeight, out _);
 
         public float GetDimensionValue(ActorDimension dimension, out bool isAutoset) =>
-            ActorProfileHelper.GetDimensionValue(Dimensions, dimension, out isAutoset);
+            ActorProfileHelper.GetDimensionValue(Measurements, dimension, out isAutoset);
 
         public void GetMinimumMaximum(ActorDimension dimension, out float minimum, out float maximum) =>
             ActorProfileHelper.GetMinimumMaximum(dimension, out minimum, out maximum);
 
-        public void SetDimension(ActorDimension dimension, float value) => Dimensions[dimension] = value;
+        public void SetDimension(ActorDimension dimension, float value) => Measurements[dimension] = value;
 
-        public void ClearDimension(ActorDimension dimension) => Dimensions.Remove(dimension);
+        public void ClearDimension(ActorDimension dimension) => Measurements.Remove(dimension);
     }
 }

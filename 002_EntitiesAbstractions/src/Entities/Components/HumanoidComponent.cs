@@ -11,6 +11,13 @@ namespace Entities.Components {
         /// <summary>The hips bone's transform.</summary>
         public TransformComponent hip => GetBoneEntity(HumanBodyBone.Hips)?.transform;
 
+        /// <summary>How completely a humanoid's bones are bound.</summary>
+        public enum Status {
+            Unmapped,
+            PartiallyMapped,
+            Mapped
+        }
+
         public IReadOnlyDictionary<HumanBodyBone, Guid> boneGuids => _boneGuids;
 
         public void SetBoneEntity(HumanBodyBone bone, Entity boneEntity) {

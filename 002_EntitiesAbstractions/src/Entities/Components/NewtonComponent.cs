@@ -3,6 +3,7 @@ using System.Linq;
 using System.Numerics;
 using Entities.Components.Animation;
 using Entities.Components.LiveInput;
+using Entities.Helper;
 using EntityTypes.CommandApiTypes;
 
 namespace Entities.Components {
@@ -138,6 +139,27 @@ namespace Entities.Components {
                 return true;
             reason = $"{entity?.root.name} has no live input device paired";
             return false;
+        }
+
+        /// <summary>Coil Pro calibration needs the gloves on a coil with a usable signal, both within the coil's
+        /// range (the maximum range scaled by distanceModifier).</summary>
+        public bool IsCoilProCalibrationAllowed(out string reason, out CoilCalibrationState state, float distanceModifier = 1f) {
+            state = CoilCalibrationState.Allowed;
+            var gloves = new[] { GetPairedSmartgloveLeft()?.device, GetPairedSmartgloveRight()?.device };
+            if (!IsCoilProConnected(out var coilPro) || gloves.Any(g => g == null))
+                state = CoilCalibrationState.NotPaired;
+            else if (gloves.Any(g => g.CoilSignalStatus == CoilSignalStatus.Error))
+                state = CoilCalibrationState.LocationSensorSaturation;
+            else if (gloves.Any(g => g.CoilSignalStatus != CoilSignalStatus.SignalFound))
+                state = CoilCalibrationState.HandsOccluded;
+            else if (gloves.Any(g => CoilProHelper.GetCoilSignalQuality(g) >= CoilResidualQuality.Poor))
+                state = CoilCalibrationState.BadSignalQuality;
+            else if (gloves.Any(g => g.IsCoilProTooClose(out _)))
+                state = CoilCalibrationState.TooClose;
+            else if (gloves.Any(g => g.TryGetArmSensorPosition(out var p, out _) && p.Length() > coilPro.MaximumRange * distanceModifier))
+                state = CoilCalibrationState.TooFar;
+            reason = state == CoilCalibrationState.Allowed ? null : $"Coil Pro calibration is not possible: {state}";
+            return state == CoilCalibrationState.Allowed;
         }
 
         public bool IsCalibratable(out string reason) => IsCalibrationAllowed(out reason);

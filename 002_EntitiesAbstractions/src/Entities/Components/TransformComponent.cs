@@ -83,6 +83,8 @@ namespace Entities.Components {
         public Vector3 forward => Vector3.Transform(Vector3.UnitZ, rotation);
 
         public Vector3 GetWorldPosition() => position;
+        public void SetWorldPosition(Vector3 value) => position = value;
+        public void SetWorldRotation(Quaternion value) => rotation = value;
         public Quaternion GetWorldRotation() => rotation;
     }
 }

@@ -27,8 +27,6 @@ namespace Entities.Persistence {
 
         public List<Entity> GetCharacters() => RootEntities.Where(e => EntityTypeHelper.GetEntityType(e) == EntityType.Character).ToList();
 
-        public CoilProComponent GetCoilPro() => GetComponents<CoilProComponent>().FirstOrDefault();
-
         /// <summary>The first point on the floor, going along X from the origin, with no actor within half the spacing.</summary>
         public Vector3 GetFreeNewtonPosition() {
             var taken = GetComponents<NewtonComponent>().Select(n => n.entity.root.transform.position).ToList();

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Entities.Abstractions.Generics;
 using Entities.Components;
+using Entities.Components.LiveInput;
 using Entities.Events;
 using Entities.Persistence.IWorld;
 
@@ -73,6 +74,8 @@ namespace Entities.Persistence {
         }
 
         public T[] GetComponents<T>() => RootEntities.SelectMany(r => r.GetComponentsInChildren<T>()).ToArray();
+
+        public CoilProComponent GetCoilPro() => GetComponents<CoilProComponent>().FirstOrDefault();
 
         public EntityComponent FindComponent(Guid componentGuid) =>
             Entities.SelectMany(e => e.components).FirstOrDefault(c => c.guid == componentGuid);

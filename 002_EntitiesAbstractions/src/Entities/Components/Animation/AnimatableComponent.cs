@@ -1,3 +1,4 @@
+using Entities.Extensions;
 using Entities.Helper.Enums;
 
 namespace Entities.Components.Animation {

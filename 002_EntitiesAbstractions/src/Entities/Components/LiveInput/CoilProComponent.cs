@@ -3,6 +3,7 @@ using System.Numerics;
 using Entities.Helper;
 using Entities.Pipeline.Passes;
 using EntityTypes.Color;
+using Entities.ExposedDetails.Methods;
 
 namespace Entities.Components.LiveInput {
     /// <summary>A Coil Pro: its capture space (ranges around it), its height, and the residual volume it measured.</summary>
@@ -68,6 +69,7 @@ namespace Entities.Components.LiveInput {
             _residualSamples.Add(new ResidualSample { position = position, residual = residual });
         }
 
+        [ExposedMethod]
         public void ResetResidualVolume() {
             _residualSamples.Clear();
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Numerics;
+using Entities.Helper;
 
 namespace Entities.Components.LiveInput {
     /// <summary>A Smartglove, and the Coil Pro it is assigned to for positional tracking.</summary>
@@ -9,6 +10,12 @@ namespace Entities.Components.LiveInput {
         private bool _hasArmSensorPose;
         private Vector3 _armSensorPosition;
         private Quaternion _armSensorRotation = Quaternion.Identity;
+
+        /// <summary>The location sensor's view of the coil field, as the last live frame gave it.</summary>
+        public CoilSignalStatus CoilSignalStatus { get; set; }
+
+        /// <summary>The residual of the last location solve against the coil (lower is better).</summary>
+        public float CoilResidual { get; set; }
 
         public bool IsRight {
             get => _isRight;

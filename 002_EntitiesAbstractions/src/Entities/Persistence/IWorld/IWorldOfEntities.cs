@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Entities.Abstractions.Generics;
 using Entities.Components;
+using Entities.Components.LiveInput;
 using Entities.Events;
 
 namespace Entities.Persistence.IWorld {
@@ -20,6 +21,7 @@ namespace Entities.Persistence.IWorld {
         bool Remove(Entity entity);
         Entity FindEntity(Guid guid);
         T[] GetComponents<T>();
+        CoilProComponent GetCoilPro();
 
         /// <summary>Watches one property of one component; returns the key its change events carry.</summary>
         int RegisterComponentPropertyValueChange(EntityComponent component, string propertyName);

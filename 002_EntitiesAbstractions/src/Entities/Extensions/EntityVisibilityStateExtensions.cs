@@ -1,4 +1,6 @@
-namespace Entities.Helper.Enums {
+using Entities.Helper.Enums;
+
+namespace Entities.Extensions {
     public static class EntityVisibilityStateExtensions {
         public static bool IsHidden(this EntityVisibilityState state) => state == EntityVisibilityState.Hide;
 

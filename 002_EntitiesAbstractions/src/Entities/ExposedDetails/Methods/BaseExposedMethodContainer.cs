@@ -1,0 +1,15 @@
+using System.Text.RegularExpressions;
+
+namespace Entities.ExposedDetails.Methods {
+    /// <summary>A method the details panel offers, with its display name.</summary>
+    public abstract class BaseExposedMethodContainer {
+        public string methodName { get; }
+        public string name => Regex.Replace(methodName, "(?<=[a-z0-9])(?=[A-Z])", " ");
+
+        protected BaseExposedMethodContainer(string methodName) {
+            this.methodName = methodName;
+        }
+
+        public abstract void Invoke();
+    }
+}
