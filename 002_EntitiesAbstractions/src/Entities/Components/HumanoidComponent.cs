@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Numerics;
 using EntityTypes.Animation;
 
 namespace Entities.Components {
     /// <summary>Binds humanoid bones to entities of its own hierarchy.</summary>
     public class HumanoidComponent : EntityComponent {
         private Dictionary<HumanBodyBone, Guid> _boneGuids = new();
+        private Dictionary<HumanBodyBone, (Vector3 position, Quaternion rotation)> _referencePose = new();
         [NonSerialized] private Dictionary<HumanBodyBone, Entity> _boneCache;
 
         /// <summary>The hips bone's transform.</summary>
@@ -33,6 +36,29 @@ namespace Entities.Components {
             if (_boneCache == null)
                 OnDeserialize();
             return _boneCache.TryGetValue(bone, out var boneEntity) ? boneEntity : null;
+        }
+
+        /// <summary>The local pose of each bound bone when <see cref="SetAsReferencePose"/> was last called.</summary>
+        public IReadOnlyDictionary<HumanBodyBone, (Vector3 position, Quaternion rotation)> referencePose => _referencePose;
+
+        /// <summary>Binds the bones of the hierarchy named as the motion library names them: the bone's name, with any
+        /// rig prefix ("mixamorig:", "Armature_") before it, e.g. "mixamorig:LeftHand" or "Hips".</summary>
+        public void AutoMapFromMotionLibraryConvention() {
+            var byName = entity.GetHierarchy().GroupBy(e => StripPrefix(e.name).ToLowerInvariant()).ToDictionary(g => g.Key, g => g.First());
+            foreach (HumanBodyBone bone in Enum.GetValues(typeof(HumanBodyBone)))
+                if (byName.TryGetValue(bone.ToString().ToLowerInvariant(), out var boneEntity))
+                    SetBoneEntity(bone, boneEntity);
+        }
+
+        private static string StripPrefix(string name) {
+            var cut = Math.Max(name.LastIndexOf(':'), name.LastIndexOf('_'));
+            return cut >= 0 ? name.Substring(cut + 1) : name;
+        }
+
+        /// <summary>Keeps the current local pose of the bound bones as the reference (rest) pose.</summary>
+        public void SetAsReferencePose() {
+            _referencePose = _boneGuids.Keys.Select(b => (bone: b, entity: GetBoneEntity(b))).Where(p => p.entity != null)
+                .ToDictionary(p => p.bone, p => (p.entity.transform.localPosition, p.entity.transform.localRotation));
         }
 
         public bool IsEntityBinded(Entity boneEntity) => boneEntity != null && _boneGuids.ContainsValue(boneEntity.guid);

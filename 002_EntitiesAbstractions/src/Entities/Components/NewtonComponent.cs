@@ -167,6 +167,13 @@ namespace Entities.Components {
         /// <summary>Live devices are paired and the actor was not calibrated since they were.</summary>
         public bool NeedsCalibration() => !_isCalibrated && IsCalibrationAllowed(out _);
 
+        /// <summary>Places the actor where it was calibrated: its root at the position, turned by the rotation.</summary>
+        public void SetCalibrationPosition(Vector3 position, Quaternion rotation) {
+            var root = entity.root.transform;
+            root.position = position;
+            root.rotation = rotation;
+        }
+
         public void SetCalibrationState(bool state, CommandAPICalibrationInput input = null) {
             SetProperty(ref _isCalibrated, state, nameof(isCalibrated));
         }
