@@ -99,6 +99,9 @@ namespace Studio.Tests.EntityModel
             glove.IsRight = true;
             world.AddEntityAsRoot(glove.entity);
             actor.GetComponent<NewtonComponent>().Pair(glove);
+            var character = EntityFactory.LoadNewtonWorld(false).RootEntities[0];
+            world.AddEntityAsRoot(character);
+            actor.AddComponent<RetargetedSkinSourceComponent>().SetTarget(character.GetComponent<HumanoidComponent>());
 
             var loaded = WorldSerializer.Deserialize(WorldSerializer.Serialize(world));
 
@@ -112,6 +115,9 @@ namespace Studio.Tests.EntityModel
                 loadedActor.GetComponent<HumanoidComponent>().GetBoneEntity(HumanBodyBone.Head).guid);
             Assert.True(loadedActor.GetComponent<NewtonComponent>().TryGetPairedSmartgloveRight(out var paired));
             Assert.Equal(glove.guid, paired.device.guid);
+            Assert.True(RetargetingHelper.IsRetargetedToActor(loaded.FindEntity(character.guid), out var retargetedActor));
+            Assert.Same(loadedActor, retargetedActor);
+            Assert.Equal(EntityType.Character, loaded.FindEntity(character.guid).GetEntityType());
         }
     }
 }

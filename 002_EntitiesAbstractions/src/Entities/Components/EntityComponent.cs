@@ -17,9 +17,6 @@ namespace Entities.Components {
         /// <summary>The type name without "Component", words spaced: "Coil Pro".</summary>
         [JsonIgnore] public string FriendlyName => Regex.Replace(Regex.Replace(Name, "Component$", ""), "(?<=[a-z])(?=[A-Z])", " ");
 
-        /// <summary>Called once the world it is in was read: components that cache references rebuild them.</summary>
-        protected internal virtual void OnDeserialize() { }
-
         /// <summary>Sets a field and reports the change to the world when the value differs.</summary>
         protected bool SetProperty<T>(ref T field, T value, string propertyName) {
             if (EqualityComparer<T>.Default.Equals(field, value))

@@ -2,11 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
+using System.Runtime.Serialization;
 using EntityTypes.Animation;
 
 namespace Entities.Components {
     /// <summary>Binds humanoid bones to entities of its own hierarchy.</summary>
-    public class HumanoidComponent : EntityComponent {
+    public class HumanoidComponent : EntityComponent, IDeserializationCallback {
         private Dictionary<HumanBodyBone, Guid> _boneGuids = new();
         private Dictionary<HumanBodyBone, (Vector3 position, Quaternion rotation)> _referencePose = new();
         [NonSerialized] private Dictionary<HumanBodyBone, Entity> _boneCache;
@@ -34,7 +35,7 @@ namespace Entities.Components {
         /// <summary>The entity bound to a bone, or null when the bone is not bound.</summary>
         public Entity GetBoneEntity(HumanBodyBone bone) {
             if (_boneCache == null)
-                OnDeserialize();
+                OnDeserialization(this);
             return _boneCache.TryGetValue(bone, out var boneEntity) ? boneEntity : null;
         }
 
@@ -63,7 +64,8 @@ namespace Entities.Components {
 
         public bool IsEntityBinded(Entity boneEntity) => boneEntity != null && _boneGuids.ContainsValue(boneEntity.guid);
 
-        protected internal override void OnDeserialize() {
+        /// <summary>Rebuilds the bone lookup from the bound ids.</summary>
+        public void OnDeserialization(object sender) {
             _boneCache = new Dictionary<HumanBodyBone, Entity>();
             if (entity == null)
                 return;

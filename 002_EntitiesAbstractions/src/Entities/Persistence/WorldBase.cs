@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Serialization;
 using Entities.Abstractions.Generics;
 using Entities.Components;
 using Entities.Components.LiveInput;
@@ -113,10 +114,10 @@ namespace Entities.Persistence {
             }
         }
 
-        /// <summary>Run once the world was read: components that keep references resolve them here.</summary>
-        public virtual void OnDeserialize() {
-            foreach (var component in Entities.SelectMany(e => e.components).ToList())
-                component.OnDeserialize();
+        /// <summary>Run once the world was read: components that keep references by id resolve them here.</summary>
+        public void OnDeserialize() {
+            foreach (var component in Entities.SelectMany(e => e.components).OfType<IDeserializationCallback>().ToList())
+                component.OnDeserialization(this);
         }
 
         public T As<T>() where T : class, IWorldOfEntities => this as T;

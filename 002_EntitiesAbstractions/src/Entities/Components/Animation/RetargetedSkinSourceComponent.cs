@@ -1,8 +1,9 @@
+using System.Runtime.Serialization;
 using Entities.Components.Reference;
 
 namespace Entities.Components.Animation {
     /// <summary>On an actor: the character whose skin it drives (the character's humanoid).</summary>
-    public class RetargetedSkinSourceComponent : EntityComponent {
+    public class RetargetedSkinSourceComponent : EntityComponent, IDeserializationCallback {
         private ComponentReference<HumanoidComponent> _target = new();
 
         public ComponentReference<HumanoidComponent> target => _target;
@@ -12,6 +13,6 @@ namespace Entities.Components.Animation {
             RaisePropertyChanged(nameof(target));
         }
 
-        protected internal override void OnDeserialize() => _target.Resolve(entity?.world);
+        public void OnDeserialization(object sender) => _target.Resolve(entity?.world);
     }
 }
