@@ -4,6 +4,7 @@ using System.Numerics;
 using Entities.Components.Animation;
 using Entities.Components.LiveInput;
 using Entities.Helper;
+using EntityTypes.Animation;
 using EntityTypes.CommandApiTypes;
 
 namespace Entities.Components {
@@ -176,6 +177,17 @@ namespace Entities.Components {
 
         public void SetCalibrationState(bool state, CommandAPICalibrationInput input = null) {
             SetProperty(ref _isCalibrated, state, nameof(isCalibrated));
+        }
+
+        /// <summary>Sets the calibration state and puts the skeleton's bones in the given pose.</summary>
+        public void SetCalibrationState(bool state, BalancedNewtonPose input) {
+            SetCalibrationState(state);
+            var humanoid = humanoidComponent;
+            if (humanoid == null)
+                return;
+            foreach (var bone in humanoid.boneGuids.Keys)
+                if (humanoid.GetBoneEntity(bone) is { } boneEntity)
+                    boneEntity.transform.localRotation = input.GetLocalRotation(bone);
         }
 
         #endregion

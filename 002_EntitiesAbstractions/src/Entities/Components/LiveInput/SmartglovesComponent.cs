@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Numerics;
 using Entities.Helper;
 
@@ -16,6 +17,19 @@ namespace Entities.Components.LiveInput {
 
         /// <summary>The residual of the last location solve against the coil (lower is better).</summary>
         public float CoilResidual { get; set; }
+
+        /// <summary>The glove's coil sensor residual, in percent of the worst usable one.</summary>
+        public float GetCoilProSensorEmfResidual() => Math.Clamp(CoilResidual, 0f, 1f) * 100f;
+
+        public bool IsCoilProSensorEmfFlipDecided() => CoilSignalStatus != CoilSignalStatus.FlipUndecided;
+
+        /// <summary>How far the coil position can be trusted: 1 with no residual, 0 at (or past) the worst usable one.</summary>
+        public float GetCoilProSensorPositionTrust() =>
+            CoilSignalStatus == CoilSignalStatus.SignalFound ? 1f - Math.Clamp(CoilResidual, 0f, 1f) : 0f;
+
+        /// <summary>The glove's sensor of a given MCU sensor type, among the glove entity's hierarchy.</summary>
+        public MCUSensorComponent GetMCUComponentForSensorType(byte sensorType) =>
+            entity.GetComponentsInChildren<MCUSensorComponent>().FirstOrDefault(s => s.sensorType == sensorType);
 
         public bool IsRight {
             get => _isRight;
