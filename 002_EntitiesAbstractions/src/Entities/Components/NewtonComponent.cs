@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
 using Entities.Components.Animation;
@@ -108,6 +109,16 @@ namespace Entities.Components {
                 }
             }
             return false;
+        }
+
+        /// <summary>Every device paired to the actor: body capture, gloves, face capture.</summary>
+        public List<BaseLiveInputComponent> GetPairedDevices() {
+            var devices = new List<BaseLiveInputComponent>();
+            if (TryGetPairedBodyCapture(out var body)) devices.Add(body.device);
+            if (TryGetPairedSmartgloveLeft(out var left)) devices.Add(left.device);
+            if (TryGetPairedSmartgloveRight(out var right)) devices.Add(right.device);
+            if (TryGetPairedFaceCapture(out var face)) devices.Add(face.device);
+            return devices;
         }
 
         public bool IsPairedToBodyCapture(bool onlyLive) => TryGetPairedBodyCapture(out _, onlyLive);

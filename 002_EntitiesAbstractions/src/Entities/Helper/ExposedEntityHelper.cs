@@ -18,7 +18,7 @@ namespace Entities.Helper {
                     return false;
                 if (options?.IncludeLiveInputOnly == true) {
                     var newton = e.GetComponentInChildren<NewtonComponent>();
-                    if (newton == null || GetPairedLiveInputs(newton).Count == 0)
+                    if (newton == null || newton.GetPairedDevices().Count == 0)
                         return false;
                 }
                 return true;
@@ -28,15 +28,6 @@ namespace Entities.Helper {
         public static List<BaseLiveInputComponent> GetUniqueLiveInputComponents(this IWorldOfEntities world, ExposedEntityOptions options = null) =>
             world.GetCurrentExposedEntities(options)
                 .Select(e => e.GetComponentInChildren<NewtonComponent>()).Where(n => n != null)
-                .SelectMany(GetPairedLiveInputs).Distinct().ToList();
-
-        private static List<BaseLiveInputComponent> GetPairedLiveInputs(NewtonComponent newton) {
-            var devices = new List<BaseLiveInputComponent>();
-            if (newton.TryGetPairedBodyCapture(out var body)) devices.Add(body.device);
-            if (newton.TryGetPairedSmartgloveLeft(out var left)) devices.Add(left.device);
-            if (newton.TryGetPairedSmartgloveRight(out var right)) devices.Add(right.device);
-            if (newton.TryGetPairedFaceCapture(out var face)) devices.Add(face.device);
-            return devices;
-        }
+                .SelectMany(n => n.GetPairedDevices()).Distinct().ToList();
     }
 }

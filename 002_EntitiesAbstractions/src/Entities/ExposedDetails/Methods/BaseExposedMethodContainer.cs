@@ -10,6 +10,9 @@ namespace Entities.ExposedDetails.Methods {
             this.methodName = methodName;
         }
 
+        /// <summary>The object the method runs on.</summary>
+        public abstract object targetObject { get; }
+
         public abstract void Invoke();
     }
 }

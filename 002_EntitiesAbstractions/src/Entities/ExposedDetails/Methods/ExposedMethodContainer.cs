@@ -11,6 +11,8 @@ namespace Entities.ExposedDetails.Methods {
             _method = method;
         }
 
+        public override object targetObject => target;
+
         public override void Invoke() => _method.Invoke(target, null);
     }
 }

@@ -59,6 +59,16 @@ namespace Entities.Persistence.Serializer {
             return world;
         }
 
+        /// <summary>A component's saved fields, as the world file holds them.</summary>
+        public static string SerializeComponent(EntityComponent component) => JsonConvert.SerializeObject(component, s_settings);
+
+        /// <summary>Puts saved fields back into a component.</summary>
+        public static void PopulateComponent(string json, EntityComponent component) =>
+            JsonConvert.PopulateObject(json, component, new JsonSerializerSettings {
+                TypeNameHandling = TypeNameHandling.Auto, ContractResolver = s_settings.ContractResolver,
+                ObjectCreationHandling = ObjectCreationHandling.Replace
+            });
+
         public static byte[] SerializeToBytes(WorldBase world) => Encoding.UTF8.GetBytes(Serialize(world));
 
         public static World DeserializeFromBytes(byte[] bytes) {
