@@ -119,7 +119,7 @@ namespace Entities {
             return component != null;
         }
 
-        public T[] GetComponents<T>() => components.OfType<T>().ToArray();
+        public List<T> GetComponents<T>() => components.OfType<T>().ToList();
 
         public T GetComponentWithInterface<T>() => GetComponent<T>();
 

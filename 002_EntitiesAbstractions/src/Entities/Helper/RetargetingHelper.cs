@@ -14,7 +14,7 @@ namespace Entities.Helper {
             return character != null;
         }
 
-        public static bool IsRetargetedToCharacter(Entity actor, out Entity character) => IsRetargetedToCharacter(actor, out character, out _);
+        public static bool IsRetargetedToCharacter(this Entity actor, out Entity character) => IsRetargetedToCharacter(actor, out character, out _);
 
         public static bool IsRetargetedToActor(Entity character, out Entity actor) {
             var root = character.root;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Entities.Components;
 
-namespace Entities.Enumerators {
+namespace Entities.Enumerators.Exposed {
     /// <summary>The component types a user may add to an entity: every concrete one but the transform.</summary>
     public class ComponentTypesEnumerator : IEnumerable<Type> {
         public IEnumerator<Type> GetEnumerator() =>
