@@ -80,6 +80,11 @@ namespace Entities {
                 return;
             if (newParent == this || (newParent != null && newParent.IsChildOf(this)))
                 throw new InvalidOperationException($"Entity '{name}' cannot be parented under its own descendant.");
+            if (_parent == null && newParent != null && _world != null) {
+                // A root moved under another entity leaves its world's roots; it is in its new root's world now.
+                _world.RootEntities.Remove(this);
+                _world = null;
+            }
             _parent?.children.Remove(this);
             _parent = newParent;
             newParent?.children.Add(this);

@@ -38,6 +38,12 @@ namespace Studio.Tests.EntityModel
             Assert.Equal(EntityType.CoilPro, coil.GetEntityType());
             Assert.False(coil.TryGetComponent<CoilProComponent>(out _));
 
+            var other = new Entity("Other");
+            world.AddEntityAsRoot(other);
+            other.SetParent(coil);
+            Assert.Equal(new[] { coil }, world.RootEntities);
+            Assert.Same(world, other.world);
+
             Assert.True(world.Remove(coil));
             Assert.Null(world.FindEntity(child.guid));
             Assert.Equal(new[] { coil }, removed);
