@@ -8,7 +8,7 @@ namespace Entities.Helper {
         public static EntityType GetEntityType(this Entity entity) {
             var root = entity.root;
             if (root.GetComponentInChildren<NewtonComponent>() != null)
-                return root.GetComponentInChildren<CoilProComponent>() != null ? EntityType.NewtonCoilPro : EntityType.Actor;
+                return EntityType.Actor;
             if (root.GetComponentInChildren<CoilProComponent>() != null)
                 return EntityType.CoilPro;
             if (root.GetComponentInChildren<HumanoidComponent>() != null)

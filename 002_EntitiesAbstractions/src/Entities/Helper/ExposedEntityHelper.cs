@@ -12,7 +12,7 @@ namespace Entities.Helper {
         public static List<Entity> GetCurrentExposedEntities(this IWorldOfEntities world, ExposedEntityOptions options = null) =>
             world.RootEntities.Where(e => {
                 var type = e.GetEntityType();
-                if (type != EntityType.Actor && type != EntityType.NewtonCoilPro && type != EntityType.Character)
+                if (type != EntityType.Actor && type != EntityType.Character)
                     return false;
                 if (options?.IncludeVisibleOnly == true && e.GetComponentInChildren<AnimatableComponent>()?.IsVisible == false)
                     return false;

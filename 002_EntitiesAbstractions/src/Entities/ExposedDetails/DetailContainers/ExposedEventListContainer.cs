@@ -7,8 +7,8 @@ namespace Entities.ExposedDetails.DetailContainers {
     public class ExposedEventListContainer : ExposedContainer {
         private readonly IEventList _list;
 
-        public bool isModifiable => true;
-        public bool isReorderable => true;
+        public bool isModifiable => !_list.IsReadOnly && !_list.IsFixedSize;
+        public bool isReorderable => isModifiable && _list.Count > 1;
 
         /// <summary>The concrete types an added item may have: the item type and its subclasses.</summary>
         public Type[] instanceTypes { get; }
@@ -24,7 +24,7 @@ namespace Entities.ExposedDetails.DetailContainers {
 
         public override object GetValue() => _list;
 
-        public override bool IsReadOnly() => false;
+        public override bool IsReadOnly() => !isModifiable;
 
         public void Add(object value) {
             _list.Add(value);
