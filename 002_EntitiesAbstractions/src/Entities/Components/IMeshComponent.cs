@@ -23,13 +23,13 @@ namespace Entities.Components {
         bool IsSkinnedMesh { get; }
         Alpha alpha { get; set; }
 
-        event EventHandler onUvChanged;
-        event EventHandler onNormalsChanged;
-        event EventHandler onTrianglesChanged;
-        event EventHandler onVerticesChanged;
-        event EventHandler onBindPosesChanged;
-        event EventHandler onBoneWeightsChanged;
-        event EventHandler onBonesChanged;
-        event EventHandler onRootBoneChanged;
+        event EventHandler<Vector2[]> onUvChanged;
+        event EventHandler<Vector3[]> onNormalsChanged;
+        event EventHandler<int[]> onTrianglesChanged;
+        event EventHandler<Vector3[]> onVerticesChanged;
+        event EventHandler<Matrix4x4[]> onBindPosesChanged;
+        event EventHandler<BoneWeight[]> onBoneWeightsChanged;
+        event EventHandler<TransformComponent[]> onBonesChanged;
+        event EventHandler<TransformComponent> onRootBoneChanged;
     }
 }

@@ -7,8 +7,8 @@ using EntityTypes.Bones;
 using EntityTypes.Color;
 
 namespace Entities.Components {
-    /// <summary>The mesh data of an entity; bones are entities of the same root, kept by id.</summary>
-    public abstract class MeshBaseComponent : EntityComponent, IMeshComponent {
+    /// <summary>The mesh data of an entity, drawn as a view object; bones are entities of the same root, kept by id.</summary>
+    public abstract class MeshBaseComponent : ViewObjectBaseComponent, IMeshComponent {
         private Vector3[] _vertices;
         private Vector3[] _normals;
         private Vector2[] _uv;
@@ -23,21 +23,21 @@ namespace Entities.Components {
         public BoneWeight1[] boneWeights1 { get; set; }
         public Blendshape[] blendshapes { get; set; }
 
-        public event EventHandler onUvChanged;
-        public event EventHandler onNormalsChanged;
-        public event EventHandler onTrianglesChanged;
-        public event EventHandler onVerticesChanged;
-        public event EventHandler onBindPosesChanged;
-        public event EventHandler onBoneWeightsChanged;
-        public event EventHandler onBonesChanged;
-        public event EventHandler onRootBoneChanged;
+        public event EventHandler<Vector2[]> onUvChanged;
+        public event EventHandler<Vector3[]> onNormalsChanged;
+        public event EventHandler<int[]> onTrianglesChanged;
+        public event EventHandler<Vector3[]> onVerticesChanged;
+        public event EventHandler<Matrix4x4[]> onBindPosesChanged;
+        public event EventHandler<BoneWeight[]> onBoneWeightsChanged;
+        public event EventHandler<TransformComponent[]> onBonesChanged;
+        public event EventHandler<TransformComponent> onRootBoneChanged;
 
-        public Vector3[] vertices { get => _vertices; set { _vertices = value; onVerticesChanged?.Invoke(this, EventArgs.Empty); } }
-        public Vector3[] normals { get => _normals; set { _normals = value; onNormalsChanged?.Invoke(this, EventArgs.Empty); } }
-        public Vector2[] uv { get => _uv; set { _uv = value; onUvChanged?.Invoke(this, EventArgs.Empty); } }
-        public int[] triangles { get => _triangles; set { _triangles = value; onTrianglesChanged?.Invoke(this, EventArgs.Empty); } }
-        public BoneWeight[] boneWeights { get => _boneWeights; set { _boneWeights = value; onBoneWeightsChanged?.Invoke(this, EventArgs.Empty); } }
-        public Matrix4x4[] bindPoses { get => _bindPoses; set { _bindPoses = value; onBindPosesChanged?.Invoke(this, EventArgs.Empty); } }
+        public Vector3[] vertices { get => _vertices; set { _vertices = value; onVerticesChanged?.Invoke(this, value); } }
+        public Vector3[] normals { get => _normals; set { _normals = value; onNormalsChanged?.Invoke(this, value); } }
+        public Vector2[] uv { get => _uv; set { _uv = value; onUvChanged?.Invoke(this, value); } }
+        public int[] triangles { get => _triangles; set { _triangles = value; onTrianglesChanged?.Invoke(this, value); } }
+        public BoneWeight[] boneWeights { get => _boneWeights; set { _boneWeights = value; onBoneWeightsChanged?.Invoke(this, value); } }
+        public Matrix4x4[] bindPoses { get => _bindPoses; set { _bindPoses = value; onBindPosesChanged?.Invoke(this, value); } }
 
         public Alpha alpha {
             get => _alpha;
@@ -65,9 +65,9 @@ namespace Entities.Components {
 
         public void SetBones(Entity[] boneEntities, Entity rootBoneEntity) {
             _boneGuids = boneEntities.Select(e => e.guid).ToArray();
-            onBonesChanged?.Invoke(this, EventArgs.Empty);
+            onBonesChanged?.Invoke(this, bones);
             _rootBoneGuid = rootBoneEntity?.guid ?? Guid.Empty;
-            onRootBoneChanged?.Invoke(this, EventArgs.Empty);
+            onRootBoneChanged?.Invoke(this, rootBone);
         }
     }
 }
