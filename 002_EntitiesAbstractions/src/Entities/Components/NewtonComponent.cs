@@ -153,25 +153,38 @@ namespace Entities.Components {
             return false;
         }
 
-        /// <summary>Coil Pro calibration needs the gloves on a coil with a usable signal, both within the coil's
-        /// range (the maximum range scaled by distanceModifier).</summary>
+        /// <summary>Coil Pro calibration needs both gloves on a live coil, a found signal, a quality no worse than
+        /// Stable, and the gloves outside the coil's minimum range and within its maximum range (scaled by distanceModifier).</summary>
         public bool IsCoilProCalibrationAllowed(out string reason, out CoilCalibrationState state, float distanceModifier = 1f) {
-            state = CoilCalibrationState.Allowed;
-            var gloves = new[] { GetPairedSmartgloveLeft()?.device, GetPairedSmartgloveRight()?.device };
-            if (!IsCoilProConnected(out var coilPro) || gloves.Any(g => g == null))
-                state = CoilCalibrationState.NotPaired;
-            else if (gloves.Any(g => g.CoilSignalStatus == CoilSignalStatus.Error))
-                state = CoilCalibrationState.LocationSensorSaturation;
-            else if (gloves.Any(g => g.CoilSignalStatus != CoilSignalStatus.SignalFound))
-                state = CoilCalibrationState.HandsOccluded;
-            else if (gloves.Any(g => CoilProHelper.GetCoilSignalQuality(g) >= CoilResidualQuality.Poor))
-                state = CoilCalibrationState.BadSignalQuality;
-            else if (gloves.Any(g => g.IsCoilProTooClose(out _)))
-                state = CoilCalibrationState.TooClose;
-            else if (gloves.Any(g => g.TryGetArmSensorPosition(out var p, out _) && p.Length() > coilPro.MaximumRange * distanceModifier))
-                state = CoilCalibrationState.TooFar;
+            var maxDistance = IsCoilProConnected(out var coilPro) ? coilPro.MaximumRange * distanceModifier : 0f;
+            state = GetCoilCalibrationState(maxDistance, CoilResidualQuality.Stable);
             reason = state == CoilCalibrationState.Allowed ? null : $"Coil Pro calibration is not possible: {state}";
             return state == CoilCalibrationState.Allowed;
+        }
+
+        /// <summary>The same check with the largest glove-to-coil distance and the worst quality given.</summary>
+        public bool IsCoilProCalibrationAllowed(ref string reason, ref CoilCalibrationState state, float maxDistanceInMeters,
+            CoilResidualQuality coilResidualQuality) {
+            state = GetCoilCalibrationState(maxDistanceInMeters, coilResidualQuality);
+            reason = state == CoilCalibrationState.Allowed ? null : $"Coil Pro calibration is not possible: {state}";
+            return state == CoilCalibrationState.Allowed;
+        }
+
+        private CoilCalibrationState GetCoilCalibrationState(float maxDistance, CoilResidualQuality worstQuality) {
+            var gloves = new[] { GetPairedSmartgloveLeft()?.device, GetPairedSmartgloveRight()?.device };
+            if (!IsCoilProConnected(out _) || gloves.Any(g => g == null))
+                return CoilCalibrationState.NotPaired;
+            if (gloves.Any(g => g.CoilSignalStatus == CoilSignalStatus.Error))
+                return CoilCalibrationState.LocationSensorSaturation;
+            if (gloves.Any(g => g.CoilSignalStatus != CoilSignalStatus.SignalFound))
+                return CoilCalibrationState.HandsOccluded;
+            if (gloves.Any(g => CoilProHelper.GetCoilSignalQuality(g) > worstQuality))
+                return CoilCalibrationState.BadSignalQuality;
+            if (gloves.Any(g => g.IsCoilProTooClose(out _)))
+                return CoilCalibrationState.TooClose;
+            if (gloves.Any(g => g.TryGetArmSensorPosition(out var p, out _) && p.Length() > maxDistance))
+                return CoilCalibrationState.TooFar;
+            return CoilCalibrationState.Allowed;
         }
 
         public bool IsCalibratable(out string reason) => IsCalibrationAllowed(out reason);

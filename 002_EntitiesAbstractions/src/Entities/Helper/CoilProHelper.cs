@@ -7,9 +7,10 @@ using Entities.Persistence.IWorld;
 namespace Entities.Helper {
     /// <summary>Coil Pro queries: which actors and gloves track against a coil, and how well.</summary>
     public static class CoilProHelper {
-        /// <summary>Upper residual bound of each quality, best first; above the last is Disruptive.</summary>
+        /// <summary>Upper residual bound of each measured quality, best first; above the last is Disruptive.
+        /// (Stable is no measured quality: it is a threshold, between Good and Poor, that calibration asks for.)</summary>
         private static readonly (float maxResidual, CoilResidualQuality quality)[] s_residualQualities = {
-            (0.1f, CoilResidualQuality.Excellent), (0.25f, CoilResidualQuality.Good), (0.5f, CoilResidualQuality.Stable), (1f, CoilResidualQuality.Poor)
+            (0.1f, CoilResidualQuality.Excellent), (0.3f, CoilResidualQuality.Good), (1f, CoilResidualQuality.Poor)
         };
 
         public static bool IsCoilProAttached(NewtonComponent actor, out CoilProComponent coilPro) => actor.IsCoilProAttached(out coilPro);
