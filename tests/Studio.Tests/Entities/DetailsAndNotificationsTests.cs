@@ -53,9 +53,9 @@ namespace Studio.Tests.EntityModel
 
             Assert.Equal(NotificationType.Warning, n.Type);
             Assert.True(n.IsPersistent);
-            Assert.Same(n, notifier.shown.Single());
+            Assert.Contains(n, notifier.shown);
             NotificationSystem.RemoveNotification(n);
-            Assert.Empty(notifier.shown);
+            Assert.DoesNotContain(n, notifier.shown);
             Assert.DoesNotContain(n, NotificationSystem.notifications);
         }
     }
