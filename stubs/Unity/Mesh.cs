@@ -83,6 +83,8 @@ namespace UnityEngine
         }
         public NativeArray<byte> GetBonesPerVertex() => new NativeArray<byte>(bonesPerVertex, Allocator.Temp);
         public NativeArray<BoneWeight1> GetAllBoneWeights() => new NativeArray<BoneWeight1>(allBoneWeights, Allocator.Temp);
+        /// <summary>The index of the named blend shape, or -1.</summary>
+        public int GetBlendShapeIndex(string blendShapeName) => blendShapes.FindIndex(b => b.name == blendShapeName);
         public void AddBlendShapeFrame(string shapeName, float frameWeight, Vector3[] deltaVertices, Vector3[] deltaNormals, Vector3[] deltaTangents)
             => blendShapes.Add((shapeName, frameWeight, deltaVertices));
 

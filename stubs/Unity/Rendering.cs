@@ -24,6 +24,8 @@ namespace UnityEngine
         readonly PropertySheet sheet = new PropertySheet();
         public Material(Material source) { foreach (var p in source.sheet.values) sheet.values[p.Key] = p.Value; }
         public int renderQueue { get; set; } = 2000;
+        /// <summary>The main colour property, "_Color".</summary>
+        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public void SetFloat(string name, float value) => sheet.SetFloat(name, value);
         public void SetColor(string name, Color value) => sheet.SetColor(name, value);
         public void SetVector(string name, Vector4 value) => sheet.SetVector(name, value);

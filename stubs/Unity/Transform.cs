@@ -60,14 +60,20 @@ namespace UnityEngine
             position = point + q * (position - point);
             rotation = q * rotation;
         }
-        public void LookAt(Vector3 target)
+        /// <summary>Turns forward towards the target, keeping up as close to worldUp as it can.</summary>
+        public void LookAt(Vector3 target, Vector3 worldUp)
         {
-            var d = (target - position).normalized;
-            if (d == Vector3.zero) return;
-            float yaw = (float)System.Math.Atan2(d.x, d.z) * Mathf.Rad2Deg;
-            float pitch = -(float)System.Math.Asin(d.y) * Mathf.Rad2Deg;
-            rotation = Quaternion.Euler(pitch, yaw, 0);
+            var f = (target - position).normalized;
+            if (f == Vector3.zero) return;
+            var r = Vector3.Cross(worldUp, f).normalized;
+            if (r == Vector3.zero) r = Vector3.Cross(Vector3.forward, f).normalized;
+            var u = Vector3.Cross(f, r);
+            float w = (float)System.Math.Sqrt(System.Math.Max(0, 1 + r.x + u.y + f.z)) / 2;
+            rotation = w > 1e-4f
+                ? new Quaternion((u.z - f.y) / (4 * w), (f.x - r.z) / (4 * w), (r.y - u.x) / (4 * w), w)
+                : Quaternion.AngleAxis(180, u);
         }
+        public void LookAt(Vector3 target) => LookAt(target, Vector3.up);
         public void LookAt(Transform target) => LookAt(target.position);
 
         public Transform Find(string path)
