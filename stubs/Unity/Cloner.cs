@@ -18,7 +18,7 @@ namespace UnityEngine
             if (original is ScriptableObject so) return (Object)CopyInstance(so, new Dictionary<object, object>());
             var sourceGo = original as GameObject ?? ((Component)original).gameObject;
             var map = new Dictionary<object, object>();
-            var copy = Shell(sourceGo, map);
+            var copy = Shell(sourceGo, map, true);
             foreach (var pair in map.ToList())
                 if (pair.Key is Component c && !(c is Transform)) CopyFields(c, pair.Value, map);
             var t = copy.transform;
@@ -32,10 +32,10 @@ namespace UnityEngine
         }
 
         /// <summary>Builds the copy's objects and components, inactive, so no message runs before every field is set.</summary>
-        static GameObject Shell(GameObject source, Dictionary<object, object> map)
+        static GameObject Shell(GameObject source, Dictionary<object, object> map, bool root)
         {
             var types = source.transform is RectTransform ? new[] { typeof(RectTransform) } : Type.EmptyTypes;
-            var go = new GameObject(source.name + (source.transform.parent == null ? "(Clone)" : ""), types);
+            var go = new GameObject(source.name + (root ? "(Clone)" : ""), types);
             go.SetActiveQuietly(false);
             map[source] = go;
             map[source.transform] = go.transform;
@@ -48,7 +48,7 @@ namespace UnityEngine
             }
             foreach (var child in source.transform.children)
             {
-                var cc = Shell(child.gameObject, map);
+                var cc = Shell(child.gameObject, map, false);
                 var ct = cc.transform;
                 ct.SetParent(go.transform, false);
                 (ct.localPosition, ct.localRotation, ct.localScale) = (child.localPosition, child.localRotation, child.localScale);

@@ -12,7 +12,7 @@ namespace UnityEngine
         internal bool awoken, started;
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
-        public new string name { get => gameObject.name; set => gameObject.name = value; }
+        public override string name { get => gameObject.name; set => gameObject.name = value; }
         public string tag { get => gameObject.tag; set => gameObject.tag = value; }
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
@@ -41,6 +41,7 @@ namespace UnityEngine
 
         internal void Destroyed()
         {
+            if (this is MonoBehaviour m) PlayerLoop.StopCoroutines(m);
             if (awoken) Send("OnDestroy");
             destroyed = true;
         }

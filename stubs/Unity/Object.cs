@@ -12,7 +12,8 @@ namespace UnityEngine
         static int lastId;
         readonly int id = System.Threading.Interlocked.Decrement(ref lastId);
         public int GetInstanceID() => id;
-        public string name { get; set; }
+        string nameValue;
+        public virtual string name { get => nameValue; set => nameValue = value; }
 
         public static bool operator ==(Object a, Object b)
         {
