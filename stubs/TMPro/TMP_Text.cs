@@ -6,7 +6,7 @@ using UnityEngine.UI;
 namespace TMPro
 {
     [Flags]
-    public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4 }
+    public enum FontStyles { Normal = 0, Bold = 1 }
 
     public abstract class TMP_Text : MaskableGraphic
     {

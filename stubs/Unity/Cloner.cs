@@ -60,7 +60,7 @@ namespace UnityEngine
         }
 
         internal static bool IsSerialized(FieldInfo f)
-            => !f.IsStatic && !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField)))
+            => !f.IsStatic && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute)) && (f.IsPublic || f.IsDefined(typeof(SerializeField)))
                && !typeof(Delegate).IsAssignableFrom(f.FieldType);
 
         static IEnumerable<FieldInfo> Fields(Type type)
@@ -76,7 +76,7 @@ namespace UnityEngine
             {
                 var v = f.GetValue(from);
                 if (v == null || v is Object || v is string || v is UnityEventBase || v.GetType().IsValueType || v is Array
-                    || (v is IList && v.GetType().IsGenericType) || (v.GetType().IsSerializable && !(v is IDictionary)))
+                    || (v is IList && v.GetType().IsGenericType) || (v.GetType().IsDefined(typeof(SerializableAttribute), false) && !(v is IDictionary)))
                     f.SetValue(to, CopyValue(v, map));
             }
         }

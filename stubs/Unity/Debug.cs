@@ -9,7 +9,7 @@ namespace UnityEngine
         public UnityException(string message) : base(message) { }
     }
 
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum LogType { Error = 0, Warning = 2, Log = 3, Exception = 4 }
 
     public static class Debug
     {

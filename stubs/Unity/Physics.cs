@@ -10,16 +10,15 @@ namespace UnityEngine
     public struct Ray
     {
         public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
-        public Vector3 origin { get; }
-        public Vector3 direction { get; }
+        internal readonly Vector3 origin, direction;
         public Vector3 GetPoint(float distance) => origin + direction * distance;
     }
 
     public struct Plane
     {
         public Plane(Vector3 inNormal, Vector3 inPoint) { normal = inNormal.normalized; distance = -Vector3.Dot(normal, inPoint); }
-        public Vector3 normal { get; }
-        public float distance { get; }
+        readonly Vector3 normal;
+        readonly float distance;
 
         /// <summary>Where the ray meets the plane; false if it runs parallel or points away.</summary>
         public bool Raycast(Ray ray, out float enter)

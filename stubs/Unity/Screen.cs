@@ -2,7 +2,7 @@
 // mode, set by the host or by SetResolution.
 namespace UnityEngine
 {
-    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
+    public enum FullScreenMode { FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
 
     public struct Resolution { public int width, height; }
 

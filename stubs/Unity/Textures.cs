@@ -67,9 +67,9 @@ namespace UnityEngine
         public bool enableRandomWrite { get; set; }
         public bool autoGenerateMips { get; set; }
         public int antiAliasing { get; set; } = 1;
-        bool created;
-        public bool Create() => created = true;
-        public void Release() => created = false;
+        /// <summary>There is no GPU memory to make or free: the texture is always ready.</summary>
+        public bool Create() => true;
+        public void Release() { }
     }
 
     public class Sprite : Object

@@ -1,17 +1,12 @@
 // Stands in for Unity.Collections.NativeArray and Allocator: an array copied from managed memory.
-using System;
-
 namespace Unity.Collections
 {
-    public enum Allocator { Invalid, None, Temp, TempJob, Persistent }
+    public enum Allocator { Temp = 2 }
 
-    public struct NativeArray<T> : IDisposable where T : struct
+    public struct NativeArray<T> where T : struct
     {
-        T[] items;
+        readonly T[] items;
         public NativeArray(T[] array, Allocator allocator) { items = (T[])array.Clone(); }
-        public int Length => items?.Length ?? 0;
-        public T this[int index] { get => items[index]; set => items[index] = value; }
-        public T[] ToArray() => (T[])items.Clone();
-        public void Dispose() => items = null;
+        internal T[] ToArray() => (T[])items.Clone();
     }
 }

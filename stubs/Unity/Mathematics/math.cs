@@ -1,4 +1,5 @@
 // Stands in for Unity.Mathematics.math: the functions the code calls.
+#pragma warning disable CS8981 // the vendor's lower-case name
 namespace Unity.Mathematics
 {
     public static class math

@@ -13,6 +13,7 @@ namespace UnityEngine.Rendering
 
     public static class RenderPipelineManager
     {
+#pragma warning disable CS0067 // nothing renders, so these never fire
         public static event Action<ScriptableRenderContext, Camera> beginCameraRendering;
         public static event Action<ScriptableRenderContext, Camera> endCameraRendering;
     }

@@ -1,13 +1,13 @@
 // Stands in for UnityEngine.SceneManagement: the scenes in build settings are a list the host fills (no
-// scene files are written; index 0 is the boot scene, already loaded). Loading one marks it loaded, in
-// the frame after an async load, and raises sceneLoaded.
+// scene files are written; index 0 is the boot scene, already loaded). Loading one raises sceneLoaded,
+// for an async load in the next frame, when its operation completes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Additive = 1 }
 
     public struct Scene
     {
@@ -19,7 +19,6 @@ namespace UnityEngine.SceneManagement
     {
         /// <summary>Scene names by build index, as the build settings would list them.</summary>
         public static readonly List<string> ScenesInBuildSettings = new List<string> { "Boot" };
-        internal static readonly HashSet<int> loaded = new HashSet<int> { 0 };
 
         public static int sceneCountInBuildSettings => ScenesInBuildSettings.Count;
         public static event UnityEngine.Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
@@ -46,8 +45,6 @@ namespace UnityEngine.SceneManagement
 
         static void Loaded(int index, LoadSceneMode mode)
         {
-            if (mode == LoadSceneMode.Single) loaded.Clear();
-            loaded.Add(index);
             sceneLoaded?.Invoke(new Scene { buildIndex = index }, mode);
         }
     }

@@ -21,18 +21,18 @@ namespace UnityEngine.UI
 
     public struct Navigation
     {
-        public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
+        public enum Mode { None = 0 }
         public Mode mode { get; set; }
     }
 
     public class Selectable : UIBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler, ISelectHandler, IDeselectHandler
     {
-        public enum Transition { None, ColorTint, SpriteSwap, Animation }
+        public enum Transition { None = 0, ColorTint = 1 }
         protected enum SelectionState { Normal, Highlighted, Pressed, Selected, Disabled }
 
         bool interactableValue = true, hasSelection;
         public bool interactable { get => interactableValue; set { interactableValue = value; Evaluate(false); } }
-        public Navigation navigation { get; set; } = new Navigation { mode = Navigation.Mode.Automatic };
+        public Navigation navigation { get; set; }
         public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
         public Transition transition { get; set; } = Transition.ColorTint;
         protected bool isPointerInside { get; private set; }

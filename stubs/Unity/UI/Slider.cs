@@ -1,4 +1,4 @@
-// Stands in for UnityEngine.UI.Slider and Scrollbar: the value is kept within its range and a change fires
+// Stands in for UnityEngine.UI.Slider and Scrollbar: the value is kept within 0..1 and a change fires
 // onValueChanged.
 using System;
 using UnityEngine.Events;
@@ -9,10 +9,9 @@ namespace UnityEngine.UI
     {
         [Serializable] public class SliderEvent : UnityEvent<float> { }
 
-        float valueField, min, max = 1;
+        float valueField;
+        const float min = 0, max = 1;
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
-        public float minValue { get => min; set { min = value; Set(valueField, true); } }
-        public float maxValue { get => max; set { max = value; Set(valueField, true); } }
         public float value { get => valueField; set => Set(value, true); }
         public void SetValueWithoutNotify(float input) => Set(input, false);
 
