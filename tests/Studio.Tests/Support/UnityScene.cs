@@ -14,8 +14,8 @@ namespace Studio.Tests.Support
 
     /// <summary>
     /// Builds objects as their scene would: the component on a new object, its empty serialized references
-    /// (Component or GameObject fields that are public or [SerializeField]) filled with fresh objects under it,
-    /// then Awake/OnEnable and, through one frame of the player loop, Start. Destroys what it made afterwards.
+    /// (Component or GameObject fields that are public or [SerializeField]) filled with fresh objects under it
+    /// (a prefab with a template object), then Awake/OnEnable and, through one frame of the player loop, Start. Destroys what it made afterwards.
     /// </summary>
     [Collection("Unity")]
     public abstract class UnityScene : IDisposable
@@ -38,11 +38,15 @@ namespace Studio.Tests.Support
             return c;
         }
 
+        /// <summary>Prefabs are templates: kept under an inactive object, so they never run, as assets do not.</summary>
+        static readonly GameObject templates = Inactive();
+        static GameObject Inactive() { var t = new GameObject("templates"); t.SetActive(false); return t; }
+
         static object Fresh(Type type, string name, GameObject parent)
         {
             if (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type)) return null;
             var child = new GameObject(name, typeof(RectTransform));
-            child.transform.SetParent(parent.transform, false);
+            child.transform.SetParent((name.Contains("prefab", StringComparison.OrdinalIgnoreCase) ? templates : parent).transform, false);
             if (type == typeof(GameObject)) return child;
             var concrete = type.IsAbstract ? type.Assembly.GetTypes().First(x => type.IsAssignableFrom(x) && !x.IsAbstract && !x.ContainsGenericParameters) : type;
             return child.AddComponent(concrete);
