@@ -60,15 +60,16 @@ namespace UnityEngine
     public class RenderTexture : Texture
     {
         public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { }
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { this.format = format; }
+        public RenderTextureFormat format { get; set; }
 
         public static RenderTexture active { get; set; }
         public bool enableRandomWrite { get; set; }
         public bool autoGenerateMips { get; set; }
         public int antiAliasing { get; set; } = 1;
-        bool created;
-        public bool Create() => created = true;
-        public void Release() => created = false;
+        /// <summary>There is no GPU memory to make or free: the texture is always ready.</summary>
+        public bool Create() => true;
+        public void Release() { }
     }
 
     public class Sprite : Object
