@@ -9,7 +9,7 @@ using EntityTypes.Enums;
 
 namespace Entities.Persistence {
     /// <summary>The world of a scene: its entities and the queries the program asks of them.</summary>
-    public class World : WorldBase, IDisposable {
+    public partial class World : WorldBase, IDisposable {
         /// <summary>Spacing between actors placed by <see cref="GetFreeNewtonPosition"/>, in metres.</summary>
         public const float NEWTON_SPACING = 1f;
 

@@ -1,0 +1,8 @@
+using Entities.Components.LiveInput;
+
+namespace Entities.Animation.Actions.LiveActions {
+    /// <summary>Live motion from a Coil Pro.</summary>
+    public class CoilProLiveAction : BaseLiveAction {
+        public CoilProLiveAction(CoilProComponent device) : base(device) { }
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+using System.Collections.Generic;
+using Entities.Helper;
+using Entities.Persistence.IWorld;
+using EntityTypes;
+
+namespace Entities.Animation.ClipPlayer {
+    /// <summary>A take: the clips of the actors and characters recorded together, played as one.</summary>
+    public interface IClipPlayer : ISceneElement {
+        ClipType clipType { get; set; }
+        List<AnimationClip> GetClips();
+        TimeRangeLong GetPlayRange();
+        AnimationClip GetFirstValidClip();
+        bool IsEntityWithGuidInClip(Guid entityGuid);
+        bool IsEntityWithGuidInClip(Guid entityGuid, out AnimationClip clip);
+        void Evaluate(TimeLong time, IWorldOfEntities world);
+    }
+}

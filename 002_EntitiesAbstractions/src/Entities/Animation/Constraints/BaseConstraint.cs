@@ -1,0 +1,6 @@
+namespace Entities.Animation.Constraints {
+    /// <summary>A rule applied to an action's pose after its curves are evaluated.</summary>
+    public abstract class BaseConstraint {
+        public bool isConstraintActive { get; set; } = true;
+    }
+}

@@ -1,0 +1,54 @@
+using System;
+using Entities.Animation.Actions;
+using Entities.Helper;
+using Entities.Persistence.IWorld;
+using EntityTypes;
+
+namespace Entities.Animation.Layers {
+    /// <summary>One track of a clip: an action played over a range of the clip's time.</summary>
+    public class BaseLayer {
+        public Guid guid { get; } = Guid.NewGuid();
+        public BaseAction action { get; set; }
+        public TimeRangeLong range { get; set; }
+        public string FriendlyName { get; set; }
+
+        /// <summary>Raised with the range of clip time that a change to this layer touches.</summary>
+        public event EventHandler<TimeRangeLong> onChangeRequested;
+
+        public BaseLayer(BaseAction action, TimeRangeLong range, string friendlyName = null) {
+            this.action = action;
+            this.range = range ?? new TimeRangeLong();
+            FriendlyName = friendlyName ?? action?.name;
+        }
+
+        public void RequestChange(TimeRangeLong changedRange) => onChangeRequested?.Invoke(this, changedRange);
+
+        public bool IsFootKinematicConstraintAvailable(out Constraints.FootKinematicConstraint constraint) {
+            constraint = action?.GetFirstConstraintByType<Constraints.FootKinematicConstraint>();
+            return constraint != null;
+        }
+
+        public bool IsLocomotionActive() => IsFootKinematicConstraintAvailable(out var constraint) && constraint.isConstraintActive;
+
+        /// <summary>The left and right foot-lock curves, which the timeline shows and edits as segments.</summary>
+        public void GenerateLocomotionCurves(out IAnimationCurve leftCurve, out IAnimationCurve rightCurve) {
+            if (!IsFootKinematicConstraintAvailable(out var constraint))
+                throw new InvalidOperationException($"Layer '{FriendlyName}' has no foot locks.");
+            leftCurve = constraint.leftFootLock;
+            rightCurve = constraint.rightFootLock;
+        }
+
+        /// <summary>The action's own time at a clip time.</summary>
+        public virtual TimeLong ToActionTime(TimeLong clipTime) => clipTime - range.start;
+
+        /// <summary>Poses the world as this layer's action says at a clip time inside the layer's range.</summary>
+        public void Evaluate(TimeLong clipTime, IWorldOfEntities world) {
+            if (!range.Contains(clipTime) || !(action is TimeAction timeAction)) return;
+            var actionTime = ToActionTime(clipTime);
+            timeAction.Evaluate(actionTime, world);
+            foreach (var constraint in timeAction.constraints)
+                if (constraint.isConstraintActive && constraint is Constraints.FootKinematicConstraint footLock)
+                    footLock.Apply(timeAction, actionTime, world);
+        }
+    }
+}

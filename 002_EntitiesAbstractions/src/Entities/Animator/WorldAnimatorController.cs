@@ -1,0 +1,173 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Entities.Animation;
+using Entities.Animation.Actions;
+using Entities.Animation.ClipPlayer;
+using Entities.Animation.Constraints;
+using Entities.Animation.Layers;
+using Entities.Components;
+using Entities.Persistence;
+using EntityTypes;
+using EntityTypes.Animation;
+using StudioRuntimes;
+
+namespace Entities.Animator {
+    /// <summary>Plays the world's active clip and records live input into new clips. The player loop calls
+    /// <see cref="Update"/> once a frame; time events are raised from there and from the transport calls.</summary>
+    public class WorldAnimatorController : IDisposable {
+        public const float DEFAULT_FRAME_RATE = 60f;
+
+        private readonly World _world;
+        private readonly Dictionary<NewtonComponent, TimeAction> _recordings = new Dictionary<NewtonComponent, TimeAction>();
+        private TimeLong _recordStart;
+        private TimeLong _recordTime;
+        private string _recordName;
+        private int _takeCount;
+        private bool _disposed;
+
+        public bool isPlaying { get; private set; }
+        public bool isRecording { get; private set; }
+        public bool isLooping { get; private set; }
+        /// <summary>When set, the pose of the current time is applied every frame even while paused.</summary>
+        public bool isIdlingUpdate { get; set; } = true;
+        public float frameRate { get; set; } = DEFAULT_FRAME_RATE;
+        public TimeLong currentTime { get; private set; }
+        public TimeLong minTime => _world.activeClip?.GetPlayRange().start ?? TimeLong.zero;
+        public TimeLong maxTime => _world.activeClip?.GetPlayRange().end ?? TimeLong.zero;
+
+        public float normalizedTime {
+            get {
+                var duration = (maxTime - minTime).ticks;
+                return duration <= 0 ? 0f : (float)((currentTime - minTime).ticks / (double)duration);
+            }
+        }
+
+        public event EventHandler<TimeUpdateEventArgs> onTimeUpdated;
+
+        public WorldAnimatorController(World world, bool isLooping) {
+            _world = world ?? throw new ArgumentNullException(nameof(world));
+            this.isLooping = isLooping;
+            currentTime = minTime;
+        }
+
+        public void SetLoop(bool loop) => isLooping = loop;
+
+        public void Play() {
+            if (_disposed || _world.activeClip == null || isRecording) return;
+            if (currentTime >= maxTime) currentTime = minTime;
+            isPlaying = true;
+        }
+
+        public void Pause() => isPlaying = false;
+
+        /// <summary>Stops playing and goes back to the start.</summary>
+        public void StopPlayback() {
+            isPlaying = false;
+            GoTo(minTime);
+        }
+
+        /// <summary>Goes to a time within the play range; poses the world there unless told not to.</summary>
+        public void GoTo(TimeLong time, bool pipeDataAtTarget = true) {
+            currentTime = TimeLong.Max(minTime, TimeLong.Min(time, maxTime));
+            if (pipeDataAtTarget) _world.activeClip?.Evaluate(currentTime, _world);
+            RaiseTimeUpdated();
+        }
+
+        public void GoToNormalizedTime(float normalized) =>
+            GoTo(minTime + new TimeLong((long)((maxTime - minTime).ticks * (double)Math.Clamp(normalized, 0f, 1f))));
+
+        public void GoToNextFrame() => GoTo(currentTime + new TimeLong(1, frameRate));
+
+        public void GoToPreviousFrame() => GoTo(currentTime - new TimeLong(1, frameRate));
+
+        /// <summary>Advances playback or recording by a frame's time.</summary>
+        public void Update(float deltaTime) {
+            if (_disposed) return;
+            if (isRecording) {
+                _recordTime += new TimeLong((double)deltaTime);
+                KeyRecordings(_recordTime);
+                return;
+            }
+            if (isPlaying) {
+                var next = currentTime + new TimeLong((double)deltaTime);
+                var duration = (maxTime - minTime).ticks;
+                if (next > maxTime) {
+                    if (isLooping && duration > 0) next = minTime + new TimeLong((next - minTime).ticks % duration);
+                    else {
+                        next = maxTime;
+                        isPlaying = false;
+                    }
+                }
+                GoTo(next);
+            }
+            else if (isIdlingUpdate) _world.activeClip?.Evaluate(currentTime, _world);
+        }
+
+        /// <summary>Starts recording every actor with a paired body capture device, from time.</summary>
+        public Task<bool> Record(TimeLong time, string clipName, RecordingContext context) {
+            if (_disposed || isRecording) return Task.FromResult(false);
+            var actors = _world.GetComponents<NewtonComponent>().Where(n => n.TryGetPairedBodyCapture(out _, false, true)).ToList();
+            if (actors.Count == 0) return Task.FromResult(false);
+
+            isPlaying = false;
+            _recordings.Clear();
+            foreach (var actor in actors) _recordings[actor] = new TimeAction { name = actor.entity.root.name };
+            _recordStart = time;
+            _recordTime = TimeLong.zero;
+            _recordName = string.IsNullOrWhiteSpace(context?.CustomClipName) ? clipName : context.CustomClipName;
+            isRecording = true;
+            KeyRecordings(_recordTime);
+            return Task.FromResult(true);
+        }
+
+        /// <summary>Ends the recording at stopTimestamp and makes a take of one actor clip per recorded actor.</summary>
+        public Task<IClipPlayer> StopRecording(TimeLong stopTimestamp, IProgress<float> progress, bool forceSetActiveClip, bool setActiveClip) {
+            if (!isRecording) throw new InvalidOperationException("Not recording.");
+            isRecording = false;
+            var end = stopTimestamp - _recordStart;
+            if (end > _recordTime) KeyRecordings(end);
+
+            var clips = new List<AnimationClip>();
+            foreach (var pair in _recordings) {
+                var root = pair.Key.entity.root;
+                var clip = new ActorClip(root.name, root.guid);
+                pair.Value.constraints.Add(CreateFootLocks(pair.Key));
+                clip.AddLayer(new TimeActionInstanceLayer(pair.Value, TimeLong.zero, null, "Body"));
+                clips.Add(clip);
+                progress?.Report(clips.Count / (float)_recordings.Count);
+            }
+            _recordings.Clear();
+
+            var take = new TakeClipPlayer(string.IsNullOrWhiteSpace(_recordName) ? $"Take {++_takeCount}" : _recordName, clips);
+            if (forceSetActiveClip || setActiveClip) {
+                _world.SetActiveClip(take);
+                GoTo(minTime);
+            }
+            return Task.FromResult<IClipPlayer>(take);
+        }
+
+        public void Dispose() {
+            _disposed = true;
+            isPlaying = false;
+            isRecording = false;
+            _recordings.Clear();
+        }
+
+        private void KeyRecordings(TimeLong time) {
+            foreach (var pair in _recordings)
+                foreach (var entity in pair.Key.entity.root.GetHierarchy())
+                    pair.Value.KeyTransform(entity, time);
+        }
+
+        private static FootKinematicConstraint CreateFootLocks(NewtonComponent actor) {
+            var humanoid = actor.humanoidComponent;
+            return new FootKinematicConstraint(humanoid?.GetBoneEntity(HumanBodyBone.Hips)?.guid ?? actor.entity.root.guid,
+                humanoid?.GetBoneEntity(HumanBodyBone.LeftFoot)?.guid ?? Guid.Empty,
+                humanoid?.GetBoneEntity(HumanBodyBone.RightFoot)?.guid ?? Guid.Empty) { isConstraintActive = true };
+        }
+
+        private void RaiseTimeUpdated() => onTimeUpdated?.Invoke(this, new TimeUpdateEventArgs(currentTime, normalizedTime));
+    }
+}
