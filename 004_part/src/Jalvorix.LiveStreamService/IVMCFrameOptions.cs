@@ -1,0 +1,7 @@
+namespace Jalvorix.LiveStreamService
+{
+    public interface IVMCFrameOptions
+    {
+        VMCActorOptions GetActor();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Jalvorix.LiveStreamService
+{
+    public interface IVRChatFrameOptions
+    {
+        VRChatActorOptions GetActor();
+    }
+}
