@@ -141,6 +141,7 @@ namespace Entities.Animator {
             _recordings.Clear();
 
             var take = new TakeClipPlayer(string.IsNullOrWhiteSpace(_recordName) ? $"Take {++_takeCount}" : _recordName, clips);
+            _world.AddClipPlayer(take);
             if (forceSetActiveClip || setActiveClip) {
                 _world.SetActiveClip(take);
                 GoTo(minTime);

@@ -1,9 +1,19 @@
 using System;
+using System.Linq;
+using Entities.Abstractions.Generics;
 using Entities.Animation.ClipPlayer;
 
 namespace Entities.Persistence {
-    /// <summary>The clip the world plays, next to the entities it poses.</summary>
+    /// <summary>The takes of the world and the one it plays, next to the entities they pose.</summary>
     public partial class World {
+        public EventList<IClipPlayer> clipPlayers { get; } = new EventList<IClipPlayer>();
+
+        public void AddClipPlayer(IClipPlayer clip) {
+            if (!clipPlayers.Contains(clip)) clipPlayers.Add(clip);
+        }
+
+        public IClipPlayer GetClipPlayerByID(Guid guid) => clipPlayers.FirstOrDefault(c => c.guid == guid);
+
         public IClipPlayer activeClip { get; private set; }
 
         public event EventHandler<IClipPlayer> onActiveClipChanged;

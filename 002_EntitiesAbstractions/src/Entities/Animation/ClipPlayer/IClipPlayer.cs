@@ -10,6 +10,8 @@ namespace Entities.Animation.ClipPlayer {
         ClipType clipType { get; set; }
         List<AnimationClip> GetClips();
         TimeRangeLong GetPlayRange();
+        /// <summary>The span of every layer of every clip, whatever play ranges are set.</summary>
+        TimeRangeLong GetTimeRangeLong();
         AnimationClip GetFirstValidClip();
         bool IsEntityWithGuidInClip(Guid entityGuid);
         bool IsEntityWithGuidInClip(Guid entityGuid, out AnimationClip clip);

@@ -21,8 +21,11 @@ namespace Entities.Animation.ClipPlayer {
 
         public List<AnimationClip> GetClips() => _clips;
 
-        public TimeRangeLong GetPlayRange() {
-            var ranges = _clips.Select(c => c.GetPlayRange()).ToList();
+        public TimeRangeLong GetPlayRange() => Union(_clips.Select(c => c.GetPlayRange()).ToList());
+
+        public TimeRangeLong GetTimeRangeLong() => Union(_clips.SelectMany(c => c.GetLayers()).Select(l => l.range).ToList());
+
+        private static TimeRangeLong Union(List<TimeRangeLong> ranges) {
             if (ranges.Count == 0) return new TimeRangeLong();
             return new TimeRangeLong(new TimeLong(ranges.Min(r => r.start.ticks)), new TimeLong(ranges.Max(r => r.end.ticks)));
         }

@@ -1,0 +1,6 @@
+namespace EntitiesExporters.FbxSdkWrapper {
+    public enum FbxFileFormat {
+        Binary = 0,
+        Ascii = 1,
+    }
+}
