@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
 using Entities.Components.Animation;
 using Entities.Components.LiveInput;
 using Entities.Helper;
+using EntityTypes.Animation;
 using EntityTypes.CommandApiTypes;
 
 namespace Entities.Components {
@@ -109,6 +111,16 @@ namespace Entities.Components {
             return false;
         }
 
+        /// <summary>Every device paired to the actor: body capture, gloves, face capture.</summary>
+        public List<BaseLiveInputComponent> GetPairedDevices() {
+            var devices = new List<BaseLiveInputComponent>();
+            if (TryGetPairedBodyCapture(out var body)) devices.Add(body.device);
+            if (TryGetPairedSmartgloveLeft(out var left)) devices.Add(left.device);
+            if (TryGetPairedSmartgloveRight(out var right)) devices.Add(right.device);
+            if (TryGetPairedFaceCapture(out var face)) devices.Add(face.device);
+            return devices;
+        }
+
         public bool IsPairedToBodyCapture(bool onlyLive) => TryGetPairedBodyCapture(out _, onlyLive);
 
         public bool IsPairedToSmartsuitPro() => IsPairedToBodyCapture(false);
@@ -167,8 +179,26 @@ namespace Entities.Components {
         /// <summary>Live devices are paired and the actor was not calibrated since they were.</summary>
         public bool NeedsCalibration() => !_isCalibrated && IsCalibrationAllowed(out _);
 
+        /// <summary>Places the actor where it was calibrated: its root at the position, turned by the rotation.</summary>
+        public void SetCalibrationPosition(Vector3 position, Quaternion rotation) {
+            var root = entity.root.transform;
+            root.position = position;
+            root.rotation = rotation;
+        }
+
         public void SetCalibrationState(bool state, CommandAPICalibrationInput input = null) {
             SetProperty(ref _isCalibrated, state, nameof(isCalibrated));
+        }
+
+        /// <summary>Sets the calibration state and puts the skeleton's bones in the given pose.</summary>
+        public void SetCalibrationState(bool state, BalancedNewtonPose input) {
+            SetCalibrationState(state);
+            var humanoid = humanoidComponent;
+            if (humanoid == null)
+                return;
+            foreach (var bone in humanoid.boneGuids.Keys)
+                if (humanoid.GetBoneEntity(bone) is { } boneEntity)
+                    boneEntity.transform.localRotation = input.GetLocalRotation(bone);
         }
 
         #endregion
