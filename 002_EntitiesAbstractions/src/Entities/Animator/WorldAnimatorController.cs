@@ -71,7 +71,7 @@ namespace Entities.Animator {
         /// <summary>Goes to a time within the play range; poses the world there unless told not to.</summary>
         public void GoTo(TimeLong time, bool pipeDataAtTarget = true) {
             currentTime = TimeLong.Max(minTime, TimeLong.Min(time, maxTime));
-            if (pipeDataAtTarget) _world.activeClip?.Evaluate(currentTime, _world);
+            if (pipeDataAtTarget) Pose();
             RaiseTimeUpdated();
         }
 
@@ -102,7 +102,13 @@ namespace Entities.Animator {
                 }
                 GoTo(next);
             }
-            else if (isIdlingUpdate) _world.activeClip?.Evaluate(currentTime, _world);
+            else if (isIdlingUpdate) Pose();
+        }
+
+        /// <summary>Poses the world at the current time and carries actors' motion onto their characters.</summary>
+        private void Pose() {
+            _world.activeClip?.Evaluate(currentTime, _world);
+            HumanoidRetargeter.RetargetAll(_world);
         }
 
         /// <summary>Starts recording every actor with a paired body capture device, from time.</summary>
