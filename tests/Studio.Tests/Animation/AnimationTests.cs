@@ -3,6 +3,7 @@ using System.Numerics;
 using Entities;
 using Entities.Animation;
 using Entities.Animation.Actions;
+using Entities.Animation.AnimXCurves;
 using Entities.Animation.ClipPlayer;
 using Entities.Animation.Layers;
 using Entities.Animator;

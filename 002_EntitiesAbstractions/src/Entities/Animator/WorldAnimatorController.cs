@@ -140,7 +140,7 @@ namespace Entities.Animator {
                 var root = pair.Key.entity.root;
                 var clip = new ActorClip(root.name, root.guid);
                 pair.Value.constraints.Add(CreateFootLocks(pair.Key));
-                clip.AddLayer(new TimeActionInstanceLayer(pair.Value, TimeLong.zero, null, "Body"));
+                clip.AddLayer(new TimeActionInstanceLayer(pair.Value, TimeLong.zero, null, "Body") { role = GetRecordedRoles(pair.Key) });
                 clips.Add(clip);
                 progress?.Report(clips.Count / (float)_recordings.Count);
             }
@@ -167,6 +167,12 @@ namespace Entities.Animator {
                 foreach (var entity in pair.Key.entity.root.GetHierarchy())
                     pair.Value.KeyTransform(entity, time);
         }
+
+        private static ActorClip.LayerRole GetRecordedRoles(NewtonComponent actor) =>
+            ActorClip.LayerRole.Suit
+            | (actor.TryGetPairedSmartgloveLeft(out _) ? ActorClip.LayerRole.GloveL : 0)
+            | (actor.TryGetPairedSmartgloveRight(out _) ? ActorClip.LayerRole.GloveR : 0)
+            | (actor.TryGetPairedFaceCapture(out _) ? ActorClip.LayerRole.FaceCapture : 0);
 
         private static FootKinematicConstraint CreateFootLocks(NewtonComponent actor) {
             var humanoid = actor.humanoidComponent;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Entities.Animation;
+using Entities.Animation.AnimXCurves;
 using Entities.Animation.Layers;
 using EntityTypes;
 

@@ -1,4 +1,4 @@
-using Entities.Animation;
+using Entities.Animation.AnimXCurves;
 using EntityTypes;
 
 namespace Entities.Helper {

@@ -6,6 +6,8 @@ namespace Entities.Helper {
         public TimeLong start { get; private set; }
         public TimeLong end { get; private set; }
         public TimeLong duration => end - start;
+        /// <summary>The duration, or zero when the end is before the start.</summary>
+        public TimeLong nonNegativeDuration => end > start ? end - start : TimeLong.zero;
 
         public TimeRangeLong() : this(TimeLong.zero, TimeLong.zero) { }
 

@@ -1,3 +1,4 @@
+using Entities.Animation.AnimXCurves;
 using System.Collections.Generic;
 using System.Linq;
 

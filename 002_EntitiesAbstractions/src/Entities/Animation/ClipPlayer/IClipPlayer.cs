@@ -10,6 +10,8 @@ namespace Entities.Animation.ClipPlayer {
         ClipType clipType { get; set; }
         List<AnimationClip> GetClips();
         TimeRangeLong GetPlayRange();
+        /// <summary>Seconds of the play range.</summary>
+        float GetDuration();
         /// <summary>The span of every layer of every clip, whatever play ranges are set.</summary>
         TimeRangeLong GetTimeRangeLong();
         AnimationClip GetFirstValidClip();

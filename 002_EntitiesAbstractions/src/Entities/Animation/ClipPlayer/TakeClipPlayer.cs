@@ -23,6 +23,8 @@ namespace Entities.Animation.ClipPlayer {
 
         public TimeRangeLong GetPlayRange() => Union(_clips.Select(c => c.GetPlayRange()).ToList());
 
+        public float GetDuration() => GetPlayRange().duration.GetSeconds();
+
         public TimeRangeLong GetTimeRangeLong() => Union(_clips.SelectMany(c => c.GetLayers()).Select(l => l.range).ToList());
 
         private static TimeRangeLong Union(List<TimeRangeLong> ranges) {

@@ -1,3 +1,4 @@
+using Entities.Animation.AnimXCurves;
 using System;
 using Entities.Animation.Actions;
 using Entities.Persistence.IWorld;

@@ -1,3 +1,4 @@
+using Entities.Animation.AnimXCurves;
 using System;
 using Entities.Animation.Actions;
 using Entities.Helper;
@@ -11,6 +12,8 @@ namespace Entities.Animation.Layers {
         public BaseAction action { get; set; }
         public TimeRangeLong range { get; set; }
         public string FriendlyName { get; set; }
+        /// <summary>The devices a recorded layer was recorded from (live layers take theirs from the device).</summary>
+        public ActorClip.LayerRole role { get; set; }
 
         /// <summary>Raised with the range of clip time that a change to this layer touches.</summary>
         public event EventHandler<TimeRangeLong> onChangeRequested;

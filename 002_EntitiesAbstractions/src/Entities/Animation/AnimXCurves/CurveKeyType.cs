@@ -1,4 +1,4 @@
-namespace Entities.Animation {
+namespace Entities.Animation.AnimXCurves {
     /// <summary>How a curve interpolates between its keys.</summary>
     public enum CurveKeyType {
         Linear = 0,

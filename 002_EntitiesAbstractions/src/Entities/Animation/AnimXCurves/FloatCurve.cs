@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using EntityTypes;
 
-namespace Entities.Animation {
+namespace Entities.Animation.AnimXCurves {
     /// <summary>A curve of float keys, kept in time order, evaluated linearly, as bezier spans or as steps.</summary>
     public class FloatCurve : IAnimationCurve {
         private readonly List<KeyInfo> _keys = new List<KeyInfo>();
@@ -22,6 +22,8 @@ namespace Entities.Animation {
         }
 
         public TimeLong GetKeyTime(int index) => _keys[index].time;
+
+        public float GetKeyValue(int index) => _keys[index].value;
 
         public void GetKeyInfo(int index, ref KeyInfo info) {
             info = _keys[index];

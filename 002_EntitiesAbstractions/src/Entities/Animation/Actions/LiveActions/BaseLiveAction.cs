@@ -1,7 +1,7 @@
 using System;
 using Entities.Components.LiveInput;
 
-namespace Entities.Animation.Actions {
+namespace Entities.Animation.Actions.LiveActions {
     /// <summary>An action whose motion comes from a live input device while it streams.</summary>
     public abstract class BaseLiveAction : BaseAction {
         private readonly BaseLiveInputComponent _liveInputComponent;

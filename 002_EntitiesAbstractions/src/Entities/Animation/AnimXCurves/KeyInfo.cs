@@ -1,6 +1,6 @@
 using EntityTypes;
 
-namespace Entities.Animation {
+namespace Entities.Animation.AnimXCurves {
     /// <summary>A copy of one key of a <see cref="FloatCurve"/>: edit it and hand it back with SetKeyInfo.</summary>
     public struct KeyInfo {
         public int index;

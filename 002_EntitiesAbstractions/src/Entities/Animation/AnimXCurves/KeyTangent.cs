@@ -1,4 +1,4 @@
-namespace Entities.Animation {
+namespace Entities.Animation.AnimXCurves {
     /// <summary>A bezier handle of a key: its offset from the key in seconds (x) and in value (y).</summary>
     public struct KeyTangent {
         public float x;

@@ -1,6 +1,6 @@
 using EntityTypes;
 
-namespace Entities.Animation {
+namespace Entities.Animation.AnimXCurves {
     /// <summary>Keys over time for one animated value, named by the path of what it animates.</summary>
     public interface IAnimationCurve {
         string path { get; }
