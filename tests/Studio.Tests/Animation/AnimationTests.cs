@@ -34,7 +34,7 @@ namespace Studio.Tests.Animation
             x.AddKey(S(1), 2f);
             var clip = new ActorClip("c", box.guid);
             clip.AddLayer(new TimeActionInstanceLayer(action, S(1)));
-            world.SetActiveClip(new TakeClipPlayer("take", new[] { clip }));
+            world.SetActiveClip(new ClipGroup("take", new[] { clip }));
             var animator = new WorldAnimatorController(world, false);
             TimeLong? reported = null;
             animator.onTimeUpdated += (_, e) => reported = e.time;
@@ -126,6 +126,7 @@ namespace Studio.Tests.Animation
             Assert.Same(take, world.activeClip);
             Assert.True(take.IsEntityWithGuidInClip(actor.entity.root.guid, out var clip));
             Assert.Equal((false, true, false, false), ((ActorClip)clip).HasLayers());
+            Assert.True(((ActorClip)clip).TryGetFootKinematicConstraint(out _));
             animator.Play();
             animator.Update(0.75f);
             Assert.Equal(new Vector3(1, 1, 0), hips.transform.localPosition);

@@ -28,6 +28,7 @@ namespace Studio.Tests.Animation
             var action = new TimeAction();
             var x = action.fCurves.GetOrAdd(TimeAction.CurvePath(hips.guid, "localPosition.x"));
             x.AddKey(TimeLong.zero, 0f);
+            x.AddKey(new TimeLong(0.5), 0f);
             x.AddKey(new TimeLong(1.0), 1f);
             var locks = new FootKinematicConstraint(hips.guid, foot.guid, Guid.Empty);
             locks.leftFootLock.AddKey(new TimeLong(0.5), 1f);
@@ -37,9 +38,17 @@ namespace Studio.Tests.Animation
             Assert.True(layer.IsLocomotionActive());
 
             layer.Evaluate(new TimeLong(0.75), world);
-            Assert.Equal(0.5f, hips.transform.localPosition.X, 4);
+            Assert.Equal(0f, hips.transform.localPosition.X, 4);
             layer.Evaluate(new TimeLong(1.0), world);
             Assert.Equal(1f, hips.transform.localPosition.X, 4);
+
+            var detected = new FootKinematicConstraint(hips.guid, foot.guid, Guid.Empty);
+            new LocomotionConstraint().DetectFootLocks(action, world, layer.range, 10, detected);
+            Assert.Equal((1f, 0f), (detected.leftFootLock.GetKeyValue(0), detected.leftFootLock.GetKeyValue(1)));
+            Assert.Equal(new TimeLong(0.6), detected.leftFootLock.GetKeyTime(1));
+            var legacy = new FootKinematicConstraint(hips.guid, foot.guid, Guid.Empty);
+            new LocomotionLegacyConstraint().DetectFootLocks(action, world, layer.range, 10, legacy);
+            Assert.Equal(1, legacy.leftFootLock.keyCount);
         }
 
         [Fact]

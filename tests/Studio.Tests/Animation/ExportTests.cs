@@ -37,7 +37,7 @@ namespace Studio.Tests.Animation
             for (var i = 0; i < 4; i++) action.fCurves.GetOrAdd(TimeAction.CurvePath(_leg.guid, TimeAction.ROTATION_CHANNELS[i])).AddKey(TimeLong.zero, q[i]);
             var clip = new ActorClip("walk", _actor.guid);
             clip.AddLayer(new TimeActionInstanceLayer(action, TimeLong.zero));
-            _world.AddClipPlayer(new TakeClipPlayer("take", new[] { clip }));
+            _world.AddClipPlayer(new ClipGroup("take", new[] { clip }));
         }
 
         public void Dispose() => Directory.Delete(_dir, true);

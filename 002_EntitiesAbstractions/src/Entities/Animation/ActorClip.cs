@@ -56,5 +56,15 @@ namespace Entities.Animation {
             constraint = GetSmartsuitProLayer()?.action.GetFirstConstraintByType<FootKinematicConstraint>();
             return constraint != null;
         }
+
+        public bool TryGetLocomotionConstraint(out LocomotionConstraint constraint) {
+            constraint = GetSmartsuitProLayer()?.action.GetFirstConstraintByType<LocomotionConstraint>();
+            return constraint != null && !(constraint is LocomotionLegacyConstraint);
+        }
+
+        public bool TryGetLocomotionLegacyConstraint(out LocomotionLegacyConstraint constraint) {
+            constraint = GetSmartsuitProLayer()?.action.GetFirstConstraintByType<LocomotionLegacyConstraint>();
+            return constraint != null;
+        }
     }
 }

@@ -139,14 +139,19 @@ namespace Entities.Animator {
             foreach (var pair in _recordings) {
                 var root = pair.Key.entity.root;
                 var clip = new ActorClip(root.name, root.guid);
-                pair.Value.constraints.Add(CreateFootLocks(pair.Key));
+                // Foot locks found in the motion, for the timeline to edit.
+                var footLocks = CreateFootLocks(pair.Key);
+                var detector = new LocomotionConstraint();
+                pair.Value.constraints.Add(detector);
+                pair.Value.constraints.Add(footLocks);
+                detector.DetectFootLocks(pair.Value, _world, pair.Value.GetKeyRange(), frameRate, footLocks);
                 clip.AddLayer(new TimeActionInstanceLayer(pair.Value, TimeLong.zero, null, "Body") { role = GetRecordedRoles(pair.Key) });
                 clips.Add(clip);
                 progress?.Report(clips.Count / (float)_recordings.Count);
             }
             _recordings.Clear();
 
-            var take = new TakeClipPlayer(string.IsNullOrWhiteSpace(_recordName) ? $"Take {++_takeCount}" : _recordName, clips);
+            var take = new ClipGroup(string.IsNullOrWhiteSpace(_recordName) ? $"Take {++_takeCount}" : _recordName, clips);
             _world.AddClipPlayer(take);
             if (forceSetActiveClip || setActiveClip) {
                 _world.SetActiveClip(take);

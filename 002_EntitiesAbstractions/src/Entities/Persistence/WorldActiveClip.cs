@@ -16,12 +16,16 @@ namespace Entities.Persistence {
 
         public IClipPlayer activeClip { get; private set; }
 
-        public event EventHandler<IClipPlayer> onActiveClipChanged;
+        public event EventHandler<ActiveClipEventArgs> onSetActiveClip;
+        public event EventHandler<ActiveClipEventArgs> onClearActiveClip;
 
+        /// <summary>Makes a take the one played; null clears it.</summary>
         public void SetActiveClip(IClipPlayer clip) {
             if (activeClip == clip) return;
+            var previous = activeClip;
             activeClip = clip;
-            onActiveClipChanged?.Invoke(this, clip);
+            if (previous != null) onClearActiveClip?.Invoke(this, new ActiveClipEventArgs(previous));
+            if (clip != null) onSetActiveClip?.Invoke(this, new ActiveClipEventArgs(clip));
         }
 
         public bool TryGetActiveClip(out IClipPlayer clip) {

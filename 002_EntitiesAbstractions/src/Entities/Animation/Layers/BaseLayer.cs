@@ -26,21 +26,6 @@ namespace Entities.Animation.Layers {
 
         public void RequestChange(TimeRangeLong changedRange) => onChangeRequested?.Invoke(this, changedRange);
 
-        public bool IsFootKinematicConstraintAvailable(out Constraints.FootKinematicConstraint constraint) {
-            constraint = action?.GetFirstConstraintByType<Constraints.FootKinematicConstraint>();
-            return constraint != null;
-        }
-
-        public bool IsLocomotionActive() => IsFootKinematicConstraintAvailable(out var constraint) && constraint.isConstraintActive;
-
-        /// <summary>The left and right foot-lock curves, which the timeline shows and edits as segments.</summary>
-        public void GenerateLocomotionCurves(out IAnimationCurve leftCurve, out IAnimationCurve rightCurve) {
-            if (!IsFootKinematicConstraintAvailable(out var constraint))
-                throw new InvalidOperationException($"Layer '{FriendlyName}' has no foot locks.");
-            leftCurve = constraint.leftFootLock;
-            rightCurve = constraint.rightFootLock;
-        }
-
         /// <summary>The action's own time at a clip time.</summary>
         public virtual TimeLong ToActionTime(TimeLong clipTime) => clipTime - range.start;
 

@@ -6,17 +6,18 @@ using Entities.Persistence.IWorld;
 using EntityTypes;
 
 namespace Entities.Animation.ClipPlayer {
-    /// <summary>Plays its clips together over the union of their play ranges.</summary>
-    public class TakeClipPlayer : IClipPlayer {
+    /// <summary>A take: its clips (one per actor or character) played together over the union of their play ranges.</summary>
+    public class ClipGroup : IClipPlayer {
         private readonly List<AnimationClip> _clips = new List<AnimationClip>();
 
         public Guid guid { get; } = Guid.NewGuid();
         public string name { get; set; }
         public ClipType clipType { get; set; }
 
-        public TakeClipPlayer(string name, IEnumerable<AnimationClip> clips) {
+        public ClipGroup(string name, IEnumerable<AnimationClip> clips) {
             this.name = name;
             _clips.AddRange(clips);
+            clipType = _clips.Count > 1 ? ClipType.Group : ClipType.Default;
         }
 
         public List<AnimationClip> GetClips() => _clips;
