@@ -10,7 +10,11 @@ using Entities.Animation.ClipPlayer;
 using Entities.Animation.Layers;
 using Entities.Helper;
 using Entities.Persistence;
+using Entities.Exporters;
+using Entities.Exporters.FBX;
+using Entities.Exporters.FBX.Enumerables;
 using EntitiesExporters.Export;
+using EntitiesExporters.Helper;
 using EntityTypes;
 using Xunit;
 
@@ -40,7 +44,7 @@ namespace Studio.Tests.Animation
             _world.AddClipPlayer(new ClipGroup("take", new[] { clip }));
         }
 
-        public void Dispose() => Directory.Delete(_dir, true);
+        public void Dispose() { if (Directory.Exists(_dir)) Directory.Delete(_dir, true); }
 
         private string Export(ExportFormats format, ExportOptions options = null)
         {
@@ -91,6 +95,21 @@ namespace Studio.Tests.Animation
             Assert.Contains("KeyTime: *11", fbx);
             Assert.Equal(new[] { "Actor", "Leg" }, gltf.LogicalNodes.Select(n => n.Name));
             Assert.Equal(4, gltf.LogicalAnimations[0].Channels.Count());
+        }
+    
+        [Fact]
+        public void Export_choices_offered_follow_the_format_and_plan()
+        {
+            Assert.Equal(ExportFormats.GLTF, FBXExporterHelper.GetExportFormat("GLTF"));
+            Assert.True(ExportFormats.CSV.GetExportOptionInfo().IsAdvanced);
+            Assert.False(ExportFormats.BVH.GetExportOptionInfo().IsAdvanced);
+            Assert.Equal(new[] { "Scene" }, new ExportSkeletonPoseEnumerable(ExportFormats.CSV).Select(o => o.Name));
+            Assert.Equal(ExportSkeletonPose.FirstFrame, ExportSkeletonPoseEnumerable.GetExportPreset("First frame"));
+            var options = new ExportOptions();
+            Assert.True(ExportOptionsHelper.AreDefaultOptions(options));
+            options.NamingSet = ExportSkeletonNamingSet.HumanoidBones;
+            Assert.False(ExportOptionsHelper.AreDefaultOptions(options));
+            Assert.True(ExportOptionsHelper.WillRetargetNewtonSkeleton(options));
         }
     }
 }

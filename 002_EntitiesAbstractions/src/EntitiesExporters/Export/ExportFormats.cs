@@ -1,8 +1,10 @@
+using Entities.Exporters;
+
 namespace EntitiesExporters.Export {
     public enum ExportFormats {
-        FBX = 0,
-        BVH = 1,
-        GLTF = 2,
-        CSV = 3,
+        [ExportOption("FBX")] FBX = 0,
+        [ExportOption("BVH")] BVH = 1,
+        [ExportOption("GLTF", IsAdvanced = true)] GLTF = 2,
+        [ExportOption("CSV", IsAdvanced = true)] CSV = 3,
     }
 }

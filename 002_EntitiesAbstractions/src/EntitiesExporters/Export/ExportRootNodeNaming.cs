@@ -1,7 +1,9 @@
+using Entities.Exporters;
+
 namespace EntitiesExporters.Export {
     /// <summary>The name of the skeleton's root node: the actor's name, or plain "Root".</summary>
     public enum ExportRootNodeNaming {
-        ActorName = 0,
-        Root = 1,
+        [ExportOption("Actor name")] ActorName = 0,
+        [ExportOption("Root", IsAdvanced = true)] Root = 1,
     }
 }

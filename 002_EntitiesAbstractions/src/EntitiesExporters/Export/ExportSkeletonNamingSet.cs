@@ -1,7 +1,9 @@
+using Entities.Exporters;
+
 namespace EntitiesExporters.Export {
     /// <summary>How joints are named: as the skeleton's entities, or by the humanoid bone bound to them.</summary>
     public enum ExportSkeletonNamingSet {
-        Newton = 0,
-        HumanoidBones = 1,
+        [ExportOption("Newton", Tooltip = "The skeleton's own joint names")] Newton = 0,
+        [ExportOption("Humanoid", Tooltip = "Bound joints named after their humanoid bone")] HumanoidBones = 1,
     }
 }

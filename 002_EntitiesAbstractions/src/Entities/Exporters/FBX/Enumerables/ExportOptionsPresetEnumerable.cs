@@ -1,0 +1,7 @@
+using EntitiesExporters.Export;
+
+namespace Entities.Exporters.FBX.Enumerables {
+    public class ExportOptionsPresetEnumerable : ExportPresetEnumerable<ExportOptionsPreset> {
+        public ExportOptionsPresetEnumerable(ExportFormats format) : base(format) { }
+    }
+}
