@@ -70,6 +70,7 @@ namespace EntitiesExporters.Export {
             if (options.RootNodeNaming == ExportRootNodeNaming.Root) motion.JointNames[0] = "Root";
 
             var range = task.Range ?? clip.GetPlayRange();
+            if (!options.StartAnimationAtTimeZero) motion.StartTime = range.start.GetSecondsDouble();
             var count = (int)Math.Floor(range.duration.GetSecondsDouble() * options.Framerate + 1e-6) + 1;
             if (options.RestPose == ExportSkeletonPose.Scene) Capture(motion, joints, true);
             for (var frame = 0; frame < count; frame++) {

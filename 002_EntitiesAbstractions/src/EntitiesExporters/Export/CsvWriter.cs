@@ -33,7 +33,7 @@ namespace EntitiesExporters.Export {
                         text.Append(',').Append(joint.Replace(',', '_')).Append('.').Append(column.name).Append('.').Append(axis);
             text.Append('\n');
             for (var frame = 0; frame < motion.FrameCount; frame++) {
-                text.Append(F(frame / motion.FrameRate));
+                text.Append(F(motion.StartTime + frame / motion.FrameRate));
                 for (var joint = 0; joint < motion.JointCount; joint++)
                     foreach (var column in columns) {
                         var v = column.value(frame, joint);

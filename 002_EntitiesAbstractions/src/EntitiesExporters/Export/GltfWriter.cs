@@ -22,7 +22,7 @@ namespace EntitiesExporters.Export {
                 var translations = new Dictionary<float, Vector3>();
                 var rotations = new Dictionary<float, Quaternion>();
                 for (var frame = 0; frame < motion.FrameCount; frame++) {
-                    var time = (float)(frame / motion.FrameRate);
+                    var time = (float)(motion.StartTime + frame / motion.FrameRate);
                     translations[time] = motion.LocalPositions[frame][joint];
                     rotations[time] = motion.LocalRotations[frame][joint];
                 }

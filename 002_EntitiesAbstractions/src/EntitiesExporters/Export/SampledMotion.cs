@@ -7,6 +7,8 @@ namespace EntitiesExporters.Export {
     public class SampledMotion {
         public string Name { get; set; }
         public double FrameRate { get; set; }
+        /// <summary>Seconds of the first frame (zero when the animation starts at time zero).</summary>
+        public double StartTime { get; set; }
         public List<string> JointNames { get; } = new List<string>();
         /// <summary>The parent of each joint, -1 for the root; parents come before their children.</summary>
         public List<int> ParentIndices { get; } = new List<int>();

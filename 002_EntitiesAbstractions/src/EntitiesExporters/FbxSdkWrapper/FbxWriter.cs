@@ -44,7 +44,7 @@ namespace EntitiesExporters.FbxSdkWrapper {
             var curves = new[] { property.GetCurve(layer, "X", true), property.GetCurve(layer, "Y", true), property.GetCurve(layer, "Z", true) };
             foreach (var curve in curves) curve.KeyModifyBegin();
             for (var frame = 0; frame < motion.FrameCount; frame++) {
-                var time = FbxTime.FromSecondDouble(frame / motion.FrameRate);
+                var time = FbxTime.FromSecondDouble(motion.StartTime + frame / motion.FrameRate);
                 var v = value(frame);
                 curves[0].KeySetValue(curves[0].KeyAdd(time), v.X);
                 curves[1].KeySetValue(curves[1].KeyAdd(time), v.Y);

@@ -1,0 +1,19 @@
+using System;
+
+namespace Entities.Animation.Constraints {
+    /// <summary>On a face layer's action: the corrections its face capture gets.</summary>
+    public class FaceCaptureConstraint : BaseConstraint {
+        private FaceCorrectionConfiguration _configuration = FaceCorrectionConfiguration.DEFAULT;
+
+        public event EventHandler onConfigurationChanged;
+
+        public FaceCorrectionConfiguration Configuration {
+            get => _configuration;
+            set {
+                if (_configuration.Equals(value)) return;
+                _configuration = value;
+                onConfigurationChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+    }
+}
