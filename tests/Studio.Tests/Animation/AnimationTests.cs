@@ -115,6 +115,8 @@ namespace Studio.Tests.Animation
             actor.Pair(suit.AddComponent<BodyCaptureComponent>());
             var hips = actor.humanoidComponent.GetBoneEntity(HumanBodyBone.Hips);
             var animator = new WorldAnimatorController(world, false);
+            object started = null;
+            world.onRecordingStarted += (_, e) => started = e.EntitiesBeingRecorded.Single();
 
             Assert.True(animator.Record(TimeLong.zero, "Take", null).Result);
             hips.transform.localPosition = new Vector3(0, 1, 0);
@@ -123,6 +125,7 @@ namespace Studio.Tests.Animation
             animator.Update(0.5f);
             var take = animator.StopRecording(S(1), null, false, true).Result;
 
+            Assert.Same(actor.entity.root, started);
             Assert.Same(take, world.activeClip);
             Assert.True(take.IsEntityWithGuidInClip(actor.entity.root.guid, out var clip));
             Assert.Equal((false, true, false, false), ((ActorClip)clip).HasLayers());

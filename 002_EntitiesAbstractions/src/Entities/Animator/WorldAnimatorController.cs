@@ -26,6 +26,7 @@ namespace Entities.Animator {
         private string _recordName;
         private int _takeCount;
         private bool _disposed;
+        private IAnimatorClock _clock;
 
         public bool isPlaying { get; private set; }
         public bool isRecording { get; private set; }
@@ -53,6 +54,15 @@ namespace Entities.Animator {
         }
 
         public void SetLoop(bool loop) => isLooping = loop;
+
+        /// <summary>Takes its frames from a clock (the player loop's) instead of calls to <see cref="Update"/>.</summary>
+        public void SetClock(IAnimatorClock clock) {
+            if (_clock != null) _clock.onTick -= Clock_onTick;
+            _clock = clock;
+            if (_clock != null) _clock.onTick += Clock_onTick;
+        }
+
+        private void Clock_onTick(object sender, float deltaTime) => Update(deltaTime);
 
         public void Play() {
             if (_disposed || _world.activeClip == null || isRecording) return;
@@ -125,6 +135,7 @@ namespace Entities.Animator {
             _recordName = string.IsNullOrWhiteSpace(context?.CustomClipName) ? clipName : context.CustomClipName;
             isRecording = true;
             KeyRecordings(_recordTime);
+            _world.RaiseRecordingStarted(actors.Select(a => a.entity.root).ToList());
             return Task.FromResult(true);
         }
 
@@ -153,6 +164,7 @@ namespace Entities.Animator {
 
             var take = new ClipGroup(string.IsNullOrWhiteSpace(_recordName) ? $"Take {++_takeCount}" : _recordName, clips);
             _world.AddClipPlayer(take);
+            _world.RaiseRecordingStopped(take);
             if (forceSetActiveClip || setActiveClip) {
                 _world.SetActiveClip(take);
                 GoTo(minTime);
@@ -161,6 +173,7 @@ namespace Entities.Animator {
         }
 
         public void Dispose() {
+            SetClock(null);
             _disposed = true;
             isPlaying = false;
             isRecording = false;

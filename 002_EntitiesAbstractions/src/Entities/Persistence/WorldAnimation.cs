@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Entities.Abstractions.Generics;
 using Entities.Animation.ClipPlayer;
+using Entities.Events.WorldEvents;
 
 namespace Entities.Persistence {
-    /// <summary>The takes of the world and the one it plays, next to the entities they pose.</summary>
+    /// <summary>The takes of the world, the one it plays and its recording events, next to the entities they pose.</summary>
     public partial class World {
         public EventList<IClipPlayer> clipPlayers { get; } = new EventList<IClipPlayer>();
 
@@ -27,6 +29,14 @@ namespace Entities.Persistence {
             if (previous != null) onClearActiveClip?.Invoke(this, new ActiveClipEventArgs(previous));
             if (clip != null) onSetActiveClip?.Invoke(this, new ActiveClipEventArgs(clip));
         }
+
+        public event EventHandler<OnRecordingStartedEventArgs> onRecordingStarted;
+        public event EventHandler<OnRecordingStoppedEventArgs> onRecordingStopped;
+
+        public void RaiseRecordingStarted(IEnumerable<Entity> entitiesBeingRecorded) =>
+            onRecordingStarted?.Invoke(this, new OnRecordingStartedEventArgs(entitiesBeingRecorded));
+
+        public void RaiseRecordingStopped(IClipPlayer recordedClip) => onRecordingStopped?.Invoke(this, new OnRecordingStoppedEventArgs(recordedClip));
 
         public bool TryGetActiveClip(out IClipPlayer clip) {
             clip = activeClip;
