@@ -31,6 +31,7 @@ namespace Entities.Animation {
             _ => layer.role,
         };
 
+        public BaseLayer GetBodyLayer() => GetLayerWithRole(LayerRole.Suit);
         public bool HasFaceLayer() => GetFaceLayer() != null;
         public BaseLayer GetFaceLayer() => GetLayerWithRole(LayerRole.FaceCapture);
         public bool HasLeftHandLayer() => GetLeftHandLayer() != null;

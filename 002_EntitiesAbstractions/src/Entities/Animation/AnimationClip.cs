@@ -29,6 +29,11 @@ namespace Entities.Animation {
             RaiseChangeRequested(range);
         }
 
+        /// <summary>The world the clip's take belongs to, set when the take is added to it.</summary>
+        public IWorldOfEntities world { get; internal set; }
+
+        public bool TryGetMainTargetEntity(out Entity entity) => (entity = world?.FindEntity(mainTargetGuid)) != null;
+
         public bool IsEntityWithGuidInClip(Guid entityGuid) => entityGuid == mainTargetGuid;
 
         /// <summary>Poses the world at a time: each layer in order, later layers over earlier ones.</summary>

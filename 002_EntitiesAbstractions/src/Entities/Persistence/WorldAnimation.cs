@@ -11,7 +11,9 @@ namespace Entities.Persistence {
         public EventList<IClipPlayer> clipPlayers { get; } = new EventList<IClipPlayer>();
 
         public void AddClipPlayer(IClipPlayer clip) {
-            if (!clipPlayers.Contains(clip)) clipPlayers.Add(clip);
+            if (clipPlayers.Contains(clip)) return;
+            clipPlayers.Add(clip);
+            foreach (var animationClip in clip.GetClips()) animationClip.world = this;
         }
 
         public IClipPlayer GetClipPlayerByID(Guid guid) => clipPlayers.FirstOrDefault(c => c.guid == guid);
@@ -21,10 +23,11 @@ namespace Entities.Persistence {
         public event EventHandler<ActiveClipEventArgs> onSetActiveClip;
         public event EventHandler<ActiveClipEventArgs> onClearActiveClip;
 
-        /// <summary>Makes a take the one played; null clears it.</summary>
+        /// <summary>Makes a take (added to the world's takes if new) the one played; null clears it.</summary>
         public void SetActiveClip(IClipPlayer clip) {
             if (activeClip == clip) return;
             var previous = activeClip;
+            if (clip != null) AddClipPlayer(clip);
             activeClip = clip;
             if (previous != null) onClearActiveClip?.Invoke(this, new ActiveClipEventArgs(previous));
             if (clip != null) onSetActiveClip?.Invoke(this, new ActiveClipEventArgs(clip));
