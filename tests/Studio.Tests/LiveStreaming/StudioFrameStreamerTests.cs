@@ -33,9 +33,11 @@ namespace Studio.Tests.LiveStreaming
             try
             {
                 IPEndPoint from = null;
-                var frame = JObject.Parse(Encoding.UTF8.GetString(LZ4Pickler.Unpickle(json.Receive(ref from))));
+                var first = json.Receive(ref from);
                 var clock = Stopwatch.StartNew();
                 for (var i = 0; i < 5; i++) json.Receive(ref from);
+                clock.Stop();
+                var frame = JObject.Parse(Encoding.UTF8.GetString(LZ4Pickler.Unpickle(first)));
                 var osc = Encoding.ASCII.GetString(vmc.Receive(ref from));
 
                 Assert.Equal(3, (int)frame["version"]);
