@@ -23,7 +23,7 @@ namespace EntitiesExporters.Export {
                 throw new ArgumentException($"No take with id {id} in the world.", nameof(task))).GetClips()).ToList();
             Directory.CreateDirectory(task.ExportDirectory);
 
-            var saved = world.Entities.Select(e => (e, e.transform.localPosition, e.transform.localRotation)).ToList();
+            var saved = world.Entities.Select(e => (e, e.transform.localPosition, e.transform.localRotation, e.transform.localScale)).ToList();
             var written = new List<string>();
             try {
                 foreach (var clip in clips) {
@@ -41,9 +41,10 @@ namespace EntitiesExporters.Export {
                 }
             }
             finally {
-                foreach (var (entity, position, rotation) in saved) {
+                foreach (var (entity, position, rotation, scale) in saved) {
                     entity.transform.localPosition = position;
                     entity.transform.localRotation = rotation;
+                    entity.transform.localScale = scale;
                 }
                 task.GeneratedLogFilePath = Path.Combine(task.ExportDirectory, task.FileName + "_export.log");
                 File.WriteAllLines(task.GeneratedLogFilePath,
