@@ -15,6 +15,7 @@ using Entities.Exporters.FBX;
 using Entities.Exporters.FBX.Enumerables;
 using EntitiesExporters.Export;
 using EntitiesExporters.Helper;
+using StudioRuntimes.Utilities;
 using EntityTypes;
 using Xunit;
 
@@ -106,6 +107,8 @@ namespace Studio.Tests.Animation
             Assert.Equal(new[] { "Scene" }, new ExportSkeletonPoseEnumerable(ExportFormats.CSV).Select(o => o.Name));
             Assert.Equal(ExportSkeletonPose.FirstFrame, ExportSkeletonPoseEnumerable.GetExportPreset("First frame"));
             var options = new ExportOptions();
+            Assert.Null(_world.clipPlayers[0].GetExportWarnings(options));
+            Assert.NotNull(new ClipGroup("empty", new AnimationClip[0]).GetExportWarnings(options));
             Assert.True(ExportOptionsHelper.AreDefaultOptions(options));
             options.NamingSet = ExportSkeletonNamingSet.HumanoidBones;
             Assert.False(ExportOptionsHelper.AreDefaultOptions(options));
