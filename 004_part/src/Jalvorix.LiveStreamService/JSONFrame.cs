@@ -13,7 +13,7 @@ using Newtonsoft.Json.Linq;
 namespace Jalvorix.LiveStreamService
 {
     /// <summary>A JSON frame of the scene: actors by humanoid bone (v3) or Newtons by every joint of their skeleton
-    /// (v4), and characters by joint; world poses in metres. Optionally LZ4-compressed (pickled).</summary>
+    /// (v4, meshes left out), and characters by joint; world poses in metres. Optionally LZ4-compressed (pickled).</summary>
     public class JSONFrame : ILiveStreamFrame
     {
         private readonly IJSONLiveStreamOptions _options;
@@ -38,7 +38,7 @@ namespace Jalvorix.LiveStreamService
                     ["actors"] = new JArray(_options.GetActorsToStream().Select(a =>
                         Actor(a.Name, a.Color, a.ActorFrameMeta, a.ActorFrameDimensions, a.Blendshapes, "body", Bones(a.Humanoid)))),
                     ["newtons"] = new JArray(newtons.Select(n =>
-                        Actor(n.Name, n.Color, n.ActorFrameMeta, n.ActorFrameDimensions, n.Blendshapes, "joints", Joints(n.Newton.entity.root.GetHierarchy())))),
+                        Actor(n.Name, n.Color, n.ActorFrameMeta, n.ActorFrameDimensions, n.Blendshapes, "joints", Joints(n.Newton.entity.root.GetHierarchy().Where(e => !e.GetComponents<MeshBaseComponent>().Any()))))),
                     ["characters"] = new JArray(_options.GetCharactersToStream().Select(c => new JObject
                     {
                         ["name"] = c.Name,
