@@ -1,0 +1,42 @@
+using Entities.Animation.AnimXCurves;
+using System;
+using Entities.Animation.Actions;
+using Entities.Helper;
+using Entities.Persistence.IWorld;
+using EntityTypes;
+
+namespace Entities.Animation.Layers {
+    /// <summary>One track of a clip: an action played over a range of the clip's time.</summary>
+    public class BaseLayer {
+        public Guid guid { get; } = Guid.NewGuid();
+        public BaseAction action { get; set; }
+        public TimeRangeLong range { get; set; }
+        public string FriendlyName { get; set; }
+        /// <summary>The devices a recorded layer was recorded from (live layers take theirs from the device).</summary>
+        public ActorClip.LayerRole role { get; set; }
+
+        /// <summary>Raised with the range of clip time that a change to this layer touches.</summary>
+        public event EventHandler<TimeRangeLong> onChangeRequested;
+
+        public BaseLayer(BaseAction action, TimeRangeLong range, string friendlyName = null) {
+            this.action = action;
+            this.range = range ?? new TimeRangeLong();
+            FriendlyName = friendlyName ?? action?.name;
+        }
+
+        public void RequestChange(TimeRangeLong changedRange) => onChangeRequested?.Invoke(this, changedRange);
+
+        /// <summary>The action's own time at a clip time.</summary>
+        public virtual TimeLong ToActionTime(TimeLong clipTime) => clipTime - range.start;
+
+        /// <summary>Poses the world as this layer's action says at a clip time inside the layer's range.</summary>
+        public void Evaluate(TimeLong clipTime, IWorldOfEntities world) {
+            if (!range.Contains(clipTime) || !(action is TimeAction timeAction)) return;
+            var actionTime = ToActionTime(clipTime);
+            timeAction.Evaluate(actionTime, world);
+            foreach (var constraint in timeAction.constraints)
+                if (constraint.isConstraintActive && constraint is Constraints.FootKinematicConstraint footLock)
+                    footLock.Apply(timeAction, actionTime, world);
+        }
+    }
+}
