@@ -1,0 +1,20 @@
+using System;
+using StudioRuntimes.JalvorixDevices;
+
+namespace StudioRuntimes.Managers
+{
+    /// <summary>A device came or went, over the given connection.</summary>
+    public class DeviceAddedRemovedArgs : EventArgs
+    {
+        public IJalvorixDevice Device { get; }
+        public bool Added { get; }
+        public ConnectionType ConnectionType { get; }
+
+        public DeviceAddedRemovedArgs(IJalvorixDevice device, bool added, ConnectionType connectionType)
+        {
+            Device = device;
+            Added = added;
+            ConnectionType = connectionType;
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+
+namespace StudioRuntimes
+{
+    /// <summary>Who made a scene element and when, as the team API keeps it.</summary>
+    public class SceneElementMetadata
+    {
+        public string CreatedBy { get; }
+        public DateTime CreatedAt { get; }
+        public DateTime LastModified { get; }
+
+        public SceneElementMetadata(string createdBy, DateTime createdAt, DateTime lastModified)
+        {
+            CreatedBy = createdBy;
+            CreatedAt = createdAt;
+            LastModified = lastModified;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace StudioRuntimes
+{
+    public enum StudioSceneFolderOperation
+    {
+        Add,
+        Move,
+        Remove,
+    }
+}

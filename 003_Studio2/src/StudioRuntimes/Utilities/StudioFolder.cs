@@ -1,0 +1,46 @@
+using System.Collections.Generic;
+using Entities;
+using EntityTypes.Folders;
+using GarmeDor.models.assets;
+using GarmeDor.models.ValueObjects;
+
+namespace StudioRuntimes.Utilities
+{
+    /// <summary>A folder of a scene's clips or assets, backed by a folder asset of the team API.</summary>
+    public class StudioFolder
+    {
+        private readonly List<ISceneElement> _elements = new List<ISceneElement>();
+
+        public RmpAsset asset { get; private set; }
+        public FolderId folderId { get; private set; }
+        public string folderName => asset?.name;
+        public string folderPath { get; private set; }
+        public FolderCategory folderCategory { get; }
+        public IReadOnlyList<ISceneElement> elements => _elements;
+
+        public StudioFolder(RmpAsset asset, FolderCategory folderCategory = FolderCategory.Media)
+        {
+            this.folderCategory = folderCategory;
+            UpdateFolder(asset);
+        }
+
+        public void UpdateFolder(RmpAsset newAsset)
+        {
+            asset = newAsset;
+            folderId = FolderId.FromString(newAsset.asset_id?.Value);
+            folderPath = newAsset.folder_path;
+        }
+
+        public bool Contains(ISceneElement element) => _elements.Contains(element);
+
+        public void AddElementToFolder(ISceneElement element)
+        {
+            if (!_elements.Contains(element))
+                _elements.Add(element);
+        }
+
+        public void RemoveElementFromFolder(ISceneElement element) => _elements.Remove(element);
+
+        public void EmptyContents() => _elements.Clear();
+    }
+}
