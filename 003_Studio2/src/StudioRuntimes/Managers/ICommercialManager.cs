@@ -1,4 +1,8 @@
 using System;
+using System.Threading.Tasks;
+using GarmeDor.models;
+using GarmeDor.models.ValueObjects;
+using Jalvorix.Smartsuit.Studio;
 using StudioRuntimes.FileAPI.Team;
 
 namespace StudioRuntimes.Managers
@@ -7,6 +11,10 @@ namespace StudioRuntimes.Managers
     public interface ICommercialManager
     {
         event EventHandler<IPlanEntitlements> onSelectedTeamEntitlementsChanged;
+        event EventHandler onAssetChanged;
+        bool IsPublicTestEnvironment { get; }
         IPlanEntitlements GetSelectedTeamEntitlementsOrDefault();
+        RmpPlanType GetTeamStudioPlanType(TeamId teamId);
+        Task<RmpTeamAssetCount> GetTeamAssetCount(TeamId teamId);
     }
 }

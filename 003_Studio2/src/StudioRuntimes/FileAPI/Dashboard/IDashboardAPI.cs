@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Entities.Abstractions.Generics;
 using GarmeDor.models;
 using GarmeDor.models.ValueObjects;
+using JalvorixSession.models;
 
 namespace StudioRuntimes.FileAPI.Dashboard
 {
@@ -36,6 +37,6 @@ namespace StudioRuntimes.FileAPI.Dashboard
         RmpScene GetSceneFromId(SceneId sceneId);
         string GetSceneNameFromId(SceneId sceneId);
         List<RmpScene> GetAllScenes();
-        bool CanModifyOrDeleteAsset(UserId createdBy);
+        bool CanModifyOrDeleteAsset(StudioUser user, RmpAssetBase asset);
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using GarmeDor.models;
 using Jalvorix.Smartsuit.Studio;
 
 namespace StudioRuntimes.FileAPI.Team
@@ -10,8 +11,14 @@ namespace StudioRuntimes.FileAPI.Team
         TimeSpan OfflineDuration { get; }
         bool DisableSyncing { get; }
         bool AccessFaceCapture { get; }
-        bool TrialRejected { get; }
+        bool AccessLiveStreaming { get; }
         bool AccessRecordingTriggerMessages { get; }
+        bool AccessElevationTracking { get; }
+        bool AccessExportAdvancedOptions { get; }
+        bool AccessExportSkeletonPresetOverrides { get; }
+        AccessExportFileFormat[] AccessExportFileFormats { get; }
+        int CreatorSeatsLimit { get; }
+        bool TrialRejected { get; }
         DateTime? ExpiresAt { get; }
     }
 }
