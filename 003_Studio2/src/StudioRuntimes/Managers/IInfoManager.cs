@@ -1,4 +1,5 @@
 using System.Threading.Tasks;
+using Entities.Abstractions.Generics;
 using GarmeDor.models;
 
 namespace StudioRuntimes.Managers
@@ -6,6 +7,7 @@ namespace StudioRuntimes.Managers
     /// <summary>Promo tiles and release information shown on the dashboard.</summary>
     public interface IInfoManager
     {
+        EventList<RmpPromoTile> PromoTiles { get; }
         Task<byte[]> DownloadPromoTileImage(RmpPromoTile promoTile);
         Task<byte[]> DownloadReleaseInfoImage(IVersionInfo versionInfo);
     }

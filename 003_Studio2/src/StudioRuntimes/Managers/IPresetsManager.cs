@@ -1,21 +1,21 @@
-using System.Collections.Generic;
 using System.Threading.Tasks;
+using Entities.Abstractions.Generics;
 using StudioRuntimes.Presets;
 
 namespace StudioRuntimes.Managers
 {
-    /// <summary>The selected team's presets (actor profiles, export and streaming settings).</summary>
+    /// <summary>The selected team's presets (actor profiles, export options, face filters).</summary>
     public interface IPresetsManager
     {
-        List<IStudioPreset> GetPresets(StudioPresetType presetType);
+        EventList<IStudioPreset> GetPresets(StudioPresetType presetType);
         bool HasCustomPresets(StudioPresetType presetType);
-        bool HasCustomPresetsAccess();
+        bool HasCustomPresetsAccess(StudioPresetType presetType);
         bool HasReachedCustomPresetsLimit(StudioPresetType presetType);
         bool CanAddCustomPreset(StudioPresetType presetType);
-        int GetCustomPresetsLimit();
+        int GetCustomPresetsLimit(StudioPresetType presetType);
         int GetCustomPresetsCount(StudioPresetType presetType);
-        Task<bool> AddPreset(IStudioPreset preset);
-        Task<bool> UpdatePreset(IStudioPreset preset);
-        Task<bool> DeletePreset(IStudioPreset preset);
+        Task<IStudioPreset> AddPreset(StudioPresetType presetType, string presetName, object presetData);
+        Task UpdatePreset(IStudioPreset preset, object presetData);
+        Task DeletePreset(IStudioPreset preset);
     }
 }

@@ -4,6 +4,7 @@ namespace StudioRuntimes.Presets
     public interface IStudioPreset
     {
         StudioPresetType PresetType { get; }
+        string PresetTypeName { get; }
         bool CanBeModified { get; }
         string PresetName { get; }
     }

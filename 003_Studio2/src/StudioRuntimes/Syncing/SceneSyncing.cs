@@ -23,6 +23,7 @@ namespace StudioRuntimes.Syncing
         private readonly TeamApi _teamApi;
         private readonly Func<SceneId, World> _getWorld;
 
+        public event EventHandler<SceneId> onSyncingStarted;
         public event EventHandler<SyncingCompletedArgs> onSyncingCompleted;
 
         public SceneSyncing(ILogger logger, TeamApi teamApi, Func<SceneId, World> getWorld)
@@ -44,6 +45,7 @@ namespace StudioRuntimes.Syncing
         {
             var started = DateTime.UtcNow;
             bool success = false;
+            onSyncingStarted?.Invoke(this, sceneId);
             try
             {
                 string url = await WorldUrl(teamId, projectId, sceneId);

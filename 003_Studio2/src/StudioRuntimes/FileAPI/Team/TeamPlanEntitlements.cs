@@ -29,5 +29,13 @@ namespace StudioRuntimes.FileAPI.Team
         public int CreatorSeatsLimit => entitlements?.CreatorSeatsLimit ?? 0;
         public bool TrialRejected { get; }
         public DateTime? ExpiresAt => _license?.ExpiresAt;
+
+        public int GetPresetsLimit(Presets.StudioPresetType presetType) => presetType switch
+        {
+            Presets.StudioPresetType.ACTOR_PROFILE => entitlements?.ActorPresetsLimit ?? 0,
+            Presets.StudioPresetType.EXPORT_OPTIONS => entitlements?.ExportOptionsPresetsLimit ?? 0,
+            Presets.StudioPresetType.FACE_FILTERS => entitlements?.FaceFiltersPresetsLimit ?? 0,
+            _ => 0,
+        };
     }
 }

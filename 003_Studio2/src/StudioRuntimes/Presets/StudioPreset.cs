@@ -1,0 +1,30 @@
+using GarmeDor.models;
+using Newtonsoft.Json;
+
+namespace StudioRuntimes.Presets
+{
+    /// <summary>A team preset kept by the team API; its data is JSON.</summary>
+    public class StudioPreset : IStudioPreset<string>
+    {
+        public RmpPreset preset { get; }
+
+        public StudioPreset(RmpPreset preset)
+        {
+            this.preset = preset;
+        }
+
+        public StudioPresetType PresetType => Managers.PresetsManager.ToStudioPresetType(preset.PresetType);
+        public string PresetTypeName => PresetType switch
+        {
+            StudioPresetType.ACTOR_PROFILE => "actor profile",
+            StudioPresetType.EXPORT_OPTIONS => "export options",
+            StudioPresetType.FACE_FILTERS => "face filters",
+            _ => PresetType.ToString(),
+        };
+        public bool CanBeModified => true;
+        public string PresetName => preset.name;
+        public string PresetData => preset.preset_data;
+
+        public T GetData<T>() => JsonConvert.DeserializeObject<T>(preset.preset_data);
+    }
+}
