@@ -1,18 +1,18 @@
 using System.Collections.Generic;
 using DeviceLibrary;
-using Entities;
 using Entities.Components;
-using StudioRuntimes.JalvorixDevices;
+using Entities.Components.LiveInput;
+using Entities.Persistence;
 
 namespace StudioRuntimes.Managers
 {
-    /// <summary>Pairs the live input devices of the active scene with its actors.</summary>
+    /// <summary>Pairs the live inputs of a scene with its actors.</summary>
     public interface IInputPairingManager
     {
-        bool HasAnyPairableInputDevice();
-        List<IJalvorixDevice> GetPairableDevicesOfType(InputDeviceTypes deviceType);
-        void PairLiveInputWithActor(NewtonComponent actor, IJalvorixDevice device);
-        void UnpairDeviceTypeFromActor(NewtonComponent actor, InputDeviceTypes deviceType);
-        void UnpairAllInputDevicesFromActor(NewtonComponent actor);
+        bool HasAnyPairableInputDevice(World world);
+        SortedDictionary<string, BaseLiveInputComponent> GetPairableDevicesOfType(InputDeviceTypes deviceType, World world);
+        List<BaseLiveInputComponent> PairLiveInputWithActor(IStudioScene scene, NewtonComponent actor, BaseLiveInputComponent liveInput, bool autoPairConnectedDevices);
+        void UnpairDeviceTypeFromActor(InputDeviceTypes deviceType, IStudioScene scene, NewtonComponent actor, bool autoPairConnectedDevices);
+        void UnpairAllInputDevicesFromActor(IStudioScene scene, NewtonComponent actor);
     }
 }
