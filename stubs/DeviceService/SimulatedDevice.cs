@@ -38,6 +38,8 @@ namespace Stubs.DeviceService
         public string StaticIp { get; private set; }
         public (byte r, byte g, byte b) RingLed { get; private set; }
         public string PairedUserId { get; private set; }
+        public string CommandApiKey { get; private set; }
+        public string AppVersion { get; set; } = "1.0.0";
 
         public SimulatedDevice(SimulatedDeviceKind kind, string deviceId, string name, uint hubFirmware, uint sensorFirmware)
         {
@@ -103,14 +105,22 @@ namespace Stubs.DeviceService
 
         public void SetRingLed(byte r, byte g, byte b) => RingLed = (r, g, b);
 
-        /// <summary>The phone app pairs with Studio when it is given the Command API key Studio expects.</summary>
-        public bool Pair(string commandApiKey, string expectedKey, string userId)
+        /// <summary>The phone app pairs with a Studio that gives it a Command API key, unless another user has it paired.</summary>
+        public bool Pair(string commandApiKey, string userId)
         {
-            if (Kind != SimulatedDeviceKind.PhoneApp || commandApiKey != expectedKey)
+            if (Kind != SimulatedDeviceKind.PhoneApp || string.IsNullOrEmpty(commandApiKey) || (PairedUserId != null && PairedUserId != userId))
                 return false;
+            CommandApiKey = commandApiKey;
             PairedUserId = userId;
             Changed?.Invoke(this);
             return true;
+        }
+
+        public void Unpair()
+        {
+            CommandApiKey = null;
+            PairedUserId = null;
+            Changed?.Invoke(this);
         }
     }
 }
