@@ -55,6 +55,8 @@ namespace Stubs.AppSync
         public JArray Organizations { get; } = new JArray();
         public JArray MotionAssets { get; } = new JArray();
         public ConcurrentDictionary<string, string> TeamAvatars { get; } = new ConcurrentDictionary<string, string>();
+        /// <summary>Entitlements a test gives a team (by team id); other teams have the free plan's.</summary>
+        public ConcurrentDictionary<string, JObject> TeamEntitlements { get; } = new ConcurrentDictionary<string, JObject>();
         /// <summary>Analytics events received (trackEvents, trackInMixpanel).</summary>
         public JArray TrackedEvents { get; } = new JArray();
 
@@ -426,7 +428,7 @@ namespace Stubs.AppSync
                     if (!list.Any(d => S(d, "device_id") == V("device_id")))
                     {
                         if (list.Count >= FREE_PLAN_DEVICE_LIMIT) throw new GraphQLError("Device limit reached", "DeviceLimitReached");
-                        list.Add(new JObject { ["device_id"] = V("device_id"), ["device_name"] = V("device_name"), ["time_invoked"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds() });
+                        list.Add(new JObject { ["device_id"] = V("device_id"), ["device_name"] = V("device_name"), ["time_invoked"] = DateTime.UtcNow });
                     }
                     return Event(events, "onChangedDeviceAccess", devices);
                 }
@@ -438,7 +440,7 @@ namespace Stubs.AppSync
                 }
                 case "revokeDeviceRequest":
                     return Event(events, "onRevokeDeviceRequest", new JObject
-                        { ["user_id"] = user, ["team_id"] = V("team_id"), ["device_id"] = V("device_id"), ["time"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds() });
+                        { ["user_id"] = user, ["team_id"] = V("team_id"), ["device_id"] = V("device_id"), ["time"] = DateTime.UtcNow });
                 case "getUsedTrials":
                 case "getUsedTeamTrials": return new JArray();
                 case "startS2TrialSubscriptions": return new JObject { ["result"] = false, ["error_message"] = "Trials are not available on the local stand-in" };
@@ -640,13 +642,14 @@ namespace Stubs.AppSync
             new[] { ("rmp_owners", "OWNER"), ("rmp_billing_admins", "BILLING_ADMIN"), ("rmp_creators", "CREATOR"), ("rmp_members", "MEMBER"), ("rmp_viewers", "VIEWER") }
                 .SelectMany(r => (team[r.Item1] ?? new JArray()).Select(u => ((string)u, r.Item2)));
 
-        private static JObject WithLicense(JObject team, string user)
+        private JObject WithLicense(JObject team, string user)
         {
             var copy = (JObject)team.DeepClone();
             copy["license"] = new JObject
             {
                 ["team_id"] = team["team_id"], ["role"] = Members(team).First(m => m.user == user).role, ["plan"] = "FREE", ["trial_sub_id"] = null, ["expires_at"] = null,
-                ["entitlements"] = new JObject { ["plan"] = "FREE", ["access_export_file_formats"] = new JArray() }
+                ["entitlements"] = TeamEntitlements.TryGetValue(S(team, "team_id"), out var set) ? set.DeepClone()
+                    : new JObject { ["plan"] = "FREE", ["access_export_file_formats"] = new JArray() }
             };
             return copy;
         }

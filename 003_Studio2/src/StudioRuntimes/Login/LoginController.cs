@@ -51,6 +51,9 @@ namespace StudioRuntimes.Login
         public EventList<RmpUserDevices> userDevicesList { get; } = new EventList<RmpUserDevices>();
         public UserSession userSession => _authentication.Session;
 
+        /// <summary>The team whose devices ListUserDevices lists (the selected one).</summary>
+        public Func<TeamId> selectedTeam { get; set; } = () => null;
+
         public LoginController(ILogger logger, Authentication authentication, TeamApi teamApi, RegistryStore keyValueStore)
         {
             _logger = logger.ForContext<LoginController>();
@@ -109,9 +112,11 @@ namespace StudioRuntimes.Login
 
         public void RaiseOnUserLogout() => onUserLogout?.Invoke(this, user);
 
+        public void RaiseTeamMaxDevicesReached(RmpUserDevices devices) => onTeamMaxDevicesReached?.Invoke(this, devices);
+
         public async Task<List<RmpUserDevices>> ListUserDevices()
         {
-            var response = await _teamApi.Query<JObject>(RmpSchema.Queries.ListUserDevices, new { team_id = (string)null });
+            var response = await _teamApi.Query<JObject>(RmpSchema.Queries.ListUserDevices, new { team_id = selectedTeam()?.Value });
             var devices = response?.Data?["listUserDevices"];
             var list = devices == null ? new List<RmpUserDevices>()
                 : devices is JArray array ? array.ToObject<List<RmpUserDevices>>() : new List<RmpUserDevices> { devices.ToObject<RmpUserDevices>() };

@@ -1,0 +1,73 @@
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using GarmeDor;
+using GarmeDor.models.auth;
+using StudioRuntimes.Login;
+using StudioRuntimes.Managers;
+using Xunit;
+
+namespace Studio.Tests.Runtime
+{
+    [Collection("Settings")]
+    public class LoginAndTeamTests : RuntimeTestBase
+    {
+        [Fact]
+        public async Task Sign_in_loads_team_and_dashboard_and_the_next_run_signs_in_by_refresh_token()
+        {
+            var (runtime, email) = await SignedInRuntime();
+            Assert.Equal(email, runtime.loginAPI.user.email);
+            var team = Assert.Single(runtime.teamAPI.rootData.teams);
+            Assert.Equal(team.team_id, runtime.teamAPI.selectedTeamId);
+            Assert.Equal(runtime.loginAPI.user.userId, Assert.Single(runtime.teamAPI.teamData.teamMembers).userId);
+            Assert.True(runtime.loginAPI.user.isAdmin);
+
+            var next = await NewRuntime();
+            Assert.True(await next.loginAPI.SignInWithRefreshToken());
+            Assert.Equal(runtime.loginAPI.user.userId, next.loginAPI.user.userId);
+
+            // Signing out forgets the token: the run after that shows the login form.
+            next.loginAPI.SignOut();
+            int formShown = 0;
+            LoginController.onLoginFormShown += (_, _) => formShown++;
+            Assert.False(await (await NewRuntime()).loginAPI.SignInWithRefreshToken());
+            Assert.Equal(1, formShown);
+        }
+
+        [Fact]
+        public async Task Wrong_password_fails_and_a_second_device_is_over_the_free_plan_limit()
+        {
+            var (runtime, email) = await SignedInRuntime();
+            string failure = null;
+            var other = await NewRuntime();
+            other.loginAPI.onUserLoginFail += (_, reason) => failure = reason;
+            Assert.False(await other.loginAPI.SignIn(email, "Wrong0Password"));
+            Assert.Equal("NotAuthorized", failure);
+
+            var devices = await runtime.loginAPI.ListUserDevices();
+            Assert.Equal(runtime.deviceLimitManager.deviceId, devices.Single().devices.Single().device_id);
+            var api = new TeamApi(Logger, AuthEnvironment.LocalHost) { AuthToken = () => runtime.loginAPI.userSession.idToken };
+            Assert.Null(await new DeviceLimitManager(Logger, api, "other-device", "Other").InvokeDeviceAccess(runtime.loginAPI.user.userId, runtime.teamAPI.selectedTeamId));
+        }
+
+        [Fact]
+        public async Task Dashboard_follows_creates_renames_and_deletes()
+        {
+            var (runtime, _) = await SignedInRuntime();
+            var dashboard = runtime.dashboardAPI;
+            var project = await dashboard.CreateProject("P");
+            var scene = await dashboard.CreateScene(project.project_id, "S");
+            Assert.Equal("P", dashboard.GetProjectNameFromId(project.project_id));
+            Assert.Equal(1, dashboard.GetProjectSceneCount(project.project_id));
+            await dashboard.RenameScene(scene, "S2");
+            Assert.Equal("S2", dashboard.GetSceneNameFromId(scene.scene_id));
+            Assert.True(dashboard.CanModifyOrDeleteAsset(runtime.loginAPI.user, scene));
+
+            await runtime.SyncDashboard(runtime.teamAPI.selectedTeamId);
+            Assert.Equal("S2", dashboard.GetSceneNameFromId(scene.scene_id));
+            await dashboard.DeleteProject(project);
+            Assert.Null(dashboard.GetSceneFromId(scene.scene_id));
+            Assert.Empty(dashboard.dashboardData.projects);
+        }
+    }
+}
