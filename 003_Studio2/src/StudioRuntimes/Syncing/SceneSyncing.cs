@@ -41,8 +41,10 @@ namespace StudioRuntimes.Syncing
                 Upload(teamId, projectId, sceneId, world).FireAndForgetExecute();
         }
 
+        /// <summary>Uploads the world as it is at the call.</summary>
         public async Task<bool> Upload(TeamId teamId, ProjectId projectId, SceneId sceneId, World world)
         {
+            byte[] bytes = WorldSerializer.SerializeToBytes(world);
             var started = DateTime.UtcNow;
             bool success = false;
             onSyncingStarted?.Invoke(this, sceneId);
@@ -51,7 +53,7 @@ namespace StudioRuntimes.Syncing
                 string url = await WorldUrl(teamId, projectId, sceneId);
                 if (url != null)
                 {
-                    var response = await s_httpClient.PutAsync(url, new ByteArrayContent(WorldSerializer.SerializeToBytes(world)));
+                    var response = await s_httpClient.PutAsync(url, new ByteArrayContent(bytes));
                     success = response.IsSuccessStatusCode;
                 }
             }
