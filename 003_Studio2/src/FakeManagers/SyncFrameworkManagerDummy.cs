@@ -1,7 +1,6 @@
 using System;
 using Entities.Abstractions.Generics;
 using StudioRuntimes.Managers;
-using StudioRuntimes.Managers.ContentPackages;
 using StudioRuntimes.Syncing;
 using Task = System.Threading.Tasks.Task;
 
