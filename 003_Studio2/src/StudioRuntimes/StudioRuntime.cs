@@ -201,7 +201,7 @@ namespace StudioRuntimes
         public async Task<RmpScene> CopySampleScene(RmpScene rmpScene, TeamId teamId, IProgress<float> progress = null)
         {
             RmpProject project = dashboardAPIImplementation.dashboardData.projects.FirstOrDefault(p => p.IsSampleProject())
-                                 ?? await dashboardAPIImplementation.CreateProject(RmpProject.SAMPLE_PROJECT_NAME);
+                                 ?? await dashboardAPIImplementation.CreateProject(teamId, RmpProject.SAMPLE_PROJECT_NAME);
             return await CopySampleSceneToProject(teamId, project.project_id, rmpScene, progress);
         }
 

@@ -55,18 +55,20 @@ namespace Studio.Tests.Runtime
         {
             var (runtime, _) = await SignedInRuntime();
             var dashboard = runtime.dashboardAPI;
-            var project = await dashboard.CreateProject("P");
-            var scene = await dashboard.CreateScene(project.project_id, "S");
+            var team = runtime.teamAPI.selectedTeamId;
+            var project = await dashboard.CreateProject(team, "P");
+            var scene = await dashboard.CreateScene(team, project.project_id, "S");
             Assert.Equal("P", dashboard.GetProjectNameFromId(project.project_id));
             Assert.Equal(1, dashboard.GetProjectSceneCount(project.project_id));
             await dashboard.RenameScene(scene, "S2");
-            Assert.Equal("S2", dashboard.GetSceneNameFromId(scene.scene_id));
+            Assert.Equal("S2", dashboard.GetSceneNameFromId(project.project_id, scene.scene_id));
+            Assert.Single(dashboard.dashboardData.projectScenes[project.project_id]);
             Assert.True(dashboard.CanModifyOrDeleteAsset(runtime.loginAPI.user, scene));
 
-            await runtime.SyncDashboard(runtime.teamAPI.selectedTeamId);
-            Assert.Equal("S2", dashboard.GetSceneNameFromId(scene.scene_id));
-            await dashboard.DeleteProject(project);
-            Assert.Null(dashboard.GetSceneFromId(scene.scene_id));
+            await runtime.SyncDashboard(team);
+            Assert.Equal("S2", dashboard.GetSceneNameFromId(null, scene.scene_id));
+            await dashboard.DeleteProject(project.team_id, project.project_id, true);
+            Assert.Null(dashboard.GetSceneFromId(null, scene.scene_id));
             Assert.Empty(dashboard.dashboardData.projects);
         }
     }

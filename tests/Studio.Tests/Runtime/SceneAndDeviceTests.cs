@@ -31,8 +31,8 @@ namespace Studio.Tests.Runtime
         private async Task<(StudioRuntimes.StudioRuntime runtime, IStudioScene scene)> OpenNewScene()
         {
             var (runtime, _) = await SignedInRuntime();
-            var project = await runtime.dashboardAPI.CreateProject("P");
-            var rmpScene = await runtime.dashboardAPI.CreateScene(project.project_id, "S");
+            var project = await runtime.dashboardAPI.CreateProject(runtime.teamAPI.selectedTeamId, "P");
+            var rmpScene = await runtime.dashboardAPI.CreateScene(runtime.teamAPI.selectedTeamId, project.project_id, "S");
             var scene = await runtime.OpenScene(rmpScene.team_id, project.project_id, rmpScene.scene_id, null, true, true);
             Assert.Same(scene, runtime.sceneManager.GetActiveIStudioScene());
             return (runtime, scene);

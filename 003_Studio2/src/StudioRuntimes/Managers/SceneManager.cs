@@ -55,7 +55,7 @@ namespace StudioRuntimes.Managers
                 return open;
             }
 
-            RmpScene rmpScene = _dashboardAPI.GetSceneFromId(sceneId) ?? new RmpScene { scene_id = sceneId };
+            RmpScene rmpScene = _dashboardAPI.GetSceneFromId(projectId, sceneId) ?? new RmpScene { scene_id = sceneId };
             rmpScene.team_id ??= teamId;
             rmpScene.project_id ??= projectId;
             progress?.Report(0.1f);

@@ -47,54 +47,63 @@ namespace StudioRuntimes.FileAPI.Dashboard
             _teamId = teamId;
 
             List<RmpProjectWithScenesDTO> projects = await _teamApi.ListProjectsWithScenes(teamId) ?? new List<RmpProjectWithScenesDTO>();
-            dashboardData.projects.Clear();
-            dashboardData.scenes.Clear();
+            dashboardData.Clear();
             foreach (RmpProjectWithScenesDTO dto in projects)
             {
                 RmpProject project = RmpProject.FromDTO(dto);
                 if (project.is_deleted)
                     continue;
                 dashboardData.projects.Add(project);
-                dashboardData.scenes.AddRange((dto.Scenes ?? new List<RmpScene>()).Where(s => !s.is_deleted));
+                dashboardData.projectScenes[project.project_id] = new EventList<RmpScene>();
+                foreach (RmpScene scene in (dto.Scenes ?? new List<RmpScene>()).Where(s => !s.is_deleted))
+                    dashboardData.AddScene(scene);
             }
+            dashboardData.sampleScenes.Clear();
+            dashboardData.sampleScenes.AddRange(await _teamApi.ListSampleScenes() ?? new List<RmpScene>());
 
             await _teamApi.SubscribeToProjectEvents(teamId, OnProjectEvent);
             await _teamApi.SubscribeToSceneEvents(teamId, OnSceneEvent);
             onDashboardDataLoaded?.Invoke(this, EventArgs.Empty);
         }
 
-        public async Task<RmpProject> CreateProject(string name, IProgress<float> progress = null)
+        public async Task<RmpProject> CreateProject(TeamId teamId, string name, IProgress<float> progressor = null)
         {
             RmpProject project = await _teamApi.CreateProject(new RmpCreateProject
             {
-                team_id = _teamId, project_id = ProjectId.FromString(Guid.NewGuid().ToString()), name = name,
+                team_id = teamId, project_id = ProjectId.FromString(Guid.NewGuid().ToString()), name = name,
             }, true);
             AddOrUpdate(project);
-            progress?.Report(1f);
+            dashboardData.projectScenes.TryAdd(project.project_id, new EventList<RmpScene>());
+            progressor?.Report(1f);
             return project;
         }
 
-        public Task<RmpProject> CreateDefaultProject() => CreateProject(RmpProject.DEFAULT_PROJECT_NAME);
+        /// <summary>The user's own first project, named after them.</summary>
+        public Task<RmpProject> CreateDefaultProject(TeamId teamId, StudioUser user, IProgress<float> progressor = null) =>
+            CreateProject(teamId, string.IsNullOrEmpty(user?.displayName) ? RmpProject.DEFAULT_PROJECT_NAME : string.Format(RmpProject.DEFAULT_USER_PROJECT_NAME, user.displayName), progressor);
 
         public async Task RenameProject(RmpProject project, string name)
         {
             AddOrUpdate(await _teamApi.UpdateProject(new RmpProjectInput { team_id = project.team_id, project_id = project.project_id, name = name }, true));
         }
 
-        public async Task DeleteProject(RmpProject project)
+        /// <summary>Deletes the project with its scenes; notify raises the deleted events.</summary>
+        public async Task DeleteProject(TeamId teamId, ProjectId projectId, bool notify)
         {
-            await _teamApi.DeleteProject(new RmpProjectInput { team_id = project.team_id, project_id = project.project_id, is_deleted = true }, true);
-            Remove(project);
+            await _teamApi.DeleteProject(new RmpProjectInput { team_id = teamId, project_id = projectId, is_deleted = true }, true);
+            RmpProject known = GetProjectFromId(projectId);
+            if (known != null)
+                Remove(known, notify);
         }
 
-        public async Task<RmpScene> CreateScene(ProjectId projectId, string name, IProgress<float> progress = null)
+        public async Task<RmpScene> CreateScene(TeamId teamId, ProjectId projectId, string name, IProgress<float> progressor = null)
         {
             RmpScene scene = await _teamApi.CreateScene(new RmpCreateScene
             {
-                team_id = _teamId, project_id = projectId, scene_id = SceneId.FromString(Guid.NewGuid().ToString()), name = name,
+                team_id = teamId, project_id = projectId, scene_id = SceneId.FromString(Guid.NewGuid().ToString()), name = name,
             }, true);
             AddOrUpdate(scene);
-            progress?.Report(1f);
+            progressor?.Report(1f);
             return scene;
         }
 
@@ -103,28 +112,45 @@ namespace StudioRuntimes.FileAPI.Dashboard
             AddOrUpdate(await _teamApi.UpdateScene(new RmpSceneInput { project_id = scene.project_id, scene_id = scene.scene_id, name = name }, true));
         }
 
-        public async Task DeleteScene(RmpScene scene)
+        public async Task DeleteScene(TeamId teamId, ProjectId projectId, SceneId sceneId, bool notify)
         {
-            await _teamApi.DeleteScene(new RmpSceneInput { project_id = scene.project_id, scene_id = scene.scene_id, is_deleted = true }, true);
-            Remove(scene);
+            await _teamApi.DeleteScene(new RmpSceneInput { project_id = projectId, scene_id = sceneId, is_deleted = true }, true);
+            RmpScene known = GetSceneFromId(sceneId);
+            if (known != null)
+                Remove(known, notify);
         }
 
-        public RmpProject GetProjectFromId(ProjectId projectId) => dashboardData.projects.FirstOrDefault(p => p.project_id == projectId);
+        /// <summary>With userModifiable, only a project the user may change (not the sample scenes project).</summary>
+        public RmpProject GetProjectFromId(ProjectId projectId, bool userModifiable = false) =>
+            dashboardData.projects.FirstOrDefault(p => p.project_id == projectId && (!userModifiable || p.IsUserModifiable()));
 
-        public bool TryGetProjectFromId(ProjectId projectId, out RmpProject project) => (project = GetProjectFromId(projectId)) != null;
+        public bool TryGetProjectFromId(ProjectId projectId, out RmpProject project, bool userModifiable = false) =>
+            (project = GetProjectFromId(projectId, userModifiable)) != null;
 
-        public bool TryGetFirstValidProject(out RmpProject project) =>
-            (project = dashboardData.projects.FirstOrDefault(p => !p.is_deleted && p.IsUserModifiable())) != null;
+        /// <summary>The user's own first modifiable project, else the team's first modifiable one.</summary>
+        public bool TryGetFirstValidProject(UserId userId, out RmpProject project)
+        {
+            List<RmpProject> modifiable = dashboardData.projects.Where(p => !p.is_deleted && p.IsUserModifiable()).ToList();
+            project = modifiable.FirstOrDefault(p => p.created_by == userId) ?? modifiable.FirstOrDefault();
+            return project != null;
+        }
 
         public string GetProjectNameFromId(ProjectId projectId) => GetProjectFromId(projectId)?.name;
 
-        public int GetProjectSceneCount(ProjectId projectId) => dashboardData.scenes.Count(s => s.project_id == projectId);
+        /// <summary>An unpublished scene is one the server has not stamped yet (made offline, still to sync).</summary>
+        private static bool IsPublished(RmpScene scene) => scene.last_modified > 0;
 
-        public RmpScene GetSceneFromId(SceneId sceneId) => dashboardData.scenes.FirstOrDefault(s => s.scene_id == sceneId);
+        public int GetProjectSceneCount(ProjectId projectId, bool hideUnpublishedScenes = false, UserId authorFilter = null) =>
+            dashboardData.scenes.Count(s => s.project_id == projectId && (!hideUnpublishedScenes || IsPublished(s)) && (authorFilter == null || s.created_by == authorFilter));
 
-        public string GetSceneNameFromId(SceneId sceneId) => GetSceneFromId(sceneId)?.name;
+        private RmpScene GetSceneFromId(SceneId sceneId) => dashboardData.scenes.FirstOrDefault(s => s.scene_id == sceneId);
 
-        public List<RmpScene> GetAllScenes() => dashboardData.scenes.ToList();
+        public RmpScene GetSceneFromId(ProjectId projectId, SceneId sceneId) =>
+            dashboardData.scenes.FirstOrDefault(s => s.scene_id == sceneId && (projectId == null || s.project_id == projectId));
+
+        public string GetSceneNameFromId(ProjectId projectId, SceneId sceneId) => GetSceneFromId(projectId, sceneId)?.name;
+
+        public List<RmpScene> GetAllScenes(bool hideUnpublishedScenes) => dashboardData.scenes.Where(s => !hideUnpublishedScenes || IsPublished(s)).ToList();
 
         /// <summary>Viewers modify nothing; creators only what they made; owners and admins anything.</summary>
         public bool CanModifyOrDeleteAsset(StudioUser user, RmpAssetBase asset) =>
@@ -133,7 +159,7 @@ namespace StudioRuntimes.FileAPI.Dashboard
         private void OnProjectEvent(RmpProject project)
         {
             if (project.is_deleted)
-                Remove(project);
+                Remove(project, true);
             else
                 AddOrUpdate(project);
         }
@@ -141,7 +167,7 @@ namespace StudioRuntimes.FileAPI.Dashboard
         private void OnSceneEvent(RmpScene scene)
         {
             if (scene.is_deleted)
-                Remove(scene);
+                Remove(scene, true);
             else
                 AddOrUpdate(scene);
         }
@@ -169,7 +195,7 @@ namespace StudioRuntimes.FileAPI.Dashboard
             int index = dashboardData.scenes.FindIndex(s => s.scene_id == scene.scene_id);
             if (index < 0)
             {
-                dashboardData.scenes.Add(scene);
+                dashboardData.AddScene(scene);
                 onSceneAdded?.Invoke(this, scene);
                 return;
             }
@@ -178,21 +204,23 @@ namespace StudioRuntimes.FileAPI.Dashboard
             onSceneUpdated?.Invoke(this, dashboardData.scenes[index]);
         }
 
-        private void Remove(RmpProject project)
+        private void Remove(RmpProject project, bool notify)
         {
             RmpProject known = GetProjectFromId(project.project_id);
             if (known == null)
                 return;
-            dashboardData.projects.Remove(known);
             foreach (RmpScene scene in dashboardData.scenes.Where(s => s.project_id == project.project_id).ToList())
-                Remove(scene);
-            onProjectDeleted?.Invoke(this, known);
+                Remove(scene, notify);
+            dashboardData.projects.Remove(known);
+            dashboardData.projectScenes.Remove(known.project_id);
+            if (notify)
+                onProjectDeleted?.Invoke(this, known);
         }
 
-        private void Remove(RmpScene scene)
+        private void Remove(RmpScene scene, bool notify)
         {
             RmpScene known = GetSceneFromId(scene.scene_id);
-            if (known != null && dashboardData.scenes.Remove(known))
+            if (known != null && dashboardData.RemoveScene(known) && notify)
                 onSceneDeleted?.Invoke(this, known);
         }
     }
