@@ -5,6 +5,7 @@ using Entities.Helper;
 using Entities.Persistence;
 using Entities.Persistence.Serializer;
 using GarmeDor;
+using GarmeDor.models;
 using GarmeDor.models.inputs;
 using GarmeDor.models.ValueObjects;
 using Serilog;
@@ -23,7 +24,7 @@ namespace StudioRuntimes.Syncing
         private readonly TeamApi _teamApi;
         private readonly Func<SceneId, World> _getWorld;
 
-        public event EventHandler<SceneId> onSyncingStarted;
+        public event EventHandler<SyncedScene> onSyncingStarted;
         public event EventHandler<SyncingCompletedArgs> onSyncingCompleted;
 
         public SceneSyncing(ILogger logger, TeamApi teamApi, Func<SceneId, World> getWorld)
@@ -47,7 +48,10 @@ namespace StudioRuntimes.Syncing
             byte[] bytes = WorldSerializer.SerializeToBytes(world);
             var started = DateTime.UtcNow;
             bool success = false;
-            onSyncingStarted?.Invoke(this, sceneId);
+            var synced = new SyncedScene(projectId, sceneId);
+            SyncingSceneItem item = synced.Add(new RmpScene { team_id = teamId, project_id = projectId, scene_id = sceneId, name = world.Name });
+            onSyncingStarted?.Invoke(this, synced);
+            item.SetStatus(SyncItemStatus.UPLOADING);
             try
             {
                 string url = await WorldUrl(teamId, projectId, sceneId);
@@ -60,8 +64,13 @@ namespace StudioRuntimes.Syncing
             catch (Exception e)
             {
                 _logger.Warning(e, "Uploading the scene {SceneId} failed", sceneId?.Value);
+                item.SetStatus(SyncItemStatus.FAILED, e);
             }
-            onSyncingCompleted?.Invoke(this, new SyncingCompletedArgs((long)(DateTime.UtcNow - started).TotalMilliseconds, nameof(SceneSyncing), success));
+            if (success)
+                item.SetStatus(SyncItemStatus.SYNCED);
+            else if (item.status != SyncItemStatus.FAILED)
+                item.SetStatus(SyncItemStatus.FAILED, new InvalidOperationException("The file store refused the scene"));
+            onSyncingCompleted?.Invoke(this, new SyncingCompletedArgs((long)(DateTime.UtcNow - started).TotalMilliseconds, nameof(SceneSyncing), success, success ? bytes.Length : 0));
             return success;
         }
 

@@ -3,9 +3,10 @@ namespace StudioRuntimes.Syncing
     /// <summary>Where one synced item stands.</summary>
     public enum SyncItemStatus
     {
-        Pending,
-        Syncing,
-        Synced,
-        Failed,
+        Unsynced,
+        WAITING,
+        UPLOADING,
+        SYNCED,
+        FAILED,
     }
 }

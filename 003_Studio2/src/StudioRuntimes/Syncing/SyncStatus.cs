@@ -3,10 +3,9 @@ namespace StudioRuntimes.Syncing
     /// <summary>Whether the cloud syncing is reachable and working.</summary>
     public enum SyncStatus
     {
-        Offline,
-        Connecting,
-        Synced,
-        Syncing,
-        Failed,
+        UP_TO_DATE,
+        SYNCING,
+        OFFLINE,
+        ERROR,
     }
 }

@@ -1,19 +1,32 @@
+using System;
+using System.Linq;
 using Entities.Abstractions.Generics;
 using GarmeDor.models.ValueObjects;
 
 namespace StudioRuntimes.Syncing
 {
-    /// <summary>An open scene with the items of it that are being synced.</summary>
+    /// <summary>An open scene with the items of it that are being synced; its status follows its items'.</summary>
     public class SyncedScene
     {
-        public SceneId sceneId { get; }
-        public string name { get; }
-        public EventList<SyncingSceneItem> items { get; } = new EventList<SyncingSceneItem>();
+        public event EventHandler<SyncStatusChangedEventArgs> onSyncStatusChanged;
 
-        public SyncedScene(SceneId sceneId, string name)
+        public ProjectId projectId { get; }
+        public SceneId sceneId { get; }
+        public EventList<SyncingSceneItem> syncingItems { get; } = new EventList<SyncingSceneItem>();
+        public Exception Error => syncingItems.FirstOrDefault(i => i.status == SyncItemStatus.FAILED)?.Error;
+
+        public SyncedScene(ProjectId projectId, SceneId sceneId)
         {
+            this.projectId = projectId;
             this.sceneId = sceneId;
-            this.name = name;
+        }
+
+        public SyncingSceneItem Add(GarmeDor.models.RmpAssetBase asset)
+        {
+            var item = new SyncingSceneItem(asset);
+            item.onStatusUpdated += (_, status) => onSyncStatusChanged?.Invoke(this, new SyncStatusChangedEventArgs(status, item.Error));
+            syncingItems.Add(item);
+            return item;
         }
     }
 }

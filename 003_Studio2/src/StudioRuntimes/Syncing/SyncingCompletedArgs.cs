@@ -7,9 +7,11 @@ namespace StudioRuntimes.Syncing
         public long syncTimeInMillis { get; }
         public string syncerType { get; }
         public bool success { get; }
+        public long bytesSynced { get; }
 
-        public SyncingCompletedArgs(long syncTimeInMillis, string syncerType, bool success)
+        public SyncingCompletedArgs(long syncTimeInMillis, string syncerType, bool success, long bytesSynced)
         {
+            this.bytesSynced = bytesSynced;
             this.syncTimeInMillis = syncTimeInMillis;
             this.syncerType = syncerType;
             this.success = success;

@@ -1,25 +1,31 @@
 using System;
+using GarmeDor.models;
 
 namespace StudioRuntimes.Syncing
 {
-    /// <summary>A dashboard element (project or scene) waiting to be synced, with its state.</summary>
+    /// <summary>A dashboard element (a project, or a scene of it) being synced, with its state.</summary>
     public class SyncingDashboardItem
     {
-        public event EventHandler<SyncItemStatus> onStatusChanged;
+        public event EventHandler<SyncItemStatus> onStatusUpdated;
 
-        public string name { get; }
-        public SyncItemStatus status { get; private set; }
+        public RmpProject Project { get; }
+        public RmpScene Scene { get; }
+        public SyncItemStatus status { get; private set; } = SyncItemStatus.WAITING;
+        public Exception Error { get; private set; }
 
-        public SyncingDashboardItem(string name, SyncItemStatus status)
+        public SyncingDashboardItem(RmpProject project, RmpScene scene)
         {
-            this.name = name;
-            this.status = status;
+            Project = project;
+            Scene = scene;
         }
 
-        public void SetStatus(SyncItemStatus newStatus)
+        public RmpAssetBase GetRmpAssetBase() => (RmpAssetBase)Scene ?? Project;
+
+        public void SetStatus(SyncItemStatus newStatus, Exception error = null)
         {
             status = newStatus;
-            onStatusChanged?.Invoke(this, newStatus);
+            Error = error;
+            onStatusUpdated?.Invoke(this, newStatus);
         }
     }
 }

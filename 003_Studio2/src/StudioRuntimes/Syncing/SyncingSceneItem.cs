@@ -1,25 +1,30 @@
 using System;
+using GarmeDor.models;
 
 namespace StudioRuntimes.Syncing
 {
-    /// <summary>One element of a scene being synced.</summary>
+    /// <summary>One asset of a scene being synced.</summary>
     public class SyncingSceneItem
     {
-        public event EventHandler<SyncItemStatus> onStatusChanged;
+        public event EventHandler<SyncItemStatus> onStatusUpdated;
 
-        public string name { get; }
-        public SyncItemStatus status { get; private set; }
+        public RmpAssetBase RmpSceneAsset { get; }
+        public SyncProgress Progress { get; } = new SyncProgress();
+        public SyncItemStatus status { get; private set; } = SyncItemStatus.WAITING;
+        public Exception Error { get; private set; }
 
-        public SyncingSceneItem(string name, SyncItemStatus status)
+        public SyncingSceneItem(RmpAssetBase asset)
         {
-            this.name = name;
-            this.status = status;
+            RmpSceneAsset = asset;
         }
 
-        public void SetStatus(SyncItemStatus newStatus)
+        public void SetStatus(SyncItemStatus newStatus, Exception error = null)
         {
             status = newStatus;
-            onStatusChanged?.Invoke(this, newStatus);
+            Error = error;
+            if (newStatus == SyncItemStatus.SYNCED)
+                Progress.Report(1f);
+            onStatusUpdated?.Invoke(this, newStatus);
         }
     }
 }
