@@ -14,7 +14,7 @@ using StudioRuntimes.JalvorixDevices;
 using Studio2.Scripts.UI.Elements;
 using Studio2.Scripts.UI.MessageBox;
 using System;
-using StudioUpdateManager;
+using static StudioUpdateManager;
 using System.Collections.Generic;
 using JalvorixSession.models;
 using Entities.Components;

@@ -24,7 +24,7 @@ using StudioRuntimes;
 using StudioRuntimes.FileAPI.Team;
 using StudioRuntimes.Presets;
 using StudioRuntimes.JalvorixDevices;
-using StudioUpdateManager;
+using static StudioUpdateManager;
 using Studio.LiveStreamFrames.Structs;
 using Studio2.Scripts.Managers;
 using Studio2.Scripts.UI.Elements;

@@ -7,13 +7,11 @@ using Assets.Studio2.Scripts.Views.UI.LiveStreamingView;
 using DeviceLibrary.Models;
 using EntitiesExporters.Export;
 using EntitiesExporters.Importers.FBX;
-using MotionLibrary.models;
 using Newtonsoft.Json;
 using GarmeDor.models.ValueObjects;
 using Serilog;
 using Studio.LiveStreamFrames.Structs;
 using StudioRuntimes.LiveStreaming;
-using StudioScripts.Views.UI.OnboardingView;
 using UnityEngine;
 
 namespace Studio2.Scripts.Managers

@@ -330,7 +330,7 @@ public class MainInitializer : MonoBehaviour
         return persistentDataPath;
     }
     
-    private IEnumerable ProgressLog(string eventToLog)
+    private IEnumerator ProgressLog(string eventToLog)
     {
         _splashScreen.AddProgressText(eventToLog);
         _logger.Verbose(eventToLog);
