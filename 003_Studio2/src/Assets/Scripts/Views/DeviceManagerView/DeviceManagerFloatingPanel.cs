@@ -7,7 +7,6 @@ using Serilog;
 using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.Utilities;
 using Studio2.Scripts.Views.Notifications;
-using Jalvorix.Communications.USB;
 using Jalvorix.Smartsuit.Studio;
 using StudioRuntimes;
 using StudioRuntimes.Managers;

@@ -15,7 +15,6 @@ using Assets.Studio2.Scripts.Views.SceneView.UI.ActorProfile;
 using Assets.Studio2.Scripts.Views.SceneView.UI.Calibration;
 using Assets.Studio2.Scripts.Views.SceneView.UI.CommercialFlows;
 using Assets.Studio2.Scripts.Views.SceneView.UI.StudioSettings;
-using Assets.Studio2.Scripts.Views.SceneView.UI.StudioSettings.SettingsEnums;
 using Assets.Studio2.Scripts.Views.UI.LiveStreamingView;
 using Assets.Studio2.Scripts.Views.UserRatingView;
 using DeviceLibrary;

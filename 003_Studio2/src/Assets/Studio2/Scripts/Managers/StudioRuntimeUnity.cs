@@ -9,7 +9,6 @@ using Assets.Studio2.Scripts.Managers;
 using Assets.Studio2.Scripts.UI;
 using Assets.Studio2.Scripts.Views;
 using Assets.Studio2.Scripts.Views.UserRatingView;
-using CommandLine;
 using DeviceLibrary.Interfaces;
 using DeviceLibrary.USB;
 using DeviceLibrary.WiFi;

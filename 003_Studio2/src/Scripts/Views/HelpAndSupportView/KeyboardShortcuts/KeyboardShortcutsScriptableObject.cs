@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using Entities.Abstractions.Generics;
-using Studio2.Scripts.Elements;
 using Studio2.Scripts.Managers.ShortcutsManager.DataStructures;
 using Studio2.Scripts.Models;
-using Studio2.Scripts.Signals.ShortcutsSignals;
 using UnityEngine;
 
 namespace Assets.Studio2.Scripts.Views.HelpAndSupportView.KeyboardShortcuts

@@ -7,7 +7,6 @@ using Entities.Animation.Actions.LiveActions;
 using Entities.Components;
 using Entities.Components.LiveInput;
 using Entities.Helper;
-using Jalvorix.Data;
 using StudioRuntimes;
 using System;
 using Studio2.Scripts.UI;

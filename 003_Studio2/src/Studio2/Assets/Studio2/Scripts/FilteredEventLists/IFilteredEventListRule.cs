@@ -1,10 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
-using Jalvorix.Core.AttributesAndCustomDrawers.Scripts.AttributesAndDrawers.Core;
 using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels;
 using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels.FloatingPanelShared;
-using Studio.Scripts.SimpleDlls;
-using Studio2.Scripts.Data.RecordingCreation;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Pool;

@@ -1,15 +1,7 @@
 using System;
 using JalvorixSession.models;
-using Studio2.Scripts.Data.Backend.Rating;
 using Studio2.Scripts.Managers;
-using Studio2.Scripts.Jalvorix.Utils;
-using Studio2.Scripts.Utils;
-using Studio2.Scripts.Utils.ComparerWrapper;
 using Studio2.Scripts.Views.DashboardView.UI;
-using Studio2.Scripts.Views.LibraryTileView;
-using Studio2.Scripts.Views.SceneView.UI.MotionLibrary;
-using Studio2.Scripts.Views.UI.DashboardView.UI;
-using Studio2.Scripts.Views.UserRatingView;
 using StudioRuntimes.FileAPI.Dashboard;
 
 namespace Studio2.Scripts.FilteredEventLists

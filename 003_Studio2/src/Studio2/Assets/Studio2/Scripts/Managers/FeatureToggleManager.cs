@@ -1,8 +1,4 @@
-using Studio2.Scripts.Utils.Conventions;
-using Studio2.Scripts.XR;
-using Jalvorix.Core.AttributesAndCustomDrawers.Scripts.AttributesAndDrawers.Core;
 using Studio2.Scripts.DependencyInjection;
-using Studio2.Scripts.DependencyInjection.TransientHierarchyInjection;
 
 namespace Studio2.Scripts.Managers
 {

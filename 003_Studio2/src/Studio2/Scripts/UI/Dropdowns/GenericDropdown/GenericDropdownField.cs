@@ -1,7 +1,6 @@
 using System;
 using Assets.Studio2.Scripts.Models.Sources;
 using Entities.Abstractions.Generics;
-using Jalvorix.Smartsuit.Studio.Popup;
 using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels;
 using UnityEngine;
 using UnityEngine.UI;

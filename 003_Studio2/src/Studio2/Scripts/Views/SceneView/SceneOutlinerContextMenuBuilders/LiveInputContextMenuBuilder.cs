@@ -15,7 +15,6 @@ using Studio2.Scripts.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static OptitrackDeviceExtensions;
 
 namespace Assets.Studio2.Scripts.Views.SceneView.SceneOutlinerContextMenuBuilders
 {

@@ -4,7 +4,6 @@ using JalvorixSession.models;
 using StudioRuntimes.FileAPI.Dashboard;
 using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.FilteredEventLists.Rules;
-using Studio2.Scripts.Views.MotionLibraryPanelView.Models;
 using Studio2.Scripts.Views.SceneView;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Assets.Studio2.Scripts.Managers.StudioManager;
 using Assets.Studio2.Scripts.Views.GraphView;
 using Entities.Animation.AnimXCurves;
 using Studio2.Scripts.Views.GraphView;

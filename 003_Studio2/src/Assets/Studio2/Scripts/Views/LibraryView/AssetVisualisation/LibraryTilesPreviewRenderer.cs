@@ -8,7 +8,6 @@ using JalvorixSession.models;
 using Serilog;
 using Entities.Abstractions.Helper;
 using Studio2.Scripts.DependencyInjection;
-using Studio2.Scripts.UI.Contextmenus.Elements;
 using Studio2.Scripts.Views.LibraryView.LibraryAssetEntry;
 using Studio2.Scripts.Views.LibraryView.TileManagement;
 using UnityEngine;

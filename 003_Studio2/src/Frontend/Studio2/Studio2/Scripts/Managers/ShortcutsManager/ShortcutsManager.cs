@@ -8,7 +8,6 @@ using UnityEngine.InputSystem.Controls;
 using UnityEngine.InputSystem.Utilities;
 using Assets.Studio2.Scripts.Managers;
 using Assets.Studio2.Scripts.Views.HelpAndSupportView.KeyboardShortcuts;
-using CommandLine;
 using Studio2.CustomInspector;
 using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.Managers.ShortcutsManager.DataStructures;

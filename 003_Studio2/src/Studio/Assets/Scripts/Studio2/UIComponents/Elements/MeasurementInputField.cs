@@ -1,8 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Studio2.Scripts.UI.MessageBox;
-using Studio2.Scripts.Utilities.CustomColorPicker;
-using Studio2.Scripts.Utilities.CustomColorPicker.DataStructures;
 using Studio2.Scripts.Views;
 using TMPro;
 using UnityEngine;
@@ -10,7 +8,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using static Studio2.Scripts.Utilities.UiUtilities;
 using static StudioRuntimeUnity;
-using static UIComponents.Elements.LabeledToggle;
 
 namespace Assets.Studio2.Scripts.UIComponents.Elements
 {

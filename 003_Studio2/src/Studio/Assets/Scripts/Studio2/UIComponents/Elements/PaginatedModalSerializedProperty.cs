@@ -1,5 +1,4 @@
 using System;
-using Assets.Scripts.Studio2.Scripts.Views.SceneView.Toast;
 using Assets.Studio2.Scripts.UI;
 using Assets.Studio2.Scripts.Utilities;
 using Jalvorix.Smartsuit.Studio;
@@ -10,7 +9,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
-using static UIComponents.Elements.LabeledTooltip;
 using Entities.Abstractions.Helper;
 using Entities.Extensions;
 

@@ -1,11 +1,7 @@
 using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels.FloatingPanelShared;
 using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels;
-using Studio.Scripts.SimpleDlls;
 using Studio2.Scripts.Managers;
-using Studio2.Scripts.Utils.Conventions;
 using Studio2.Scripts.Views.SceneView.UI;
-using Studio2.Scripts.Views.UI.ObjectPool.PlannedForRefactoring;
-using Studio.Scripts.Studio.WorldAnimator;
 
 namespace Studio2.Scripts.DependencyInjection
 {

@@ -1,27 +1,10 @@
 using System.ComponentModel;
 using Newtonsoft.Json;
-using Jalvorix.Core.AttributesAndCustomDrawers.Scripts.AttributesAndDrawers.Core;
-using Jalvorix.Interproccess;
 using Jalvorix.Smartsuit;
-using Jalvorix.Smartsuit.Processing;
 using Jalvorix.Smartsuit.Studio;
-using Studio.Scripts.Shared;
-using Studio.Scripts.Shared.Mixpanel;
-using Studio.Scripts.Shared.Profile;
-using Studio.Scripts.Shared.Profile.Actors;
-using Studio.Scripts.Studio.OperationMode;
-using Studio.Scripts.Studio.Recording;
-using Studio.Scripts.SimpleDlls;
-using Studio2.Scripts.Data.ActorSetup;
 using Studio2.Scripts.Managers;
-using Studio2.Scripts.Utils;
-using Studio2.Scripts.Views.SceneView.UI.ActorProfile;
 using Studio2.Scripts.Views.SceneView.UI.LACS;
-using Studio2.Scripts.Views.SceneView.UI.MotionLibrary;
-using Studio2.Scripts.Views.SceneView.UI.StudioSettings;
-using Studio.Scripts.Embedded.Jalvorix.Live.Forwarders;
 using Mixpanel;
-using Studio2.Scripts.Data.RecordingCreation;
 using Studio2.Scripts.Generated;
 
 namespace Studio2.Scripts.Managers

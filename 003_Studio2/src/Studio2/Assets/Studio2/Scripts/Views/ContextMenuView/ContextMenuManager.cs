@@ -4,7 +4,6 @@ using Entities.Abstractions.Helper;
 using Serilog;
 using Studio2.Scripts.Exceptions;
 using Studio2.Scripts.Managers.ShortcutsManager;
-using Studio2.Scripts.Managers.FocusManaging;
 using Studio2.Scripts.Models;
 using Studio2.Scripts.Models.Sources.ContextMenu;
 using Studio2.Scripts.UI.MessageBox;

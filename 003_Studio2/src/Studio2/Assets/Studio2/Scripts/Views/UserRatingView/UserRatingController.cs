@@ -1,21 +1,12 @@
-using Production.Scripts.Studio2.Scripts.Extra;
 using Studio.Scripts.Jalvorix.UI.Panels;
 using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.Managers;
 using UnityEngine;
 using UnityEngine.UI;
-using Studio.Scripts.Shared;
-using Studio.Scripts.Shared.Mixpanel;
-using Studio2.Scripts.DependencyInjection.TransientHierarchyInjection;
 using Studio2.Scripts.InfoContent;
 using UnityEngine.EventSystems;
 using TMPro;
-using Studio2.Scripts.CoreCommands;
-using Jalvorix.Core.AttributesAndCustomDrawers.Scripts.AttributesAndDrawers.Core;
-using Studio2.Scripts.Data.HelpAndSupport;
-using Studio2.Scripts.Data.UserRating;
 using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels.FloatingPanelShared;
-using Studio.Scripts.Shared.DragAndDrop;
 
 namespace Assets.Studio2.Scripts.Views.UserRatingView
 {

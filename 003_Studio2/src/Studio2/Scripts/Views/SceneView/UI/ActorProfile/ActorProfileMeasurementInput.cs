@@ -4,9 +4,6 @@ using UnityEngine.UI;
 using Entities.Helper;
 using Assets.Studio2.Scripts.Managers;
 using Assets.Studio2.Scripts.UIComponents.Elements;
-using Assets.StudioRuntime.Scripts.UIComponents.Elements;
-using Studio2.Scripts.Views.SceneView.UI.ActorProfile;
-using Studio2.Scripts.UIComponents.Buttons.Thirdparty;
 using Entities.Abstractions.Generics;
 
 namespace Assets.Studio2.Scripts.Views.SceneView.UI.ActorProfile

@@ -2,7 +2,6 @@
 using Assets.Studio2.Scripts.UI;
 using Entities.Extensions;
 using Jalvorix.Smartsuit.Studio;
-using Studio2.Scripts.AnalyticsTracking;
 using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.Managers;
 using Studio2.Scripts.Utilities;

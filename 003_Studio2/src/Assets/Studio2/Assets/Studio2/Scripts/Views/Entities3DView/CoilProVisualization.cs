@@ -6,7 +6,6 @@ using Entities.Events;
 using Entities.Extensions;
 using Entities.Helper.Enums;
 using JetBrains.Annotations;
-using Jalvorix.Core.Utils;
 using Studio2.Scripts.UI;
 using Studio2.Scripts.UI.ColorManagement;
 using Studio2.Scripts.Views.Entities3DView;

@@ -3,7 +3,6 @@ using Studio2.Scripts.StudioContractsLayer.Interfaces.Presenters;
 using System;
 using System.Threading.Tasks;
 using Assets.Studio2.Scripts.UI.DragAndDrop;
-using Studio2.Scripts.Views.SceneView.UI.SceneOutliner;
 
 namespace Studio2.Scripts.StudioContractsLayer.Interfaces.Views
 {

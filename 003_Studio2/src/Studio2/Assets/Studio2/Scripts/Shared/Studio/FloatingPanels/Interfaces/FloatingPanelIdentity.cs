@@ -1,12 +1,6 @@
-using Jalvorix.Core.AttributesAndCustomDrawers.Scripts.AttributesAndDrawers.Core;
 using Jalvorix.Smartsuit.Studio;
-using Studio.Scripts.SimpleDlls;
 using Studio2.Scripts.Generated;
 using Studio2.Scripts.Managers;
-using Studio2.Scripts.Jalvorix.UI.Panels.Managers;
-using Studio2.Scripts.Utils;
-using Studio2.Scripts.Views.SceneView.UI.MotionLibrary;
-using Studio2.Scripts.Views.UI.DashboardView.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

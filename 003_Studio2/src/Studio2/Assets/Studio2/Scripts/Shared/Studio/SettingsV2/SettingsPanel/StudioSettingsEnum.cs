@@ -1,12 +1,7 @@
-using Jalvorix.Interproccess.PerformanceTune;
 using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels.FloatingPanelShared;
-using Studio2.Scripts.Controllers.MultiClip;
-using Studio2.Scripts.Data.User;
 using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.Managers;
 using UnityEngine;
-using static Studio2.Scripts.Data.XR.CoreApplicationSettingsData;
-using Studio.Scripts.SimpleDlls;
 
 namespace Assets.Studio2.Scripts.Views.SceneView.UI.StudioSettings
 {

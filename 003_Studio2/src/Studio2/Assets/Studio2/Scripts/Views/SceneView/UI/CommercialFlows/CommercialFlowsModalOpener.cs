@@ -1,4 +1,3 @@
-using Studio2.Scripts.Views.SceneView.UI.Modal;
 using UnityEngine;
 using System.ComponentModel;
 

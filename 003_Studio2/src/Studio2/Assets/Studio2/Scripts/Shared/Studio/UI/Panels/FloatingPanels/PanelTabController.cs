@@ -1,4 +1,3 @@
-using Jalvorix.Core.AttributesAndCustomDrawers.Scripts.AttributesAndDrawers.Core;
 using Studio.Scripts.Jalvorix.UI.Panels;
 using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels.FloatingPanelShared;
 using UnityEngine;
