@@ -4,6 +4,7 @@ using System.Linq;
 using Entities.Abstractions.Helper;
 using Studio2.Scripts.Managers.ShortcutsManager.DataStructures;
 using Serilog;
+using ILogger = Serilog.ILogger;
 
 namespace Studio2.Scripts.Managers.ShortcutsManager
 {

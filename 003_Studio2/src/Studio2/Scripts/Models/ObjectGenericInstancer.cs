@@ -349,9 +349,4 @@ namespace Studio2.Scripts.Models
 
         #endregion
     }
-    
-    public interface IGenericInstancer
-    {
-
-    }
 }

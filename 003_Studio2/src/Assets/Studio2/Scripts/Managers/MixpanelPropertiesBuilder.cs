@@ -17,6 +17,7 @@ using Entities.Extensions;
 using Entities.Persistence;
 using EntityTypes;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using StudioRuntimes.FileAPI.Team;
 using BaseLayer = Entities.Animation.Layers.BaseLayer;
 using AnimationClip = Entities.Animation.AnimationClip;

@@ -5,6 +5,7 @@ using Entities.Abstractions.Helper;
 using Entities.Persistence;
 using Entities.Persistence.Notifications;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using StudioRuntimes;
 using StudioRuntimes.Managers;
 using StudioRuntimes.JalvorixDevices;

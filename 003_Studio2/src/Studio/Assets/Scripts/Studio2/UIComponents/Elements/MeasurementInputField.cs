@@ -11,16 +11,6 @@ using static StudioRuntimeUnity;
 
 namespace Assets.Studio2.Scripts.UIComponents.Elements
 {
-    public class EmptyValueSetArgs : EventArgs
-    {
-        public EmptyValueSetArgs(bool isCmSelected)
-        {
-            IsCmSelected = isCmSelected;
-        }
-
-        public bool IsCmSelected { get; }
-    }
-
     public class MeasurementInputField : SerializedPropertyBase
     {
         [SerializeField] private Slider _slider;

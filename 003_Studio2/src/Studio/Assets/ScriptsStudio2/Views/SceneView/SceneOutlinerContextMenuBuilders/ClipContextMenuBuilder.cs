@@ -8,6 +8,7 @@ using Entities.Animation;
 using Entities.Animation.ClipPlayer;
 using Entities.Utils;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using Studio2.Scripts.Models.Sources.ContextMenu;
 using StudioRuntimes;
 using StudioRuntimes.Utilities;

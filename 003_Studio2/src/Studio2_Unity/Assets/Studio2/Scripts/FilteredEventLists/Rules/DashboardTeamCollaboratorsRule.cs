@@ -12,7 +12,7 @@ namespace Studio2.Scripts.FilteredEventLists.Rules
     {
         private StudioUser _studioUser;
 
-        public override int MaxRangeValue { get; } = 5;
+        public override int MaxRangeValue { get; protected set; } = 5;
 
         public void UpdateUser(StudioUser user)
         {
