@@ -5,7 +5,6 @@ using DeviceLibrary;
 using DeviceLibrary.Helpers;
 using DeviceLibrary.Interfaces;
 using EntityTypes;
-using EntityTypes.Devices.Hostdev.Interfaces;
 using Entities.Components;
 using Entities.Components.LiveInput;
 using Entities.Extensions;

@@ -2,7 +2,6 @@ using System;
 using EntityTypes;
 using Entities.Animation;
 using Entities.Animator;
-using Entities.ECSLookup;
 using Entities.Persistence;
 using Studio2.Scripts.Managers;
 using Studio2.Scripts.UI.ColorManagement;

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Assets.Studio2.Scripts.Managers;
-using Entities.Abstractions.Presenters;
 using EntityTypes.MotionLibrary;
 using JalvorixSession.Interfaces;
 using JalvorixSession.models;

@@ -6,7 +6,6 @@ using Entities.Abstractions.Generics;
 using Entities.Abstractions.Helper;
 using Entities.Animation;
 using Entities.Animation.ClipPlayer;
-using Entities.Utils;
 using Serilog;
 using ILogger = Serilog.ILogger;
 using Studio2.Scripts.Models.Sources.ContextMenu;

@@ -1,6 +1,5 @@
 using System;
 using Entities;
-using Entities.Abstractions.Extensions;
 using Entities.Animation;
 using Entities.Helper;
 using EntityTypes;
