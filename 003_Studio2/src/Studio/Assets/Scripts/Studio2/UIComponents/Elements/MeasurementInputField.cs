@@ -1,8 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Studio2.Scripts.UI.MessageBox;
-using Studio2.Scripts.Utilities.CustomColorPicker;
-using Studio2.Scripts.Utilities.CustomColorPicker.DataStructures;
 using Studio2.Scripts.Views;
 using TMPro;
 using UnityEngine;
@@ -10,20 +8,9 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using static Studio2.Scripts.Utilities.UiUtilities;
 using static StudioRuntimeUnity;
-using static UIComponents.Elements.LabeledToggle;
 
 namespace Assets.Studio2.Scripts.UIComponents.Elements
 {
-    public class EmptyValueSetArgs : EventArgs
-    {
-        public EmptyValueSetArgs(bool isCmSelected)
-        {
-            IsCmSelected = isCmSelected;
-        }
-
-        public bool IsCmSelected { get; }
-    }
-
     public class MeasurementInputField : SerializedPropertyBase
     {
         [SerializeField] private Slider _slider;
