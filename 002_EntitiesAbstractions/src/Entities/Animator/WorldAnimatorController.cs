@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Entities.Animation;
 using Entities.Animation.Actions;
+using Entities.Animation.AnimatablePaths;
 using Entities.Animation.ClipPlayer;
 using Entities.Animation.Constraints;
 using Entities.Animation.Layers;
@@ -156,7 +157,9 @@ namespace Entities.Animator {
                 pair.Value.constraints.Add(detector);
                 pair.Value.constraints.Add(footLocks);
                 detector.DetectFootLocks(pair.Value, _world, pair.Value.GetKeyRange(), frameRate, footLocks);
-                clip.AddLayer(new TimeActionInstanceLayer(pair.Value, TimeLong.zero, null, "Body") { role = GetRecordedRoles(pair.Key) });
+                var layer = new TimeActionInstanceLayer(pair.Value, TimeLong.zero, null, "Body") { role = GetRecordedRoles(pair.Key) };
+                AddFootLockShortcuts(layer, pair.Key);
+                clip.AddLayer(layer);
                 clips.Add(clip);
                 progress?.Report(clips.Count / (float)_recordings.Count);
             }
@@ -191,6 +194,18 @@ namespace Entities.Animator {
             | (actor.TryGetPairedSmartgloveLeft(out _) ? ActorClip.LayerRole.GloveL : 0)
             | (actor.TryGetPairedSmartgloveRight(out _) ? ActorClip.LayerRole.GloveR : 0)
             | (actor.TryGetPairedFaceCapture(out _) ? ActorClip.LayerRole.FaceCapture : 0);
+
+        /// <summary>The actor as the layer's main target, and its feet's lock states as the "Left Foot" and "Right Foot" curves.</summary>
+        private static void AddFootLockShortcuts(BaseLayer layer, NewtonComponent actor) {
+            var animatable = actor.animatableComponent;
+            var gait = actor.footGaitAnalyzerComponent;
+            if (animatable == null || gait?.LeftFootAnalyzer == null || gait.RightFootAnalyzer == null) return;
+            layer.SetAnimatableTarget(BaseLayer.MAIN_TARGET, animatable);
+            layer.curveShortcuts.Add(new CurveReference("Left Foot", BaseLayer.MAIN_TARGET,
+                animatable.GetPathForPropertyInComponent(gait.LeftFootAnalyzer, "isLocked").ToString()));
+            layer.curveShortcuts.Add(new CurveReference("Right Foot", BaseLayer.MAIN_TARGET,
+                animatable.GetPathForPropertyInComponent(gait.RightFootAnalyzer, "isLocked").ToString()));
+        }
 
         private static FootKinematicConstraint CreateFootLocks(NewtonComponent actor) {
             var humanoid = actor.humanoidComponent;

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Numerics;
 using Entities.Components.Animation;
 using Entities.Components.LiveInput;
+using Entities.Components.Locomotion;
 using Entities.Helper;
 using EntityTypes.Animation;
 using EntityTypes.CommandApiTypes;
@@ -22,6 +23,8 @@ namespace Entities.Components {
         public HumanoidComponent humanoidComponent => entity?.GetComponentInChildren<HumanoidComponent>();
         public ActorProfileComponent actorProfileComponent => entity?.root.GetComponentInChildren<ActorProfileComponent>();
         public AnimatableComponent animatableComponent => entity?.GetComponentInChildren<AnimatableComponent>();
+        public LocomotionComponent locomotionComponent => entity?.AddComponentIfNotExist<LocomotionComponent>();
+        public BipedGaitContainerComponent footGaitAnalyzerComponent => locomotionComponent?.footGaitAnalyzerComponent;
 
         public bool GetShowNewtonFace() => _showNewtonFace;
 

@@ -1,5 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
+using Entities.Animation;
+using Entities.Animation.Actions.LiveActions;
+using Entities.Animation.ClipPlayer;
 using Entities.Components;
 using Entities.Components.LiveInput;
 using Entities.Persistence.IWorld;
@@ -16,6 +19,42 @@ namespace Entities.Helper {
         public static bool IsCoilProAttached(NewtonComponent actor, out CoilProComponent coilPro) => actor.IsCoilProAttached(out coilPro);
 
         public static bool IsCoilProConnected(NewtonComponent actor, out CoilProComponent coilPro) => actor.IsCoilProConnected(out coilPro);
+
+        /// <summary>A clip was made with a Coil Pro: it plays one live, or its actor's gloves are assigned to one.</summary>
+        public static bool IsCoilProAttached(AnimationClip clip, out CoilProComponent coilPro) => TryGetClipCoilPro(clip, false, out coilPro);
+
+        /// <summary>A clip's Coil Pro (see the clip form of IsCoilProAttached) that is sending data.</summary>
+        public static bool IsCoilProConnected(AnimationClip clip, out CoilProComponent coilPro) => TryGetClipCoilPro(clip, true, out coilPro);
+
+        /// <summary>The first clip of a take with a Coil Pro attached.</summary>
+        public static bool IsCoilProAttached(IClipPlayer clipPlayer, out CoilProComponent coilPro) {
+            coilPro = null;
+            foreach (var clip in clipPlayer.GetClips())
+                if (IsCoilProAttached(clip, out coilPro)) return true;
+            return false;
+        }
+
+        public static bool IsCoilProConnected(IClipPlayer clipPlayer, out CoilProComponent coilPro) {
+            coilPro = null;
+            foreach (var clip in clipPlayer.GetClips())
+                if (IsCoilProConnected(clip, out coilPro)) return true;
+            return false;
+        }
+
+        /// <summary>The Coil Pro of a live action: its own device, or the coil a glove is assigned to.</summary>
+        public static bool TryGetCoilProComponent(BaseLiveAction liveAction, out CoilProComponent coilPro) {
+            coilPro = liveAction.GetLiveInputComponent<CoilProComponent>();
+            if (coilPro == null && liveAction.GetLiveInputComponent<SmartglovesComponent>() is { } glove) glove.TryGetAssignedCoilPro(out coilPro);
+            return coilPro != null;
+        }
+
+        private static bool TryGetClipCoilPro(AnimationClip clip, bool onlyLive, out CoilProComponent coilPro) {
+            coilPro = clip.GetLayers().Select(l => l.action).OfType<CoilProLiveAction>().Select(a => a.GetLiveInputComponent<CoilProComponent>())
+                .FirstOrDefault(c => !onlyLive || c.IsLive);
+            if (coilPro != null) return true;
+            if (!clip.TryGetMainTargetEntity(out var target) || !(target.GetComponentInChildren<NewtonComponent>() is { } actor)) return false;
+            return onlyLive ? actor.IsCoilProConnected(out coilPro) : actor.IsCoilProAttached(out coilPro);
+        }
 
         public static CoilSignalStatus GetCoilSignalStatus(SmartglovesComponent glove) =>
             glove.TryGetAssignedCoilPro(out _) ? glove.CoilSignalStatus : CoilSignalStatus.SignalNone;

@@ -2,6 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Entities.Abstractions.Generics;
+using Entities.Animation;
+using Entities.Animation.Actions.LiveActions;
+using Entities.Animation.Layers;
+using Entities.Components;
+using Entities.Components.Animation;
+using Entities.Components.LiveInput;
 using Entities.Animation.ClipPlayer;
 using Entities.Events.WorldEvents;
 
@@ -9,6 +15,33 @@ namespace Entities.Persistence {
     /// <summary>The takes of the world, the one it plays and its recording events, next to the entities they pose.</summary>
     public partial class World {
         public EventList<IClipPlayer> clipPlayers { get; } = new EventList<IClipPlayer>();
+
+        private SceneAnimation _animation;
+        /// <summary>The takes (the same list as <see cref="clipPlayers"/>) and the live actions of the world.</summary>
+        public SceneAnimation animation => _animation ??= new SceneAnimation(this, clipPlayers);
+
+        /// <summary>The live action of type T whose device is in the animatable's hierarchy.</summary>
+        public T FindLiveActionFor<T>(AnimatableComponent animatable) where T : BaseLiveAction {
+            var devices = animatable.entity.GetHierarchy().SelectMany(e => e.components).ToList();
+            return animation.sceneLiveActions.OfType<T>().FirstOrDefault(a => devices.Contains(a.GetLiveInputComponent<BaseLiveInputComponent>()));
+        }
+
+        public CoilProLiveAction GetCoilProLiveAction() => animation.sceneLiveActions.OfType<CoilProLiveAction>().FirstOrDefault();
+
+        /// <summary>The clips a recording started now would make: one live actor clip for each actor with a paired body
+        /// capture device (gloves count), the clip's layers playing the live actions of its devices.</summary>
+        public List<ActorClip> GetRecordableClips() {
+            var clips = new List<ActorClip>();
+            foreach (var actor in GetComponents<NewtonComponent>().Where(n => n.TryGetPairedBodyCapture(out _, false, true))) {
+                var clip = new ActorClip(actor.entity.root.name, actor.entity.root.guid) { world = this };
+                foreach (var device in actor.GetPairedDevices()) {
+                    var action = animation.sceneLiveActions.FirstOrDefault(a => a.GetLiveInputComponent<BaseLiveInputComponent>() == device);
+                    if (action != null) clip.AddLayer(new BaseLayer(action, null));
+                }
+                clips.Add(clip);
+            }
+            return clips;
+        }
 
         public void AddClipPlayer(IClipPlayer clip) {
             if (clipPlayers.Contains(clip)) return;

@@ -1,6 +1,7 @@
 using Entities.Animation.AnimXCurves;
 using System;
 using Entities.Animation.Actions;
+using Entities.Components.Locomotion;
 using Entities.Persistence.IWorld;
 using EntityTypes;
 
@@ -22,8 +23,16 @@ namespace Entities.Animation.Constraints {
 
         /// <summary>Pins the first locked foot (left before right) after the action has posed the world at time.</summary>
         public void Apply(TimeAction action, TimeLong time, IWorldOfEntities world) {
+            SetAnalyzerLock(world, leftFootGuid, leftFootLock, time);
+            SetAnalyzerLock(world, rightFootGuid, rightFootLock, time);
             if (TryGetLockStart(leftFootLock, time, out var start)) Pin(action, leftFootGuid, start, time, world);
             else if (TryGetLockStart(rightFootLock, time, out start)) Pin(action, rightFootGuid, start, time, world);
+        }
+
+        /// <summary>Tells the foot's gait analyzer (if it has one) whether the foot is locked at time.</summary>
+        private static void SetAnalyzerLock(IWorldOfEntities world, Guid footGuid, FloatCurve curve, TimeLong time) {
+            if (world.FindEntity(footGuid)?.GetComponent<BipedGaitFootAnalyzerComponent>() is { } analyzer)
+                analyzer.isLocked = curve.keyCount > 0 && curve.Evaluate(time) >= 0.5f;
         }
 
         private void Pin(TimeAction action, Guid footGuid, TimeLong lockStart, TimeLong time, IWorldOfEntities world) {

@@ -1,5 +1,8 @@
 using Entities.Animation.AnimXCurves;
 using System;
+using System.Collections.Generic;
+using Entities.Animation.AnimatablePaths;
+using Entities.Components.Animation;
 using Entities.Animation.Actions;
 using Entities.Helper;
 using Entities.Persistence.IWorld;
@@ -14,6 +17,16 @@ namespace Entities.Animation.Layers {
         public string FriendlyName { get; set; }
         /// <summary>The devices a recorded layer was recorded from (live layers take theirs from the device).</summary>
         public ActorClip.LayerRole role { get; set; }
+
+        /// <summary>The key of the target the layer's curves animate (the clip's actor or character).</summary>
+        public const string MAIN_TARGET = "*MainTarget*";
+        private readonly Dictionary<string, AnimatableTarget> _animatableTargets = new Dictionary<string, AnimatableTarget>();
+        /// <summary>Named curves the timeline shows at hand (the foot locks, "Left Foot" and "Right Foot").</summary>
+        public List<CurveReference> curveShortcuts { get; } = new List<CurveReference>();
+
+        public AnimatableTarget GetAnimatableTarget(string key) => _animatableTargets.TryGetValue(key, out var target) ? target : null;
+
+        public void SetAnimatableTarget(string key, AnimatableComponent animatable) => _animatableTargets[key] = new AnimatableTarget(key, animatable);
 
         /// <summary>Raised with the range of clip time that a change to this layer touches.</summary>
         public event EventHandler<TimeRangeLong> onChangeRequested;

@@ -1,3 +1,6 @@
+using System;
+using System.Linq;
+using Entities.Animation.AnimatablePaths;
 using Entities.Extensions;
 using Entities.Helper.Enums;
 
@@ -18,5 +21,26 @@ namespace Entities.Components.Animation {
         }
 
         public bool IsVisible => _entityVisibilityState.IsVisible();
+
+        public AnimatablePath GetPathForComponent(EntityComponent component) => new AnimatablePath(this, component);
+
+        public AnimatablePath GetPathForPropertyInComponent(EntityComponent component, string propertyName) =>
+            new AnimatablePath(this, component, propertyName);
+
+        /// <summary>The path a curve path names (see <see cref="AnimatablePath"/>), among the entities under this animatable.</summary>
+        public AnimatablePath ResolvePath(string curvePath) {
+            var slash = curvePath.IndexOf('/');
+            var entity = slash > 0 && Guid.TryParse(curvePath.Substring(0, slash), out var guid)
+                ? this.entity.GetHierarchy().FirstOrDefault(e => e.guid == guid)
+                : null;
+            if (entity == null) throw new ArgumentException($"No entity of '{this.entity.name}' is named by '{curvePath}'.", nameof(curvePath));
+            var rest = curvePath.Substring(slash + 1);
+            var separator = rest.IndexOf(AnimatablePath.COMPONENT_SEPARATOR);
+            var componentName = separator < 0 ? (rest.Contains('.') ? nameof(TransformComponent) : rest) : rest.Substring(0, separator);
+            var component = entity.components.FirstOrDefault(c => c.Name == componentName)
+                            ?? throw new ArgumentException($"'{entity.name}' has no {componentName}.", nameof(curvePath));
+            var property = separator >= 0 ? rest.Substring(separator + 1) : component is TransformComponent ? rest : null;
+            return new AnimatablePath(this, component, property);
+        }
     }
 }
