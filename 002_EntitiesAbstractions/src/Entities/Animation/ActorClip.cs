@@ -63,6 +63,20 @@ namespace Entities.Animation {
             return constraint != null && !(constraint is LocomotionLegacyConstraint);
         }
 
+        /// <summary>Whether elevation tracking is on; false when the clip has no foot-lock detector.</summary>
+        public bool TryGetIsSnapSpaceActive(out bool isActive) {
+            var detector = GetSmartsuitProLayer()?.action.GetFirstConstraintByType<LocomotionConstraint>();
+            isActive = detector?.isSnapSpaceActive ?? false;
+            return detector != null;
+        }
+
+        /// <summary>The step height of elevation tracking; false when the clip has no foot-lock detector.</summary>
+        public bool TryGetSnapSpaceValue(out float value) {
+            var detector = GetSmartsuitProLayer()?.action.GetFirstConstraintByType<LocomotionConstraint>();
+            value = detector?.snapSpaceValue ?? 0f;
+            return detector != null;
+        }
+
         public bool TryGetLocomotionLegacyConstraint(out LocomotionLegacyConstraint constraint) {
             constraint = GetSmartsuitProLayer()?.action.GetFirstConstraintByType<LocomotionLegacyConstraint>();
             return constraint != null;

@@ -15,7 +15,9 @@ namespace Entities.Persistence {
 
         public event EventHandler onWorldUpdated;
 
-        public World(string name = null) : base(name) { }
+        public World(string name = null) : base(name) {
+            _ = animation; // from now on, the devices that come into the world get their live actions
+        }
 
         /// <summary>Dispatches what is queued, then tells listeners that the world has been updated.</summary>
         public void FireCurrentEventQueue() {

@@ -9,6 +9,7 @@ using Entities.Components;
 using Entities.Components.Animation;
 using Entities.Components.LiveInput;
 using Entities.Animation.ClipPlayer;
+using Entities.Events.LiveInputEvents;
 using Entities.Events.WorldEvents;
 
 namespace Entities.Persistence {
@@ -18,7 +19,20 @@ namespace Entities.Persistence {
 
         private SceneAnimation _animation;
         /// <summary>The takes (the same list as <see cref="clipPlayers"/>) and the live actions of the world.</summary>
-        public SceneAnimation animation => _animation ??= new SceneAnimation(this, clipPlayers);
+        public SceneAnimation animation {
+            get {
+                if (_animation != null) return _animation;
+                _animation = new SceneAnimation(this, clipPlayers);
+                _animation.sceneLiveActions.onItemAdded += (s, action) => {
+                    if (action is CoilProLiveAction coilPro)
+                        OnLiveActorClipAddCoil?.Invoke(this, new LiveActorClipAddCoilEventArg(coilPro.GetLiveInputComponent<CoilProComponent>().entity.root));
+                };
+                return _animation;
+            }
+        }
+
+        /// <summary>Raised when a Coil Pro's live action comes into the world.</summary>
+        public event EventHandler<LiveActorClipAddCoilEventArg> OnLiveActorClipAddCoil;
 
         /// <summary>The live action of type T whose device is in the animatable's hierarchy.</summary>
         public T FindLiveActionFor<T>(AnimatableComponent animatable) where T : BaseLiveAction {

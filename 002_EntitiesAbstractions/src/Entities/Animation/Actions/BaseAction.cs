@@ -12,6 +12,8 @@ namespace Entities.Animation.Actions {
 
         public BaseConstraint GetFirstConstraintByType(Type type) => constraints.FirstOrDefault(type.IsInstanceOfType);
 
+        public BaseConstraint FindConstraint(Predicate<BaseConstraint> match) => constraints.Find(match);
+
         public T GetFirstConstraintByType<T>() where T : BaseConstraint => constraints.OfType<T>().FirstOrDefault();
     }
 }

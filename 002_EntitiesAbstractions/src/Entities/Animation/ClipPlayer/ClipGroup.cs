@@ -11,7 +11,19 @@ namespace Entities.Animation.ClipPlayer {
         private readonly List<AnimationClip> _clips = new List<AnimationClip>();
 
         public Guid guid { get; } = Guid.NewGuid();
-        public string name { get; set; }
+        private string _name;
+
+        public string name {
+            get => _name;
+            set {
+                if (_name == value) return;
+                _name = value;
+                onClipPlayerRenamed?.Invoke(this, value);
+            }
+        }
+
+        /// <summary>Raised with the new name when the take is renamed.</summary>
+        public event EventHandler<string> onClipPlayerRenamed;
         public ClipType clipType { get; set; }
 
         public ClipGroup(string name, IEnumerable<AnimationClip> clips) {

@@ -8,6 +8,7 @@ namespace Entities.Animation.ClipPlayer {
     /// <summary>A take: the clips of the actors and characters recorded together, played as one.</summary>
     public interface IClipPlayer : ISceneElement {
         ClipType clipType { get; set; }
+        event EventHandler<string> onClipPlayerRenamed;
         List<AnimationClip> GetClips();
         TimeRangeLong GetPlayRange();
         /// <summary>Seconds of the play range.</summary>

@@ -12,6 +12,14 @@ namespace Entities.Animation.Constraints {
     public class LocomotionConstraint : BaseConstraint {
         public float heightThreshold { get; set; } = 0.08f;
         public float speedThreshold { get; set; } = 0.2f;
+        /// <summary>Elevation tracking: feet plant on floors at every multiple of snapSpaceValue (steps, stairs), not only at zero.</summary>
+        public bool isSnapSpaceActive { get; set; }
+        /// <summary>The step height of elevation tracking, in metres.</summary>
+        public float snapSpaceValue { get; set; } = 0.2f;
+
+        /// <summary>The floor a foot at this height stands on: zero, or with elevation tracking the nearest step.</summary>
+        public float GetFloorLevel(float height) =>
+            isSnapSpaceActive && snapSpaceValue > 0f ? MathF.Round(height / snapSpaceValue) * snapSpaceValue : 0f;
 
         /// <summary>Samples the action over range at frameRate and keys each foot's lock curve where its state changes.</summary>
         public void DetectFootLocks(TimeAction action, IWorldOfEntities world, TimeRangeLong range, double frameRate, FootKinematicConstraint footLocks) {
@@ -26,7 +34,8 @@ namespace Entities.Animation.Constraints {
                 for (var i = 0; i < 2; i++) {
                     if (feet[i] == null) continue;
                     var position = feet[i].transform.position;
-                    var isLocked = IsPlanted(previous[i] ?? position, position, (float)step);
+                    var floor = new Vector3(0f, GetFloorLevel(position.Y), 0f);
+                    var isLocked = IsPlanted((previous[i] ?? position) - floor, position - floor, (float)step);
                     if (locked[i] != isLocked) curves[i].AddKey(time, isLocked ? 1f : 0f);
                     locked[i] = isLocked;
                     previous[i] = position;

@@ -47,9 +47,12 @@ namespace Entities.Animation.Layers {
             if (!range.Contains(clipTime) || !(action is TimeAction timeAction)) return;
             var actionTime = ToActionTime(clipTime);
             timeAction.Evaluate(actionTime, world);
-            foreach (var constraint in timeAction.constraints)
-                if (constraint.isConstraintActive && constraint is Constraints.FootKinematicConstraint footLock)
-                    footLock.Apply(timeAction, actionTime, world);
+            foreach (var constraint in timeAction.constraints) {
+                if (!constraint.isConstraintActive) continue;
+                if (constraint is Constraints.FootKinematicConstraint footLock) footLock.Apply(timeAction, actionTime, world);
+                else if (constraint is Constraints.TreadmillConstraint treadmill) treadmill.Apply(timeAction, world);
+                else if (constraint is Constraints.ToeBendConstraint toeBend) toeBend.Apply(world);
+            }
         }
     }
 }
