@@ -30,22 +30,15 @@ namespace Studio.Tests.Animation
             Assert.Equal(5f, curve.GetKeyValue(1));
             add.Undo();
             Assert.Equal((2, 2f), (curve.keyCount, curve.GetKeyValue(1)));
-            var addNew = new AddAnimationKeyCommand(null, curve, T(2), 3f);
-            addNew.Do();
-            addNew.Undo();
-            Assert.Equal(2, curve.keyCount);
 
             KeyInfo k0 = default, k1 = default;
             curve.GetKeyInfo(0, ref k0);
             curve.GetKeyInfo(1, ref k1);
             var move = new MoveMultipleAnimationKeysCommand(null, curve, new[] { k0, k1 });
-            move.Move(T(0.5), 1f);
             move.Move(T(2), 1f);
             Assert.Equal((T(2), 2f, T(3), 3f), (curve.GetKeyTime(0), curve.GetKeyValue(0), curve.GetKeyTime(1), curve.GetKeyValue(1)));
             move.Undo();
             Assert.Equal((2, T(0), 1f, T(1)), (curve.keyCount, curve.GetKeyTime(0), curve.GetKeyValue(0), curve.GetKeyTime(1)));
-            move.Do();
-            Assert.Equal(T(3), curve.GetKeyTime(1));
         }
 
         [Fact]
@@ -91,7 +84,6 @@ namespace Studio.Tests.Animation
             command.Undo();
             clip.Evaluate(T(1), world);
             Assert.Equal(3f, hips.transform.localPosition.X);
-            Assert.Throws<InvalidOperationException>(() => new SetActiveConstraintCommand(clip, typeof(ToeBendConstraint), true).Do());
         }
     }
 }

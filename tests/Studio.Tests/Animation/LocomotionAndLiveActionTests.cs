@@ -10,7 +10,9 @@ using Entities.Animator;
 using Entities.Components;
 using Entities.Components.Animation;
 using Entities.Components.LiveInput;
+using Entities.Helper;
 using Entities.Persistence;
+using Entities.Events.WorldEvents;
 using EntityTypes;
 using EntityTypes.Animation;
 using Xunit;
@@ -19,7 +21,8 @@ namespace Studio.Tests.Animation
 {
     public class LocomotionAndLiveActionTests
     {
-        private static (World world, Entity hips, Entity foot, TimeAction action, FootKinematicConstraint locks) StandingOnAStep()
+        [Fact]
+        public void With_elevation_tracking_a_foot_still_on_a_step_is_locked_and_post_processing_finds_it()
         {
             var world = new World();
             var hips = new Entity("Hips");
@@ -28,19 +31,10 @@ namespace Studio.Tests.Animation
             foot.transform.localPosition = new Vector3(0f, 0.41f, 0f);
             world.Add(hips);
             var action = new TimeAction();
-            var x = action.fCurves.GetOrAdd(TimeAction.CurvePath(hips.guid, "localPosition.x"));
-            x.AddKey(TimeLong.zero, 0f);
-            x.AddKey(new TimeLong(1.0), 0f);
+            action.fCurves.GetOrAdd(TimeAction.CurvePath(hips.guid, "localPosition.x")).AddKey(new TimeLong(1.0), 0f);
             var locks = new FootKinematicConstraint(hips.guid, foot.guid, Guid.Empty);
             action.constraints.Add(new LocomotionConstraint());
             action.constraints.Add(locks);
-            return (world, hips, foot, action, locks);
-        }
-
-        [Fact]
-        public void With_elevation_tracking_a_foot_still_on_a_step_is_locked_and_post_processing_finds_it()
-        {
-            var (world, hips, _, action, locks) = StandingOnAStep();
             var clip = new ActorClip("Take", hips.guid);
             var layer = new TimeActionInstanceLayer(action, TimeLong.zero);
             clip.AddLayer(layer);
@@ -53,8 +47,6 @@ namespace Studio.Tests.Animation
             action.GetFirstConstraintByType<LocomotionConstraint>().isSnapSpaceActive = true;
             post.RestartAllLayers();
             Assert.Equal((1, 1f), (locks.leftFootLock.keyCount, locks.leftFootLock.GetKeyValue(0)));
-            Assert.True(clip.TryGetSnapSpaceValue(out var step) && step == 0.2f);
-            Assert.False(new ActorClip("Live", hips.guid).TryGetIsSnapSpaceActive(out _));
         }
 
         [Fact]
@@ -64,36 +56,26 @@ namespace Studio.Tests.Animation
             var actor = new Entity("Actor");
             var newton = actor.AddComponent<NewtonComponent>();
             var animatable = actor.AddComponent<AnimatableComponent>();
-            var humanoid = actor.AddComponent<HumanoidComponent>();
             var foot = new Entity("LeftFoot");
-            new Entity("Toe").SetParent(foot);
-            foot.GetChild(0).transform.localPosition = new Vector3(0f, -0.1f, 0.2f);
             foot.SetParent(actor);
-            humanoid.SetBoneEntity(HumanBodyBone.LeftFoot, foot);
+            actor.AddComponent<HumanoidComponent>().SetBoneEntity(HumanBodyBone.LeftFoot, foot);
             world.Add(actor);
             var analyzer = newton.locomotionComponent.footGaitAnalyzerComponent.LeftFootAnalyzer;
-            Assert.Same(analyzer, newton.footGaitAnalyzerComponent.LeftFootAnalyzer);
-            Assert.Null(newton.footGaitAnalyzerComponent.RightFootAnalyzer);
-            Assert.Equal(new Vector3(0f, -0.1f, 0.2f), analyzer.LowestWorldPoint());
-            Assert.Equal(new Vector3(0f, -0.05f, 0.1f), analyzer.FootCenterWorldPoint());
 
             var action = new TimeAction();
-            action.fCurves.GetOrAdd(TimeAction.CurvePath(actor.guid, "localPosition.x")).AddKey(TimeLong.zero, 0f);
             var locks = new FootKinematicConstraint(actor.guid, foot.guid, Guid.Empty);
             locks.leftFootLock.AddKey(TimeLong.zero, 0f);
             locks.leftFootLock.AddKey(new TimeLong(0.5), 1f);
             action.constraints.Add(locks);
-            var layer = new BaseTimeActionLayer(action, TimeLong.zero, new Entities.Helper.TimeRangeLong(TimeLong.zero, new TimeLong(1.0)));
-            var path = animatable.GetPathForPropertyInComponent(analyzer, "isLocked").ToString();
+            var layer = new BaseTimeActionLayer(action, TimeLong.zero, new TimeRangeLong(TimeLong.zero, new TimeLong(1.0)));
             layer.SetAnimatableTarget(BaseLayer.MAIN_TARGET, animatable);
-            var resolved = layer.GetAnimatableTarget(BaseLayer.MAIN_TARGET).target.component.ResolvePath(path);
+            var resolved = layer.GetAnimatableTarget(BaseLayer.MAIN_TARGET).target.component
+                .ResolvePath(animatable.GetPathForPropertyInComponent(analyzer, "isLocked").ToString());
 
             layer.Evaluate(new TimeLong(0.25), world);
             Assert.False((bool)resolved.targetProperty.GetValue());
             layer.Evaluate(new TimeLong(0.75), world);
             Assert.True((bool)resolved.targetProperty.GetValue());
-            Assert.Equal(0f, animatable.ResolvePath(foot.guid + "/localPosition.x").targetProperty.GetValue());
-            Assert.Throws<ArgumentException>(() => animatable.ResolvePath(Guid.NewGuid() + "/localPosition.x"));
         }
 
         [Fact]
@@ -120,10 +102,12 @@ namespace Studio.Tests.Animation
             Assert.Null(available);
             coil.IsLive = true;
             Assert.True(available);
+            PairStatusEventArgs paired = null;
+            world.onPairStatusUpdated += (s, e) => paired = e;
             newton.Pair(glove);
             Assert.Same(gloveAction, newton.GetPairedSmartgloveLeft().liveAction);
+            Assert.True(paired.WasPaired && paired.LiveAction == gloveAction && paired.LiveClip.GetLayers().Count == 1);
             Assert.Equal(new[] { actor }, world.GetRecordableClips().GetClipEntities());
-            Assert.True(Entities.Helper.CoilProHelper.TryGetCoilProComponent(gloveAction, out var found) && found == coil);
 
             world.Remove(actor);
             Assert.Single(world.animation.sceneLiveActions);

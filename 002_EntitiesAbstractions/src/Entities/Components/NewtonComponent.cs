@@ -52,6 +52,7 @@ namespace Entities.Components {
             }
             _isCalibrated = false;
             RaisePropertyChanged(nameof(Pair));
+            (entity?.world as Persistence.World)?.RaisePairStatusUpdated(this, device, true);
         }
 
         /// <summary>Unpairs a device from whichever slot holds it.</summary>
@@ -62,8 +63,10 @@ namespace Entities.Components {
             else if (_smartgloveRightGuid == device.guid) _smartgloveRightGuid = Guid.Empty;
             else if (_faceCaptureGuid == device.guid) _faceCaptureGuid = Guid.Empty;
             else found = false;
-            if (found)
+            if (found) {
                 RaisePropertyChanged(nameof(Pair));
+                (entity?.world as Persistence.World)?.RaisePairStatusUpdated(this, device, false);
+            }
             return found;
         }
 

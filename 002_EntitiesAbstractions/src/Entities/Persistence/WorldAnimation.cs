@@ -40,21 +40,30 @@ namespace Entities.Persistence {
             return animation.sceneLiveActions.OfType<T>().FirstOrDefault(a => devices.Contains(a.GetLiveInputComponent<BaseLiveInputComponent>()));
         }
 
+        /// <summary>Raised when a device of the world is paired to an actor or unpaired from it.</summary>
+        public event EventHandler<PairStatusEventArgs> onPairStatusUpdated;
+
+        internal void RaisePairStatusUpdated(NewtonComponent actor, BaseLiveInputComponent device, bool wasPaired) {
+            var action = animation.sceneLiveActions.FirstOrDefault(a => a.GetLiveInputComponent<BaseLiveInputComponent>() == device);
+            if (action != null)
+                onPairStatusUpdated?.Invoke(this, new PairStatusEventArgs(action, CreateLiveClip(actor), wasPaired));
+        }
+
         public CoilProLiveAction GetCoilProLiveAction() => animation.sceneLiveActions.OfType<CoilProLiveAction>().FirstOrDefault();
 
         /// <summary>The clips a recording started now would make: one live actor clip for each actor with a paired body
         /// capture device (gloves count), the clip's layers playing the live actions of its devices.</summary>
-        public List<ActorClip> GetRecordableClips() {
-            var clips = new List<ActorClip>();
-            foreach (var actor in GetComponents<NewtonComponent>().Where(n => n.TryGetPairedBodyCapture(out _, false, true))) {
-                var clip = new ActorClip(actor.entity.root.name, actor.entity.root.guid) { world = this };
-                foreach (var device in actor.GetPairedDevices()) {
-                    var action = animation.sceneLiveActions.FirstOrDefault(a => a.GetLiveInputComponent<BaseLiveInputComponent>() == device);
-                    if (action != null) clip.AddLayer(new BaseLayer(action, null));
-                }
-                clips.Add(clip);
+        public List<ActorClip> GetRecordableClips() =>
+            GetComponents<NewtonComponent>().Where(n => n.TryGetPairedBodyCapture(out _, false, true)).Select(CreateLiveClip).ToList();
+
+        /// <summary>A live clip of an actor: a layer for the live action of each device paired to it.</summary>
+        private ActorClip CreateLiveClip(NewtonComponent actor) {
+            var clip = new ActorClip(actor.entity.root.name, actor.entity.root.guid) { world = this };
+            foreach (var device in actor.GetPairedDevices()) {
+                var action = animation.sceneLiveActions.FirstOrDefault(a => a.GetLiveInputComponent<BaseLiveInputComponent>() == device);
+                if (action != null) clip.AddLayer(new BaseLayer(action, null));
             }
-            return clips;
+            return clip;
         }
 
         public void AddClipPlayer(IClipPlayer clip) {
@@ -87,6 +96,8 @@ namespace Entities.Persistence {
             onRecordingStarted?.Invoke(this, new OnRecordingStartedEventArgs(entitiesBeingRecorded));
 
         public void RaiseRecordingStopped(IClipPlayer recordedClip) => onRecordingStopped?.Invoke(this, new OnRecordingStoppedEventArgs(recordedClip));
+
+        public void RemoveActiveClip() => SetActiveClip(null);
 
         public bool TryGetActiveClip(out IClipPlayer clip) {
             clip = activeClip;
