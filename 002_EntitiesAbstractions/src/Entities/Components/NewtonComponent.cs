@@ -4,6 +4,7 @@ using System.Linq;
 using System.Numerics;
 using Entities.Components.Animation;
 using Entities.Components.LiveInput;
+using Entities.Components.Locomotion;
 using Entities.Helper;
 using EntityTypes.Animation;
 using EntityTypes.CommandApiTypes;
@@ -22,6 +23,8 @@ namespace Entities.Components {
         public HumanoidComponent humanoidComponent => entity?.GetComponentInChildren<HumanoidComponent>();
         public ActorProfileComponent actorProfileComponent => entity?.root.GetComponentInChildren<ActorProfileComponent>();
         public AnimatableComponent animatableComponent => entity?.GetComponentInChildren<AnimatableComponent>();
+        public LocomotionComponent locomotionComponent => entity?.AddComponentIfNotExist<LocomotionComponent>();
+        public BipedGaitContainerComponent footGaitAnalyzerComponent => locomotionComponent?.footGaitAnalyzerComponent;
 
         public bool GetShowNewtonFace() => _showNewtonFace;
 
@@ -49,6 +52,7 @@ namespace Entities.Components {
             }
             _isCalibrated = false;
             RaisePropertyChanged(nameof(Pair));
+            (entity?.world as Persistence.World)?.RaisePairStatusUpdated(this, device, true);
         }
 
         /// <summary>Unpairs a device from whichever slot holds it.</summary>
@@ -59,8 +63,10 @@ namespace Entities.Components {
             else if (_smartgloveRightGuid == device.guid) _smartgloveRightGuid = Guid.Empty;
             else if (_faceCaptureGuid == device.guid) _faceCaptureGuid = Guid.Empty;
             else found = false;
-            if (found)
+            if (found) {
                 RaisePropertyChanged(nameof(Pair));
+                (entity?.world as Persistence.World)?.RaisePairStatusUpdated(this, device, false);
+            }
             return found;
         }
 
