@@ -6,6 +6,9 @@ using GarmeDor;
 using GarmeDor.models.auth;
 using Serilog;
 using Stubs.DeviceService;
+using Algolia.Search.Clients;
+using Jalvorix.Configuration;
+using JalvorixSession;
 using JalvorixSession.Interfaces;
 using StudioRuntimes.FileAPI.Dashboard;
 using StudioRuntimes.FileAPI.Team;
@@ -80,12 +83,17 @@ namespace StudioRuntimes
             return runtime;
         }
 
+        /// <summary>The motion library over the search service (settings MotionLibrary.SearchApplicationId, SearchApiKey,
+        /// SearchIndex) and the team API; it loads the selected team's store data, and again on each team change.</summary>
         internal static IMotionLibraryManager CreateMotionLibraryManager(ILogger logger, AuthEnvironment env, StudioRuntime runtime)
         {
-            var manager = new MotionLibraryManager(runtime.teamApiClient, runtime.teamAPI, runtime.libraryAssetDownloader);
+            ISettings settings = SettingsManager.Current;
+            var searchClient = new SearchClient(settings.GetValue<string>("MotionLibrary.SearchApplicationId"), settings.GetValue<string>("MotionLibrary.SearchApiKey"));
+            var manager = new MotionLibraryManager(runtime.teamApiClient, runtime.libraryAssetDownloader, searchClient,
+                settings.GetValue("MotionLibrary.SearchIndex", "motion_library"), JalvorixUrls.GetTeamCdnUrl(env));
             if (runtime.teamAPI.selectedTeamId != null)
-                Report(runtime.errorReporter, manager.Initialize());
-            runtime.teamAPI.onTeamChanged += (_, _) => Report(runtime.errorReporter, manager.Initialize());
+                Report(runtime.errorReporter, manager.InitializeAndLoad(runtime.teamAPI.selectedTeamId, null));
+            runtime.teamAPI.onTeamChanged += (_, args) => Report(runtime.errorReporter, manager.InitializeAndLoad(args.Team.team_id, null));
             return manager;
         }
 

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using GarmeDor;
 using GarmeDor.models.auth;
 using JalvorixSession.Interfaces;
+using JalvorixSession.models;
 
 namespace StudioRuntimes.Utilities
 {
@@ -19,6 +20,9 @@ namespace StudioRuntimes.Utilities
             _environment = environment;
             _authToken = authToken;
         }
+
+        public Task<byte[]> DownloadMotionLibraryAssetThumbnailAsync(MotionLibraryAssetViewData motionLibraryAssetViewData) =>
+            DownloadFileFromUrlAsync($"{JalvorixUrls.GetTeamCdnUrl(_environment)}/motion/thumbnail/{motionLibraryAssetViewData.molibAssetMetaData.asset_id.Value}", false);
 
         public string GetPublisherBanner(string organizationId) => $"{JalvorixUrls.GetTeamCdnUrl(_environment)}/publisher/{organizationId}/banner";
 
