@@ -31,6 +31,7 @@ namespace Entities.Animation {
             _ => layer.role,
         };
 
+        public BaseLayer GetBodyLayer() => GetLayerWithRole(LayerRole.Suit);
         public bool HasFaceLayer() => GetFaceLayer() != null;
         public BaseLayer GetFaceLayer() => GetLayerWithRole(LayerRole.FaceCapture);
         public bool HasLeftHandLayer() => GetLeftHandLayer() != null;
@@ -54,6 +55,16 @@ namespace Entities.Animation {
 
         public bool TryGetFootKinematicConstraint(out FootKinematicConstraint constraint) {
             constraint = GetSmartsuitProLayer()?.action.GetFirstConstraintByType<FootKinematicConstraint>();
+            return constraint != null;
+        }
+
+        public bool TryGetLocomotionConstraint(out LocomotionConstraint constraint) {
+            constraint = GetSmartsuitProLayer()?.action.GetFirstConstraintByType<LocomotionConstraint>();
+            return constraint != null && !(constraint is LocomotionLegacyConstraint);
+        }
+
+        public bool TryGetLocomotionLegacyConstraint(out LocomotionLegacyConstraint constraint) {
+            constraint = GetSmartsuitProLayer()?.action.GetFirstConstraintByType<LocomotionLegacyConstraint>();
             return constraint != null;
         }
     }
