@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using IDisposable = System.IDisposable;
-using Utils.Singleton;
 
 namespace DorvaTix.Profilers
 {

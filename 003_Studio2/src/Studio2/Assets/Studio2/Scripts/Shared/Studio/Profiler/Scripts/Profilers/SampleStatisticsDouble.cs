@@ -1,0 +1,28 @@
+using System;
+
+namespace DorvaTix.Profilers
+{
+    /// <summary>First, last, average, minimum and maximum of the samples given so far.</summary>
+    public class SampleStatisticsDouble
+    {
+        public double start { get; private set; }
+        public double end { get; private set; }
+        public double avg { get; private set; }
+        public double min { get; private set; }
+        public double max { get; private set; }
+        public long samples { get; private set; }
+
+        public void Update(double sample)
+        {
+            if (samples == 0)
+            {
+                start = min = max = sample;
+            }
+            end = sample;
+            min = Math.Min(min, sample);
+            max = Math.Max(max, sample);
+            samples++;
+            avg += (sample - avg) / samples;
+        }
+    }
+}
