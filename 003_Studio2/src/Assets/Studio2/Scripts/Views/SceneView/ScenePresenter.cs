@@ -111,7 +111,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
         public AnimationClip ActiveMotion { get; private set; }
         public UIClipMotion ActiveUIClipMotion => ActiveMotion == null ? null : ClipHandler.GetUIClipMotion(ActiveMotion);
         
-        private LiveProductionMetrics.RecordingStatisticsMetric _recordingStatisticsMetric;
+        private RecordingStatisticsMetric _recordingStatisticsMetric;
         private StudioRuntimes.RecordingContext _recordingContext;
         private bool _prevIsPlayingState;
 
