@@ -6,7 +6,6 @@ using DeviceLibrary.Helpers;
 using StudioRuntimes.JalvorixDevices;
 using Studio2.Scripts.Utilities;
 using StudioRuntimes.Utilities;
-using Studio2.Runtime;
 using Assets.Studio2.Scripts.UI.DragAndDrop;
 
 namespace Assets.Studio2.Scripts.Views.SceneView

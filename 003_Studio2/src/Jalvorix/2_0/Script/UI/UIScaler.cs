@@ -1,5 +1,4 @@
 using Jalvorix.Smartsuit.Studio;
-using Studio.Scripts.Extensions;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

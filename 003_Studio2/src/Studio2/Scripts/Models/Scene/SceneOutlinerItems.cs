@@ -12,9 +12,7 @@ using Entities.Extensions;
 using Entities.Helper;
 using Entities.Helper.Enums;
 using EntitiesExporters.Export;
-using StudioRuntimes.Services.Messages.Enums;
 using StudioRuntimes.Utilities;
-using Studio2.Scripts.Messages;
 using Studio2.Scripts.Models.Sources.ContextMenu;
 using Studio2.Scripts.Utilities;
 

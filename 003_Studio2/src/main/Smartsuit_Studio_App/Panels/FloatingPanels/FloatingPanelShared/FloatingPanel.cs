@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Studio2.Scripts.Managers;
-using Assets.Studio2.Scripts.Managers.UI;
 using Studio.Scripts.Jalvorix.UI;
 using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels.FloatingPanelShared;
 using Studio2.Scripts.UI.Elements;

@@ -1,6 +1,5 @@
 using System;
 using Assets.Studio2.Scripts.UI;
-using Assets.Studio2.Scripts.Utilities;
 using Jalvorix.Smartsuit.Studio;
 using Serilog;
 using Studio2.Scripts.DependencyInjection;
