@@ -1,6 +1,6 @@
 // Stands in for Unity's player loop: the host (the example, a test) calls Tick or RunFrames; each frame
-// runs Start (once), Update, the coroutines, LateUpdate, the UI layout, the end-of-frame coroutines and the pending
-// destroys of every active and enabled behaviour, in that order.
+// runs Start (once), Update, what was posted to the main thread's context, the coroutines, LateUpdate, the UI
+// layout, the end-of-frame coroutines and the pending destroys of every active and enabled behaviour, in that order.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -37,6 +37,7 @@ namespace UnityEngine
                 c.Send("Start");
             }
             Each("Update");
+            UnitySynchronizationContext.ExecutePending();
             foreach (var co in coroutines.ToList().Where(co => !co.endOfFrame && !co.done && co.Ready)) co.Step();
             Each("LateUpdate");
             UI.LayoutRebuilder.RebuildDirty();
