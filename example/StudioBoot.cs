@@ -1,0 +1,116 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using DorvaTix;
+using Newtonsoft.Json.Linq;
+using Studio2.Scripts;
+using Studio2.Scripts.DependencyInjection.Shared;
+using Studio2.Scripts.Views.Splash;
+using Stubs.AppSync;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Example
+{
+    /// <summary>
+    /// What Unity and the missing scenes would do for the start: starts the backend stand-in on loopback, gives the
+    /// run its own StreamingAssets (the shipped files plus a settings.local.json choosing LocalHost and pointing it at
+    /// the stand-in) and data folder, creates the boot object with its components and their serialized references,
+    /// lists the Studio scene (holding the dependency injection environment) in the build settings, and runs frames.
+    /// </summary>
+    public sealed class StudioBoot : IDisposable
+    {
+        private const string STUDIO_SCENE = "Studio";
+
+        public AppSyncStandIn Backend { get; }
+        public SplashScreen Splash { get; private set; }
+        public StudioEnvironment Environment { get; private set; }
+
+        private StudioBoot(string runFolder)
+        {
+            Backend = new AppSyncStandIn();
+            string streamingAssets = Path.Combine(runFolder, "StreamingAssets");
+            Directory.CreateDirectory(streamingAssets);
+            foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "StreamingAssets")))
+                File.Copy(file, Path.Combine(streamingAssets, Path.GetFileName(file)), true);
+            JObject localSettings = JObject.Parse(Backend.SettingsJson);
+            localSettings["DebugSettings"] = new JObject { ["Environment"] = "LocalHost" };
+            File.WriteAllText(Path.Combine(streamingAssets, "settings.local.json"), localSettings.ToString());
+
+            Application.streamingAssetsPath = streamingAssets;
+            Application.persistentDataPath = Path.Combine(runFolder, "data");
+            Application.dataPath = runFolder;
+        }
+
+        /// <summary>Creates the boot object; MainInitializer starts on the first frame.</summary>
+        public static StudioBoot Start(string runFolder)
+        {
+            var boot = new StudioBoot(runFolder);
+            UnitySynchronizationContext.Install();
+            if (!SceneManager.ScenesInBuildSettings.Contains(STUDIO_SCENE)) SceneManager.ScenesInBuildSettings.Add(STUDIO_SCENE);
+            SceneManager.sceneLoaded += boot.SceneManager_sceneLoaded;
+
+            var bootObject = new GameObject("MainInitializer");
+            bootObject.SetActive(false);
+            var profiler = bootObject.AddComponent<JalvorixProfilerManager>();
+            var sceneLoader = bootObject.AddComponent<LoadAllScenes>();
+            var runtimeUnity = bootObject.AddComponent<StudioRuntimeUnity>();
+            var updateManager = bootObject.AddComponent<StudioUpdateManager>();
+            var profilerViewer = bootObject.AddComponent<JalvorixProfilerViewer>();
+            var initializer = bootObject.AddComponent<MainInitializer>();
+            var splashObject = new GameObject("SplashScreen");
+            boot.Splash = splashObject.AddComponent<SplashScreen>();
+
+            Wire(runtimeUnity, "_allScenesLoader", sceneLoader);
+            Wire(profilerViewer, "jalvorixProfiler", profiler);
+            Wire(initializer, "_sceneLoader", sceneLoader);
+            Wire(initializer, "_runtimeUnity", runtimeUnity);
+            Wire(initializer, "_updateManager", updateManager);
+            Wire(initializer, "_profiler", profilerViewer);
+            Wire(initializer, "_splashScreen", boot.Splash);
+            bootObject.SetActive(true);
+            return boot;
+        }
+
+        /// <summary>The Studio scene's objects: the dependency injection manager and its environment.</summary>
+        private void SceneManager_sceneLoaded(Scene scene, LoadSceneMode mode)
+        {
+            if (scene.name != STUDIO_SCENE) return;
+            var environmentObject = new GameObject("DependencyInjection");
+            environmentObject.SetActive(false);
+            Environment = environmentObject.AddComponent<StudioEnvironment>();
+            Type managerType = typeof(StudioEnvironment).Assembly.GetType("Studio2.Scripts.DependencyInjection.DependencyInjectionManager");
+            Wire(environmentObject.AddComponent(managerType), "environment", Environment);
+            environmentObject.SetActive(true);
+        }
+
+        /// <summary>Runs frames (about 60 a second) until the condition holds or the time is up.</summary>
+        public bool RunUntil(Func<bool> condition, TimeSpan timeout)
+        {
+            DateTime end = timeout == TimeSpan.MaxValue ? DateTime.MaxValue : DateTime.UtcNow + timeout;
+            while (!condition())
+            {
+                if (DateTime.UtcNow > end) return false;
+                PlayerLoop.Tick();
+                Thread.Sleep(15);
+            }
+            return true;
+        }
+
+        private static void Wire(object component, string field, object value)
+        {
+            FieldInfo info = null;
+            for (Type type = component.GetType(); info == null && type != null; type = type.BaseType)
+                info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            (info ?? throw new MissingFieldException(component.GetType().Name, field)).SetValue(component, value);
+        }
+
+        public void Dispose()
+        {
+            SceneManager.sceneLoaded -= SceneManager_sceneLoaded;
+            Backend.Dispose();
+        }
+    }
+}
