@@ -1,7 +1,5 @@
 using System;
-using Assets.Scripts.Studio2.Scripts.Views.SceneView.Toast;
 using Assets.Studio2.Scripts.UI;
-using Assets.Studio2.Scripts.Utilities;
 using Jalvorix.Smartsuit.Studio;
 using Serilog;
 using Studio2.Scripts.DependencyInjection;
@@ -10,7 +8,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
-using static UIComponents.Elements.LabeledTooltip;
 using Entities.Abstractions.Helper;
 using Entities.Extensions;
 
