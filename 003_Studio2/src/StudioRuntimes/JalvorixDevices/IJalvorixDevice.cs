@@ -6,9 +6,8 @@ using EntityTypes;
 namespace StudioRuntimes.JalvorixDevices
 {
     /// <summary>A device as the program sees it: its hub, sensors, connections and the input it feeds.</summary>
-    public interface IJalvorixDevice
+    public interface IJalvorixDevice : IInputDevice
     {
-        string DeviceID { get; }
         string DisplayName { get; }
         InputDevices InputDevice { get; }
         InputDeviceTypes InputDeviceType { get; }
