@@ -37,6 +37,7 @@ namespace StudioRuntimes
         event EventHandler<CommandAPITrackerInput> onTrackerCommand;
         event EventHandler<CommandAPILiveStreamInput> OnLiveStreamCommand;
         event EventHandler<StudioSceneCommand> onSceneCommandUpdated;
+        event EventHandler<SerializedPropertyChange> onRemoteChangesApplied;
         event ActorSkinUpdated onActorRetargetUpdated;
         event EventHandler<SceneElementFolderChangeArgs> onSceneElementFolderChangeArgs;
         event EventHandler<SceneElementUpdatedArgs> onSceneElementUpdated;

@@ -73,6 +73,7 @@ namespace StudioRuntimes.Managers
         public event EventHandler<CommandAPITrackerInput> onTrackerCommand;
         public event EventHandler<CommandAPILiveStreamInput> OnLiveStreamCommand;
         public event EventHandler<StudioSceneCommand> onSceneCommandUpdated;
+        public event EventHandler<SerializedPropertyChange> onRemoteChangesApplied;
         public event ActorSkinUpdated onActorRetargetUpdated;
         public event EventHandler<SceneElementFolderChangeArgs> onSceneElementFolderChangeArgs;
         public event EventHandler<SceneElementUpdatedArgs> onSceneElementUpdated;
@@ -89,6 +90,24 @@ namespace StudioRuntimes.Managers
             name = scene.name;
             sceneAPI = new SceneAPI(teamApi, teamId, projectId, sceneId);
             worldAnimatorController = new WorldAnimatorController(world, false);
+            sceneAPI.onRemoteAssetChanged += SceneAPI_onRemoteAssetChanged;
+        }
+
+        /// <summary>Takes in another user's change of an element's asset: its name and folder.</summary>
+        private void SceneAPI_onRemoteAssetChanged(object sender, RmpAsset asset)
+        {
+            if (!Guid.TryParse(asset.asset_id?.Value, out Guid guid))
+                return;
+            _assets[guid] = asset;
+            if (asset.folder_id != null)
+                _assetFolders[guid] = asset.folder_id;
+            else
+                _assetFolders.Remove(guid);
+            Entity entity = world.RootEntities.FirstOrDefault(e => e.guid == guid);
+            if (entity != null && asset.name != null && entity.name != asset.name)
+                entity.Rename(asset.name);
+            string kind = asset.AssetType == RmpAssetType.Take ? "take" : "entity";
+            onRemoteChangesApplied?.Invoke(this, new SerializedPropertyChange($"{kind}/{guid}/name"));
         }
 
         /// <summary>Takes in the scene's assets listed by the team API: folders and the ids of its elements.</summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using GarmeDor;
+using GarmeDor.models.assets;
 using GarmeDor.models.ValueObjects;
 
 namespace StudioRuntimes.FileAPI.Scene
@@ -13,6 +14,8 @@ namespace StudioRuntimes.FileAPI.Scene
         private readonly HashSet<AssetId> _localChanges = new HashSet<AssetId>();
 
         public event EventHandler RemoteChangesDetected;
+        /// <summary>The asset another user changed.</summary>
+        public event EventHandler<RmpAsset> onRemoteAssetChanged;
 
         public TeamId teamId { get; }
         public ProjectId projectId { get; }
@@ -41,8 +44,10 @@ namespace StudioRuntimes.FileAPI.Scene
                 bool local;
                 lock (_localChanges)
                     local = _localChanges.Remove(asset.asset_id);
-                if (!local)
-                    RemoteChangesDetected?.Invoke(this, EventArgs.Empty);
+                if (local)
+                    return;
+                onRemoteAssetChanged?.Invoke(this, asset);
+                RemoteChangesDetected?.Invoke(this, EventArgs.Empty);
             });
 
         public void Dispose() => _teamApi.UnsubscribeToSceneAssetEvents(sceneId);

@@ -1,0 +1,11 @@
+namespace StudioRuntimes
+{
+    /// <summary>What a remote change touched.</summary>
+    public enum PropertyChangeObjectType
+    {
+        Edit,
+        Component,
+        Take,
+        ActionInstance,
+    }
+}
