@@ -3,7 +3,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using GarmeDor;
 using GarmeDor.models.auth;
+using GarmeDor.models.inputs;
 using StudioRuntimes.Login;
+using StudioRuntimes.Mixpanel;
 using StudioRuntimes.Managers;
 using Xunit;
 
@@ -48,6 +50,25 @@ namespace Studio.Tests.Runtime
             Assert.Equal(runtime.deviceLimitManager.deviceId, devices.Single().devices.Single().device_id);
             var api = new TeamApi(Logger, AuthEnvironment.LocalHost) { AuthToken = () => runtime.loginAPI.userSession.idToken };
             Assert.Null(await new DeviceLimitManager(Logger, api, "other-device", "Other").InvokeDeviceAccess(runtime.loginAPI.user.userId, runtime.teamAPI.selectedTeamId));
+        }
+
+        [Fact]
+        public async Task Analytics_events_are_kept_until_a_signed_in_user_can_post_them()
+        {
+            var mixpanel = new MixpanelEventPersistenceSystem(Logger, Path.Combine(DataPath, "mixpanel"), AuthEnvironment.LocalHost, 60000);
+            MixpanelEventPersistenceSystem.AuthToken = null;
+            await mixpanel.publisher.SendMixPanelEvent(new RmpMixpanelInput { event_name = "studio_started" });
+            await mixpanel.TryPostAllStoredEvents(default);
+            Assert.Single(mixpanel.processor.ReadStored());
+
+            await SignedInRuntime();
+            await mixpanel.TryPostAllStoredEvents(default);
+            Assert.Empty(mixpanel.processor.ReadStored());
+            Assert.Contains(Server.TrackedEvents, e => (string)e["event_name"] == "studio_started");
+            mixpanel.processor.StopListeningForNewMixpanelEvents();
+            await mixpanel.publisher.SendMixPanelEvent(new RmpMixpanelInput { event_name = "late" });
+            Assert.Empty(mixpanel.processor.ReadStored());
+            mixpanel.Dispose();
         }
 
         [Fact]
