@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Assets.Studio2.Scripts.UI.Elements;
-using Assets.Studio2.Scripts.Utilities;
 using Assets.Studio2.Scripts.Views.Entities3DView;
 using Assets.Studio2.Scripts.Views.SceneView.UI.ActorProfile;
 using Assets.Studio2.Scripts.Views.SceneView.UI.CommercialFlows;
@@ -48,7 +47,6 @@ using Studio2.Scripts.Managers;
 using Studio2.Scripts.Managers.ShortcutsManager;
 using Studio2.Scripts.Managers.ShortcutsManager.DataStructures;
 using Studio2.Scripts.Models.DataClasses;
-using Studio2.Scripts.Models.Interfaces;
 using Studio2.Scripts.UI.MessageBox;
 using Studio2.Scripts.Utilities;
 using StudioRuntimes;
@@ -111,7 +109,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
         public AnimationClip ActiveMotion { get; private set; }
         public UIClipMotion ActiveUIClipMotion => ActiveMotion == null ? null : ClipHandler.GetUIClipMotion(ActiveMotion);
         
-        private LiveProductionMetrics.RecordingStatisticsMetric _recordingStatisticsMetric;
+        private RecordingStatisticsMetric _recordingStatisticsMetric;
         private StudioRuntimes.RecordingContext _recordingContext;
         private bool _prevIsPlayingState;
 
