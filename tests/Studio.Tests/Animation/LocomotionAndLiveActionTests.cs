@@ -68,7 +68,7 @@ namespace Studio.Tests.Animation
             locks.leftFootLock.AddKey(new TimeLong(0.5), 1f);
             action.constraints.Add(locks);
             var layer = new BaseTimeActionLayer(action, TimeLong.zero, new TimeRangeLong(TimeLong.zero, new TimeLong(1.0)));
-            layer.SetAnimatableTarget(BaseLayer.MAIN_TARGET, animatable);
+            action.SetAnimatableTarget(BaseLayer.MAIN_TARGET, animatable);
             var resolved = layer.GetAnimatableTarget(BaseLayer.MAIN_TARGET).target.component
                 .ResolvePath(animatable.GetPathForPropertyInComponent(analyzer, "isLocked").ToString());
 

@@ -4,7 +4,9 @@ using Entities.Animation.Actions;
 using Entities.Animation.Actions.LiveActions;
 using Entities.Animation.Constraints;
 using Entities.Animation.Layers;
+using Entities.Components;
 using Entities.Components.LiveInput;
+using Entities.Helper;
 
 namespace Entities.Animation {
     /// <summary>A clip of an actor: recorded layers of its suit, gloves and face, or their live input.</summary>
@@ -39,6 +41,27 @@ namespace Entities.Animation {
         public bool HasRightHandLayer() => GetRightHandLayer() != null;
         public BaseLayer GetRightHandLayer() => GetLayerWithRole(LayerRole.GloveR);
 
+        /// <summary>The entity of the device whose motion the body layer plays (see <see cref="GetLayerDeviceEntity"/>).</summary>
+        public Entity GetBodyLayerEntity() => GetLayerDeviceEntity(GetBodyLayer(), a => a.TryGetPairedBodyCapture(out var p) ? p.device : null);
+
+        public Entity GetLeftHandLayerEntity() => GetLayerDeviceEntity(GetLeftHandLayer(), a => a.GetPairedSmartgloveLeft()?.device);
+
+        public Entity GetRightHandLayerEntity() => GetLayerDeviceEntity(GetRightHandLayer(), a => a.GetPairedSmartgloveRight()?.device);
+
+        /// <summary>The Coil Pro the clip was made with: one it plays live, or the one its actor's gloves are assigned to.</summary>
+        public Entity GetCoilProLayerEntity() => this.IsCoilProAttached(out var coilPro) ? coilPro.entity : null;
+
+        /// <summary>Whether the clip has a layer from a device whose diagnostics can be shown.</summary>
+        public bool HasDiagnosticDeviceLayers() =>
+            GetBodyLayerEntity() != null || GetLeftHandLayerEntity() != null || GetRightHandLayerEntity() != null || GetCoilProLayerEntity() != null;
+
+        /// <summary>A live layer's device entity; for a recorded layer, that of the device paired to the clip's actor in its role.</summary>
+        private Entity GetLayerDeviceEntity(BaseLayer layer, Func<NewtonComponent, EntityComponent> pairedDevice) {
+            if (layer == null) return null;
+            if (layer.action is BaseLiveAction live) return live.GetLiveInputComponent<BaseLiveInputComponent>().entity;
+            return TryGetMainTargetEntity(out var target) && target.GetComponentInChildren<NewtonComponent>() is { } actor ? pairedDevice(actor)?.entity : null;
+        }
+
         private BaseLayer GetLayerWithRole(LayerRole role) => GetLayers().FirstOrDefault(l => GetLayerRole(l).HasFlag(role));
 
         /// <summary>What the clip does to its actor, as live-stream frame metadata: recording (never for a stored clip),
@@ -62,6 +85,10 @@ namespace Entities.Animation {
             constraint = GetSmartsuitProLayer()?.action.GetFirstConstraintByType<LocomotionConstraint>();
             return constraint != null && !(constraint is LocomotionLegacyConstraint);
         }
+
+        public bool IsTreadmillActive() => GetBodyLayer()?.action?.GetFirstConstraintByType<TreadmillConstraint>()?.isConstraintActive ?? false;
+
+        public bool IsToeBendActive() => GetBodyLayer()?.action?.GetFirstConstraintByType<ToeBendConstraint>()?.isConstraintActive ?? false;
 
         /// <summary>Whether elevation tracking is on; false when the clip has no foot-lock detector.</summary>
         public bool TryGetIsSnapSpaceActive(out bool isActive) {

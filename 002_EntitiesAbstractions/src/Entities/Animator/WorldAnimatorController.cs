@@ -195,12 +195,14 @@ namespace Entities.Animator {
             | (actor.TryGetPairedSmartgloveRight(out _) ? ActorClip.LayerRole.GloveR : 0)
             | (actor.TryGetPairedFaceCapture(out _) ? ActorClip.LayerRole.FaceCapture : 0);
 
-        /// <summary>The actor as the layer's main target, and its feet's lock states as the "Left Foot" and "Right Foot" curves.</summary>
+        /// <summary>The actor as the layer's main target and, when it has both feet, their lock states as the "Left Foot" and
+        /// "Right Foot" curves.</summary>
         private static void AddFootLockShortcuts(BaseLayer layer, NewtonComponent actor) {
             var animatable = actor.animatableComponent;
+            if (animatable == null) return;
+            layer.action.SetAnimatableTarget(BaseLayer.MAIN_TARGET, animatable);
             var gait = actor.footGaitAnalyzerComponent;
-            if (animatable == null || gait?.LeftFootAnalyzer == null || gait.RightFootAnalyzer == null) return;
-            layer.SetAnimatableTarget(BaseLayer.MAIN_TARGET, animatable);
+            if (gait?.LeftFootAnalyzer == null || gait.RightFootAnalyzer == null) return;
             layer.curveShortcuts.Add(new CurveReference("Left Foot", BaseLayer.MAIN_TARGET,
                 animatable.GetPathForPropertyInComponent(gait.LeftFootAnalyzer, "isLocked").ToString()));
             layer.curveShortcuts.Add(new CurveReference("Right Foot", BaseLayer.MAIN_TARGET,

@@ -21,20 +21,20 @@ namespace Entities.Helper {
         public static bool IsCoilProConnected(NewtonComponent actor, out CoilProComponent coilPro) => actor.IsCoilProConnected(out coilPro);
 
         /// <summary>A clip was made with a Coil Pro: it plays one live, or its actor's gloves are assigned to one.</summary>
-        public static bool IsCoilProAttached(AnimationClip clip, out CoilProComponent coilPro) => TryGetClipCoilPro(clip, false, out coilPro);
+        public static bool IsCoilProAttached(this AnimationClip clip, out CoilProComponent coilPro) => TryGetClipCoilPro(clip, false, out coilPro);
 
         /// <summary>A clip's Coil Pro (see the clip form of IsCoilProAttached) that is sending data.</summary>
-        public static bool IsCoilProConnected(AnimationClip clip, out CoilProComponent coilPro) => TryGetClipCoilPro(clip, true, out coilPro);
+        public static bool IsCoilProConnected(this AnimationClip clip, out CoilProComponent coilPro) => TryGetClipCoilPro(clip, true, out coilPro);
 
         /// <summary>The first clip of a take with a Coil Pro attached.</summary>
-        public static bool IsCoilProAttached(IClipPlayer clipPlayer, out CoilProComponent coilPro) {
+        public static bool IsCoilProAttached(this IClipPlayer clipPlayer, out CoilProComponent coilPro) {
             coilPro = null;
             foreach (var clip in clipPlayer.GetClips())
                 if (IsCoilProAttached(clip, out coilPro)) return true;
             return false;
         }
 
-        public static bool IsCoilProConnected(IClipPlayer clipPlayer, out CoilProComponent coilPro) {
+        public static bool IsCoilProConnected(this IClipPlayer clipPlayer, out CoilProComponent coilPro) {
             coilPro = null;
             foreach (var clip in clipPlayer.GetClips())
                 if (IsCoilProConnected(clip, out coilPro)) return true;

@@ -56,12 +56,14 @@ namespace Entities.Persistence {
         public List<ActorClip> GetRecordableClips() =>
             GetComponents<NewtonComponent>().Where(n => n.TryGetPairedBodyCapture(out _, false, true)).Select(CreateLiveClip).ToList();
 
-        /// <summary>A live clip of an actor: a layer for the live action of each device paired to it.</summary>
-        private ActorClip CreateLiveClip(NewtonComponent actor) {
+        /// <summary>A live clip of an actor: a layer for the live action of each device paired to it, the actor its target.</summary>
+        internal ActorClip CreateLiveClip(NewtonComponent actor) {
             var clip = new ActorClip(actor.entity.root.name, actor.entity.root.guid) { world = this };
             foreach (var device in actor.GetPairedDevices()) {
                 var action = animation.sceneLiveActions.FirstOrDefault(a => a.GetLiveInputComponent<BaseLiveInputComponent>() == device);
-                if (action != null) clip.AddLayer(new BaseLayer(action, null));
+                if (action == null) continue;
+                if (actor.animatableComponent != null) action.SetAnimatableTarget(BaseLayer.MAIN_TARGET, actor.animatableComponent);
+                clip.AddLayer(new BaseLayer(action, null));
             }
             return clip;
         }

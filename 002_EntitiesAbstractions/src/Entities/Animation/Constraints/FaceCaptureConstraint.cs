@@ -1,3 +1,4 @@
+using Entities.Components.LiveInput;
 using System;
 
 namespace Entities.Animation.Constraints {
@@ -6,6 +7,9 @@ namespace Entities.Animation.Constraints {
         private FaceCorrectionConfiguration _configuration = FaceCorrectionConfiguration.DEFAULT;
 
         public event EventHandler onConfigurationChanged;
+
+        /// <summary>The face capture device whose data the corrections apply to.</summary>
+        public AnimatableComponentReference<FaceCaptureComponent> faceCaptureSource { get; set; }
 
         public FaceCorrectionConfiguration Configuration {
             get => _configuration;

@@ -2,7 +2,9 @@ using Entities.Animation.AnimXCurves;
 using System;
 using System.Collections.Generic;
 using Entities.Animation.AnimatablePaths;
-using Entities.Components.Animation;
+using System.Linq;
+using Entities.Animation.Constraints;
+using Entities.Components;
 using Entities.Animation.Actions;
 using Entities.Helper;
 using Entities.Persistence.IWorld;
@@ -20,13 +22,18 @@ namespace Entities.Animation.Layers {
 
         /// <summary>The key of the target the layer's curves animate (the clip's actor or character).</summary>
         public const string MAIN_TARGET = "*MainTarget*";
-        private readonly Dictionary<string, AnimatableTarget> _animatableTargets = new Dictionary<string, AnimatableTarget>();
         /// <summary>Named curves the timeline shows at hand (the foot locks, "Left Foot" and "Right Foot").</summary>
         public List<CurveReference> curveShortcuts { get; } = new List<CurveReference>();
 
-        public AnimatableTarget GetAnimatableTarget(string key) => _animatableTargets.TryGetValue(key, out var target) ? target : null;
+        /// <summary>The animatable the layer's action knows under a key; null when it has none.</summary>
+        public AnimatableTarget GetAnimatableTarget(string key) => action?.animatables.Find(t => t.key == key);
 
-        public void SetAnimatableTarget(string key, AnimatableComponent animatable) => _animatableTargets[key] = new AnimatableTarget(key, animatable);
+        /// <summary>A component of the main target's hierarchy (e.g. the actor's NewtonComponent).</summary>
+        public bool TryGetMainTargetEntityComponent<T>(out T component) where T : EntityComponent =>
+            (component = GetAnimatableTarget(MAIN_TARGET)?.target.component?.entity?.GetComponentInChildren<T>()) != null;
+
+        /// <summary>The constraints of type T on the layer's action.</summary>
+        public T[] GetConstraints<T>() where T : BaseConstraint => action?.constraints.OfType<T>().ToArray() ?? Array.Empty<T>();
 
         /// <summary>Raised with the range of clip time that a change to this layer touches.</summary>
         public event EventHandler<TimeRangeLong> onChangeRequested;

@@ -4,5 +4,8 @@ namespace Entities.Animation.Actions.LiveActions {
     /// <summary>Live motion from a Coil Pro.</summary>
     public class CoilProLiveAction : BaseLiveAction {
         public CoilProLiveAction(CoilProComponent device) : base(device) { }
+
+        /// <summary>The scene entity of the Coil Pro the action streams.</summary>
+        public Entity GetSyncedLiveEntity() => GetLiveInputComponent<CoilProComponent>().entity;
     }
 }
