@@ -3,7 +3,6 @@ using Assets.Studio2.Scripts.Managers;
 using Assets.Studio2.Scripts.UIComponents.Elements;
 using Entities.Abstractions;
 using Entities.Components.LiveInput;
-using Entities.Types;
 using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.InfoContent;
 using Studio2.Scripts.Logging.Objects;

@@ -7,7 +7,6 @@ using DeviceLibrary;
 using DeviceLibrary.Helpers;
 using Entities;
 using Entities.Extensions;
-using Entities.Values;
 using Studio2.Scripts.InfoContent;
 using Studio2.Scripts.Managers;
 using UnityEngine;

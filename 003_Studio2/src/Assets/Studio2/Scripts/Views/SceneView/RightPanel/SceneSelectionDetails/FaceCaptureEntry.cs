@@ -1,5 +1,4 @@
 using System;
-using Entities.Abstractions.Serialization;
 using Entities.Animation;
 using Entities.Animation.Constraints;
 using Entities.Components.LiveInput;

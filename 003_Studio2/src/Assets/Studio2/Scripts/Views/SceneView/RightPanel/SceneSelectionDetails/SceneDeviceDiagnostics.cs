@@ -14,7 +14,6 @@ using Entities.Components;
 using Entities.Components.LiveInput; // SmartglovesComponent
 using Entities.Extensions;
 using Entities.Helper;
-using Entities.Values;
 using Studio2.Scripts.InfoContent;
 using Studio2.Scripts.Managers;
 using Studio2.Scripts.Utilities;

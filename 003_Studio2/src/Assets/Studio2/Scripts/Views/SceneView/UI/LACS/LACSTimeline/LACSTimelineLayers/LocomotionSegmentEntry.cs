@@ -1,6 +1,5 @@
 using System;
 using Entities.Helper;
-using Entities.MotionEngine;
 using Studio2.Scripts.Models.Sources.ContextMenu;
 using Studio2.Scripts.UI.ColorManagement;
 using Studio2.Scripts.Views.ContextMenu.Views;

@@ -11,7 +11,6 @@ using Entities.Components;
 using Entities.Components.Locomotion;
 using Entities.Components.LiveInput;
 using Entities.Helper;
-using Entities.Helper.Keyshot;
 using Entities.Persistence;
 using Entities.Persistence.Notifications;
 using EntityTypes;
