@@ -1,4 +1,6 @@
 using System;
+using Entities.Components.Animation;
+using Entities.Components.Reference;
 using Entities.Helper;
 using Entities.Persistence.IWorld;
 using EntityTypes;
@@ -31,6 +33,10 @@ namespace Entities.Animation {
 
         /// <summary>The world the clip's take belongs to, set when the take is added to it.</summary>
         public IWorldOfEntities world { get; internal set; }
+
+        /// <summary>The animatable of the main target, as found in the clip's world now (not valid when it is not there).</summary>
+        public ComponentReference<AnimatableComponent> mainTarget =>
+            new ComponentReference<AnimatableComponent>(TryGetMainTargetEntity(out var entity) ? entity.GetComponentInChildren<AnimatableComponent>() : null);
 
         public bool TryGetMainTargetEntity(out Entity entity) => (entity = world?.FindEntity(mainTargetGuid)) != null;
 

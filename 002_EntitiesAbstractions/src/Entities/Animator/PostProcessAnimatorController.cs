@@ -45,7 +45,8 @@ namespace Entities.Animator {
             RemoveKeys(footLocks.rightFootLock, processed);
             detector.DetectFootLocks(action, _world, processed, frameRate, footLocks);
             _processedLayers.Add(layer);
-            layer.RequestChange(range ?? new TimeRangeLong());
+            var toClipTime = TimeLong.zero - layer.ToActionTime(TimeLong.zero);
+            layer.RequestChange(new TimeRangeLong(processed.start + toClipTime, processed.end + toClipTime));
         }
 
         /// <summary>Processes again, whole, every layer processed so far.</summary>

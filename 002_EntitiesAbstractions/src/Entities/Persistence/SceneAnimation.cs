@@ -11,7 +11,10 @@ namespace Entities.Persistence {
         public EventList<IClipPlayer> sceneAnimationClips { get; }
         public EventList<BaseLiveAction> sceneLiveActions { get; } = new EventList<BaseLiveAction>();
 
+        private readonly World _world;
+
         public SceneAnimation(World world, EventList<IClipPlayer> clips) {
+            _world = world;
             sceneAnimationClips = clips;
             foreach (var root in world.RootEntities) AddLiveActions(root);
             world.onEntityAdded += (s, root) => AddLiveActions(root);
@@ -28,8 +31,16 @@ namespace Entities.Persistence {
                     sceneLiveActions.Add(action);
         }
 
-        /// <summary>Removes a take from the world.</summary>
-        public bool Remove(IClipPlayer clip) => sceneAnimationClips.Remove(clip);
+        /// <summary>Removes a take from the world; the world stops playing it if it was its active take.</summary>
+        public bool Remove(IClipPlayer clip) {
+            if (_world.activeClip == clip) _world.SetActiveClip(null);
+            return sceneAnimationClips.Remove(clip);
+        }
+
+        /// <summary>Removes every take.</summary>
+        public void Clear() {
+            foreach (var clip in sceneAnimationClips.ToList()) Remove(clip);
+        }
 
         private static BaseLiveAction CreateLiveAction(BaseLiveInputComponent device) => device switch {
             SmartglovesComponent glove => new SmartgloveLiveAction(glove),

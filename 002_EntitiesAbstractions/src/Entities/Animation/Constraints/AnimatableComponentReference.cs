@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using Entities.Components;
-using Entities.Components.Animation;
+using Entities.Animation.AnimatablePaths;
 
 namespace Entities.Animation.Constraints {
     /// <summary>A constraint's reference to the component that feeds it (e.g. the face capture device), kept by id and found
@@ -13,8 +13,8 @@ namespace Entities.Animation.Constraints {
             componentGuid = component?.guid ?? Guid.Empty;
         }
 
-        public T GetReferencedComponent(AnimatableComponent[] animatables) =>
-            animatables.Select(a => a.entity?.world).Where(w => w != null).Distinct()
+        public T GetReferencedComponent(AnimatableTarget[] animatables) =>
+            animatables.Select(a => a.target.component?.entity?.world).Where(w => w != null).Distinct()
                 .SelectMany(w => w.GetComponents<T>()).FirstOrDefault(c => c.guid == componentGuid);
     }
 }
