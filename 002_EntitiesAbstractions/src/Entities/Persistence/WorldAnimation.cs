@@ -4,11 +4,11 @@ using System.Linq;
 using Entities.Abstractions.Generics;
 using Entities.Animation;
 using Entities.Animation.Actions.LiveActions;
+using Entities.Animation.ClipPlayer;
 using Entities.Animation.Layers;
 using Entities.Components;
 using Entities.Components.Animation;
 using Entities.Components.LiveInput;
-using Entities.Animation.ClipPlayer;
 using Entities.Events.LiveInputEvents;
 using Entities.Events.WorldEvents;
 
