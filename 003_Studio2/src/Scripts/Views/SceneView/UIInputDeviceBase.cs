@@ -1,6 +1,5 @@
 using Entities;
 using DeviceLibrary;
-using DeviceLibrary.Helpers;
 using StudioRuntimes.JalvorixDevices;
 using Studio2.Scripts.Utilities;
 using StudioRuntimes.Utilities;

@@ -2,7 +2,6 @@ using System;
 using Entities;
 using Entities.Animation.Actions.LiveActions;
 using DeviceLibrary;
-using DeviceLibrary.Helpers;
 using StudioRuntimes.JalvorixDevices;
 using Studio2.Scripts.Utilities;
 using StudioRuntimes.Utilities;

@@ -5,7 +5,6 @@ using System.Linq;
 using EntityTypes;
 using JalvorixSession;
 using JalvorixSession.Interfaces;
-using JalvorixSession.Library;
 using JalvorixSession.models;
 using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.FilteredEventLists;

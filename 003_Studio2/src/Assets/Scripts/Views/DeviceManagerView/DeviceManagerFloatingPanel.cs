@@ -1,7 +1,6 @@
 using Assets.Studio2.Scripts.Managers;
 using Assets.Studio2.Scripts.Views.DeviceManagerView.DevicesList;
 using Assets.Studio2.Scripts.Views.DeviceManagerView.Panels;
-using DeviceLibrary.Helpers;
 using EntityTypes;
 using Serilog;
 using Studio2.Scripts.DependencyInjection;

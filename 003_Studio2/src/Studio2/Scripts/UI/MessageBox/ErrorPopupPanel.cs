@@ -6,7 +6,6 @@ using System.Text;
 using Assets.Studio2.Scripts.Managers;
 using Assets.Studio2.Scripts.UI;
 using Assets.Studio2.Scripts.Views.SceneView.UI;
-using DeviceLibrary.Exceptions;
 using Entities.Abstractions.Helper.IO;
 using Entities.Extensions;
 using Entities.Persistence.Notifications;

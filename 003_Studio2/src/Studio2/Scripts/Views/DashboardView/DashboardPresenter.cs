@@ -16,9 +16,7 @@ using Entities.Abstractions.Helper;
 using Entities.Extensions;
 using Assets.Studio2.Scripts.Managers;
 using Studio2.Scripts.Managers;
-using JalvorixSession.models.ValueObject;
 using StudioRuntimes.Presets;
-using StudioRuntimes.Accessors;
 
 namespace Assets.Studio2.Scripts.Views.DashboardView
 {

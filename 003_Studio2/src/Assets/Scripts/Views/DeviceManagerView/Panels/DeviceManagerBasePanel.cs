@@ -1,5 +1,4 @@
 using Assets.Studio2.Scripts.Managers;
-using DeviceLibrary.Helpers;
 using EntityTypes;
 using Serilog;
 using Studio2.Scripts.DependencyInjection;

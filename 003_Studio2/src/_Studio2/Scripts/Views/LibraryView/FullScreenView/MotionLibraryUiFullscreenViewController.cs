@@ -8,7 +8,6 @@ using Entities.Abstractions.Helper.IO;
 using Jalvorix.Smartsuit.Studio;
 using Entities.Helper;
 using JalvorixSession;
-using JalvorixSession.Editor.TypeData;
 using JalvorixSession.Interfaces;
 using JalvorixSession.models;
 using Serilog;

@@ -2,7 +2,6 @@ using System;
 using Entities.Abstractions.Generics;
 using Entities.Extensions;
 using Studio.LiveStreamFrames.Structs;
-using StudioRuntimes.LiveStreaming;
 
 namespace Assets.Studio2.Scripts.Views.UI.LiveStreamingView
 {

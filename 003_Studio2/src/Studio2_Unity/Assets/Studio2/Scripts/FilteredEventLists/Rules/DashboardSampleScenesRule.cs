@@ -4,7 +4,6 @@ using GarmeDor.models;
 using StudioRuntimes;
 using Studio2.Scripts.FilteredEventLists.Rules.Generic;
 using StudioRuntimes.FileAPI;
-using StudioRuntimes.Settings;
 
 namespace Studio2.Scripts.FilteredEventLists.Rules
 {

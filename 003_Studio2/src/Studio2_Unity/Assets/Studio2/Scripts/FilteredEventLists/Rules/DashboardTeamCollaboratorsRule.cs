@@ -4,7 +4,6 @@ using JalvorixSession.models;
 using Studio2.Scripts.FilteredEventLists.Rules.Generic;
 using StudioRuntimes;
 using StudioRuntimes.FileAPI;
-using StudioRuntimes.Settings;
 
 namespace Studio2.Scripts.FilteredEventLists.Rules
 {
