@@ -1,4 +1,3 @@
-using Jalvorix.Core.AttributesAndCustomDrawers.Scripts.AttributesAndDrawers.Core;
 
 namespace Studio2.Scripts.DependencyInjection
 {
