@@ -1,7 +1,3 @@
-using Entities.Abstractions.Enums;
-using Entities.Abstractions.Extensions;
-using TeamAppsync;
-
 namespace Studio2.Scripts.Models
 {
     public abstract class SelectedListDataViewEntryWithProperty<T> : DataViewEntryWithProperty<T>, IEntrySelectable<T>

@@ -217,7 +217,7 @@ namespace Studio2.Scripts.Managers
         }
 
         #endregion
-        public static MixpanelWorldData GetMixpanelWorldData(this IWorld.IWorldOfEntities world,
+        public static MixpanelWorldData GetMixpanelWorldData(this Entities.Persistence.IWorld.IWorldOfEntities world,
             ExposedEntityOptions options = null)
         {
             var inputComponents = world.GetUniqueLiveInputComponents(options).ToList();

@@ -4,7 +4,6 @@ using Jalvorix.Smartsuit;
 using Jalvorix.Smartsuit.Studio;
 using Studio2.Scripts.Managers;
 using Studio2.Scripts.Views.SceneView.UI.LACS;
-using Studio2.Scripts.Generated;
 
 namespace Studio2.Scripts.Managers
 {

@@ -1,5 +1,4 @@
 using Jalvorix.Smartsuit.Studio;
-using Studio2.Scripts.Generated;
 using Studio2.Scripts.Managers;
 using TMPro;
 using UnityEngine;
