@@ -30,6 +30,8 @@ namespace UnityEngine
 
     public static class Gizmos
     {
+        /// <summary>The colour the next lines would be drawn in.</summary>
+        public static Color color { get; set; } = Color.white;
         /// <summary>Nothing is drawn.</summary>
         public static void DrawLine(Vector3 from, Vector3 to) { }
     }

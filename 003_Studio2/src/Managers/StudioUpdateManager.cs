@@ -13,6 +13,7 @@ public class StudioUpdateManager : MonoBehaviour
 {
     private StudioUpdater _updater;
     private IStudioMixPanelTrackingManager _mixPanelTrackingManager;
+    private Version _currentVersion;
     
     #if UNITY_EDITOR
     private readonly bool _isUnityEditor = true;
@@ -34,6 +35,7 @@ public class StudioUpdateManager : MonoBehaviour
     public async Task Initialize(ISettings settings, Version currentVersion, RmpUserPlatform platform, AuthEnvironment environment, IStudioMixPanelTrackingManager mixPanelTrackingManager)
     {
         _mixPanelTrackingManager = mixPanelTrackingManager;
+        _currentVersion = currentVersion;
         if (settings.GetValue("StudioUpdater:DisableVersionChecks", _isUnityEditor || BuildVersionFileReader.IsLocalBuild))
         {
             return;
@@ -65,9 +67,6 @@ public class StudioUpdateManager : MonoBehaviour
             onProgress?.Invoke(progress);
         });
 
-        _mixPanelTrackingManager.TrackButtonClick((source == UpdateSource.Startup)
-            ? "Update to new version"
-            : "Update from the panel");
         string overallReleaseNotes;
         try
         {
@@ -76,10 +75,10 @@ public class StudioUpdateManager : MonoBehaviour
         catch (Exception)
         {
             // No internet connection, use cached version number
-            if (string.IsNullOrEmpty(_updater.LatestVersionInfo.Version))
+            if (_updater.LatestVersionInfo.Version == null)
             {
                 const string errorVersion = "There is no internet connection.";
-                _updater.LatestVersionInfo.Version = errorVersion;
+                onStatusUpdate(errorVersion);
             }
             overallReleaseNotes = "...so can't download the version number. Or the release notes.";
         }
@@ -89,7 +88,7 @@ public class StudioUpdateManager : MonoBehaviour
         // Apply update
         await _updater.DownloadAndApplyToCurrentDirectoryAsync(progressReport, cancellationToken);
 
-        _mixPanelTrackingManager.TrackUploadTiming(TimingTrackingValues.AppVersionDownloaded, TimingTrackingValues.NotAvaiable);
+        _mixPanelTrackingManager.TrackStudioUpdateAttempt(_updater.LatestVersionInfo, _currentVersion, true, source);
 
         Debug.Log("Waiting for Logger to shut down...");
         // Shutdown studio to release DLL lock, must wait for this else updater test might not release lock
@@ -100,13 +99,6 @@ public class StudioUpdateManager : MonoBehaviour
         {
             _updater.TestApplyDownloadInNewDirectory();
         }
-
-        _mixPanelTrackingManager.TrackTiming(TimingTrackingValues.RestartStudio);
-        _mixPanelTrackingManager.SaveData();
-
-        _mixPanelTrackingManager.TrackUploadTiming(TimingTrackingValues.AppVersionStarted, TimingTrackingValues.NotAvaiable);
-
-        await _mixPanelTrackingManager.UploadTrackedDataToMixPanelAndWait();
 
 
         _updater.StartNewStudioAndQuit();

@@ -65,6 +65,17 @@ namespace Entities.Animator {
 
         private void Clock_onTick(object sender, float deltaTime) => Update(deltaTime);
 
+        private readonly System.Diagnostics.Stopwatch _sinceFireEvents = new System.Diagnostics.Stopwatch();
+
+        /// <summary>Called once a frame by the program's main loop: when no clock drives the animator, advances it by the
+        /// time since the last call, which raises its time events on the calling thread.</summary>
+        public void FireEvents() {
+            if (_clock != null) return;
+            var deltaTime = _sinceFireEvents.IsRunning ? (float)_sinceFireEvents.Elapsed.TotalSeconds : 0f;
+            _sinceFireEvents.Restart();
+            Update(deltaTime);
+        }
+
         public void Play() {
             if (_disposed || _world.activeClip == null || isRecording) return;
             if (currentTime >= maxTime) currentTime = minTime;

@@ -22,6 +22,8 @@ using Debug = UnityEngine.Debug;
 using ILogger = Serilog.ILogger;
 using Logger = Entities.Abstractions.Helper.Logger;
 using Path = System.IO.Path;
+using SceneManager = UnityEngine.SceneManagement.SceneManager;
+using UpdateType = StudioRuntimes.IVersionInfo.VersionUpdateType;
 
 public class MainInitializer : MonoBehaviour
 {

@@ -8,9 +8,12 @@ namespace DorvaTix
     {
         private readonly List<IStudioProfiler> _profilers = new List<IStudioProfiler>();
 
-        public T Subscribe<T>() where T : IStudioProfiler, new()
+        public T Subscribe<T>() where T : IStudioProfiler, new() => Subscribe(() => new T());
+
+        /// <summary>Subscribes a profiler that needs constructor arguments.</summary>
+        public T Subscribe<T>(System.Func<T> create) where T : IStudioProfiler
         {
-            var profiler = new T();
+            var profiler = create();
             _profilers.Add(profiler);
             return profiler;
         }
