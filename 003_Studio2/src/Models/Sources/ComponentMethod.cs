@@ -1,6 +1,5 @@
 using Entities;
 using Entities.ExposedDetails.Methods;
-using Studio2.Scripts.Managers.StudioManager;
 using StudioRuntimes;
 
 namespace Studio2.Scripts.Models.Sources

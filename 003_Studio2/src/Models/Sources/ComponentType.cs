@@ -1,7 +1,6 @@
 using System;
 using Entities;
 using Entities.Components;
-using Studio2.Scripts.Managers.StudioManager;
 
 namespace Studio2.Scripts.Models.Sources
 {

@@ -1,4 +1,3 @@
-using Studio2.Scripts.SerializedProperties;
 using Studio2.Scripts.Utilities;
 using System;
 using UnityEngine;

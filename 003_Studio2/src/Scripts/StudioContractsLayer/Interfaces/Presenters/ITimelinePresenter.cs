@@ -3,7 +3,7 @@ using Assets.Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline.LocomotionFilt
 using EntityTypes;
 using Studio2.Scripts.StudioContractsLayer.Interfaces.Views;
 using System;
-using static Assets.Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline.LACSTimelineMVP;
+using Assets.Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline.LACSTimelineMVP;
 
 namespace Studio2.Scripts.StudioContractsLayer.Interfaces.Presenters {
     public interface ITimelinePresenter : IPresenter<ITimelinePresenter, ITimelineView> {

@@ -1,13 +1,11 @@
 using Studio2.Scripts.StudioContractsLayer.Interfaces.Presenters;
 using System.Collections.Generic;
-using Assets.Studio2.Scripts.UI.LookAndFeel;
 using Studio2.Scripts.Managers;
 using EntityTypes;
 using Entities.Abstractions.Generics;
 using Entities.Helper;
 using StudioRuntimes;
 using Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline;
-using Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline.LACSTimelineMVP;
 using Assets.Studio2.Scripts.Views.SceneView;
 using Assets.Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline;
 using Assets.Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline.LACSTimelineMVP;
