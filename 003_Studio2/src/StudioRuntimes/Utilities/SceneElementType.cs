@@ -14,14 +14,18 @@ namespace StudioRuntimes.Utilities
         ClipSimple = CLIP,
         RecordedClip = CLIP,
         ClipFolder,
+        CLIP_FOLDER = ClipFolder,
         COIL,
         CoilPro = COIL,
+        COIL_PRO = COIL,
         ENTITY,
         Generic = ENTITY,
         GenericEntity = ENTITY,
         LIVE,
         LiveInput = LIVE,
+        LIVE_INPUT = LIVE,
         Action,
         GUIDED,
+        GUIDED_ACTOR = GUIDED,
     }
 }

@@ -15,7 +15,7 @@ using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.Models.Sources.ContextMenu;
 using Studio2.Scripts.StudioContractsLayer.Interfaces.Presenters;
 using Studio2.Scripts.StudioContractsLayer.Interfaces.Views;
-using Studio2.Scripts.Views.SceneView.UI.ActorProfile;
+using Assets.Studio2.Scripts.Views.SceneView.UI.ActorProfile;
 
 namespace Assets.Studio2.Scripts.Views.SceneView
 {

@@ -8,7 +8,6 @@ using Entities.Extensions;
 using StudioRuntimes.Utilities;
 using System;
 using UnityEngine;
-using static OptitrackDeviceExtensions;
 
 namespace Assets.Studio2.Scripts.Views.SceneView.Entries
 {

@@ -1,6 +1,5 @@
 using StudioRuntimes.Utilities;
 using UnityEngine;
-using static OptitrackDeviceExtensions;
 using Entities.Extensions;
 
 namespace Assets.Studio2.Scripts.Views.SceneView.Entries

@@ -2,16 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Assets.Studio2.Scripts.Libraries.SearchBroker.Utilities;
 using Assets.Studio2.Scripts.UI;
 using Assets.Studio2.Scripts.UI.DragAndDrop;
-using Assets.Studio2.Scripts.Utilities.Serialization;
 using Assets.Studio2.Scripts.Views.SceneView.SceneOutliner;
 using Entities.Abstractions.Generics;
 using Jalvorix.Configuration;
 using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels;
-using Studio2.Scripts.InjectionLayer;
-using Studio2.Scripts.Presenters;
 using Studio2.Scripts.StudioContractsLayer.Interfaces.Presenters;
 using Studio2.Scripts.StudioContractsLayer.Interfaces.Views;
 using Studio2.Scripts.UI.MessageBox;
@@ -128,7 +124,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
             var instancer = sender as SceneOutlinerInstancer;
             switch (instancer.SceneElementType)
             {
-                case SceneElementType.Character:
+                case SceneElementType.Actor:
                     Presenter.RequestAddActor(e);
                     break;
                 case SceneElementType.ImportedCharacter:
@@ -338,7 +334,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
 
         public void SetClipSectionDragAndDropReceiverCallback(Func<DragAndDropOperationEventArgs, UIClipFolder, Task> dragAndDropReceivedCallback)
         {
-            (_entryInstancers[SceneElementType.ClipFolder] as SceneOutlinerInstancerClip).SetDragAndDropReceiverCallback(dragAndDropReceivedCallback);
+            (_entryInstancers[SceneElementType.Clip] as SceneOutlinerInstancerClip).SetDragAndDropReceiverCallback(dragAndDropReceivedCallback);
         }
 
         public void SetShowPanel(bool showPanel)

@@ -1,6 +1,5 @@
 using Studio2.Scripts.Exceptions;
 using Assets.Studio2.Scripts.UI.DragAndDrop;
-using Assets.Studio2.Scripts.UI.DragAndDrop.DraggableObjects;
 using Studio2.Scripts.UI.MessageBox;
 using Assets.Studio2.Scripts.Views.SceneView.Entries;
 using EntityTypes.Enums;

@@ -1,6 +1,5 @@
 using System;
 using Jalvorix.Smartsuit.Studio;
-using Studio2.Scripts.Collections;
 using Studio2.Scripts.Utilities;
 
 namespace Assets.Studio2.Scripts.Views.SceneView.UI.FloatingPanels
