@@ -28,6 +28,8 @@ namespace StudioRuntimes
         ProjectId projectId { get; }
         SceneId sceneId { get; }
         WorldAnimatorController worldAnimatorController { get; }
+        /// <summary>Detects the foot locks of recorded layers again after their motion or filters change.</summary>
+        PostProcessAnimatorController postProcessController { get; }
         EventList<StudioFolder> ClipFolders { get; }
         EventList<StudioSceneCommand> SceneCommands { get; }
 

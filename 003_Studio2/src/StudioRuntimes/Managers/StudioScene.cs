@@ -64,6 +64,7 @@ namespace StudioRuntimes.Managers
         public SceneId sceneId { get; }
         public string name { get; }
         public WorldAnimatorController worldAnimatorController { get; }
+        public PostProcessAnimatorController postProcessController { get; }
         public EventList<StudioFolder> ClipFolders { get; } = new EventList<StudioFolder>();
         public EventList<StudioSceneCommand> SceneCommands { get; } = new EventList<StudioSceneCommand>();
 
@@ -90,6 +91,7 @@ namespace StudioRuntimes.Managers
             name = scene.name;
             sceneAPI = new SceneAPI(teamApi, teamId, projectId, sceneId);
             worldAnimatorController = new WorldAnimatorController(world, false);
+            postProcessController = new PostProcessAnimatorController(name, world);
             sceneAPI.onRemoteAssetChanged += SceneAPI_onRemoteAssetChanged;
         }
 
