@@ -15,6 +15,7 @@ namespace UnityEngine
     {
         public static void Log(object message) => Write(LogType.Log, message?.ToString(), Environment.StackTrace);
         public static void LogError(object message) => Write(LogType.Error, message?.ToString(), Environment.StackTrace);
+        public static void LogWarning(object message) => Write(LogType.Warning, message?.ToString(), Environment.StackTrace);
         public static void LogException(Exception exception)
             => Write(LogType.Exception, $"{exception.GetType().Name}: {exception.Message}", exception.StackTrace ?? "");
 
