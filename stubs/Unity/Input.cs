@@ -7,7 +7,7 @@ namespace UnityEngine
     public enum KeyCode
     {
         None = 0, Space = 32, A = 97, D = 100, E = 101, I = 105, Q = 113, S = 115, W = 119, Delete = 127,
-        RightShift = 303, LeftShift = 304, LeftControl = 306, LeftAlt = 308,
+        RightShift = 303, LeftShift = 304, RightControl = 305, LeftControl = 306, LeftAlt = 308,
         Mouse0 = 323, Mouse1 = 324, Mouse2 = 325,
     }
 

@@ -74,6 +74,7 @@ namespace UnityEngine
         }
 
         public void SetTriangles(int[] triangles, int submesh) => subMeshes[submesh] = triangles;
+        public void SetTriangles(System.Collections.Generic.List<int> triangles, int submesh) => SetTriangles(triangles.ToArray(), submesh);
         public void SetUVs(int channel, Vector2[] uvs) => uvChannels[channel] = uvs;
         public void SetUVs(int channel, List<Vector2> uvs) => uvChannels[channel] = uvs.ToArray();
         public void SetBoneWeights(NativeArray<byte> bonesPerVertex, NativeArray<BoneWeight1> weights)

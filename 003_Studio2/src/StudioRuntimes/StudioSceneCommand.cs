@@ -8,6 +8,8 @@ namespace StudioRuntimes
         public string CommandName { get; }
         public DateTime Timestamp { get; }
         public bool IsRedoable { get; set; }
+        /// <summary>The command is done and on the undo stack (it was not undone).</summary>
+        public bool IsUndoable => !IsRedoable;
         public Action Action { get; set; }
 
         public StudioSceneCommand(string commandName, DateTime timestamp, Action action)

@@ -146,6 +146,7 @@ namespace Entities.Animator {
             _recordTime = TimeLong.zero;
             _recordName = string.IsNullOrWhiteSpace(context?.CustomClipName) ? clipName : context.CustomClipName;
             isRecording = true;
+            foreach (var actor in actors) SetDevicesRecording(actor, true);
             KeyRecordings(_recordTime);
             _world.RaiseRecordingStarted(actors.Select(a => a.entity.root).ToList());
             return Task.FromResult(true);
@@ -155,6 +156,7 @@ namespace Entities.Animator {
         public Task<IClipPlayer> StopRecording(TimeLong stopTimestamp, IProgress<float> progress, bool forceSetActiveClip, bool setActiveClip) {
             if (!isRecording) throw new InvalidOperationException("Not recording.");
             isRecording = false;
+            foreach (var actor in _recordings.Keys) SetDevicesRecording(actor, false);
             var end = stopTimestamp - _recordStart;
             if (end > _recordTime) KeyRecordings(end);
 
@@ -168,7 +170,11 @@ namespace Entities.Animator {
                 pair.Value.constraints.Add(detector);
                 pair.Value.constraints.Add(footLocks);
                 detector.DetectFootLocks(pair.Value, _world, pair.Value.GetKeyRange(), frameRate, footLocks);
-                var layer = new TimeActionInstanceLayer(pair.Value, TimeLong.zero, null, "Body") { role = GetRecordedRoles(pair.Key) };
+                var roles = GetRecordedRoles(pair.Key);
+                // Which devices the motion came from, for the recording and export metrics.
+                pair.Value.constraints.Add(new SmartsuitProConstraint());
+                if ((roles & (ActorClip.LayerRole.GloveL | ActorClip.LayerRole.GloveR)) != 0) pair.Value.constraints.Add(new SmartglovesConstraint());
+                var layer = new TimeActionInstanceLayer(pair.Value, TimeLong.zero, null, "Body") { role = roles };
                 AddFootLockShortcuts(layer, pair.Key);
                 clip.AddLayer(layer);
                 clips.Add(clip);
@@ -192,6 +198,16 @@ namespace Entities.Animator {
             isPlaying = false;
             isRecording = false;
             _recordings.Clear();
+        }
+
+        /// <summary>Marks the live actions of the actor's paired devices as recorded or not.</summary>
+        private static void SetDevicesRecording(NewtonComponent actor, bool recording) {
+            var actions = new List<Animation.Actions.LiveActions.BaseLiveAction>();
+            if (actor.TryGetPairedBodyCapture(out var body)) actions.Add(body.liveAction);
+            if (actor.TryGetPairedSmartgloveLeft(out var left)) actions.Add(left.liveAction);
+            if (actor.TryGetPairedSmartgloveRight(out var right)) actions.Add(right.liveAction);
+            if (actor.TryGetPairedFaceCapture(out var face)) actions.Add(face.liveAction);
+            foreach (var action in actions) if (action != null) action.isRecording = recording;
         }
 
         private void KeyRecordings(TimeLong time) {

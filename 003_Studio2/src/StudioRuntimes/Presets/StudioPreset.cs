@@ -4,7 +4,7 @@ using Newtonsoft.Json;
 namespace StudioRuntimes.Presets
 {
     /// <summary>A team preset kept by the team API; its data is JSON.</summary>
-    public class StudioPreset : IStudioPreset<string>
+    public class StudioPreset : IStudioPreset<string>, ICustomPreset
     {
         public RmpPreset preset { get; }
 
@@ -24,6 +24,8 @@ namespace StudioRuntimes.Presets
         public bool CanBeModified => true;
         public string PresetName => preset.name;
         public string PresetData => preset.preset_data;
+        public GarmeDor.models.ValueObjects.UserId CreatedBy => preset.created_by;
+        public long CreatedAt => preset.created_at;
 
         public T GetData<T>() => JsonConvert.DeserializeObject<T>(preset.preset_data);
     }

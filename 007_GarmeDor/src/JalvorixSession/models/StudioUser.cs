@@ -20,6 +20,9 @@ namespace JalvorixSession.models
         public bool canCreate => role != RmpUserRole.Viewer;
         public bool canUseTeamBalance => isAdmin;
 
+        /// <summary>Whether the user gave a name (the display name falls back to the email otherwise).</summary>
+        public bool HasName() => !string.IsNullOrWhiteSpace(displayName) && displayName != email;
+
         public StudioUser(RmpUser user)
         {
             userId = user.user_id;

@@ -23,6 +23,12 @@ namespace Entities.Animation.Actions.LiveActions {
 
         public string DeviceID => _liveInputComponent.DeviceID;
 
+        /// <summary>The frames a second the device's data arrives at; the device feed ticks it once a frame.</summary>
+        public LiveRate inputProcessRate { get; } = new LiveRate(100f);
+
+        /// <summary>Whether the animator is recording this device's motion now.</summary>
+        public bool isRecording { get; internal set; }
+
         public T GetLiveInputComponent<T>() where T : BaseLiveInputComponent => _liveInputComponent as T;
 
         public bool IsDataReceiverLive() => _liveInputComponent.IsLive;

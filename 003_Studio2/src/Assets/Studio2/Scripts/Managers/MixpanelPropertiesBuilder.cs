@@ -145,7 +145,7 @@ namespace Studio2.Scripts.Managers
         /// This will add key value pair to the message props dictionary.
         /// If it fails to do so it will log an Error with the provided information.
         /// </summary>
-        public static void TryAddProperty(Dictionary<string, object> props, string name, object value, [CallerMemberName] string memberName = null, [CallerFilePath] string sourceFilePath = null, [CallerLineNumber] int sourceLineNumber = 0)
+        public static void TryAddProperty(this Dictionary<string, object> props, string name, object value, [CallerMemberName] string memberName = null, [CallerFilePath] string sourceFilePath = null, [CallerLineNumber] int sourceLineNumber = 0)
         {
             bool added = props.TryAdd(name, value);
 
@@ -158,7 +158,7 @@ namespace Studio2.Scripts.Managers
         }
 
 
-        public static void AppendExceptionProperties(Dictionary<string, object> props, Exception exception)
+        public static void AppendExceptionProperties(this Dictionary<string, object> props, Exception exception)
         {
             if (exception == null)
             {

@@ -131,7 +131,7 @@ namespace Studio2.Scripts.Utilities
                 var triangles = new int[trianglesLength];
                 for (var i = 0; i < trianglesLength; i++) triangles[i] = i;
 
-                var mesh = new Mesh
+                var singleMaterialMesh = new Mesh
                 {
                     name = $"Single_material_{meshName}",
                     indexFormat = meshComponent.triangles.Length >= 65536 ? IndexFormat.UInt32 : IndexFormat.UInt16,
@@ -143,16 +143,16 @@ namespace Studio2.Scripts.Utilities
 
                 if (!hasNormals)
                 {
-                    mesh.RecalculateNormals();
+                    singleMaterialMesh.RecalculateNormals();
                 }
 
                 if (meshComponent.blendshapes != null)
                 {
-                    AddBlendShapes(mesh, meshComponent, meshComponent.vertices, meshComponent.normals,
+                    AddBlendShapes(singleMaterialMesh, meshComponent, meshComponent.vertices, meshComponent.normals,
                         meshComponent.triangles);
                 }
 
-                return new MeshOrderHelper { mesh = mesh, boneWeights1 = meshComponent.boneWeights1, boneWeights = meshComponent.boneWeights };
+                return new MeshOrderHelper { mesh = singleMaterialMesh, boneWeights1 = meshComponent.boneWeights1, boneWeights = meshComponent.boneWeights };
             }
 
             Dictionary<int, List<int>> materialToUnityIndices = new(

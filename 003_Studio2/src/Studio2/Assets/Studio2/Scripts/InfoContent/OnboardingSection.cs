@@ -3,6 +3,7 @@ namespace Studio2.Scripts.InfoContent
     public enum OnboardingSection
     {
         NONE,
+        None = NONE,
         DETAILS_TRANSFORM,
         DETAILS_ACTOR_FILTERS,
         DETAILS_RETARGETING_OPTIONS,

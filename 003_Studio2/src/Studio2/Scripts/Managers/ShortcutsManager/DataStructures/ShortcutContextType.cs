@@ -1,6 +1,7 @@
 namespace Studio2.Scripts.Managers.ShortcutsManager.DataStructures {
     public enum ShortcutContextType {
         Undefined,
+        None = Undefined,
         DashboardContext,
         DashboardAssetsViewContext,
         SceneContext = 4,

@@ -88,7 +88,7 @@ namespace Studio2.Scripts.Managers.ShortcutsManager
         void Start()
         {
             ShortcutsPresetScriptableObject currentsShortcutsPreset =
-                SystemInfo.operatingSystemFamily == OperatingSystemFamily.Windows
+                UnityEngine.SystemInfo.operatingSystemFamily == OperatingSystemFamily.Windows
                     ? windowsShortcutsPreset
                     : macOsShortcutsPreset;
 
@@ -138,12 +138,12 @@ namespace Studio2.Scripts.Managers.ShortcutsManager
                         
                         pressedKeysInLastFrame.AddRange(filteredList);
                         
-                        shortcutsInvoker.ProcessPressedKeys(keysList: pressedKeysInLastFrame.ToList());
+                        shortcutsInvoker.ProcessPressedKeys(pressedKeysInLastFrame.ToList());
                     }
                 }
                 else
                 {
-                    shortcutsInvoker.ProcessPressedKeys(keysList: pressedKeysInLastFrame.ToList());
+                    shortcutsInvoker.ProcessPressedKeys(pressedKeysInLastFrame.ToList());
                 }
                 
                 lastTimeHeldKeysFired = Time.realtimeSinceStartup;
@@ -166,7 +166,7 @@ namespace Studio2.Scripts.Managers.ShortcutsManager
                 
                 if (Time.realtimeSinceStartup > lastTimeHeldKeysFired + delayToUse)
                 {
-                    shortcutsInvoker.ProcessPressedKeys(keysList: heldKeysSinceLastFrame, false, true);   // Process the held keys
+                    shortcutsInvoker.ProcessPressedKeys(heldKeysSinceLastFrame, false, true);   // Process the held keys
                     lastTimeHeldKeysFired = Time.realtimeSinceStartup;
                     initialHeldDelay = false;
                 }
@@ -604,7 +604,7 @@ namespace Studio2.Scripts.Managers.ShortcutsManager
         {
             foreach(KeyControl keyControl in keyboardAllKeys.Where(x => x != null && x.wasPressedThisFrame))
             {   
-                KeysAndMouseActions keyAsKeysAndMouseAction = keyControl.keyCode;
+                KeysAndMouseActions keyAsKeysAndMouseAction = (KeysAndMouseActions)keyControl.keyCode;
                 pressedKeysInLastFrameList.Add(keyAsKeysAndMouseAction);
                 heldKeysSinceLastFrame.Add(keyAsKeysAndMouseAction);
             }
@@ -650,7 +650,7 @@ namespace Studio2.Scripts.Managers.ShortcutsManager
         {
             foreach(KeyControl keyControl in keyboardAllKeys.Where(x => x != null && x.wasReleasedThisFrame))
             {   
-                KeysAndMouseActions keyAsKeysAndMouseAction = keyControl.keyCode;
+                KeysAndMouseActions keyAsKeysAndMouseAction = (KeysAndMouseActions)keyControl.keyCode;
                 releasedKeysInLastFrameList.Add(keyAsKeysAndMouseAction);
                 
                 heldKeysSinceLastFrame.Remove(keyAsKeysAndMouseAction);
