@@ -34,6 +34,14 @@ namespace Entities.Helper {
             return false;
         }
 
+        /// <summary>The actor's clip in a take has a Coil Pro attached.</summary>
+        public static bool IsCoilProAttached(this IClipPlayer clipPlayer, out CoilProComponent coilPro, NewtonComponent actor) {
+            coilPro = null;
+            foreach (var clip in clipPlayer.GetClips())
+                if (clip.TryGetMainTargetEntity(out var target) && target.root == actor?.entity?.root && IsCoilProAttached(clip, out coilPro)) return true;
+            return false;
+        }
+
         public static bool IsCoilProConnected(this IClipPlayer clipPlayer, out CoilProComponent coilPro) {
             coilPro = null;
             foreach (var clip in clipPlayer.GetClips())

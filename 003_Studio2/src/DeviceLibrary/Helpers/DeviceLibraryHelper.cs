@@ -13,7 +13,7 @@ namespace DeviceLibrary.Helpers
     public static class DeviceLibraryHelper
     {
         /// <summary>The kind of a device, a live action (by its live input) or a live input component.</summary>
-        public static InputDevices GetInputDevice(IInputDevice device, bool fromLiveInput = false)
+        public static InputDevices GetInputDevice(this IInputDevice device, bool fromLiveInput = false)
         {
             switch (device)
             {
@@ -34,7 +34,7 @@ namespace DeviceLibrary.Helpers
             }
         }
 
-        public static InputDeviceTypes GetInputDeviceType(IInputDevice device) => GetInputDeviceType(GetInputDevice(device));
+        public static InputDeviceTypes GetInputDeviceType(this IInputDevice device) => GetInputDeviceType(GetInputDevice(device));
 
         public static InputDeviceTypes GetInputDeviceType(InputDevices inputDevice)
         {
@@ -68,7 +68,18 @@ namespace DeviceLibrary.Helpers
 
         public static bool HasDeviceDiagnostics(IInputDevice device) => HasDeviceDiagnostics(GetInputDevice(device));
 
-        public static string GetInputDeviceDisplayName(IInputDevice device)
+        /// <summary>The kind of input the device gives, as the views name it.</summary>
+        public static string GetInputDeviceTypeDisplayName(this IInputDevice device) => GetInputDeviceType(device) switch
+        {
+            InputDeviceTypes.SUIT => "Body",
+            InputDeviceTypes.LEFT_HAND => "Left hand",
+            InputDeviceTypes.RIGHT_HAND => "Right hand",
+            InputDeviceTypes.COIL_PRO => "Coil Pro",
+            InputDeviceTypes.FACECAP => "Face",
+            _ => "Input device",
+        };
+
+        public static string GetInputDeviceDisplayName(this IInputDevice device)
         {
             InputDevices inputDevice = GetInputDevice(device);
             if (IsSmartsuitPro(inputDevice))

@@ -31,6 +31,13 @@ namespace JalvorixSession.models
             public int end_frame { get; set; }
             public string actor_gender { get; set; }
             public bool is_looping { get; set; }
+            public string title { get; set; }
+            public float price_eur { get; set; }
+            public int loop_frame_start { get; set; }
+            public int loop_frame_end { get; set; }
+            public double created_at { get; set; }
+            public double updated_at { get; set; }
+            public List<string> custom_tags { get; set; } = new List<string>();
 
             public void SetPublisherName(string name) => publisher_name = name;
         }
@@ -61,6 +68,14 @@ namespace JalvorixSession.models
             molibAssetMetaData.end_frame = hit.end_frame;
             molibAssetMetaData.actor_gender = hit.actor_gender;
             molibAssetMetaData.is_looping = hit.is_looping;
+            molibAssetMetaData.title = hit.title;
+            molibAssetMetaData.created_at = hit.created_at;
+            molibAssetMetaData.updated_at = hit.updated_at;
+            if (hit.is_looping)
+            {
+                molibAssetMetaData.loop_frame_start = hit.start_frame;
+                molibAssetMetaData.loop_frame_end = hit.end_frame;
+            }
         }
 
         public string GetPriceString() => molibAssetMetaData.price_usd.ToString("0.00", CultureInfo.InvariantCulture);

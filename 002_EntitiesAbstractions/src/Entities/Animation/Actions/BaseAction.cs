@@ -11,6 +11,8 @@ namespace Entities.Animation.Actions {
         public Guid guid { get; } = Guid.NewGuid();
         public string name { get; set; }
         public List<BaseConstraint> constraints { get; } = new List<BaseConstraint>();
+        /// <summary>Recorded device values (a glove's coil position, EMF residual) by "target key|animatable path".</summary>
+        public BaseCurveSet baseFCurves { get; } = new BaseCurveSet();
         /// <summary>The animatables the action's curves are played on, each under the key its curves name it by.</summary>
         public List<AnimatableTarget> animatables { get; } = new List<AnimatableTarget>();
 

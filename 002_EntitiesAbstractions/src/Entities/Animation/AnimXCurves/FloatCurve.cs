@@ -25,6 +25,9 @@ namespace Entities.Animation.AnimXCurves {
 
         public float GetKeyValue(int index) => _keys[index].value;
 
+        /// <summary>A key of a boolean curve: any value but 0 is true.</summary>
+        public bool GetKeyBoolValue(int index) => _keys[index].value != 0f;
+
         public void GetKeyInfo(int index, ref KeyInfo info) {
             info = _keys[index];
             info.index = index;

@@ -27,6 +27,9 @@ namespace Entities.Components.Animation {
         public AnimatablePath GetPathForPropertyInComponent(EntityComponent component, string propertyName) =>
             new AnimatablePath(this, component, propertyName);
 
+        public AnimatablePath GetPathForAnimationAttributeInComponentByPropertyName(EntityComponent component, string propertyName) =>
+            GetPathForPropertyInComponent(component, propertyName);
+
         /// <summary>The path a curve path names (see <see cref="AnimatablePath"/>), among the entities under this animatable.</summary>
         public AnimatablePath ResolvePath(string curvePath) {
             var slash = curvePath.IndexOf('/');

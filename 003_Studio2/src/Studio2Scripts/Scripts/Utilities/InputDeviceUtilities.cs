@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Assets.Studio2.Scripts.Views.SceneView;
 using DeviceLibrary;
+using DeviceLibrary.Helpers;
 using DeviceLibrary.Interfaces;
 using EntityTypes;
 using Entities.Components;

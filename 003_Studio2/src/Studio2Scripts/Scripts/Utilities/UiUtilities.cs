@@ -154,7 +154,7 @@ namespace Studio2.Scripts.Utilities
             return result.ToString();
         }
 
-        public static string GetUrl(HelpArticles article) => article.GetDescription();
+        public static string GetUrl(this HelpArticles article) => article.GetDescription();
 
         public static void OpenArticle(HelpArticles article) => Application.OpenURL(GetUrl(article));
 

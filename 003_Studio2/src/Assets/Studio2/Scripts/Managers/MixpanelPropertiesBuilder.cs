@@ -255,6 +255,28 @@ namespace Studio2.Scripts.Managers
             };
         }
 
+        /// <summary>The world data of one clip: its devices and the entity it animates.</summary>
+        public static MixpanelWorldData GetMixpanelWorldData(this AnimationClip clip, ExposedEntityOptions options = null)
+        {
+            var clips = clip.HasClipExposedEntities(options) ? new List<AnimationClip> { clip } : new List<AnimationClip>();
+            var inputDeviceCountDict = new Dictionary<string, int>();
+            var inputDeviceTypeCountDict = new Dictionary<string, int>();
+            foreach (var inputComponent in clips.SelectMany(c => c.GetUniqueLiveInputComponents()))
+            {
+                inputDeviceCountDict.AddOne(inputComponent.GetInputDeviceDisplayName());
+                inputDeviceTypeCountDict.AddOne(inputComponent.GetInputDeviceTypeDisplayName());
+            }
+            var entityCountDict = clips.GetClipEntities().GetEntityTypeCount();
+            return new MixpanelWorldData()
+            {
+                DeviceCount = inputDeviceCountDict,
+                DeviceTypeCount = inputDeviceTypeCountDict,
+                ActorsCount = entityCountDict.TryGetValue(KEY_ACTORS, out int actorCount) ? actorCount : 0,
+                CharactersCount = entityCountDict.TryGetValue(KEY_RETARGED_CHARACTERS, out int retargeted) ? retargeted : 0,
+                CoilActorsCount = entityCountDict.TryGetValue(KEY_COIL_ACTORS, out int coilActorCount) ? coilActorCount : 0
+            };
+        }
+
         public static IEnumerable<KeyValuePair<string, object>> GetCoilProStatistics(this ActorClip actorClip)
         {
             if (!actorClip.IsCoilProAttached(out _))

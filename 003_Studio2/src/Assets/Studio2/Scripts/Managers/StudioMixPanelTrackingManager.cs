@@ -486,7 +486,7 @@ namespace Studio2.Scripts.Managers
             AddMixPanelTrackingEvent("live_input_device_connected", properties);
 
             if (device.InputDevice == InputDevices.Smartgloves
-                && device.HasInvalidSmartglovesPair(out var left, out var right))
+                && JalvorixDeviceHelper.HasInvalidSmartglovesPair(device, out var left, out var right))
             {
                 TrackSmartgloveInvalidPair(left, right);
             }
@@ -1016,7 +1016,7 @@ namespace Studio2.Scripts.Managers
                 new Dictionary<string, object>
                 {
                     { "name_length",  device.DisplayName.Length },
-                    { "device", device.GetInputDevice().ToMixpanelFormat() },
+                    { "device", device.InputDevice.ToMixpanelFormat() },
                     { "device_type", device.GetInputDeviceType().ToMixpanelFormat() },
                 });
         }
