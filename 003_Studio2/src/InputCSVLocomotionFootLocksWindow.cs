@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using Entities.Abstractions.Helper.IO;
 using Entities.Animation.ClipPlayer;
-using Entities.Components.Body.LocomotionProcessing;
+using Entities.Animation.Layers;
 using Entities.Helper;
 using Studio2.Scripts.DependencyInjection;
 
@@ -14,6 +14,7 @@ using UnityEngine;
 using Assets.Studio2.Scripts.Managers;
 
 using Assets.Studio2.Scripts.Views.SceneView.UI.LACS;
+using LACSTimeline = Assets.Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline;
 
 using Entities.Animation.Constraints;
 

@@ -58,6 +58,8 @@ namespace UnityEngine
 
     public sealed class ExecuteAlways : Attribute { }
 
+    public sealed class ExecuteInEditMode : Attribute { }
+
     /// <summary>AddComponent adds the named component too when the object lacks it.</summary>
     [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute

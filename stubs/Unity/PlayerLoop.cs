@@ -1,5 +1,5 @@
 // Stands in for Unity's player loop: the host (the example, a test) calls Tick or RunFrames; each frame
-// runs Start (once), Update, what was posted to the main thread's context, the coroutines, LateUpdate, the UI
+// runs Start (once), Update, what was posted to the main thread's context, the coroutines, LateUpdate, OnGUI, the UI
 // layout, the end-of-frame coroutines and the pending destroys of every active and enabled behaviour, in that order.
 using System;
 using System.Collections.Generic;
@@ -40,6 +40,7 @@ namespace UnityEngine
             UnitySynchronizationContext.ExecutePending();
             foreach (var co in coroutines.ToList().Where(co => !co.endOfFrame && !co.done && co.Ready)) co.Step();
             Each("LateUpdate");
+            Each("OnGUI");
             UI.LayoutRebuilder.RebuildDirty();
             foreach (var co in coroutines.ToList().Where(co => co.endOfFrame && !co.done)) co.Step();
             foreach (var o in pendingDestroy.ToList()) Object.DestroyNow(o);

@@ -1,6 +1,5 @@
 namespace Assets.Studio2.Scripts.UI
 {
-    using Assets.Studio2.Scripts.Utilities;
     using JetBrains.Annotations;
     using System;
     using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Jalvorix.Smartsuit.Utilities;
 using Studio2.Scripts.Managers;
 using TMPro;
 using UnityEngine;

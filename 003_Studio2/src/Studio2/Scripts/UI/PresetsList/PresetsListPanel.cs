@@ -6,6 +6,7 @@ using Jalvorix.Smartsuit.Studio;
 using UnityEngine;
 using Studio2.Scripts.DependencyInjection;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using Assets.Studio2.Scripts.Managers;
 using Assets.Studio2.Scripts.Views.DashboardView;
 using Assets.Studio2.Scripts.Views.SceneView;

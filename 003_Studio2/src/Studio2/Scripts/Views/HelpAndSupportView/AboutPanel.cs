@@ -1,6 +1,5 @@
 using UnityEngine;
 using Jalvorix.Smartsuit.Studio;
-using Jalvorix.UI;
 
 namespace Assets.Studio2.Scripts.Views.HelpAndSupportView
 {

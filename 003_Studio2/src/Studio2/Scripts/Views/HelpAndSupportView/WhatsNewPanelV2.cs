@@ -1,5 +1,4 @@
 using UnityEngine;
-using Jalvorix.UI;
 using Jalvorix.Smartsuit.Studio;
 
 namespace Assets.Studio2.Scripts.Views.HelpAndSupportView

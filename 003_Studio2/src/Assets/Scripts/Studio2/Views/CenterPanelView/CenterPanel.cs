@@ -1,42 +1,25 @@
 using System.Collections.Generic;
 using Studio2.Scripts.Views.Messages;
 using Assets.Studio2.Scripts.Views.SceneView;
-using Assets.Studio2.Scripts.Views.SceneView.UI.Timeline;
-using Assets.Studio2.Scripts.Views.TimelineView.EntityActions;
 using Entities.Abstractions.Helper;
 using Entities.Animation.ClipPlayer;
 using Entities.Animator;
-using Entities.Assets;
-using Entities.Helpers;
-using Entities.MathematicsEx;
 using Entities.Persistence.IWorld;
-using Entities.Snapping.SnapSolverLogic;
-using Entities.TimelineSettings;
 using EntityMathematics;
-using Mixpanel;
 using Serilog;
 using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.Managers;
 using Studio2.Scripts.Managers.ShortcutsManager.DataStructures;
-using Studio2.Scripts.Managers.ShortcutsManager.Shortcuts;
 using Studio2.Scripts.UI.MessageBox;
-using Studio2.Scripts.UIComponents.ContextMenu.Core;
 using Studio2.Scripts.Utilities;
-using TeamAppsync.Domain.Strings;
 using TMPro;
 using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using static Assets.Studio2.Scripts.UIComponents.CustomColorPicker.DataStructs.CustomColorPickerEnums;
-using static Assets.Studio2.Scripts.UIComponents.Elements.CopyPasteButton;
-using static Assets.Studio2.Scripts.UIComponents.Elements.ProgressCircle;
 using static Entities.Animation.AnimationClip;
-using static Entities.Constants.AmsClipImportOptionsAssetPostfix;
 using static Studio2.Scripts.Managers.Messenger;
 using static StudioRuntimeUnity;
-using static UIComponents.Elements.Accordion;
-using StudioSceneToStudioRuntimeSceneConvertor = StudioRuntimes.Convertors.StudioSceneToStudioRuntimeSceneConvertor;
 
 namespace Assets.Studio2.Scripts.Views.CenterPanelView
 {

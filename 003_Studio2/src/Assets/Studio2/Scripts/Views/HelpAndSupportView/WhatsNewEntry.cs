@@ -31,7 +31,7 @@ namespace Assets.Studio2.Scripts.Views.HelpAndSupportView
         public void OpenLink()
         {
             Application.OpenURL(value.GetLinkUrl());
-            _mixPanelTrackingManager.TrackWhatsNewEntryClicked(value.Version, value.ToInvariantString());
+            _mixPanelTrackingManager.TrackWhatsNewEntryClicked(value.Version, value.GetLinkUrl().ToInvariantString());
         }
     }
 }

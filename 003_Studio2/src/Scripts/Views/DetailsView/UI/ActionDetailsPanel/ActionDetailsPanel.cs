@@ -1,6 +1,5 @@
 using System;
 using Assets.Studio2.Scripts.Views.SceneView;
-using BackgroundTasks;
 using Entities.Abstractions.Generics;
 using Entities.Animation.Actions.LiveActions;
 using Entities.Connection;

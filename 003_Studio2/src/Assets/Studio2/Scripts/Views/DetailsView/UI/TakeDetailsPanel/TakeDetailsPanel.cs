@@ -6,7 +6,6 @@ using Entities.ExposedDetails;
 using Entities.ExposedDetails.RootContainers;
 using Studio2.Scripts.Managers;
 using Studio2.Scripts.Models;
-using Studio2.Scripts.Views.LiveRecordingView;
 using StudioRuntimes;
 using StudioRuntimes.Managers;
 using UnityEngine;

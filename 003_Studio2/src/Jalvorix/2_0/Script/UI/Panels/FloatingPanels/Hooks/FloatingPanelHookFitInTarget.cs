@@ -1,4 +1,3 @@
-using Jalvorix.Smartsuit.Studio.Views.Popups;
 using UnityEngine;
 
 namespace Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels.Hooks

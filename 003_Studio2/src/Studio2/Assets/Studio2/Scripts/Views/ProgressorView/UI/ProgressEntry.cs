@@ -1,5 +1,4 @@
 using StudioRuntimes;
-using Studio2.Scripts.UI.ViewModels;
 
 namespace Studio2.Scripts.Views.ProgressorView.UI
 {

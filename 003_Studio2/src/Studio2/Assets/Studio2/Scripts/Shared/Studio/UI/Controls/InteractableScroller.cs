@@ -1,4 +1,3 @@
-using Jalvorix.Core.AttributesAndCustomDrawers.Scripts.AttributesAndDrawers.Core;
 using Studio.Scripts.Jalvorix.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
