@@ -38,6 +38,9 @@ namespace Entities.Animation {
         public ComponentReference<AnimatableComponent> mainTarget =>
             new ComponentReference<AnimatableComponent>(TryGetMainTargetEntity(out var entity) ? entity.GetComponentInChildren<AnimatableComponent>() : null);
 
+        /// <summary>The take's reference: the root of the main target's hierarchy in the clip's world (none when it is not there).</summary>
+        public TakeMetaData targetReferenceMetaData => new TakeMetaData(TryGetMainTargetEntity(out var entity) ? entity.root : null);
+
         public bool TryGetMainTargetEntity(out Entity entity) => (entity = world?.FindEntity(mainTargetGuid)) != null;
 
         public bool IsEntityWithGuidInClip(Guid entityGuid) => entityGuid == mainTargetGuid;

@@ -43,6 +43,25 @@ namespace Studio2.Scripts.Models.Sources.ContextMenu
             TooltipText = tooltipText;
         }
 
+        /// <summary>The same item under the other argument names the callers use (label/onClick, isEnabled/isActive/interactable,
+        /// subMenuItems/children, shortcutKeyName, iconId), in the same order. The trailing params keeps calls that fit the
+        /// constructor above on it.</summary>
+        public ContextMenuItem(string label, Action onClick = null, bool isEnabled = true, EventList<IContextMenuItem> subMenuItems = null,
+            Texture2D icon = null, bool autoCloseOnExec = true, bool showSelectedIcon = false, bool isSelected = false, Action postActionCallback = null,
+            bool isActive = true, bool interactable = true, System.Collections.Generic.IEnumerable<IContextMenuItem> children = null,
+            string iconId = null, string shortcutKeyName = null, params object[] unused)
+            : this(label, onClick ?? (() => { }), isEnabled && isActive && interactable, subMenuItems, icon, autoCloseOnExec, showSelectedIcon,
+                isSelected, postActionCallback, shortcutKeyName)
+        {
+            IconId = iconId;
+            if (children != null)
+                foreach (IContextMenuItem child in children)
+                    _subItems.Add(child);
+        }
+
+        /// <summary>Names an icon of the icon set, for items made with an id instead of a texture.</summary>
+        public string IconId { get; private set; }
+
         public override string ToString()
         {
             return Title;

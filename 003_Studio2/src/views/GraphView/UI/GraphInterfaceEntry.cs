@@ -73,7 +73,7 @@ namespace Studio2.Scripts.Views.GraphView.UI
         /// </summary>
         protected void Awake()
         {
-            _logger = Helper.Logger
+            _logger = Entities.Abstractions.Helper.Logger
                 .GetLogger<GraphInterfaceEntry>()
                 .WithUnityContext(this);
         }

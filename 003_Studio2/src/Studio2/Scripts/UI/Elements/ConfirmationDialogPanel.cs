@@ -95,11 +95,11 @@ namespace Assets.Studio2.Scripts.UI.Elements
             {
                 if (exception is ApiException {Result: ApiException.ApiResult.InsufficientRole})
                 {
-                    MessageBox.ErrorPopupPanel.ShowMessage(ErrorCode.INSUFFICIENT_ROLE, exception, this.transform);
+                    ErrorPopupPanel.ShowMessage(ErrorCode.INSUFFICIENT_ROLE, exception, this.transform);
                 }
                 else
                 {
-                    MessageBox.ErrorPopupPanel.ShowMessage(_confirmActionErrorCode, exception, this.transform);
+                    ErrorPopupPanel.ShowMessage(_confirmActionErrorCode, exception, this.transform);
                 }
             }
             finally

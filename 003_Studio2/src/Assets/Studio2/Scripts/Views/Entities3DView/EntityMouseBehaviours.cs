@@ -90,7 +90,7 @@ namespace Assets.Studio2.Scripts.Views.Entities3DView
                     }
                     catch (Exception exception)
                     {
-                        throw new ErrorCodeException(ErrorCode.PAIR_BODY_TO_ACTOR_FAILED, exception: exception);
+                        throw new ErrorCodeException(ErrorCode.PAIR_BODY_TO_ACTOR_FAILED, innerException: exception);
                     }
                 }
                 else if (e.operationType == DragAndDropObjectType.INPUT_DEVICE_HAND_LEFT
@@ -103,7 +103,7 @@ namespace Assets.Studio2.Scripts.Views.Entities3DView
                     }
                     catch (Exception exception)
                     {
-                        throw new ErrorCodeException(ErrorCode.PAIR_HAND_TO_ACTOR_FAILED, exception: exception);
+                        throw new ErrorCodeException(ErrorCode.PAIR_HAND_TO_ACTOR_FAILED, innerException: exception);
                     }
                 }
                 else if (e.operationType == DragAndDropObjectType.INPUT_DEVICE_FACE)
@@ -115,7 +115,7 @@ namespace Assets.Studio2.Scripts.Views.Entities3DView
                     }
                     catch (Exception exception)
                     {
-                        throw new ErrorCodeException(ErrorCode.PAIR_FACE_TO_ACTOR_FAILED, exception: exception);
+                        throw new ErrorCodeException(ErrorCode.PAIR_FACE_TO_ACTOR_FAILED, innerException: exception);
                     }
                 }
                 else if (e.operationType == DragAndDropObjectType.CHARACTER)
@@ -126,7 +126,7 @@ namespace Assets.Studio2.Scripts.Views.Entities3DView
                     }
                     catch (Exception exception)
                     {
-                        throw new ErrorCodeException(ErrorCode.RETARGET_ACTOR_FAILED, exception: exception);
+                        throw new ErrorCodeException(ErrorCode.RETARGET_ACTOR_FAILED, innerException: exception);
                     }
                 }
             }

@@ -172,7 +172,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
         {
             base.Awake();
             instance = this;
-            _logger = Helper.Logger.GetLogger<ScenePresenter>();
+            _logger = Entities.Abstractions.Helper.Logger.GetLogger<ScenePresenter>();
             if (!UrpPostProcessUtility.OutlineEffectsEnabled)
             {
                 UrpPostProcessUtility.EnableOutlineEffects();
@@ -728,7 +728,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
         public async Task<Guid> RequestStopRecord(TimeLong stopTimestamp, IProgress<float> progress, bool setActiveClip)
         {
             _recordingStatisticsMetric?.StopMeasuring();
-            LiveProductionMetrics.FinishRecordingMetric finishRecordingMetric = LiveProductionMetricFactory.InitiateNewFinishRecordingMetric(_activeScene.sceneId);
+            FinishRecordingMetric finishRecordingMetric = LiveProductionMetricFactory.InitiateNewFinishRecordingMetric(_activeScene.sceneId);
             IClipPlayer? newClip = null;
             try
             {

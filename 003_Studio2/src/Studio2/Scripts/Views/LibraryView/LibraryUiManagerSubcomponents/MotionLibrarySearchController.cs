@@ -8,6 +8,7 @@ using JalvorixSession;
 using JalvorixSession.Interfaces;
 using JalvorixSession.models;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using TeamSearch;
 using TeamSearch.models;
 

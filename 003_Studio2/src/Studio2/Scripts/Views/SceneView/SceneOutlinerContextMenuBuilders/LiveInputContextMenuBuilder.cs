@@ -1,7 +1,6 @@
 using Studio2.Scripts.Models.Sources.ContextMenu;
 using Jalvorix.Smartsuit.Studio;
 using Assets.Studio2.Scripts.Views.DeviceManagerView;
-using Assets.Studio2.Scripts.Views.SceneView.Entries;
 using Entities;
 using Entities.Abstractions.Generics;
 using Entities.Animation.Actions.LiveActions;

@@ -67,7 +67,7 @@ namespace Studio2.Scripts.Views.LibraryView.FullScreenView
 		{
 			base.Awake();
 
-			_logger = UnitySinkExtensions.WithUnityContext(Entities.Abstractions.Helper.Logger.GetLogger<MotionLibraryUiFullscreenViewController>(), this);
+			_logger = Assets.Studio2.Scripts.Managers.LoggerUnityContextExtensions.WithUnityContext(Entities.Abstractions.Helper.Logger.GetLogger<MotionLibraryUiFullscreenViewController>(), this);
 			playbackSlider.onValueChanged.AddListener(OnPlaybackSliderValueChanged);
 			_sliderMouseClickBehaviour = playbackSlider.GetComponent<MouseClickDragBehaviour>();
 			_sliderMouseClickBehaviour.onPointerDown += SliderMouseClickBehaviour_onPointerDown;

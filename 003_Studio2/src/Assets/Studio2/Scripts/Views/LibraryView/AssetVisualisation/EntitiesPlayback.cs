@@ -1,7 +1,6 @@
 using System;
 using EntityTypes;
 using Entities.Animator;
-using Entities.ECSLookup;
 using Entities.Persistence;
 using UnityEngine;
 

@@ -1,6 +1,7 @@
 using Jalvorix.Smartsuit.Studio;
 using Entities.Abstractions.Generics;
 using Serilog;
+using Assets.Studio2.Scripts.Managers;
 namespace Studio2.Scripts.Views.ContextMenuView
 {
     using Studio2.Scripts.Models.Sources.ContextMenu;

@@ -1,0 +1,48 @@
+using Entities;
+using Entities.Animation;
+using Entities.Animation.Actions.LiveActions;
+using Entities.Animation.ClipPlayer;
+using Entities.Helper;
+using EntityTypes.Enums;
+
+namespace StudioRuntimes.Utilities
+{
+    /// <summary>What kind of outliner element a scene element is, and whether the scene lets it be deleted now.</summary>
+    public static class StudioSceneHelper
+    {
+        public static SceneElementType GetSceneElementType(this ISceneElement sceneElement)
+        {
+            switch (sceneElement)
+            {
+                case StudioFolder _:
+                    return SceneElementType.ClipFolder;
+                case IClipPlayer _:
+                case BaseClip _:
+                    return SceneElementType.CLIP;
+                case BaseLiveAction _:
+                    return SceneElementType.LIVE;
+                case Entity entity:
+                    switch (entity.GetEntityType())
+                    {
+                        case EntityType.Actor: return SceneElementType.ACTOR;
+                        case EntityType.Character: return SceneElementType.CHARACTER;
+                        case EntityType.CoilPro: return SceneElementType.COIL;
+                        default: return SceneElementType.ENTITY;
+                    }
+                default:
+                    return SceneElementType.NONE;
+            }
+        }
+
+        /// <summary>Nothing is deleted while a take records, nor without an open scene.</summary>
+        public static bool CanBeDeleted(this SceneElementType sceneElementType, IStudioScene activeScene)
+        {
+            if (activeScene == null || sceneElementType == SceneElementType.NONE)
+                return false;
+            return activeScene.worldAnimatorController?.isRecording != true;
+        }
+
+        public static bool CanBeDeleted(this ISceneElement sceneElement, IStudioScene activeScene) =>
+            sceneElement != null && sceneElement.GetSceneElementType().CanBeDeleted(activeScene);
+    }
+}
