@@ -16,7 +16,7 @@ namespace Assets.Studio2.Scripts.UI.DragAndDrop
         public Entity character;
 
         public DragAndDropSenderInitializationArgs(
-            DragAndDropObjectType senderTypes, 
+            DragAndDropObjectType senderTypes = DragAndDropObjectType.NONE, 
             Entity entity = null, 
             BodyCaptureLiveAction suitLiveAction = null, 
             SmartgloveLiveAction gloveLiveAction = null, 

@@ -1,3 +1,4 @@
+using DeviceLibrary.Helpers;
 using Entities;
 using DeviceLibrary;
 using StudioRuntimes.JalvorixDevices;

@@ -1,3 +1,4 @@
+using DeviceLibrary.Helpers;
 using System;
 using Entities;
 using Entities.Animation.Actions.LiveActions;

@@ -12,6 +12,9 @@ namespace Entities.Animation.Actions.LiveActions {
         /// is assigned another (watched once the glove's entity is in a world).</summary>
         public event EventHandler<SmartglovesCoilProAvailableEventArg> OnCoilProAvailableStateChanged;
 
+        /// <summary>Whether the glove is a right-hand one.</summary>
+        public bool IsRight => GetLiveInputComponent<SmartglovesComponent>().IsRight;
+
         public bool IsCoilProAvailable => GetLiveInputComponent<SmartglovesComponent>().IsCoilProAvailable();
 
         public SmartgloveLiveAction(SmartglovesComponent device) : base(device) {

@@ -1,3 +1,4 @@
+using DeviceLibrary.Helpers;
 using Assets.Studio2.Scripts.Managers;
 using Assets.Studio2.Scripts.Views.DeviceManagerView.DevicesList;
 using Assets.Studio2.Scripts.Views.DeviceManagerView.Panels;

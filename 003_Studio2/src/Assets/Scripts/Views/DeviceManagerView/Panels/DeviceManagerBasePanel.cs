@@ -1,3 +1,4 @@
+using DeviceLibrary.Helpers;
 using Assets.Studio2.Scripts.Managers;
 using EntityTypes;
 using Serilog;

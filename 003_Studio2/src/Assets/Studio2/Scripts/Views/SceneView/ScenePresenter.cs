@@ -690,7 +690,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
                         new CameraViewActorArgs(
                             actorEntity,
                             FixedCameraViews.Front,
-                            shouldFocus: false));
+                            savePreviousCameraView: false));
 
                     //Save the actor in the devices
                     StudioUIManager.FireOnSaveActorProfile();
@@ -944,7 +944,8 @@ namespace Assets.Studio2.Scripts.Views.SceneView
                 }
 
                 // If a new Coil Pro was paired with the actor, we also want to return it for pairing analytics
-                bool foundCoilPro = !hadCodPro && CoilProHelper.IsCoilProAttached(newtonComponent, out CoilProComponent coilProComponent);
+                CoilProComponent coilProComponent = null;
+                bool foundCoilPro = !hadCodPro && CoilProHelper.IsCoilProAttached(newtonComponent, out coilProComponent);
                 if (foundCoilPro)
                 {
                     pairedLiveInputs.Add(coilProComponent);
@@ -1635,7 +1636,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
         /// <param name="item">The item whose visibility state is to be changed.</param>
         public void CycleVisibilityState(ISceneOutlinerItem item)
         {
-            if (StudioUIManager.uiContextManager.BlockActionInStates(allowExport: false, allowInteractable: false, allowRecord: false, allowLive: false))
+            if (StudioUIManager.uiContextManager.BlockActionInStates(allowWhileRecording: false))
             {
                 return;
             }
@@ -1704,7 +1705,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
 
         private void DeleteSelectedEntry()
         {
-            if (StudioUIManager.uiContextManager.BlockActionInStates(allowExport: false, allowInteractable: false, allowRecord: false, allowLive: false) || SelectedSceneItem == null)
+            if (StudioUIManager.uiContextManager.BlockActionInStates(allowWhileRecording: false) || SelectedSceneItem == null)
             {
                 return;
             }

@@ -77,7 +77,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
 
         protected override UIClip SceneItemConstructor(IClipPlayer sceneElement)
         {
-            var senderArgs = new DragAndDropSenderInitializationArgs(DragAndDropObjectType.CLIP, clipPlayerToSend: sceneElement);
+            var senderArgs = new DragAndDropSenderInitializationArgs(DragAndDropObjectType.CLIP, clipPlayer: sceneElement);
 
             return new UIClip(sceneElement, senderArgs, _motionHandler.CreateUIClipMotions(sceneElement).ToList());
         }

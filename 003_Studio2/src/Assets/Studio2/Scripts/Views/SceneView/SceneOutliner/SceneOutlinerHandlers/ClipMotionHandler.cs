@@ -71,7 +71,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
             uiClipMotion.SetTargetActor(targetActor);
         }
 
-        private void Clip_onChangeRequested(object sender, EventArgs e)
+        private void Clip_onChangeRequested(object sender, Entities.Helper.TimeRangeLong e)
         {
             var clip = sender as AnimationClip;
             var args = new ClipMotionChangedArgs(clip, GetSceneItem(clip.guid));
