@@ -53,8 +53,7 @@ namespace Jalvorix.Smartsuit.Studio
 
         private void ClosePopUpAction()
         {
-            if (StudioUIManager.uiContextManager.BlockActionInStates(recording: false, login: false, operation: false,
-                    studioMessage: true))
+            if (StudioUIManager.uiContextManager.BlockActionInStates(allowWhileRecording: false, allowWhileLoading: false))
                 return;
 
             TryClosingFloatingPanel();
@@ -62,8 +61,7 @@ namespace Jalvorix.Smartsuit.Studio
 
         private void GoToDashboardAction()
         {
-            if (StudioUIManager.uiContextManager.BlockActionInStates(recording: false, login: false, operation: false,
-                    studioMessage: false))
+            if (StudioUIManager.uiContextManager.BlockActionInStates(allowWhileRecording: false, allowWhileLoading: false))
                 return;
 
             CloseFloatingPanel();

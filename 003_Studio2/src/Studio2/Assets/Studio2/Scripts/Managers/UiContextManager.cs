@@ -176,14 +176,6 @@ namespace Studio2.Scripts.Managers
             return false;
         }
 
-        /// <summary>Whether an action is blocked now by the states asked about: recording, the login screen (no user
-        /// signed in), an operation showing a loader, a popup message open.</summary>
-        public bool BlockActionInStates(bool recording, bool login, bool operation, bool studioMessage) =>
-            (recording && IsRecording.Value)
-            || (login && StudioRuntimeUnity.activeUser == null)
-            || (operation && totalCurrentlyActiveProgressors.Value > 0)
-            || (studioMessage && System.Linq.Enumerable.Any(Jalvorix.Smartsuit.Studio.FloatingPanel.VisiblePopupPanels));
-
         public bool IsCalibrationAllowed()
         {
             return !IsRecording.Value && !IsInClipIsolationMode.Value && !isCalibrationInProgress.Value;
