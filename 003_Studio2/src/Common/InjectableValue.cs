@@ -30,8 +30,8 @@ public class InjectableValue<T,K>
         {
             if (value == null)
             {
-                var field = GetType().GetField(nameof(value), BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public);
-                DependencySolver.Solve(this, field, key);
+                var @field = GetType().GetField(nameof(value), BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public);
+                DependencySolver.Solve(this, @field, key);
             }
 
             return value;

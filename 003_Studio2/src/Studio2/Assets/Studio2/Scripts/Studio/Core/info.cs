@@ -1,7 +1,3 @@
-using Studio2.Scripts.Data.GlobalActorSetups;
-using Studio2.Scripts.Data.GlobalActors;
-using Studio2.Scripts.Data.RecordingCreation;
-using Studio2.Scripts.Utils;
 using JalvorixSession.models;
 using Studio2.Scripts.Generated;
 
