@@ -1,4 +1,3 @@
-using Entities.Helpers;
 using UnityEngine;
 
 namespace Studio2.Scripts.Views.Entities3DView

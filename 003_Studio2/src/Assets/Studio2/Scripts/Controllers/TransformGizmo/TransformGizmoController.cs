@@ -40,7 +40,7 @@ namespace Studio2.Scripts.Controllers.TransformGizmo
 		private bool _showGizmos => _currentTransformItem != null
 		                            && _currentTransformComponent != null
 		                            && !_forceHideGizmos
-		                            && _transformControllerState != Studio2.Scripts.Controllers.TransformGizmo.TransformControllerState.None;
+		                            && _transformControllerState != Studio2.Scripts.Controllers.TransformGizmo.TransformControllerState.Select;
 
 		protected override void Awake()
 		{

@@ -8,7 +8,6 @@ using Assets.Studio2.Scripts.Views.SceneView.UI.StandardCameraViews;
 using Entities;
 using Entities.Components;
 using Entities.Abstractions.Helper;
-using Entities.Attributes;
 using Jalvorix.Smartsuit.Studio;
 using Serilog;
 using Studio2.Scripts.Managers;
@@ -482,7 +481,7 @@ namespace Studio2.Scripts.Views.Entities3DView
 
         private void OnMoveCameraToDefaultPosition()
         {
-            if (StudioUIManager.uiContextManager.BlockActionInStates(block3DView: false))
+            if (StudioUIManager.uiContextManager.BlockActionInStates(allowWhileRecording: true, allowWhileCalibrating: true, allowWhileEditingActorProfile: true))
             {
                 return;
             }
@@ -492,7 +491,7 @@ namespace Studio2.Scripts.Views.Entities3DView
 
         private void OnZoomCamera(Vector2 mouseMovement, Vector2 mouseScroll)
         {
-            if (StudioUIManager.uiContextManager.BlockActionInStates(block3DView: false))
+            if (StudioUIManager.uiContextManager.BlockActionInStates(allowWhileRecording: true, allowWhileCalibrating: true, allowWhileEditingActorProfile: true))
             {
                 return;
             }
@@ -507,7 +506,7 @@ namespace Studio2.Scripts.Views.Entities3DView
 
         private void OnFreeLook(Vector2 mouseMovement, Vector2 mouseScroll)
         {
-            if (StudioUIManager.uiContextManager.BlockActionInStates(block3DView: false))
+            if (StudioUIManager.uiContextManager.BlockActionInStates(allowWhileRecording: true, allowWhileCalibrating: true, allowWhileEditingActorProfile: true))
             {
                 return;
             }
@@ -522,7 +521,7 @@ namespace Studio2.Scripts.Views.Entities3DView
 
         private void OnPanCamera(Vector2 mouseMovement, Vector2 mouseScroll)
         {
-            if (StudioUIManager.uiContextManager.BlockActionInStates(block3DView: false))
+            if (StudioUIManager.uiContextManager.BlockActionInStates(allowWhileRecording: true, allowWhileCalibrating: true, allowWhileEditingActorProfile: true))
             {
                 return;
             }
@@ -532,7 +531,7 @@ namespace Studio2.Scripts.Views.Entities3DView
 
         private void OnOrbitAroundSelectedEntity(Vector2 mouseMovement, Vector2 mouseScroll)
         {
-            if (StudioUIManager.uiContextManager.BlockActionInStates(block3DView: false, blockWhenCalibrating: true))
+            if (StudioUIManager.uiContextManager.BlockActionInStates(allowWhileRecording: true, allowWhileEditingActorProfile: true))
             {
                 return;
             }

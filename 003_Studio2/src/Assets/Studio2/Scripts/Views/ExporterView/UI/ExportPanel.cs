@@ -1066,8 +1066,8 @@ namespace Studio2.Scripts.Views.ExporterView.UI
 
             var hadFailedTasks = _failedTaskCounter > 0;
             UserRatingPanel.TrackActionAndTryShowPanel(hadFailedTasks
-                ? UserRatingActions.FAILED_TO_EXPORT
-                : UserRatingActions.EXPORTED_CLIP);
+                ? UserRatingActions.EXPORT_CLIPS_FAILED
+                : UserRatingActions.EXPORT_CLIPS_SUCCESS);
             SetExporting(false, hadFailedTasks);
 
             if (task != null && !string.IsNullOrWhiteSpace(task.GeneratedLogFilePath))

@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using Assets.Studio2.Scripts.Managers;
-using Assets.Studio2.Scripts.Types;
 using Assets.Studio2.Scripts.Views.SceneView.UI.CommercialFlows;
 using Assets.Studio2.Scripts.Views.UserRatingView;
 using Entities.Abstractions.Generics;
 using Entities.Abstractions.Helper;
 using EntityTypes.CommandApiTypes;
-using FileAPITypes.Types;
 using Jalvorix.Smartsuit.Studio;
 using Serilog;
 using Studio.LiveStreamFrames.Structs;

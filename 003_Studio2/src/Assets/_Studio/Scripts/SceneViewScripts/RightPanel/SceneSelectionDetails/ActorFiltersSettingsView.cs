@@ -8,14 +8,13 @@ using Jalvorix.Smartsuit.Studio;
 using Serilog;
 using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.InfoContent;
-using Studio2.Scripts.Logging.Objects;
 using Studio2.Scripts.Managers;
 using Studio2.Scripts.StudioApplicationLayer.Presenters.SceneViewPresenters.Filters;
 using Studio2.Scripts.StudioContractsLayer.Interfaces.Presenters;
 using Studio2.Scripts.StudioContractsLayer.Interfaces.Views;
-using Studio2.Scripts.ViewModelUpdatingUI.WidgetComponents.Widgets;
 using StudioRuntimes.Managers;
 using UnityEngine;
+using ILogger = Serilog.ILogger;
 
 namespace Assets.Studio2.Scripts.Views.SceneView.RightPanel.SceneSelectionDetails
 {

@@ -5,7 +5,6 @@ using Entities.Abstractions;
 using Entities.Components.LiveInput;
 using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.InfoContent;
-using Studio2.Scripts.Logging.Objects;
 using Studio2.Scripts.Managers;
 using Studio2.Scripts.Utilities;
 using StudioRuntimes.TransformHandles;

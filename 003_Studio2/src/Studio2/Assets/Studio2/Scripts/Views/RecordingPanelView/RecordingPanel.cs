@@ -13,13 +13,11 @@ using Studio2.Scripts.Managers;
 using Studio2.Scripts.Managers.ShortcutsManager;
 using Studio2.Scripts.UI;
 using Studio2.Scripts.UI.MessageBox;
-using Studio2.Scripts.UI.ViewModels;
 using Studio2.Scripts.Utilities;
 using Assets.Studio2.Scripts.Views.RecordedClipRatingPanel;
 using Assets.Studio2.Scripts.Views.SceneView;
 using Assets.Studio2.Scripts.Views.UserRatingView;
 using StudioRuntimes;
-using StudioRuntimes.FileAPI.AnalyticsAPI;
 using StudioRuntimes.FileAPI.Dashboard;
 using TMPro;
 using UnityEngine;
@@ -439,7 +437,7 @@ namespace Studio2.Scripts.Views.RecordingPanelView
                 if(!setAsActiveClip)
                     FinishRecordingProgressor();
             
-                UserRatingPanel.TrackActionAndTryShowPanel(recordingStoppedSuccessfully ? UserRatingActions.RECORDED : UserRatingActions.FAILED_RECORDING);
+                UserRatingPanel.TrackActionAndTryShowPanel(recordingStoppedSuccessfully ? UserRatingActions.RECORDING_FINISHED_SUCCESS : UserRatingActions.RECORDING_FINISHED_FAILED);
             }
 
             ShowRecordStopButton = _isRecording;

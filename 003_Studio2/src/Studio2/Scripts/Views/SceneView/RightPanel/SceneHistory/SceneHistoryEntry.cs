@@ -28,7 +28,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.RightPanel.SceneHistory
         {
             get
             {
-                return StudioColorManager.GetColor(value.IsRedoable ? (UIColorTags.ALMOST_WHITE) : (UIColorTags.MILD_WHITE));
+                return StudioColorManager.GetColor(value.IsRedoable ? (UIColorTags.PrimaryTextNormal) : (UIColorTags.SecondaryTextNormal));
             }
         }
 

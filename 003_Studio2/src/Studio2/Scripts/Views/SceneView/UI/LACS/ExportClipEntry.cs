@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using Studio2.Scripts.Models;
-using Studio2.Scripts.UIComponents.Dropdown.MultiSelectDropdown;
 
 namespace Assets.Studio2.Scripts.Views.SceneView.UI.LACS
 {

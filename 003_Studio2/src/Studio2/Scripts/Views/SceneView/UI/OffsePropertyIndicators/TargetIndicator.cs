@@ -8,6 +8,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Logger = Entities.Abstractions.Helper.Logger;
+using ILogger = Serilog.ILogger;
 
 namespace Assets.Studio2.Scripts.Views.SceneView.UI.OffsetTargetIndicators
 {

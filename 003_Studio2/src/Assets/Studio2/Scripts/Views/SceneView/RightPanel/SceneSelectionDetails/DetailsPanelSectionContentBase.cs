@@ -1,7 +1,5 @@
 using Assets.Studio2.Scripts.UIComponents;
 using Assets.Studio2.Scripts.UIComponents.Elements;
-using Assets.Studio2.Scripts.UIComponents.Elements.virtual_axis;
-using Assets.Studio2.Scripts.Views.SceneView.Outliner.Recording;
 using StudioRuntimes.JalvorixDevices;
 using DeviceLibrary;
 using DeviceLibrary.Helpers;

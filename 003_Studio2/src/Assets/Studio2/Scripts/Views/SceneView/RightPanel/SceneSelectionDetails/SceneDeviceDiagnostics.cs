@@ -1,8 +1,5 @@
 using Assets.Studio2.Scripts.UIComponents;
 using Assets.Studio2.Scripts.UIComponents.Elements;
-using Assets.Studio2.Scripts.UIComponents.Toggle;
-using Assets.Studio2.Scripts.UIComponents.ToggleButton;
-using Assets.Studio2.Scripts.Views.SceneView.Outliner.Devices;
 using Assets.Studio2.Scripts.Views.SceneView.UI;
 using Assets.Studio2.Scripts.Views.SceneView.UI.DeviceDiagnostics;
 using DeviceLibrary;

@@ -2,7 +2,7 @@ using System;
 using Assets.Studio2.Scripts.UIComponents;
 using Assets.Studio2.Scripts.UIComponents.Elements;
 using EntityTypes.Enums;
-using Studio2.Scripts.Common;
+using Studio2.Scripts.InfoContent;
 using Studio2.Scripts.Managers;
 using Studio2.Scripts.Utilities;
 using UnityEngine;

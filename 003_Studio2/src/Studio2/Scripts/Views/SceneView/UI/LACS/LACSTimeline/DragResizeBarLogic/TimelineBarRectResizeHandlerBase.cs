@@ -1,6 +1,5 @@
 using System;
 using Entities.Helper;
-using Studio2.Scripts.Controllers.Settings;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

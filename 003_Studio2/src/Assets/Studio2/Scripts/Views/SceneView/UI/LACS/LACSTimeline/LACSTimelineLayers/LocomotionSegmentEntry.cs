@@ -2,7 +2,6 @@ using System;
 using Entities.Helper;
 using Studio2.Scripts.Models.Sources.ContextMenu;
 using Studio2.Scripts.UI.ColorManagement;
-using Studio2.Scripts.Views.ContextMenu.Views;
 using Studio2.Scripts.Views.ContextMenuView;
 using UnityEngine;
 

@@ -7,10 +7,8 @@ using EntityTypes;
 using Studio2.Scripts.Models;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using Utilities.Helpers.Unity;
 using Studio2.Scripts.Models.Sources.ContextMenu;
 using Studio2.Scripts.Views.ContextMenuView;
-using Utilities.Helpers.Libraries;
 
 namespace Assets.Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline
 {

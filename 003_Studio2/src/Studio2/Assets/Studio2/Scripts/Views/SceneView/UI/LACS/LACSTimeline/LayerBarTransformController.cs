@@ -3,7 +3,6 @@ using Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline.DragResizeBarLogic;
 using Studio2.Scripts.UI.ColorManagement;
 using Entities.Helper;
 using UnityEngine;
-using Utilities.Helpers.Unity;
 
 namespace Assets.Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline
 {
