@@ -39,5 +39,10 @@ namespace StudioRuntimes
         void UnpairNewtonFromLeftSmartglove(NewtonComponent newtonComponent);
         void UnpairNewtonFromRightSmartglove(NewtonComponent newtonComponent);
         void UnpairNewtonFromBodyCapture(NewtonComponent newtonComponent);
+        void AddKey(BaseAction parentAction, FloatCurve curve, TimeLong time, float value);
+        void EditBoolCurve(BaseAction action, FloatCurve timeCurve, List<EditCurveOperation> operations);
+        void PlayRangeChangeCommand(AnimationClip clip, TimeRangeLong newRange);
+        void RangeChangeCommand(AnimationClip clip, BaseLayer layer, TimeRangeLong newRange);
+        void TrimLayerCommand(AnimationClip clip, BaseTimeActionLayer layer, TimeRangeLong newTrimmedRange);
     }
 }

@@ -3,6 +3,9 @@ using System.Numerics;
 using System.Threading.Tasks;
 using Entities;
 using Entities.Animation.ClipPlayer;
+using Entities.Animation.Constraints;
+using Entities.Animation.Layers;
+using Entities.Helper;
 using Entities.Components;
 using Entities.Components.LiveInput;
 using GarmeDor.models.assets;
@@ -66,6 +69,44 @@ namespace StudioRuntimes
 
         public static void ResetTransformScale(this IStudioScene scene, Entity entity) =>
             Set(scene, () => entity.transform.localScale, entity.transform.SetLocalScale, Vector3.One);
+
+        /// <summary>Sets the play range of every clip of a clip player (the timeline's play range).</summary>
+        public static void PlayRangeChangeCommand(this IStudioScene scene, IClipPlayer clipPlayer, TimeRangeLong newRange)
+        {
+            foreach (var clip in clipPlayer.GetClips())
+                scene.PlayRangeChangeCommand(clip, newRange);
+        }
+
+        /// <summary>Throws away the edits of a layer's foot locks: they are detected again over the whole layer.</summary>
+        public static void RevertLocomotionFootLocks(this IStudioScene scene, BaseLayer layer)
+        {
+            if (!layer.IsLocomotionConstraintAvailable(out _))
+                throw new InvalidOperationException($"Layer '{layer.FriendlyName}' has no foot-lock detection to revert to");
+            scene.postProcessController.ChangeRequest(layer, null, false);
+        }
+
+        /// <summary>Moves a layer from the legacy foot-lock detection to the current one (same thresholds and
+        /// elevation tracking), then detects its foot locks again.</summary>
+        public static void UpgradeLocomotionFootLocks(this IStudioScene scene, BaseLayer layer)
+        {
+            if (!layer.IsLocomotionLegacyConstraintAvailable(out var legacy))
+                return;
+            var constraints = layer.action.constraints;
+            var upgraded = new LocomotionConstraint
+            {
+                heightThreshold = legacy.heightThreshold,
+                isSnapSpaceActive = legacy.isSnapSpaceActive,
+                snapSpaceValue = legacy.snapSpaceValue,
+                isConstraintActive = legacy.isConstraintActive,
+            };
+            Set<BaseConstraint>(scene, () => legacy, c =>
+            {
+                int index = constraints.IndexOf(c == upgraded ? legacy : upgraded);
+                if (index >= 0)
+                    constraints[index] = c;
+            }, upgraded);
+            scene.postProcessController.ChangeRequest(layer, null, false);
+        }
 
         private static void Set<T>(IStudioScene scene, Func<T> get, Action<T> set, T value) =>
             scene.Do(new ValueChangeCommand<T>(set, get(), value));

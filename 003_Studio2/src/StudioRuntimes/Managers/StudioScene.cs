@@ -230,6 +230,11 @@ namespace StudioRuntimes.Managers
         public void UnpairNewtonFromLeftSmartglove(NewtonComponent newtonComponent) => Do(new UnpairNewtonFromSmartglovesLeftCommand(world, newtonComponent));
         public void UnpairNewtonFromRightSmartglove(NewtonComponent newtonComponent) => Do(new UnpairNewtonFromSmartglovesRightCommand(world, newtonComponent));
         public void UnpairNewtonFromBodyCapture(NewtonComponent newtonComponent) => Do(new UnpairNewtonFromBodyCaptureCommand(world, newtonComponent));
+        public void AddKey(BaseAction parentAction, FloatCurve curve, TimeLong time, float value) => Do(new AddAnimationKeyCommand(parentAction, curve, time, value));
+        public void EditBoolCurve(BaseAction action, FloatCurve timeCurve, List<EditCurveOperation> operations) => Do(new EditBoolCurveCommand(action, timeCurve, operations));
+        public void PlayRangeChangeCommand(AnimationClip clip, TimeRangeLong newRange) => Do(new PlayRangeChangeCommand(world, clip, newRange));
+        public void RangeChangeCommand(AnimationClip clip, BaseLayer layer, TimeRangeLong newRange) => Do(new RangeChangeCommand(clip, layer, newRange));
+        public void TrimLayerCommand(AnimationClip clip, BaseTimeActionLayer layer, TimeRangeLong newTrimmedRange) => Do(new TrimLayerCommand(world, clip, layer, newTrimmedRange));
 
         #endregion
 
