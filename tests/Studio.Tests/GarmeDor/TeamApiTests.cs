@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using GarmeDor.models;
+using ApiException = global::GarmeDor.ApiException;
 using GarmeDor.models.assets;
 using GarmeDor.models.inputs;
 using GarmeDor.models.ValueObjects;
@@ -203,12 +204,12 @@ namespace Studio.Tests.GarmeDor
         {
             var (api, _, team) = await Team();
             Assert.Null(await api.UpdateProject(new RmpProjectInput { project_id = ProjectId.FromString("missing") }));
-            var e = await Assert.ThrowsAsync<InvalidOperationException>(() => api.UpdateProject(new RmpProjectInput { project_id = ProjectId.FromString("missing") }, throwOnError: true));
+            var e = await Assert.ThrowsAsync<ApiException>(() => api.UpdateProject(new RmpProjectInput { project_id = ProjectId.FromString("missing") }, throwOnError: true));
             Assert.Contains("missing", e.Message);
 
             api.AuthToken = () => "not a token";
             Assert.Null(await api.ListProjects(team));
-            await Assert.ThrowsAsync<InvalidOperationException>(() => api.ListProjects(team, throwOnError: true));
+            Assert.Equal(ApiException.ApiResult.Forbidden, (await Assert.ThrowsAsync<ApiException>(() => api.ListProjects(team, throwOnError: true))).Result);
             Assert.False(await api.SubscribeToProjectEvents(team, _ => { }));
         }
     }

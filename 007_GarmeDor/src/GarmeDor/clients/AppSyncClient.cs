@@ -129,7 +129,7 @@ namespace GarmeDor.clients
 				var message = string.Join("; ", errors.Select(e => (string)e["message"]));
 				if (throwOnError)
 				{
-					throw new InvalidOperationException("GraphQL error: " + message);
+					throw new ApiException("GraphQL error: " + message, ApiException.ResultFromErrorType((string)errors[0]["errorType"]));
 				}
 				_logger.Warning("GraphQL error: {Message}", message);
 				return null;

@@ -1,7 +1,6 @@
 using Studio2.Scripts.Managers;
 using Studio2.Scripts.Models;
 using StudioRuntimes.FileAPI.Dashboard;
-using StudioRuntimes.FileAPI.Dashboard.Models;
 using StudioRuntimes.Syncing;
 
 namespace Studio2.Scripts.Views.HeaderView.SyncingItemsInstancing {

@@ -4,6 +4,7 @@ using StudioRuntimes;
 using StudioRuntimes.FileAPI.Dashboard;
 using StudioRuntimes.FileAPI.Team;
 using StudioRuntimes.Managers;
+using StudioRuntimes.Syncing;
 using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels;
 using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.Managers;

@@ -3,7 +3,6 @@ using Entities.Abstractions;
 using Entities.Helper;
 using Jalvorix.Smartsuit.Studio;
 using Studio2.Scripts.FilteredEventLists.Rules;
-using Studio2.Scripts.Launcher.ToolsMenu;
 using Studio2.Scripts.Managers;
 using Studio2.Scripts.Models;
 using Assets.Studio2.Scripts.UI;

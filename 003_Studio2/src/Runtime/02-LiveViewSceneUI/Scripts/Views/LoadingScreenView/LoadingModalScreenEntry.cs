@@ -1,6 +1,4 @@
-using Studio.Scripts.Jalvorix.UI.Modals;
 using Studio2.Scripts.Models;
-using Studio.Scripts.Sequoia.Tasks;
 using StudioRuntimes;
 
 namespace Studio2.Scripts.Views.LoadingScreenView

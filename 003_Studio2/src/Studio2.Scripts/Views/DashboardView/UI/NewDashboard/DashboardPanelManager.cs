@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Studio2.Scripts.Views.UI;
 using JalvorixSession.models;
 using GarmeDor.models;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using StudioRuntimes.FileAPI.Dashboard;
 using StudioRuntimes.FileAPI.Team;
 using StudioRuntimes.Login;

@@ -1,6 +1,4 @@
 using Assets.Studio2.Scripts.Views.DashboardView.UI.NewDashboard.MotionLibrary;
-using Jalvorix.Authentication;
-using Jalvorix.UI;
 using JalvorixSession;
 using JalvorixSession.Interfaces;
 using JalvorixSession.models;

@@ -1,7 +1,6 @@
 using System;
 using Studio2.Scripts.Models;
 using StudioRuntimes.FileAPI.Dashboard;
-using StudioRuntimes.FileAPI.DataModels;
 using StudioRuntimes.Syncing;
 using UnityEngine;
 

@@ -1,9 +1,5 @@
 using System;
-using Assets.Scripts.Studio.Views.SyncingItemsEntryData;
-using Entities.Scenes.Models.Visualizers.Meshes;
-using Studio2.Scripts.DataCaptureSetupWindow.ProcessingFlow;
 using Studio2.Scripts.Models;
-using StudioRuntimes.Managers.PublicationManagement;
 using StudioRuntimes.Syncing;
 
 namespace Studio2.Scripts.Views.HeaderView.SyncingItemsInstancing

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.Studio2.Scripts.Utilities;
 using JalvorixSession.models;
 using Jalvorix.Smartsuit.Studio;
 using Serilog;

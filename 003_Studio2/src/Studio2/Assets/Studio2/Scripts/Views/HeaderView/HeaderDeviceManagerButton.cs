@@ -7,7 +7,7 @@ using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.Managers;
 using Studio2.Scripts.UI.ColorManagement;
 using Studio2.Scripts.Views.Notifications;
-using StudioRuntimeUnity;
+using static StudioRuntimeUnity;
 using DeviceLibrary.Helpers;
 using Entities.Extensions;
 using Entities.Persistence.Notifications;

@@ -6,7 +6,6 @@ using Entities.Persistence.Notifications;
 using Jalvorix.Smartsuit.Studio;
 using JalvorixSession.models;
 using GarmeDor.models;
-using GarmeDor.models.Extensions;
 using GarmeDor.models.ValueObjects;
 using Serilog;
 using StudioRuntimes.FileAPI.Dashboard;

@@ -3,6 +3,7 @@ using Entities.Abstractions.Generics;
 using Entities.Abstractions.Helper;
 using GarmeDor.models;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.Managers;
 using Studio2.Scripts.Models;

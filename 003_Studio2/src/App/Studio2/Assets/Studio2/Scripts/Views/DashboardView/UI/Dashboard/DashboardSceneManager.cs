@@ -7,6 +7,7 @@ using JalvorixSession.models;
 using GarmeDor.models;
 using GarmeDor.models.ValueObjects;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using StudioRuntimes;
 using StudioRuntimes.FileAPI.Dashboard;
 using StudioRuntimes.FileAPI.Team;

@@ -5,7 +5,6 @@ using JalvorixSession.models;
 using Jalvorix.Smartsuit.Studio;
 using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.Managers;
-using StudioRuntimes.Extensions;
 using StudioRuntimes.FileAPI.Team;
 using StudioRuntimes.Managers;
 using System;

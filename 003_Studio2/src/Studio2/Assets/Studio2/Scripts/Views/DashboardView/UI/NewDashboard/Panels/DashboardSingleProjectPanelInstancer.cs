@@ -6,6 +6,7 @@ using Jalvorix.Smartsuit.Studio;
 using GarmeDor.models;
 using GarmeDor.models.ValueObjects;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.Exceptions;
 using Studio2.Scripts.Models;

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Assets.Studio2.Scripts.ListElements;
 using Assets.Studio2.Scripts.Managers;
 using Assets.Studio2.Scripts.Views.UI.DashboardView.UI;
 using Entities.Abstractions.Generics;
@@ -21,7 +20,6 @@ using Studio2.Scripts.Views.DashboardView.UI.NewDashboard;
 using StudioRuntimes;
 using StudioRuntimes.FileAPI.Team;
 using StudioRuntimes.Managers;
-using StudioRuntimes.Scene.Sources;
 using UnityEngine;
 
 namespace Assets.Studio2.Scripts.Views.DashboardView.UI.NewDashboard
