@@ -1,5 +1,6 @@
 using System;
 using Assets.Studio2.Scripts.Models;
+using Studio2.Scripts.Models;
 using Studio2.Scripts.Managers;
 using GarmeDor.models;
 using StudioRuntimes.Utilities;

@@ -123,7 +123,7 @@ namespace Assets.Studio2.Scripts.Views.LibraryView.CartView
         {
             CartViewFloatingPanel cartFloatingPanel =
                 (CartViewFloatingPanel)cartFloatingPanelHook.GetFloatingPanel();
-            cartFloatingPanel.SetUserRoleData(role: currentUser.role.ToString(), canAddToTeamBalance: currentUser.canAddToTeamBalance, canUseTeamBalance: currentUser.canUseTeamBalance);
+            cartFloatingPanel.SetUserRoleData(userRole: currentUser.role.ToString(), canAddToTeamBalance: currentUser.canAddToTeamBalance, canUseTeamBalance: currentUser.canUseTeamBalance);
             cartFloatingPanelHook.GrabControl(); //Open Panel
         }
     }
