@@ -9,6 +9,7 @@ using StudioRuntimes.JalvorixDevices;
 using Entities.Abstractions.Helper;
 using Entities.Persistence.Notifications;
 using Serilog;
+using ILogger = Serilog.ILogger;
 
 namespace Assets.Studio2.Scripts.Views.DeviceManagerView.DevicesList
 {

@@ -4,6 +4,7 @@ using Entities.Abstractions.Helper;
 using Entities.Abstractions.Remote;
 using Entities.Persistence.Notifications;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.Managers;
 using Assets.Studio2.Scripts.Managers;

@@ -10,7 +10,6 @@ using Studio2.Scripts.Exceptions;
 using Studio2.Scripts.LiveProductionMetrics;
 using Studio2.Scripts.Managers;
 using Studio2.Scripts.UI;
-using Studio2.Scripts.UI.Dropdown;
 using Studio2.Scripts.UI.MessageBox;
 using Studio2.Scripts.Utilities;
 using StudioRuntimes.JalvorixDevices;

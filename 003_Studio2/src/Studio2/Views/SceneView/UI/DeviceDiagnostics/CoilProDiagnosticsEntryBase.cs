@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Assets.Studio2.Scripts.Managers;
-using Assets.Studio2.Scripts.Views.PlaybackView;
 using DeviceLibrary;
 using Entities.Abstractions.Generics;
 using Entities.Abstractions.Helper;
@@ -11,6 +10,7 @@ using Entities.Components.LiveInput;
 using Entities.Extensions;
 using Entities.Helper;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using Studio2.Scripts.Managers;
 using Studio2.Scripts.UI.ColorManagement;
 using Studio2.Scripts.Utilities;

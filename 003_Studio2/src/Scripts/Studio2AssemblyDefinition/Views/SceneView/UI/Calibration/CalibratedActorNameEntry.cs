@@ -2,7 +2,6 @@
 using Entities;
 using Entities.Components;
 using EntityTypes.Animation;
-using Studio2.Scripts.DataViews;
 using Studio2.Scripts.Utilities;
 using UnityEngine;
 

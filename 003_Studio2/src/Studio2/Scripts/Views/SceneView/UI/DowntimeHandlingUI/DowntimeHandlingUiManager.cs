@@ -1,4 +1,3 @@
-using Assets.Studio2.Scripts.Constants.StudioResource;
 using Assets.Studio2.Scripts.Managers;
 using JalvorixSession.models;
 using GarmeDor.models;

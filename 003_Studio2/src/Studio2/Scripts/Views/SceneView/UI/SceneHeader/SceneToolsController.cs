@@ -1,6 +1,5 @@
 using Assets.Studio2.Scripts.Views.UI.LiveStreamingView;
 using Jalvorix.Smartsuit.Studio;
-using Studio2.Scripts.Extensions;
 using System;
 using Assets.Studio2.Scripts.Views.SceneView.UI.StandardCameraViews;
 using Assets.Studio2.Scripts.Views.SceneView.UI.StudioSettings;

@@ -1,5 +1,4 @@
 using Jalvorix.Smartsuit.Studio;
-using Studio2.Scripts.Views.SceneView.UI.Calibration;
 
 namespace Studio2.Scripts.Views.SceneView.UI.SceneHeader
 {

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Assets.Studio2.Scripts.Models.Sources;
-using Assets.Studio2.Scripts.UI.Buttons.ButtonBase;
 using Assets.Studio2.Scripts.UI.Dropdowns.GenericDropdown;
-using Assets.Studio2.Scripts.UI.InputFields;
-using Assets.Studio2.Scripts.UI.Toggles;
 using Assets.Studio2.Scripts.Views.SceneView.UI.CommandView;
 using Entities.Abstractions.Generics;
 using Entities.Extensions;
@@ -16,7 +13,6 @@ using Studio2.Scripts.Managers.ShortcutsManager;
 using Studio2.Scripts.Managers.ShortcutsManager.DataStructures;
 using Studio2.Scripts.StudioContractsLayer.Interfaces.Presenters;
 using Studio2.Scripts.StudioContractsLayer.Interfaces.Views;
-using Studio2.Scripts.UI.Sliders;
 using Studio2.Scripts.Utilities;
 using static Studio2.Scripts.Utilities.UiUtilities;
 using StudioRuntimes.FileAPI.Team;
