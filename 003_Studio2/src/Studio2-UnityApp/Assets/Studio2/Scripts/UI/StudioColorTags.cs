@@ -79,6 +79,10 @@ namespace Studio2.Scripts.UI.ColorManagement
 		SignalPurple300 = 213,
 		[InspectorName("Signal/Purple-500 Disabled")]
 		SignalPurple500Disabled = 214,
+		SuccessSurface2 = SignalGreen300,
+		SuccessSurface4 = SignalGreen500,
+		ErrorSurface2 = SignalRed300,
+		ErrorSurface4 = SignalRed500,
 		[InspectorName("Timeline/Suit")]
 		Suit = 600,
 		[InspectorName("Timeline/Suit Foot Lock Background")]

@@ -4,5 +4,7 @@ using System;
 public enum CalibrationTypes
 {
     Pose = 1,
-    Position = 2
+    Position = 2,
+    SELECTED_ACTOR = Pose,
+    ALL_ACTORS = Position
 }

@@ -219,5 +219,11 @@ namespace Studio2.Scripts.UI.ColorManagement
         [InspectorName("Input Devices/Status/Update Available Bg")]                       InputDeviceStatusUpdateAvailableBg = 813,
         [InspectorName("Input Devices/Coil Capture Space/Connected")]                     CoilCaptureSpaceConnected = 814,
         [InspectorName("Input Devices/Coil Capture Space/Disconnected")]                  CoilCaptureSpaceDisconnected = 815,
+        InputDeviceStatusConnecting = InputDeviceStatusInitializing,
+        InputDeviceStatusConnectingBackground = InputDeviceStatusInitializingBg,
+        DeviceDiagnosticConnected = InputDeviceStatusConnected,
+        DeviceDiagnosticDisconnected = InputDeviceStatusDisconnected,
+        RENAME_DEVICE_ENABLED = PrimaryTextSelected,
+        DEVICE_INFO_TEXT_COLOR = PrimaryTextNormal,
     }
 }

@@ -117,7 +117,7 @@ namespace Assets.Studio2.Scripts.Views.DeviceManagerView.Panels
                     ))
                 );
 
-                _wifiNetworkDropdown.InitializeDropdown(options, selectedValue: SelectedWifiNetwork, emptyListText: "No Wi-Fi networks found");
+                _wifiNetworkDropdown.InitializeDropdown(options, SelectedWifiNetwork, "No Wi-Fi networks found");
             }
             finally
             {
@@ -141,7 +141,7 @@ namespace Assets.Studio2.Scripts.Views.DeviceManagerView.Panels
         private void ReceiverIpDropdown_onDropdownOpenRequest(object sender, EventArgs e)
         {
             var options = new EventList<GenericDropdownOption>(_localIPAddresses.Select(x => new GenericDropdownOption(optionName: x.ToString())));
-            _receiverIpDropdown.InitializeDropdown(options, selectedValue: SelectedReceiverIP, emptyListText: "");
+            _receiverIpDropdown.InitializeDropdown(options, SelectedReceiverIP, "");
         }
 
         private void ReceiverIpDropdown_onDropdownOptionSelected(object sender, GenericDropdownOption selectedIp)
@@ -151,7 +151,7 @@ namespace Assets.Studio2.Scripts.Views.DeviceManagerView.Panels
 
         private void FrequencyBandDropdown_onDropdownOpenRequest(object sender, EventArgs e)
         {
-            _frequencyBandDropdown.InitializeDropdown(_wifiBandTypes, selectedValue: SelectedFrequencyBand, emptyListText: "");
+            _frequencyBandDropdown.InitializeDropdown(_wifiBandTypes, SelectedFrequencyBand, "");
         }
 
         private void FrequencyBandDropdown_onDropdownOptionSelected(object sender, GenericDropdownOption frequencyBand)
@@ -163,7 +163,7 @@ namespace Assets.Studio2.Scripts.Views.DeviceManagerView.Panels
         {
             var deviceSecurityTypes = SelectedDevice.GetSupportedSecurityTypes();
             var options = new EventList<GenericDropdownOption>(deviceSecurityTypes.Select(x => new GenericDropdownOption(optionName: x.GetDescription())));
-            _securityTypeDropdown.InitializeDropdown(options, selectedValue: SelectedSecurityType, emptyListText: "");
+            _securityTypeDropdown.InitializeDropdown(options, SelectedSecurityType, "");
         }
 
         private void SecurityTypeDropdown_onDropdownOptionSelected(object sender, GenericDropdownOption securityType)
@@ -632,7 +632,7 @@ namespace Assets.Studio2.Scripts.Views.DeviceManagerView.Panels
 
         private async Task ApplyWifiSettingsAsync()
         {
-            var metricApplyWiFiSettings = LiveProductionMetricFactory.InitiateNewApplyWiFiSettingsMetric(isAutoConnecting: false);
+            var metricApplyWiFiSettings = LiveProductionMetricFactory.InitiateNewApplyWiFiSettingsMetric(false);
 
             var result = default(WifiConnectResult);
             try
@@ -667,7 +667,7 @@ namespace Assets.Studio2.Scripts.Views.DeviceManagerView.Panels
             finally
             {
                 MixPanelTrackingManager.TrackWifiConnectAttempted(
-                    SelectedDevice, isAutoConnect: false, _networkConfiguration,
+                    SelectedDevice, false, _networkConfiguration,
                     this.UseManualNetworkNameInput, result.ConnectedToNetwork, result.ConnectedToComputer
                 );
             }
@@ -675,7 +675,7 @@ namespace Assets.Studio2.Scripts.Views.DeviceManagerView.Panels
 
         private async Task AttemptAutomaticWifiConnectAsync()
         {
-            var metricApplyWiFiSettings = LiveProductionMetricFactory.InitiateNewApplyWiFiSettingsMetric(isAutoConnecting: true);
+            var metricApplyWiFiSettings = LiveProductionMetricFactory.InitiateNewApplyWiFiSettingsMetric(true);
 
             var result = default(WifiConnectResult);
             try
@@ -720,7 +720,7 @@ namespace Assets.Studio2.Scripts.Views.DeviceManagerView.Panels
                 this._connectionStatus.ClearCancelAction();
 
                 MixPanelTrackingManager.TrackWifiConnectAttempted(SelectedDevice,
-                    isAutoConnect: true,
+                    true,
                     networkConfig: result.AppliedConfig,
                     this.UseManualNetworkNameInput,
                     result.ConnectedToNetwork, result.ConnectedToComputer

@@ -7,5 +7,7 @@ namespace Assets.Studio2.Scripts.Views.DeviceManagerView.Panels
         UpdateCompleted = 2,
         UpdateFailed = 3,
         ConnectViaUSB = 4,
+        ModalOpenedToInstallFirmware = InstallFirmware,
+        WirelessDeviceCantInstallFirmware = ConnectViaUSB,
     }
 }

@@ -112,7 +112,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.Calibration
         {
             AsyncThread.RunOnMainThread(() =>
             {
-                _mixPanelTrackingManager.TrackCommandAPICalled(commandAPI: "calibrate");
+                _mixPanelTrackingManager.TrackCommandAPICalled("calibrate");
                 CalibrateAllActors(commandApiCalibrateArgs: args);
             });
         }
@@ -159,7 +159,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.Calibration
                 calibrationRequestArgs.CalibrationInput.AutoClearCalibrationState = false;
 
                 _calibrationState = CalibrationState.START;
-                StudioRuntimeUnity.MarkCalibrating(calibrationInProgress: true);
+                StudioRuntimeUnity.MarkCalibrating(true);
                 while (_calibrationState != CalibrationState.END)
                 {
                     if (_cancellationTokenSource.IsCancellationRequested)
@@ -226,9 +226,9 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.Calibration
                     ErrorPopupPanel.ShowMessage(errorCodeException, transform);
                 } else {
                     ErrorPopupPanel.ShowMessage(
-                        errorCode: calibrationRequestArgs.ActorsToCalibrate.Count > 1 ? ErrorCode.CALIBRATION_NEWTON_QUALITY_ISSUE : ErrorCode.CALIBRATION_INACCURATE_ACTOR_HEIGHT,
-                        innerException: ex,
-                        caller: transform);
+                        calibrationRequestArgs.ActorsToCalibrate.Count > 1 ? ErrorCode.MULTI_ACTOR_CALIBRATION_FAILED : ErrorCode.CALIBRATION_FAILED,
+                        ex,
+                        transform);
                 }
 
                 throw;
@@ -242,13 +242,13 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.Calibration
 
                 if (calibrationCancelled == false)
                 {
-                    _mixPanelTrackingManager.TrackCalibrationPerformed(successfulCalibration: calibrationSuccessful, args: calibrationRequestArgs, coilProComponent: _coilProComponent);
-                    UserRatingPanel.TrackActionAndTryShowPanel(userRatingAction: calibrationSuccessful ? UserRatingActions.SuccessfulCalibration : UserRatingActions.AbortedCalibration);
+                    _mixPanelTrackingManager.TrackCalibrationPerformed(calibrationSuccessful, calibrationRequestArgs, _coilProComponent);
+                    UserRatingPanel.TrackActionAndTryShowPanel(calibrationSuccessful ? UserRatingActions.CALIBRATION_SUCCESS : UserRatingActions.CALIBRATION_FAILED);
                 }
 
                 _coilProComponent = null;
                 _calibrationState = CalibrationState.NONE;
-                StudioRuntimeUnity.MarkCalibrating(calibrationInProgress: false);
+                StudioRuntimeUnity.MarkCalibrating(false);
             }
         }
         #endregion
@@ -256,8 +256,8 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.Calibration
         #region Methods
         private async Task StartCalibrationFlow(CalibrationRequestArgs calibrationRequestArgs)
         {
-            StudioUIManager.uiContextManager.SetIsInCalibrationMode(isInCalibrationMode: true);
-            _calibrationPanel.ShowCalibrationUI(request: calibrationRequestArgs);
+            StudioUIManager.uiContextManager.SetIsInCalibrationMode(true);
+            _calibrationPanel.ShowCalibrationUI(calibrationRequestArgs);
 
             if (calibrationRequestArgs.DoCoilProCalibration)
             {
@@ -283,7 +283,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.Calibration
             {
                 foreach (var newton in calibrationRequestArgs.CoilActorsToCalibrate)
                 {
-                    await InputDeviceUtilities.ResetEMF(coilComponent: newton);
+                    await InputDeviceUtilities.ResetEMF(newton);
                 }
             }
 
@@ -291,13 +291,13 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.Calibration
                 .entity.world.GetCoilPro();
 
             var calibratingActors = calibrationRequestArgs.CoilActorsToCalibrate.ConvertAll(x => new CoilCalibratingActor(x));
-            _calibrationPanel.SetCoilCalibratingActors(calibratingActors: calibratingActors);
+            _calibrationPanel.SetCoilCalibratingActors(calibratingActors);
         }
         private void Setup3DSceneView(CalibrationRequestArgs calibrationRequestArgs)
         {
             List<NewtonComponent> actors = calibrationRequestArgs.ActorsToCalibrate;
 
-            EntityVisualizer.Instance.SetCalibrationVisibility(show: true, calibrationRequestArgs: calibrationRequestArgs);
+            EntityVisualizer.Instance.SetCalibrationVisibility(true, calibrationRequestArgs: calibrationRequestArgs);
             var calibrationOriginPosition = _coilProComponent != null 
                 ? _coilProComponent.entity.transform.position + Vector3.UnitZ * DISTANCE_FROM_CALIBRATION_ORIGIN_MAIN_ACTOR
                 : Vector3.Zero;
@@ -317,7 +317,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.Calibration
             }
 
             // Position camera to focus on first Actor
-            StudioUIManager.FireOnRequestCameraLookAt(args: new CameraLookAtArgs(focusPosition: calibrationOriginPosition.ConvertToUnity() + _calibrationCameraOffset, view: FixedCameraViews.Perspective, lockInput: true));
+            StudioUIManager.FireOnRequestCameraLookAt(new CameraLookAtArgs(calibrationOriginPosition.ConvertToUnity() + _calibrationCameraOffset, FixedCameraViews.Perspective, true));
         }
         private void SetNewtonToCalibrationState(CalibrationRequestArgs calibrationRequestArgs, NewtonComponent newton, Vector3 position, Vector3 rotationEuler)
         {
@@ -362,7 +362,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.Calibration
             }
 
             ShowCalibrationCountdownUI(calibrationRequestArgs: calibrationRequestArgs);
-            await _calibrationPanel.StartCountdown(calibrationRequestArgs.CalibrationInput.countdownDelay, onCountdownComplete: () =>
+            await _calibrationPanel.StartCountdown(calibrationRequestArgs.CalibrationInput.countdownDelay, () =>
             {
                 // Re-check both calibration types upon countdown complete for a final state
                 _cancellationTokenSource?.Token.ThrowIfCancellationRequested();
@@ -372,9 +372,9 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.Calibration
         private void ShowCalibrationCountdownUI(CalibrationRequestArgs calibrationRequestArgs)
         {
             _calibrationPanel.ShowCalibrationCountdownUI(
-                doCoilCalibration: calibrationRequestArgs.DoCoilProCalibration,
-                coilProCalibrationAllowed: calibrationRequestArgs.IsCoilProCalibrationAllowed(),
-                isMultipleActorsCalibration: calibrationRequestArgs.CoilActorsToCalibrate.Count > 1);
+                calibrationRequestArgs.DoCoilProCalibration,
+                calibrationRequestArgs.IsCoilProCalibrationAllowed(),
+                calibrationRequestArgs.CoilActorsToCalibrate.Count > 1);
         }
         private async Task WaitForAllowedCoilProCalibration(CalibrationRequestArgs calibrationRequestArgs)
         {
@@ -383,7 +383,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.Calibration
                 return;
             }
 
-            _calibrationPanel.SetShowActorsInRangeList(showList: true);
+            _calibrationPanel.SetShowActorsInRangeList(true);
             while (calibrationRequestArgs.IsCoilProCalibrationAllowed() == false)
             {
                 if (_cancellationTokenSource?.IsCancellationRequested ?? true)
@@ -396,7 +396,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.Calibration
                 ThrowIfCalibrationNotAllowed(calibrationRequestArgs: calibrationRequestArgs);
             }
 
-            _calibrationPanel.SetShowActorsInRangeList(showList: false);
+            _calibrationPanel.SetShowActorsInRangeList(false);
         }
         private void ThrowIfCalibrationNotAllowed(CalibrationRequestArgs calibrationRequestArgs, bool checkCoilProCalibrationAllowed = false)
         {
@@ -515,14 +515,14 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.Calibration
 
             await StudioRuntimeUnity.CalibrateActor(_activeScene, newton, input);
 
-            _mixPanelTrackingManager.TrackActorCalibrated(calibratedActor: newton, input: input);
+            _mixPanelTrackingManager.TrackActorCalibrated(newton, input);
         }
         #endregion
         #region Cleanup Methods
         private async Task EndCalibrationFlow(CalibrationRequestArgs calibrationRequestArgs, bool successfulCalibration)
         {
             _calibrationState = CalibrationState.END;
-            await _calibrationPanel.EndCalibration(successful: successfulCalibration ? COMPLETE_CALIBRATION_DELAY : 0);
+            await _calibrationPanel.EndCalibration(successfulCalibration ? COMPLETE_CALIBRATION_DELAY : 0);
 
             // Kicks off the Actor selection if the selected actvor has calibration state visualizer active.
             if (calibrationRequestArgs.ActorsToCalibrate.Count > 0)
@@ -530,16 +530,16 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.Calibration
                 StudioUIManager.FireOnNewtonCalibrated(calibrationRequestArgs.ActorsToCalibrate[0]);
             }
 
-            StudioUIManager.uiContextManager.SetIsInCalibrationMode(isInCalibrationMode: false);
+            StudioUIManager.uiContextManager.SetIsInCalibrationMode(false);
 
             ClearAllActorsCalibrationState(actorsCalibrated: calibrationRequestArgs.ActorsToCalibrate);
-            EntityVisualizer.Instance.SetCalibrationVisibility(show: false, calibrationRequestArgs: null);
+            EntityVisualizer.Instance.SetCalibrationVisibility(false, calibrationRequestArgs: null);
 
             if (successfulCalibration && calibrationRequestArgs.DoCoilProCalibration)
             {
                 ScenePresenter.instance.ResetCoilProResidualVolume(
-                    coilProActor: calibrationRequestArgs.CoilActorsToCalibrate[0].entity.world.GetCoilPro(), 
-                    calibrateInputIfIdle: false);
+                    calibrationRequestArgs.CoilActorsToCalibrate[0].entity.world.GetCoilPro(), 
+                    false);
             }
         }
         private void ClearAllActorsCalibrationState(List<NewtonComponent> actorsCalibrated)
@@ -553,13 +553,13 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.Calibration
         #region Util Methods
         private void SetCanCancelCalibration(bool canCancel)
         {
-            _calibrationPanel.SetCancelButtonVisibility(showButton: canCancel);
+            _calibrationPanel.SetCancelButtonVisibility(canCancel);
             
             if (canCancel)
             {
-                ShortcutsManager.instance.SubscribeToKeyboardShortcut(id: "close-popup", onShortcutTriggered: CancelCalibrationOperation);
+                ShortcutsManager.instance.SubscribeToKeyboardShortcut("close-popup", CancelCalibrationOperation);
             } else {
-                ShortcutsManager.instance.UnsubscribeFromKeyboardShortcut(id: "close-popup", onShortcutTriggered: CancelCalibrationOperation);
+                ShortcutsManager.instance.UnsubscribeFromKeyboardShortcut("close-popup", CancelCalibrationOperation);
             }
         }
         public void CancelCalibrationOperation()
@@ -575,8 +575,8 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.Calibration
 
             List<NewtonComponent> calibratableActorsInScene = GetCalibratableActorsInScene(activeScene: _activeScene).ToList();
             CalibrationRequestArgs args = commandApiCalibrateArgs == null
-                ? new CalibrationRequestArgs(newtonsToCalibrate: calibratableActorsInScene, false)
-                : new CalibrationRequestArgs(commandApiCalibrateInput: commandApiCalibrateArgs, newtonsToCalibrate: calibratableActorsInScene);
+                ? new CalibrationRequestArgs(calibratableActorsInScene, false)
+                : new CalibrationRequestArgs(commandApiCalibrateArgs, calibratableActorsInScene);
             DoCalibrationFlow(calibrationRequestArgs: args);
         }
 

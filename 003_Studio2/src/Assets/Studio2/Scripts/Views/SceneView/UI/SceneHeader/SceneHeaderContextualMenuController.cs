@@ -366,7 +366,7 @@ namespace Studio2.Scripts.Views.SceneView.UI.SceneHeader
                     true,
                     false,
                     false,
-                    closeContextMenu: _liveInputPairingContextMenu.OpenContextMenu));
+                    postActionCallback: _liveInputPairingContextMenu.OpenContextMenu));
             }
 
             IsPairingPanelOpen = true;
@@ -384,7 +384,7 @@ namespace Studio2.Scripts.Views.SceneView.UI.SceneHeader
             {
                 if (liveInputComponent.GetInputDeviceType() != inputDeviceType) continue;
 
-                pairableDevices.TryAdd(InputDeviceUtilities.GetDisplayName(liveInputComponent, showFullName: true), liveInputComponent);
+                pairableDevices.TryAdd(InputDeviceUtilities.GetDisplayName(liveInputComponent, true), liveInputComponent);
                 break;
             }
 
@@ -393,7 +393,7 @@ namespace Studio2.Scripts.Views.SceneView.UI.SceneHeader
                 bool isAlreadyPaired = pairedDevices.Contains(liveInputComponent);
 
                 contextMenuItems.Add(new ContextMenuItem(
-                    InputDeviceUtilities.GetDisplayName(liveInputComponent, showFullName: true),
+                    InputDeviceUtilities.GetDisplayName(liveInputComponent, true),
                     () =>
                     {
                         if (isAlreadyPaired)
@@ -410,8 +410,8 @@ namespace Studio2.Scripts.Views.SceneView.UI.SceneHeader
                     InputDeviceUtilities.GetInputDeviceTypeIcon(liveInputComponent, SpriteSizes.SMALL).texture,
                     true,
                     true,
-                    isActive: isAlreadyPaired,
-                    closeContextMenu: _liveInputPairingContextMenu.OpenContextMenu
+                    isSelected: isAlreadyPaired,
+                    postActionCallback: _liveInputPairingContextMenu.OpenContextMenu
                 ));
             }
 
@@ -455,7 +455,7 @@ namespace Studio2.Scripts.Views.SceneView.UI.SceneHeader
                     null,
                     true,
                     true,
-                    isActive: !option.IsAvailable));
+                    isSelected: !option.IsAvailable));
             }
 
             IsRetargetingPanelOpen = true;
@@ -614,7 +614,7 @@ namespace Studio2.Scripts.Views.SceneView.UI.SceneHeader
 
         private void CalibrateAll()
         {
-            if (uiContextManager.BlockActionInStates(checkIntro: false, checkClipIsolation: false, checkRecording: false, checkCalibration: false))
+            if (uiContextManager.BlockActionInStates(false, false, false, false))
             {
                 return;
             }
@@ -636,7 +636,7 @@ namespace Studio2.Scripts.Views.SceneView.UI.SceneHeader
 
         public void ToggleCameraFollow()
         {
-            if (uiContextManager.BlockActionInStates(checkIntro: false, checkClipIsolation: true, checkRecording: false, checkCalibration: false))
+            if (uiContextManager.BlockActionInStates(false, true, false, false))
             {
                 return;
             }
@@ -664,7 +664,7 @@ namespace Studio2.Scripts.Views.SceneView.UI.SceneHeader
 
         public void CalibrateSelectedActor()
         {
-            if (uiContextManager.BlockActionInStates(checkIntro: false, checkClipIsolation: false, checkRecording: false, checkCalibration: false))
+            if (uiContextManager.BlockActionInStates(false, false, false, false))
             {
                 return;
             }

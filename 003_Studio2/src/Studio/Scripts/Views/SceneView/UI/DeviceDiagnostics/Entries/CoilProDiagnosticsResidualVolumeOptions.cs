@@ -164,7 +164,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.DeviceDiagnostics
 
         public void ResetResidualVolume()
         {
-            ScenePresenter.instance.ResetCoilProResidualVolume(_uiCoil);
+            ScenePresenter.instance.ResetCoilProResidualVolume(_uiCoil, true);
         }
     }
 }
