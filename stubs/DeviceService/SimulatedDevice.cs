@@ -2,6 +2,7 @@
 // app, as the service sees it. It answers the calls Studio makes (rename, Wi-Fi settings, firmware, boost mode, ring
 // LED, pairing) as the device would: it checks the input, keeps the new state and reports the change.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 
 namespace Stubs.DeviceService
@@ -40,6 +41,11 @@ namespace Stubs.DeviceService
         public string PairedUserId { get; private set; }
         public string CommandApiKey { get; private set; }
         public string AppVersion { get; set; } = "1.0.0";
+        /// <summary>The Wi-Fi networks in the device's range (a null password is an open network), set by whoever runs it.</summary>
+        public List<(string Ssid, string Password, bool Band5GHz, int SignalPercent)> NearbyNetworks { get; } = new();
+        /// <summary>Each sensor's status bits (magnetometer off 1, EMF saturated 2, gyro 4, accelerometer 8) as it last sent them.</summary>
+        public byte[] SensorStatusFlags { get; }
+        public bool SensorsInBootloader { get; private set; }
 
         public SimulatedDevice(SimulatedDeviceKind kind, string deviceId, string name, uint hubFirmware, uint sensorFirmware)
         {
@@ -52,6 +58,7 @@ namespace Stubs.DeviceService
             CpuId = deviceId.ToUpperInvariant();
             AssemblyNumber = kind + "-A1";
             SensorCount = kind switch { SimulatedDeviceKind.Suit => 19, SimulatedDeviceKind.GloveLeft or SimulatedDeviceKind.GloveRight => 7, _ => 0 };
+            SensorStatusFlags = new byte[SensorCount];
         }
 
         /// <summary>A name is 1 to 20 printable ASCII characters.</summary>
@@ -65,10 +72,12 @@ namespace Stubs.DeviceService
         }
 
         /// <summary>Joins a network: an SSID of 1 to 32 bytes, a WPA password of 8 to 63 characters (none for an open
-        /// network), and for a static address a valid IPv4 address.</summary>
+        /// network), and for a static address a valid IPv4 address; the network must be in range and take the password.</summary>
         public bool SetWifi(string ssid, string password, bool secured, bool dhcp, string staticIp)
         {
             if (string.IsNullOrEmpty(ssid) || ssid.Length > 32)
+                return false;
+            if (!NearbyNetworks.Any(n => n.Ssid == ssid && (n.Password == null ? !secured : secured && n.Password == password)))
                 return false;
             if (secured && (password == null || password.Length < 8 || password.Length > 63))
                 return false;
@@ -89,6 +98,17 @@ namespace Stubs.DeviceService
                 return false;
             HubFirmware = hubFirmware;
             SensorFirmware = sensorFirmware;
+            SensorsInBootloader = false;
+            Changed?.Invoke(this);
+            return true;
+        }
+
+        /// <summary>Restarts the sensors into their bootloader, ready to be flashed; only over USB, on a device with sensors.</summary>
+        public bool SetSensorsToBoot()
+        {
+            if (!OverUsb || SensorCount == 0)
+                return false;
+            SensorsInBootloader = true;
             Changed?.Invoke(this);
             return true;
         }

@@ -1,12 +1,11 @@
 namespace DeviceLibrary
 {
-    /// <summary>The kinds of input device the device service reports.</summary>
+    /// <summary>The kinds of input device the device service reports. Names the code spells two ways for one kind are aliases.</summary>
     public enum InputDevices
     {
         NONE,
         SMART_SUIT_PRO,
         SmartSuit,
-        Smartsuit,
         SmartsuitPro1,
         SMARTSUIT_PRO_2,
         SmartsuitMocapGloveReady,
@@ -34,13 +33,14 @@ namespace DeviceLibrary
         Golem,
         MetaPeripheral_Camera,
         MetaPeripheral_Face,
-        MocapHandGlove,
-        MocapHandGloveLeft,
-        MocapHandGloveRight,
         WhiteHandGlove,
         WhiteHandGloveLeft,
         WhiteHandGloveRight,
         SmartIM,
         Smartfin,
+        Smartsuit = SmartSuit,
+        MocapHandGlove = SmartGloves,
+        MocapHandGloveLeft = SmartgloveLeft,
+        MocapHandGloveRight = SmartgloveRight,
     }
 }

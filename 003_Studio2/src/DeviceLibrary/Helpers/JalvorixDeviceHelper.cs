@@ -29,9 +29,9 @@ namespace DeviceLibrary.Helpers
             $"{deviceName} {(added ? "connected" : "disconnected")} ({(connectionType == ConnectionType.USB ? "USB" : "Wi-Fi")})";
 
         /// <summary>Still starting up: not initialised and without an error yet.</summary>
-        public static bool IsDeviceLoading(IJalvorixDevice device) => !device.InitializedSuccessfully && !device.HasError;
+        public static bool IsDeviceLoading(this IJalvorixDevice device) => !device.InitializedSuccessfully && !device.HasError;
 
-        public static bool GetShowStatusMessage(IJalvorixDevice device) => device.HasError || IsDeviceLoading(device);
+        public static bool GetShowStatusMessage(this IJalvorixDevice device) => device.HasError || IsDeviceLoading(device);
 
         /// <summary>A pair of gloves is invalid unless it is a left and a right glove of the same firmware release.</summary>
         public static bool IsInvalidSmartglovesPair(IJalvorixDevice left, IJalvorixDevice right) =>

@@ -21,12 +21,14 @@ namespace DeviceLibrary.USB
 
         public bool isListening { get; private set; }
         public string firmwareFolder => _firmwareFolder;
+        public string usbLogPath { get; }
         public IEnumerable<SimulatedDevice> Devices => isListening ? _service.Devices.Where(d => d.OverUsb) : Enumerable.Empty<SimulatedDevice>();
 
         public USBManager(ILogger logger, ISettings settings, string usbLogPath, string firmwareFolder)
         {
             _logger = logger;
             _firmwareFolder = firmwareFolder;
+            this.usbLogPath = usbLogPath;
             Directory.CreateDirectory(usbLogPath);
             _service.DeviceConnected += d => { if (isListening && d.OverUsb) onDeviceConnected?.Invoke(d); };
             _service.DeviceDisconnected += d => { if (isListening && d.OverUsb) onDeviceDisconnected?.Invoke(d); };

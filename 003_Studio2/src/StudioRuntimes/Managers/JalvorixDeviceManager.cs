@@ -87,9 +87,12 @@ namespace StudioRuntimes.Managers
             JalvorixDevice device;
             lock (_lock)
             {
-                if (_devices.ContainsKey(simulated.DeviceId))
+                if (_devices.TryGetValue(simulated.DeviceId, out device))
+                {
+                    device.RaiseDeviceTypeChanged(connectionType, true);
                     return;
-                _devices[simulated.DeviceId] = device = new JalvorixDevice(simulated, FindLiveInput);
+                }
+                _devices[simulated.DeviceId] = device = new JalvorixDevice(simulated, FindLiveInput, _usbManager);
             }
             foreach (IStudioScene scene in OpenScenes())
                 AddLiveInput(scene, device);
