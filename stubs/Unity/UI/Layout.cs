@@ -1,6 +1,7 @@
 // Stands in for UnityEngine.UI's layout (RectOffset, LayoutElement, LayoutGroup, the horizontal, vertical
 // and grid groups, LayoutRebuilder): a group places its active children from the top-left inside its
-// padding; groups marked dirty are laid out at the end of the frame, or at once on ForceRebuildLayoutImmediate.
+// padding; groups marked dirty are laid out at the end of the frame, or at once on ForceRebuildLayoutImmediate;
+// LayoutUtility reads the preferred sizes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -142,6 +143,17 @@ namespace UnityEngine.UI
         {
             for (int i = 0; i < rectChildren.Count; i++)
                 SetChildAlongAxis(rectChildren[i], 1, padding.top + i / Columns * (cellSize.y + spacing.y), cellSize.y);
+        }
+    }
+
+    public static class LayoutUtility
+    {
+        /// <summary>A layout group's preferred width, else its LayoutElement's, else the rect's own width.</summary>
+        public static float GetPreferredWidth(RectTransform rect)
+        {
+            if (rect.GetComponent<LayoutGroup>() is LayoutGroup g) return g.preferredWidth;
+            var e = rect.GetComponent<LayoutElement>();
+            return e != null && e.preferredWidth >= 0 ? e.preferredWidth : rect.rect.width;
         }
     }
 

@@ -52,6 +52,12 @@ namespace UnityEngine.UI
             if (executing == CanvasUpdate.PostLayout) LateUpdate();
         }
 
+        /// <summary>Marks the layout around the scroll rect for a rebuild at the end of the frame.</summary>
+        protected void SetDirty()
+        {
+            if (IsActive()) LayoutRebuilder.MarkLayoutForRebuild((RectTransform)transform);
+        }
+
         /// <summary>Keeps the content within the range it can scroll over.</summary>
         protected virtual void LateUpdate()
         {

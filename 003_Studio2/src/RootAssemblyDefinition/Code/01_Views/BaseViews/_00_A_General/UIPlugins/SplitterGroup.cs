@@ -13,6 +13,7 @@ namespace Assets.Studio2.Scripts.UI
         TOP,
         BOTTOM,
         LEFT,
-        RIGHT
+        RIGHT,
+        DOWN = BOTTOM
     }
 }

@@ -1,0 +1,31 @@
+using UnityEngine;
+
+/// <summary>Extension forms of the UI's rect-transform look-ups.</summary>
+public static class UnityComponentExtensions
+{
+    public static RectTransform GetRectTransform(this Component component) => component.transform as RectTransform;
+
+    public static RectTransform GetRectTransform(this GameObject gameObject) => gameObject.transform as RectTransform;
+
+    /// <summary>The rect's corners in world (for a screen-space canvas, screen) coordinates; rounded to whole pixels on request.</summary>
+    public static Rect GetWorldRect(this RectTransform rectTransform, bool roundToInt = false)
+    {
+        var corners = new Vector3[4];
+        rectTransform.GetWorldCorners(corners);
+
+        Vector2 min = corners[0], max = corners[0];
+        foreach (var corner in corners)
+        {
+            min = new Vector2(Mathf.Min(min.x, corner.x), Mathf.Min(min.y, corner.y));
+            max = new Vector2(Mathf.Max(max.x, corner.x), Mathf.Max(max.y, corner.y));
+        }
+
+        if (roundToInt)
+        {
+            min = new Vector2(Mathf.Round(min.x), Mathf.Round(min.y));
+            max = new Vector2(Mathf.Round(max.x), Mathf.Round(max.y));
+        }
+
+        return new Rect(min.x, min.y, max.x - min.x, max.y - min.y);
+    }
+}
