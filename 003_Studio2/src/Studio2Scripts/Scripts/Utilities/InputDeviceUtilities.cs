@@ -27,7 +27,7 @@ namespace Studio2.Scripts.Utilities
         {
             device = default;
 
-            if (!deviceManager.TryGetJalvorixDevice(inputDevice, out var jalvorixDevice))
+            if (inputDevice?.DeviceID == null || !deviceManager.TryGetDevice(inputDevice.DeviceID, out var jalvorixDevice))
             {
                 return false; // no device found
             }
@@ -118,7 +118,7 @@ namespace Studio2.Scripts.Utilities
             }
             catch (Exception e)
             {
-                throw new ErrorCodeException(MessageBox.ErrorCode.DEVICE_BOOST_MODE_TOGGLED_FAILED, e);
+                throw new ErrorCodeException(UI.MessageBox.ErrorCode.DEVICE_BOOST_MODE_TOGGLED_FAILED, e);
             }
         }
 
@@ -131,7 +131,7 @@ namespace Studio2.Scripts.Utilities
             }
             catch (Exception e)
             {
-                throw new ErrorCodeException(MessageBox.ErrorCode.DEVICE_RENAME_FAILED, e);
+                throw new ErrorCodeException(UI.MessageBox.ErrorCode.DEVICE_RENAME_FAILED, e);
             }
         }
 
