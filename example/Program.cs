@@ -8,7 +8,7 @@ using UnityEngine;
 
 string runFolder = Path.Combine(AppContext.BaseDirectory, "run");
 using StudioBoot boot = StudioBoot.Start(runFolder);
-Console.WriteLine($"Backend stand-in on {boot.Backend.BaseUrl}; data in {Application.persistentDataPath}");
+Console.WriteLine($"Backend stand-in on {boot.Backend.BaseUrl}, update server stand-in on {boot.UpdateServer.BaseUrl}; data in {Application.persistentDataPath}");
 
 bool closeRequested = false;
 Console.CancelKeyPress += (_, e) =>

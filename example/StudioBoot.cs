@@ -9,6 +9,7 @@ using Studio2.Scripts;
 using Studio2.Scripts.DependencyInjection.Shared;
 using Studio2.Scripts.Views.Splash;
 using Stubs.AppSync;
+using Stubs.UpdateServer;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -25,18 +26,21 @@ namespace Example
         private const string STUDIO_SCENE = "Studio";
 
         public AppSyncStandIn Backend { get; }
+        public UpdateServerStandIn UpdateServer { get; }
         public SplashScreen Splash { get; private set; }
         public StudioEnvironment Environment { get; private set; }
 
         private StudioBoot(string runFolder)
         {
             Backend = new AppSyncStandIn();
+            UpdateServer = new UpdateServerStandIn();
             string streamingAssets = Path.Combine(runFolder, "StreamingAssets");
             Directory.CreateDirectory(streamingAssets);
             foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "StreamingAssets")))
                 File.Copy(file, Path.Combine(streamingAssets, Path.GetFileName(file)), true);
             JObject localSettings = JObject.Parse(Backend.SettingsJson);
             localSettings["DebugSettings"] = new JObject { ["Environment"] = "LocalHost" };
+            localSettings["StudioUpdater"] = new JObject { ["Url"] = UpdateServer.BaseUrl };
             File.WriteAllText(Path.Combine(streamingAssets, "settings.local.json"), localSettings.ToString());
 
             Application.streamingAssetsPath = streamingAssets;
@@ -111,6 +115,7 @@ namespace Example
         {
             SceneManager.sceneLoaded -= SceneManager_sceneLoaded;
             Backend.Dispose();
+            UpdateServer.Dispose();
         }
     }
 }

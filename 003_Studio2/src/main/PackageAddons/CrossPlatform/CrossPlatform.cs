@@ -145,7 +145,7 @@ namespace Jalvorix
         {
             var drives = DriveInfo.GetDrives();
             pathDrive = "";
-            pathDrive = NormalizePathSeprator(path).Substring(0, 3);
+            pathDrive = System.IO.Path.GetPathRoot(NormalizePathSeprator(path));
             
             foreach (var drive in drives)
             {

@@ -77,12 +77,12 @@ public class MainInitializer : MonoBehaviour
 
     void UnitySceneManager_sceneLoaded(Scene scene, LoadSceneMode loadSceneMode)
     {
-        ProgressLog($"Loaded {scene.name} {loadSceneMode}");
+        StartCoroutine(ProgressLog($"Loaded {scene.name} {loadSceneMode}"));
     }
 
     private IEnumerator StartupCoroutine(bool inDebugMode)
     {
-        ProgressLog("STARTING");
+        yield return ProgressLog("STARTING");
 
         var systemInfo = new Studio2.Scripts.Managers.SystemInfo
         {
