@@ -29,6 +29,8 @@ namespace Example
         public UpdateServerStandIn UpdateServer { get; }
         public SplashScreen Splash { get; private set; }
         public StudioEnvironment Environment { get; private set; }
+        private GameObject _bootObject;
+        private bool _addedStudioScene;
 
         private StudioBoot(string runFolder)
         {
@@ -53,7 +55,11 @@ namespace Example
         {
             var boot = new StudioBoot(runFolder);
             UnitySynchronizationContext.Install();
-            if (!SceneManager.ScenesInBuildSettings.Contains(STUDIO_SCENE)) SceneManager.ScenesInBuildSettings.Add(STUDIO_SCENE);
+            if (!SceneManager.ScenesInBuildSettings.Contains(STUDIO_SCENE))
+            {
+                SceneManager.ScenesInBuildSettings.Add(STUDIO_SCENE);
+                boot._addedStudioScene = true;
+            }
             SceneManager.sceneLoaded += boot.SceneManager_sceneLoaded;
 
             var bootObject = new GameObject("MainInitializer");
@@ -75,6 +81,7 @@ namespace Example
             Wire(initializer, "_profiler", profilerViewer);
             Wire(initializer, "_splashScreen", boot.Splash);
             bootObject.SetActive(true);
+            boot._bootObject = bootObject;
             return boot;
         }
 
@@ -114,6 +121,10 @@ namespace Example
         public void Dispose()
         {
             SceneManager.sceneLoaded -= SceneManager_sceneLoaded;
+            if (_addedStudioScene) SceneManager.ScenesInBuildSettings.Remove(STUDIO_SCENE);
+            foreach (GameObject made in new[] { _bootObject, Splash?.gameObject, Environment?.gameObject })
+                if (made != null) UnityEngine.Object.Destroy(made);
+            PlayerLoop.Tick();
             Backend.Dispose();
             UpdateServer.Dispose();
         }

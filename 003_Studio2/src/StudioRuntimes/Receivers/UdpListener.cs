@@ -36,7 +36,7 @@ namespace StudioRuntimes.Receivers
             client?.Dispose();
             try
             {
-                await _loop;
+                await _loop.ConfigureAwait(false); // Dispose waits on this from the main thread
             }
             catch (ObjectDisposedException)
             {
