@@ -7,6 +7,8 @@ namespace Unity.Collections
     {
         readonly T[] items;
         public NativeArray(T[] array, Allocator allocator) { items = (T[])array.Clone(); }
+        public int Length => items?.Length ?? 0;
+        public T this[int index] { get => items[index]; set => items[index] = value; }
         internal T[] ToArray() => (T[])items.Clone();
     }
 }

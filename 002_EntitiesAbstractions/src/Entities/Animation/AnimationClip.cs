@@ -11,7 +11,7 @@ namespace Entities.Animation {
         /// <summary>The range set for playing; null plays the span of all layers.</summary>
         public TimeRangeLong playRange { get; private set; }
         /// <summary>The root entity the clip animates.</summary>
-        public Guid mainTargetGuid { get; }
+        public Guid mainTargetGuid { get; private set; }
 
         public AnimationClip(string name, Guid mainTargetGuid) : base(name) {
             this.mainTargetGuid = mainTargetGuid;
@@ -40,6 +40,13 @@ namespace Entities.Animation {
 
         /// <summary>The take's reference: the root of the main target's hierarchy in the clip's world (none when it is not there).</summary>
         public TakeMetaData targetReferenceMetaData => new TakeMetaData(TryGetMainTargetEntity(out var entity) ? entity.root : null);
+
+        /// <summary>Makes the entity of the animatable the clip's main target (the actor the clip plays on).</summary>
+        public void SetMainTarget(AnimatableComponent target) {
+            if (target?.entity == null || target.entity.guid == mainTargetGuid) return;
+            mainTargetGuid = target.entity.guid;
+            RaiseChangeRequested(GetPlayRange());
+        }
 
         public bool TryGetMainTargetEntity(out Entity entity) => (entity = world?.FindEntity(mainTargetGuid)) != null;
 

@@ -48,10 +48,10 @@ namespace Studio2.Scripts.Models.Sources.ContextMenu
         /// constructor above on it.</summary>
         public ContextMenuItem(string label, Action onClick = null, bool isEnabled = true, EventList<IContextMenuItem> subMenuItems = null,
             Texture2D icon = null, bool autoCloseOnExec = true, bool showSelectedIcon = false, bool isSelected = false, Action postActionCallback = null,
-            bool isActive = true, bool interactable = true, System.Collections.Generic.IEnumerable<IContextMenuItem> children = null,
+            string keyboardShortcut = null, string tooltipText = null, bool isActive = true, bool interactable = true, System.Collections.Generic.IEnumerable<IContextMenuItem> children = null,
             string iconId = null, string shortcutKeyName = null, params object[] unused)
             : this(label, onClick ?? (() => { }), isEnabled && isActive && interactable, subMenuItems, icon, autoCloseOnExec, showSelectedIcon,
-                isSelected, postActionCallback, shortcutKeyName)
+                isSelected, postActionCallback, shortcutKeyName ?? keyboardShortcut, tooltipText)
         {
             IconId = iconId;
             if (children != null)

@@ -88,7 +88,7 @@ namespace Studio2.Scripts.Views.Entities3DView
         }
 
         #region Public Functionmaterials
-        public void MirrorEntityInUnity(Entity entity, bool addDefaultCollider, string cullingLayerToSetItTo = "")
+        public void MirrorEntityInUnity(Entity entity, bool addDefaultCollider = false, string cullingLayerToSetItTo = "")
         {
             if (!entity.IsRoot())
                 throw new InvalidOperationException("The passed entity is not a root entity");
@@ -384,7 +384,7 @@ namespace Studio2.Scripts.Views.Entities3DView
             }
             else
             {
-                unityMesh = currentUpdateEntityComponent.name.ConvertToUnity(entityMeshComponent);
+                unityMesh = EntityHelper.ConvertToUnity(currentUpdateEntityComponent.name, entityMeshComponent);
                 _ownedMeshes.Add(unityMesh);
             }
 

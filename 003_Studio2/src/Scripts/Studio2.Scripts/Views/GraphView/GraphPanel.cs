@@ -201,7 +201,7 @@ namespace Studio2.Scripts.Views.GraphView.UI
         }
         
         public string SelectedElementName =>
-            _selectedEntity == null ? "No entity selected" : ((SceneElement)_selectedEntity).name;
+            _selectedEntity == null ? "No entity selected" : ((Entities.ISceneElement)_selectedEntity).name;
 
         public bool HasVisibleKeys => StudioUIManager.config.isGraphKeysVisible.Value;
 

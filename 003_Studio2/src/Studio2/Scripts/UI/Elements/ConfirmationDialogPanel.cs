@@ -37,9 +37,10 @@ namespace Assets.Studio2.Scripts.UI.Elements
             ClearAllValues();
         }
 
-        public void SetValuesAndOpen(string titleText, string descriptionText, Func<Task> confirmAction, ErrorCode confirmActionErrorCode = ErrorCode.UNKNOWN, bool cannotUndo = false)
+        public void SetValuesAndOpen(string titleText, string descriptionText, Func<Task> confirmAction, ErrorCode confirmActionErrorCode = ErrorCode.UNKNOWN, bool cannotUndo = false, bool useStudioLayoutForExceptionDialog = false)
         {
             Title = titleText;
+            UseStudioLayoutForExceptionDialog = useStudioLayoutForExceptionDialog;
             Description = descriptionText;
             _confirmAction = confirmAction;
             _confirmActionErrorCode = confirmActionErrorCode;
@@ -65,9 +66,13 @@ namespace Assets.Studio2.Scripts.UI.Elements
             IsLoading = false;
             _confirmAction = null;
             _confirmActionErrorCode = ErrorCode.UNKNOWN;
+            UseStudioLayoutForExceptionDialog = false;
         }
 
         public string Title { get; private set; }
+
+        /// <summary>Whether an error of the confirmed action shows in the Studio's layout, not tied to this panel.</summary>
+        public bool UseStudioLayoutForExceptionDialog { get; private set; }
 
         public string Description { get; private set; }
 
@@ -95,11 +100,11 @@ namespace Assets.Studio2.Scripts.UI.Elements
             {
                 if (exception is ApiException {Result: ApiException.ApiResult.InsufficientRole})
                 {
-                    ErrorPopupPanel.ShowMessage(ErrorCode.INSUFFICIENT_ROLE, exception, this.transform);
+                    ErrorPopupPanel.ShowMessage(ErrorCode.INSUFFICIENT_ROLE, exception, UseStudioLayoutForExceptionDialog ? null : this.transform);
                 }
                 else
                 {
-                    ErrorPopupPanel.ShowMessage(_confirmActionErrorCode, exception, this.transform);
+                    ErrorPopupPanel.ShowMessage(_confirmActionErrorCode, exception, UseStudioLayoutForExceptionDialog ? null : this.transform);
                 }
             }
             finally

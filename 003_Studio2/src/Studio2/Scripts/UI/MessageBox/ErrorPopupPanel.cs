@@ -1,3 +1,4 @@
+using DeviceLibrary.Exceptions;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -71,7 +71,7 @@ namespace Assets.Studio2.Scripts.Views.DashboardView
                 $"Add {type.GetDescription()} preset",
                 async presetName => await AddPreset(type, presetName, presetData),
                 $"Add a new {type.GetDescription()} preset, available to access for everyone in your team.",
-                validate: null,
+                initialValue: null,
                 "Enter preset name...",
                 "Save preset",
                 GetAddPresetErrorCode(type)));

@@ -748,7 +748,7 @@ namespace Assets.Studio2.Scripts.Views.Entities3DView
             return FindVisualizedEntity(entity).GetGameObjectForEntity(entity);
         }
 
-        public void ChangeColorOfVisualizedEntity(Entity entity, Color color, bool doNotSetAlpha)
+        public void ChangeColorOfVisualizedEntity(Entity entity, Color color, bool doNotSetAlpha = false)
         {
             FindVisualizedEntity(entity).ChangeEntityMaterialColor(entity, color, doNotSetAlpha);
         }

@@ -14,6 +14,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using EntityTypes.Bones;
 using BoneWeight = EntityTypes.Bones.BoneWeight;
+using Color = UnityEngine.Color;
 
 namespace Studio2.Scripts.Views.Entities3DView
 {

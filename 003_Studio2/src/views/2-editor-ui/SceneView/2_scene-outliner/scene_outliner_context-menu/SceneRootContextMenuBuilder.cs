@@ -124,7 +124,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.SceneOutlinerContextMenuBuilder
                     continue;
                 
                 var pairableDevices = _inputPairingManager.GetPairableDevicesOfType(inputDeviceType, ActiveScene.world);
-                var icon = GetInputDeviceTypeIcon(inputDeviceType, SpriteSizes.EXTRA_SMALL).texture;
+                var icon = inputDeviceType.GetInputDeviceTypeIcon(SpriteSizes.EXTRA_SMALL).texture;
 
                 foreach (var pairableDevice in pairableDevices) 
                     pairLiveInputSubMenuOptions.Add(new ContextMenuItem(
@@ -225,7 +225,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.SceneOutlinerContextMenuBuilder
         private IContextMenuItem GetUnpairMenuItem(BaseLiveInputComponent baseLiveInputComponent, NewtonComponent newtonComponent)
         {
             var inputDeviceType = baseLiveInputComponent.GetInputDeviceType();
-            var icon = GetInputDeviceTypeIcon(inputDeviceType, SpriteSizes.SMALL).texture;
+            var icon = inputDeviceType.GetInputDeviceTypeIcon(SpriteSizes.SMALL).texture;
             
             return new ContextMenuItem(baseLiveInputComponent.GetDisplayName(true),
                 () => ScenePresenter.instance.UnpairInputDeviceFromActorOfType(inputDeviceType, newtonComponent),

@@ -122,7 +122,7 @@ namespace Assets.Studio2.Scripts.UIComponents.Elements
         protected override void Awake()
         {
             base.Awake();
-            _logger = Logger.GetLogger<PaginatedModal>();
+            _logger = Entities.Abstractions.Helper.Logger.GetLogger<PaginatedModal>();
            
             
             foreach (var page in _pages)

@@ -114,7 +114,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.SceneOutlinerContextMenuBuilder
                 throw new NotImplementedException();
             }
 
-            ActiveScene.ResetActorPositionToLocalOrigin(actor);
+            ActiveScene.ResetActorPositionToLocalOrigin(actor.entity);
         }
 
         protected void ResetPositionToWorldOrigin(Entity entity)

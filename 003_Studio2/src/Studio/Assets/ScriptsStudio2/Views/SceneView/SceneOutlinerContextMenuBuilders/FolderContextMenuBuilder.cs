@@ -30,12 +30,12 @@ public class FolderContextMenuBuilder : ContextMenuBuilderBase
         {
             contextMenuItems.Add(new ContextMenuItem("Delete folder only", () =>
             {
-                ScenePresenter.instance.RequestRemoveFolder(_clipFolder, removeContent: false, removeWithoutPrompting: false);
+                ScenePresenter.instance.RequestRemoveFolder(_clipFolder, deleteContents: false);
             }));
             contextMenuItems.Add(new ContextMenuItem("Delete folder and content",
                                                      () =>
                                                      {
-                                                         ScenePresenter.instance.RequestRemoveFolder(_clipFolder, removeContent: true, removeWithoutPrompting: false);
+                                                         ScenePresenter.instance.RequestRemoveFolder(_clipFolder, deleteContents: true);
                                                      }, shortcutKeyName: "delete"));
         }
         else
@@ -43,7 +43,7 @@ public class FolderContextMenuBuilder : ContextMenuBuilderBase
             contextMenuItems.Add(new ContextMenuItem("Delete folder",
                                                      () =>
                                                      {
-                                                         ScenePresenter.instance.RequestRemoveFolder(_clipFolder, removeContent: false, removeWithoutPrompting: false);
+                                                         ScenePresenter.instance.RequestRemoveFolder(_clipFolder, deleteContents: false);
                                                      },
                                                      StudioSceneHelper.CanBeDeleted(_uiClipFolder.ItemType, ActiveScene),
                                                      shortcutKeyName: "delete"));

@@ -77,7 +77,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.ActorProfile
         {
             _cachedActorDimensions = actorDimensions;
             _inputField.SetNotifyOnEmpty(true);
-            _inputField.SetErrorConditions(required: value.IsRequired, notify: true);
+            _inputField.SetErrorConditions(errorOnEmpty: value.IsRequired, errorOnIncomplete: true);
 
             ResetButtonTooltipText = value.IsRequired ? "Clear value" : "Reset to default";
 

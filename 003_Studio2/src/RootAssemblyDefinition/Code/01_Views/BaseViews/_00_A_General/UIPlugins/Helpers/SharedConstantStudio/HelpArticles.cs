@@ -7,6 +7,8 @@ namespace Assets.Studio2.Scripts.UI
     {
         [Description("https://support.vendor.example/hc/en-us")]
         NONE = 0,
+        [Description("https://support.vendor.example/hc/en-us")]
+        None = NONE,
 
         [Description(
             "https://support.vendor.example/hc/en-us/articles/4410479064849-Some-or-all-of-the-sensors-on-the-Smartsuit-Pro-do-not-work")]
