@@ -16,6 +16,8 @@ namespace EntityTypes {
         /// <summary>The time of a frame at the given frame rate.</summary>
         public TimeLong(int frame, double frameRate) : this(frame / frameRate) { }
 
+        public TimeLong(TimeLong other) { ticks = other.ticks; }
+
         public static TimeLong Min(TimeLong a, TimeLong b) => a < b ? a : b;
         public static TimeLong Max(TimeLong a, TimeLong b) => a > b ? a : b;
 
@@ -30,6 +32,8 @@ namespace EntityTypes {
         public static TimeLong operator -(TimeLong a, TimeLong b) => new TimeLong(a.ticks - b.ticks);
         public static TimeLong operator +(TimeLong a, float seconds) => a + new TimeLong((double)seconds);
         public static TimeLong operator -(TimeLong a, double seconds) => a - new TimeLong(seconds);
+        /// <summary>The time scaled by a factor (half of a span, twice a duration).</summary>
+        public static TimeLong operator *(TimeLong a, double factor) => new TimeLong((long)Math.Round(a.ticks * factor));
         public static bool operator ==(TimeLong a, TimeLong b) => a.ticks == b.ticks;
         public static bool operator !=(TimeLong a, TimeLong b) => a.ticks != b.ticks;
         public static bool operator ==(TimeLong a, int ticks) => a.ticks == ticks;

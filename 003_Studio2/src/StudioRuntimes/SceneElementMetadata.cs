@@ -7,14 +7,16 @@ namespace StudioRuntimes
     public class SceneElementMetadata
     {
         public UserId CreatedBy { get; }
-        public DateTime CreatedAt { get; }
-        public DateTime LastModified { get; }
+        /// <summary>Unix time in milliseconds.</summary>
+        public long CreatedAt { get; }
+        /// <summary>Unix time in milliseconds.</summary>
+        public long LastModified { get; }
 
         public SceneElementMetadata(string createdBy, DateTime createdAt, DateTime lastModified)
         {
             CreatedBy = UserId.FromString(createdBy);
-            CreatedAt = createdAt;
-            LastModified = lastModified;
+            CreatedAt = new DateTimeOffset(createdAt).ToUnixTimeMilliseconds();
+            LastModified = new DateTimeOffset(lastModified).ToUnixTimeMilliseconds();
         }
     }
 }

@@ -1,16 +1,16 @@
-using System.Collections.Generic;
 using System.Linq;
 using Entities.Animation;
-using System;
 using Entities.Animation.ClipPlayer;
 
 namespace Entities.Persistence {
+    /// <summary>A lone clip as a take of the world: played through the clip player that holds it, a group of one made for it if none does.</summary>
     public static class WorldClipExtensions {
-        /// <summary>A take of the world by id; a world that is not a <see cref="World"/> holds none.</summary>
-        public static IClipPlayer GetClipPlayerByID(this WorldBase world, Guid guid) => (world as World)?.GetClipPlayerByID(guid);
+        public static void AddClipPlayer(this World world, AnimationClip clip) => world.AddClipPlayer(GetOrCreateClipPlayer(world, clip));
 
-        /// <summary>The root entities the clips animate, each once, leaving out those not in their clip's world.</summary>
-        public static List<Entity> GetClipEntities(this IEnumerable<AnimationClip> clips) =>
-            clips.Select(c => c.TryGetMainTargetEntity(out var e) ? e : null).Where(e => e != null).Distinct().ToList();
+        public static void SetActiveClip(this World world, AnimationClip clip) =>
+            world.SetActiveClip(clip == null ? null : GetOrCreateClipPlayer(world, clip));
+
+        private static IClipPlayer GetOrCreateClipPlayer(World world, AnimationClip clip) =>
+            world.clipPlayers.FirstOrDefault(p => p.GetClips().Contains(clip)) ?? new ClipGroup(clip.name, new[] { clip });
     }
 }

@@ -59,6 +59,7 @@ namespace Entities.Animation.Layers {
                 if (constraint is Constraints.FootKinematicConstraint footLock) footLock.Apply(timeAction, actionTime, world);
                 else if (constraint is Constraints.TreadmillConstraint treadmill) treadmill.Apply(timeAction, world);
                 else if (constraint is Constraints.ToeBendConstraint toeBend) toeBend.Apply(world);
+                else if (constraint is Constraints.HumanoidRetargetingConstraint retargeting) retargeting.Apply(timeAction);
             }
         }
     }

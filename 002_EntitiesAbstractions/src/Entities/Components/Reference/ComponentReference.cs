@@ -15,7 +15,7 @@ namespace Entities.Components.Reference {
             Set(component);
         }
 
-        [JsonIgnore] public T component => _component;
+        [JsonIgnore] public T component { get => _component; set => Set(value); }
         [JsonIgnore] public EntityComponent BaseComponent => _component;
         [JsonIgnore] public bool IsValid => _component != null;
 
