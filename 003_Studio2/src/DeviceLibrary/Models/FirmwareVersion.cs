@@ -23,6 +23,9 @@ namespace DeviceLibrary.Models
             return new FirmwareVersion(value);
         }
 
+        /// <summary>Whether a version was read at all: 0.0.0.0 stands for a hub or sensor whose firmware is unknown.</summary>
+        public bool IsValid() => Value != 0;
+
         public int CompareTo(FirmwareVersion other) => Value.CompareTo(other.Value);
         public bool Equals(FirmwareVersion other) => Value == other.Value;
         public override bool Equals(object obj) => obj is FirmwareVersion other && Equals(other);

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Entities.Animation.Actions;
 using Entities.Animation.AnimatablePaths;
-using Entities.Components.Animation;
+using Entities.Components;
 
 namespace Entities.Animation.Constraints {
     /// <summary>Puts the motion of one humanoid (the source, reference 1) on another (the target, reference 0) each time the

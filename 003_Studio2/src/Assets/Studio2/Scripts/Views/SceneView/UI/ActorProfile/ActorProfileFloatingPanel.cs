@@ -18,6 +18,7 @@ using Studio2.Scripts.Managers;
 using Studio2.Scripts.Models.DataClasses;
 using Studio2.Scripts.UI.MessageBox;
 using Studio2.Scripts.Utilities;
+using StudioRuntimes;
 using UnityEngine;
 using CameraViewActorArgs = Studio2.Scripts.Models.DataClasses.CameraViewActorArgs;
 using FixedCameraViews = Studio2.Scripts.Models.DataClasses.FixedCameraViews;
