@@ -5,7 +5,7 @@ using GarmeDor.models.assets;
 using GarmeDor.models.ValueObjects;
 using Serilog;
 using Studio.Tests.Support;
-using Studio2.Scripts.Managers;
+using Assets.Studio2.Scripts.Managers.Dummy;
 using StudioRuntimes.Utilities;
 using Xunit;
 
