@@ -17,8 +17,8 @@ namespace UnityEngine
     public struct Plane
     {
         public Plane(Vector3 inNormal, Vector3 inPoint) { normal = inNormal.normalized; distance = -Vector3.Dot(normal, inPoint); }
-        readonly Vector3 normal;
-        readonly float distance;
+        public Vector3 normal { get; }
+        public float distance { get; }
 
         /// <summary>Where the ray meets the plane; false if it runs parallel or points away.</summary>
         public bool Raycast(Ray ray, out float enter)
