@@ -145,7 +145,7 @@ namespace Studio2.Scripts.Managers
         /// This will add key value pair to the message props dictionary.
         /// If it fails to do so it will log an Error with the provided information.
         /// </summary>
-        public static void TryAddProperty(Dictionary<string, object> props, string name, object value, [CallerMemberName] string memberName = null, [CallerFilePath] string sourceFilePath = null, [CallerLineNumber] int sourceLineNumber = 0)
+        public static void TryAddProperty(this Dictionary<string, object> props, string name, object value, [CallerMemberName] string memberName = null, [CallerFilePath] string sourceFilePath = null, [CallerLineNumber] int sourceLineNumber = 0)
         {
             bool added = props.TryAdd(name, value);
 
@@ -158,7 +158,7 @@ namespace Studio2.Scripts.Managers
         }
 
 
-        public static void AppendExceptionProperties(Dictionary<string, object> props, Exception exception)
+        public static void AppendExceptionProperties(this Dictionary<string, object> props, Exception exception)
         {
             if (exception == null)
             {
@@ -245,6 +245,28 @@ namespace Studio2.Scripts.Managers
                 inputDeviceTypeCountDict.AddOne(inputComponent.GetInputDeviceTypeDisplayName());
             }
             var entityCountDict = clips.GetClipEntities().GetEntityTypeCount(clipPlayer);
+            return new MixpanelWorldData()
+            {
+                DeviceCount = inputDeviceCountDict,
+                DeviceTypeCount = inputDeviceTypeCountDict,
+                ActorsCount = entityCountDict.TryGetValue(KEY_ACTORS, out int actorCount) ? actorCount : 0,
+                CharactersCount = entityCountDict.TryGetValue(KEY_RETARGED_CHARACTERS, out int retargeted) ? retargeted : 0,
+                CoilActorsCount = entityCountDict.TryGetValue(KEY_COIL_ACTORS, out int coilActorCount) ? coilActorCount : 0
+            };
+        }
+
+        /// <summary>The world data of one clip: its devices and the entity it animates.</summary>
+        public static MixpanelWorldData GetMixpanelWorldData(this AnimationClip clip, ExposedEntityOptions options = null)
+        {
+            var clips = clip.HasClipExposedEntities(options) ? new List<AnimationClip> { clip } : new List<AnimationClip>();
+            var inputDeviceCountDict = new Dictionary<string, int>();
+            var inputDeviceTypeCountDict = new Dictionary<string, int>();
+            foreach (var inputComponent in clips.SelectMany(c => c.GetUniqueLiveInputComponents()))
+            {
+                inputDeviceCountDict.AddOne(inputComponent.GetInputDeviceDisplayName());
+                inputDeviceTypeCountDict.AddOne(inputComponent.GetInputDeviceTypeDisplayName());
+            }
+            var entityCountDict = clips.GetClipEntities().GetEntityTypeCount();
             return new MixpanelWorldData()
             {
                 DeviceCount = inputDeviceCountDict,
