@@ -1,19 +1,22 @@
 using System;
+using GarmeDor.models.ValueObjects;
 
 namespace StudioRuntimes
 {
     /// <summary>Who made a scene element and when, as the team API keeps it.</summary>
     public class SceneElementMetadata
     {
-        public string CreatedBy { get; }
-        public DateTime CreatedAt { get; }
-        public DateTime LastModified { get; }
+        public UserId CreatedBy { get; }
+        /// <summary>Unix time in milliseconds.</summary>
+        public long CreatedAt { get; }
+        /// <summary>Unix time in milliseconds.</summary>
+        public long LastModified { get; }
 
         public SceneElementMetadata(string createdBy, DateTime createdAt, DateTime lastModified)
         {
-            CreatedBy = createdBy;
-            CreatedAt = createdAt;
-            LastModified = lastModified;
+            CreatedBy = UserId.FromString(createdBy);
+            CreatedAt = new DateTimeOffset(createdAt).ToUnixTimeMilliseconds();
+            LastModified = new DateTimeOffset(lastModified).ToUnixTimeMilliseconds();
         }
     }
 }
