@@ -1,5 +1,6 @@
 using System;
 using Studio2.Scripts.Models;
+using DeviceLibrary.Helpers;
 using StudioRuntimes.JalvorixDevices;
 using StudioRuntimes.Utilities;
 using Studio2.Scripts.Utilities;
