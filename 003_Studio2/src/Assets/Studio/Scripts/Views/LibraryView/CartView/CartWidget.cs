@@ -1,6 +1,4 @@
 using Assets.Studio2.Scripts.Views.DashboardView.UI.NewDashboard.MotionLibrary;
-using Jalvorix.Authentication;
-using Jalvorix.UI;
 using JalvorixSession;
 using JalvorixSession.Interfaces;
 using JalvorixSession.models;
@@ -125,7 +123,7 @@ namespace Assets.Studio2.Scripts.Views.LibraryView.CartView
         {
             CartViewFloatingPanel cartFloatingPanel =
                 (CartViewFloatingPanel)cartFloatingPanelHook.GetFloatingPanel();
-            cartFloatingPanel.SetUserRoleData(role: currentUser.role.ToString(), canAddToTeamBalance: currentUser.canAddToTeamBalance, canUseTeamBalance: currentUser.canUseTeamBalance);
+            cartFloatingPanel.SetUserRoleData(userRole: currentUser.role.ToString(), canAddToTeamBalance: currentUser.canAddToTeamBalance, canUseTeamBalance: currentUser.canUseTeamBalance);
             cartFloatingPanelHook.GrabControl(); //Open Panel
         }
     }
