@@ -6,9 +6,9 @@ using UnityEngine;
 /// <summary>Small helpers over Unity objects used by the UI.</summary>
 public static class UnityHelper
 {
-    public static RectTransform GetRectTransform(Component component) => component.transform as RectTransform;
+    public static RectTransform GetRectTransform(this Component component) => component.transform as RectTransform;
 
-    public static RectTransform GetRectTransform(GameObject gameObject) => gameObject.transform as RectTransform;
+    public static RectTransform GetRectTransform(this GameObject gameObject) => gameObject.transform as RectTransform;
 
     public static Color GetColor(UIColorTags tag) => StudioColorManager.GetColor(tag);
 
