@@ -149,7 +149,7 @@ namespace Jalvorix
             
             foreach (var drive in drives)
             {
-                if (drive.Name.Contains(pathDrive))
+                if (drive.Name.Contains(pathDrive) || NormalizePathSeprator(path).StartsWith(drive.Name))
                 {
                     return true;
                 }
