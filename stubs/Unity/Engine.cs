@@ -45,7 +45,10 @@ namespace UnityEngine
         public static string LayerToName(int layer) => layer >= 0 && layer < Layers.Count ? Layers[layer] : "";
     }
 
-    public class ScriptableObject : Object { }
+    public class ScriptableObject : Object
+    {
+        public static T CreateInstance<T>() where T : ScriptableObject => (T)Activator.CreateInstance(typeof(T), true);
+    }
 
     public class TextAsset : Object
     {
