@@ -26,7 +26,7 @@ namespace Studio2.Scripts.DependencyInjection
             dependencyLibrary.Clear();
             //Looks in the Environment class and get all the properties and fields that are marked for
             //dependency injection and adds them to the dependency library dictionary
-            foreach (var field in environment.GetType().GetFields(BindingFlags.DeclaredOnly |
+            foreach (var field in environment.GetType().GetFields(
                                                                   BindingFlags.Instance |
                                                                   BindingFlags.Public | BindingFlags.NonPublic)
                          .Where(prop => prop.IsDefined(typeof(IInjectTargetAttribute), true)))
