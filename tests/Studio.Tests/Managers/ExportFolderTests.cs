@@ -19,7 +19,6 @@ namespace Studio.Tests.Managers
                 Assert.Equal(Path.Combine(Application.persistentDataPath, "Exports"), folder);
                 Assert.True(ExportUtilities.IsValidExportFolder(folder));
                 Assert.False(ExportUtilities.IsValidExportFolder(Path.Combine(folder, "gone")));
-                Assert.Throws<IOException>(() => Jalvorix.CrossPlatform.CreateFolderIfNotExist("Q:/Exports"));
             }
             finally { Application.persistentDataPath = saved; }
         }

@@ -145,11 +145,11 @@ namespace Jalvorix
         {
             var drives = DriveInfo.GetDrives();
             pathDrive = "";
-            pathDrive = NormalizePathSeprator(path).Substring(0, 3);
+            pathDrive = System.IO.Path.GetPathRoot(NormalizePathSeprator(path));
             
             foreach (var drive in drives)
             {
-                if (drive.Name.Contains(pathDrive) || NormalizePathSeprator(path).StartsWith(drive.Name))
+                if (drive.Name.Contains(pathDrive))
                 {
                     return true;
                 }
