@@ -5,6 +5,9 @@ using System.Reflection;
 using System.Threading;
 using DorvaTix;
 using Newtonsoft.Json.Linq;
+using Studio2.Scripts.InfoContent;
+using Studio2.Scripts.Managers.ShortcutsManager.DataStructures;
+using UnityEngine.EventSystems;
 using Studio2.Scripts;
 using Studio2.Scripts.DependencyInjection.Shared;
 using Studio2.Scripts.Views.Splash;
@@ -83,6 +86,16 @@ namespace Example
             Environment = environmentObject.AddComponent<StudioEnvironment>();
             Type managerType = typeof(StudioEnvironment).Assembly.GetType("Studio2.Scripts.DependencyInjection.DependencyInjectionManager");
             Wire(environmentObject.AddComponent(managerType), "environment", Environment);
+            // The scene's input, shortcuts (with the presets of both platforms) and info content assets.
+            environmentObject.AddComponent<EventSystem>();
+            var shortcuts = environmentObject.AddComponent<Studio2.Scripts.Managers.ShortcutsManager.ShortcutsManager>();
+            Wire(shortcuts, "windowsShortcutsPreset", Asset<ShortcutsPresetScriptableObject>("WindowsShortcutsPreset.json"));
+            Wire(shortcuts, "macOsShortcutsPreset", Asset<ShortcutsPresetScriptableObject>("MacOsShortcutsPreset.json"));
+            Wire(environmentObject.AddComponent<StudioInfoContentManager>(), "_config", new StudioInfoContentManager.StudioInfoContentConfig
+            {
+                StudioReleasesInfo = Asset<StudioReleases>("StudioReleases.json"),
+                OnboardingSections = Asset<OnboardingSections>("OnboardingSections.json"),
+            });
             environmentObject.SetActive(true);
         }
 
@@ -97,6 +110,14 @@ namespace Example
                 Thread.Sleep(15);
             }
             return true;
+        }
+
+        /// <summary>An asset the scene references, read from its data shipped beside the example (see example.csproj).</summary>
+        private static T Asset<T>(string file) where T : ScriptableObject
+        {
+            var asset = ScriptableObject.CreateInstance<T>();
+            JsonUtility.FromJsonOverwrite(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Assets", file)), asset);
+            return asset;
         }
 
         private static void Wire(object component, string field, object value)
