@@ -23,13 +23,26 @@ namespace UnityEngine
         public static Matrix4x4 Scale(Vector3 s) => new Matrix4x4(
             new Vector4(s.x, 0, 0, 0), new Vector4(0, s.y, 0, 0), new Vector4(0, 0, s.z, 0), new Vector4(0, 0, 0, 1));
 
-        float this[int r, int c] => c switch
+        public float this[int r, int c]
         {
-            0 => r switch { 0 => m00, 1 => m10, 2 => m20, _ => m30 },
-            1 => r switch { 0 => m01, 1 => m11, 2 => m21, _ => m31 },
-            2 => r switch { 0 => m02, 1 => m12, 2 => m22, _ => m32 },
-            _ => r switch { 0 => m03, 1 => m13, 2 => m23, _ => m33 },
-        };
+            get => c switch
+            {
+                0 => r switch { 0 => m00, 1 => m10, 2 => m20, _ => m30 },
+                1 => r switch { 0 => m01, 1 => m11, 2 => m21, _ => m31 },
+                2 => r switch { 0 => m02, 1 => m12, 2 => m22, _ => m32 },
+                _ => r switch { 0 => m03, 1 => m13, 2 => m23, _ => m33 },
+            };
+            set
+            {
+                switch (c * 4 + r)
+                {
+                    case 0: m00 = value; break; case 1: m10 = value; break; case 2: m20 = value; break; case 3: m30 = value; break;
+                    case 4: m01 = value; break; case 5: m11 = value; break; case 6: m21 = value; break; case 7: m31 = value; break;
+                    case 8: m02 = value; break; case 9: m12 = value; break; case 10: m22 = value; break; case 11: m32 = value; break;
+                    case 12: m03 = value; break; case 13: m13 = value; break; case 14: m23 = value; break; default: m33 = value; break;
+                }
+            }
+        }
 
         public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
         {

@@ -53,6 +53,7 @@ namespace UnityEngine
         }
 
         public void Translate(Vector3 translation) => Translate(translation, Space.Self);
+        public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
         public void Translate(Vector3 translation, Space relativeTo) => position += relativeTo == Space.Self ? rotation * translation : translation;
         public void RotateAround(Vector3 point, Vector3 axis, float angle)
         {

@@ -26,7 +26,11 @@ namespace UnityEngine.UI
         public float aspectRatio { get; set; } = 1;
     }
 
-    public class RectMask2D : UIBehaviour { }
+    public class RectMask2D : UIBehaviour
+    {
+        /// <summary>How far the mask is inset from each edge (left, bottom, right, top).</summary>
+        public Vector4 padding { get; set; }
+    }
 }
 
 namespace UnityEngine.UI

@@ -54,7 +54,7 @@ namespace Studio2.Scripts.Views.GraphView.UI
             // Configure the UI
             base.Awake();
             // find the logger
-            _logger = Helper.Logger
+            _logger = global::Entities.Abstractions.Helper.Logger
                 .GetLogger<GraphInteractionsController>()
                 .WithUnityContext(this);
             elementsManager.onGraphEntryAdded += ElementsManager_onGraphEntryAdded;

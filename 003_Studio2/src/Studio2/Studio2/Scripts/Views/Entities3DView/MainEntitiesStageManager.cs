@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Studio2.Scripts.Events;
 using Assets.Studio2.Scripts.Managers;
+using Assets.Studio2.Scripts.Views.Entities3DView;
 using Assets.Studio2.Scripts.Views.SceneView;
 using Assets.Studio2.Scripts.Views.SceneView.UI.ActorProfile;
 using Assets.Studio2.Scripts.Views.SceneView.UI.StandardCameraViews;

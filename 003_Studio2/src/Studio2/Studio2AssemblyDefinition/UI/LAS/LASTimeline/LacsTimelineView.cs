@@ -327,12 +327,12 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline
 
         private void SetVisibleAreaStartToCurrentTime()
         {
-            visibleAreaManager.SetVisibleRangeStart(_currentTime);
+            visibleAreaManager.SetVisibleRangeStart(_currentTime, true);
         }
 
         private void SetVisibleAreaEndToCurrentTime()
         {
-            visibleAreaManager.SetVisibleRangeEnd(_currentTime);
+            visibleAreaManager.SetVisibleRangeEnd(_currentTime, true);
         }
 
         private void OnMouseZoomScroll(Vector2 mouseMovement, Vector2 mouseScroll)

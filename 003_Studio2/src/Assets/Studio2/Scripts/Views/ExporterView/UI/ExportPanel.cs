@@ -1103,7 +1103,7 @@ namespace Studio2.Scripts.Views.ExporterView.UI
 
                 foreach (var individualClip in clipPlayer.GetClips())
                 {
-                    exportTasks.Add(GetClipExportTask(individualClip, clipParentName, index++));
+                    if (index++ == 1) exportTasks.Add(GetClipExportTask(clipPlayer, clipParentName)); // the exporter writes each motion of the take to a file of its own
                 }
             }
             else
@@ -1143,7 +1143,7 @@ namespace Studio2.Scripts.Views.ExporterView.UI
             {
                 foreach (var clipGuid in exportTask.ClipGuidsToExport)
                 {
-                    var clip = ((WorldBase)_activeScene.world).GetClipPlayerByID(clipGuid);
+                    var clip = ((global::Entities.Persistence.WorldBase)_activeScene.world).GetClipPlayerByID(clipGuid);
                     motionCount += clip.GetClips().Count;
                     clip.GetClipExportedEntities(exportTask.Options);
                     worldsData.Add(MixpanelPropertiesBuilder.GetMixpanelWorldData(clip,

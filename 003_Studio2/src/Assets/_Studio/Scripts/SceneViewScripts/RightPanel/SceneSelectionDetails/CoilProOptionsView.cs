@@ -109,7 +109,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.RightPanel.SceneSelectionDetail
 
             _coilCustomHeightHandle.Commit();
 
-            _mixPanelTrackingManager.TrackCoilProCustomHeightValueChanged(_coilCustomHeightHandle.GetCurrentValue().MetersToCm());
+            _mixPanelTrackingManager.TrackCoilProCustomHeightValueChanged(UiUtilities.MetersToCm(_coilCustomHeightHandle.GetCurrentValue()));
         }
 
         private void UpdateCoilHeight(float height)

@@ -295,7 +295,7 @@ namespace Studio2.Scripts.Views.RecordingPanelView
         public bool HasExceededRecommendedClipLength => recordingTimer.currentTime >= _recordingWarningAfterSeconds;
 
         public string HasExceededRecommendedClipLengthInfoText =>
-            "It is currently recommended to limit recordings to " + UiUtilities.SingularPluralCountText(_recordingWarningAfterSeconds / 60, "minute");
+            "It is currently recommended to limit recordings to " + UiUtilities.SingularPluralCountText((long)(_recordingWarningAfterSeconds / 60), "minute");
         
         #region User Interaction
 

@@ -26,11 +26,11 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline
 
         private void Awake()
         {
-            leftController.SetResizing(resizingLeft: true, resizingRight: false);
+            leftController.SetResizing(left: true, right: false);
             leftController.setMoving(false);
             leftController.SetMinimumDistance(0);
 
-            rightController.SetResizing(resizingLeft: false, resizingRight: true);
+            rightController.SetResizing(left: false, right: true);
             rightController.setMoving(false);
             rightController.SetMinimumDistance(0);
 

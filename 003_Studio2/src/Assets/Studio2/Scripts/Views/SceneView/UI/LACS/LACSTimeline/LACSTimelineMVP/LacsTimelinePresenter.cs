@@ -256,7 +256,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline.LACSTimeli
             View.UpdateVisuals();
         }
 
-        private void ActiveClip_onChangeRequested(object sender, EventArgs e)
+        private void ActiveClip_onChangeRequested(object sender, TimeRangeLong e)
         {
             UpdateActiveClipLocomotionState();
         }
@@ -306,7 +306,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline.LACSTimeli
             return new EventList<UILayer>(_layersMap.Keys);
         }
 
-        private void Layer_onChangeRequested(object sender, EventArgs e)
+        private void Layer_onChangeRequested(object sender, TimeRangeLong e)
         {
             CalculateUpdatedLayerRanges();
             View.UpdateTime(worldAnimationControllerEventVariable.Value.currentTime);
