@@ -27,6 +27,7 @@ using Entities.Extensions;
 using Entities.Animation;
 using Entities.Animation.ClipPlayer;
 using Entities.Helper;
+using Entities.Persistence;
 using Entities.Persistence.IWorld;
 using Jalvorix;
 using Jalvorix.Configuration;
