@@ -38,6 +38,7 @@ using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.LiveProductionMetrics;
 using Studio2.Scripts.Views.ExporterView;
 using StudioRuntimes;
+using StudioRuntimes.Utilities;
 using StudioRuntimes.Exceptions;
 using StudioRuntimes.FileAPI.Team;
 using StudioRuntimes.Managers;
