@@ -198,7 +198,7 @@ namespace StudioRuntimes.Managers
 
         private static string CommandName(ICommand command)
         {
-            string typeName = command.GetType().Name;
+            string typeName = command.GetType().Name.Split('`')[0];
             return typeName.EndsWith("Command") ? typeName.Substring(0, typeName.Length - "Command".Length) : typeName;
         }
 
