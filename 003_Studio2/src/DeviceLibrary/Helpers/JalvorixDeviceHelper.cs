@@ -25,6 +25,11 @@ namespace DeviceLibrary.Helpers
             return includeDeviceID && !string.IsNullOrEmpty(inputDevice.DeviceID) ? $"{name} ({inputDevice.DeviceID})" : name;
         }
 
+        public static string GetDeviceDisplayName(this IJalvorixDevice device, bool includeDeviceID) => includeDeviceID ? device.DisplayNameWithID : device.DisplayName;
+
+        public static string GetDeviceConnectionChangedMessage(this IJalvorixDevice device, bool added, ConnectionType connectionType) =>
+            GetDeviceConnectionChangedMessage(device.DisplayName, added, connectionType);
+
         public static string GetDeviceConnectionChangedMessage(string deviceName, bool added, ConnectionType connectionType) =>
             $"{deviceName} {(added ? "connected" : "disconnected")} ({(connectionType == ConnectionType.USB ? "USB" : "Wi-Fi")})";
 

@@ -17,8 +17,10 @@ namespace StudioRuntimes.JalvorixDevices
         event EventHandler<ConnectionType> onDeviceInitialized;
         event EventHandler<ConnectionType> onDeviceTypeAdded;
         event EventHandler<ConnectionType> onDeviceTypeRemoved;
+        event EventHandler onEmfResidualStateChanged;
 
         string DisplayName { get; }
+        string DisplayNameWithID { get; }
         string DeviceName { get; }
         InputDevices InputDevice { get; }
         InputDevices InputDeviceGeneric { get; }
@@ -64,6 +66,7 @@ namespace StudioRuntimes.JalvorixDevices
         NetworkConfiguration NetworkConfiguration { get; }
         IReadOnlyList<WifiScanData> ScannedWifiNetworks { get; }
         bool HasWifiSensorData { get; }
+        bool HasBadEmfResidualState { get; }
 
         IInputDevice GetInputDevice();
         InputDeviceTypes GetInputDeviceType();

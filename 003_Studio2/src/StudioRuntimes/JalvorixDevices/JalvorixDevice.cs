@@ -13,6 +13,7 @@ using Entities.Connection;
 using Entities.Extensions;
 using EntityTypes;
 using EntityTypes.LiveInputFrames;
+using Entities.JalvorixCaptureTools.SensorHub.Smartglove;
 using Stubs.DeviceService;
 
 namespace StudioRuntimes.JalvorixDevices
@@ -32,17 +33,31 @@ namespace StudioRuntimes.JalvorixDevices
         public event EventHandler<ConnectionType> onDeviceInitialized;
         public event EventHandler<ConnectionType> onDeviceTypeAdded;
         public event EventHandler<ConnectionType> onDeviceTypeRemoved;
+        public event EventHandler onEmfResidualStateChanged;
 
         public JalvorixDevice(SimulatedDevice device, Func<string, IInputDevice> findInputDevice, USBManager usbManager = null)
         {
             this.device = device;
             _findInputDevice = findInputDevice;
             _usbManager = usbManager;
-            device.Changed += _ => onDeviceUpdated?.Invoke(this, EventArgs.Empty);
+            _hadBadEmfResidualState = HasBadEmfResidualState;
+            device.Changed += _ => OnDeviceChanged();
+        }
+
+        private bool _hadBadEmfResidualState;
+
+        private void OnDeviceChanged()
+        {
+            onDeviceUpdated?.Invoke(this, EventArgs.Empty);
+            if (_hadBadEmfResidualState == HasBadEmfResidualState)
+                return;
+            _hadBadEmfResidualState = HasBadEmfResidualState;
+            onEmfResidualStateChanged?.Invoke(this, EventArgs.Empty);
         }
 
         public string DeviceID => device.DeviceId;
         public string DisplayName => device.Name;
+        public string DisplayNameWithID => $"{DisplayName} ({DeviceID})";
         public string DeviceName => DeviceLibraryHelper.GetInputDeviceDisplayName(this);
         public InputDevices InputDevice => device.Kind switch
         {
@@ -120,6 +135,10 @@ namespace StudioRuntimes.JalvorixDevices
         public bool CanConfigureNetwork => SupportsNetworkConfiguration && IsUSBConnected;
         public IReadOnlyList<WifiScanData> ScannedWifiNetworks => _scannedWifiNetworks;
         public bool HasWifiSensorData => IsWiFiConnected && HasSensors;
+        /// <summary>A glove whose coil (EMF) sensor reports saturation tracks the Coil Pro badly.</summary>
+        public bool HasBadEmfResidualState => InputDeviceType is InputDeviceTypes.LEFT_HAND or InputDeviceTypes.RIGHT_HAND
+            && device.SensorStatusFlags.Length > (int)SmartgloveMCUSensorName.Coil
+            && ((MCUSensorStatusFlags)device.SensorStatusFlags[(int)SmartgloveMCUSensorName.Coil]).HasFlag(MCUSensorStatusFlags.EmfSaturated);
 
         /// <summary>The settings the device runs with: the last ones applied, else its network with the computer's sensor hub port.</summary>
         public NetworkConfiguration NetworkConfiguration => _appliedNetworkConfiguration ?? new NetworkConfiguration

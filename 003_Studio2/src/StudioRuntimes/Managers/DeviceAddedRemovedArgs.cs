@@ -16,5 +16,10 @@ namespace StudioRuntimes.Managers
             Added = added;
             ConnectionType = connectionType;
         }
+
+        /// <summary>The same, in the order the header's device button gives them.</summary>
+        public DeviceAddedRemovedArgs(IJalvorixDevice device, ConnectionType connectionType, bool added) : this(device, added, connectionType)
+        {
+        }
     }
 }

@@ -1,3 +1,4 @@
+using Entities.Abstractions.Generics;
 using System;
 using System.Collections.Generic;
 using DeviceLibrary.Interfaces;
@@ -11,10 +12,11 @@ namespace StudioRuntimes.Managers
     public interface IJalvorixDeviceManager
     {
         event EventHandler<DeviceAddedRemovedArgs> onAnyDeviceAddedOrRemoved;
-        IReadOnlyCollection<IJalvorixDevice> Devices { get; }
+        IReadOnlyEventList<IJalvorixDevice> Devices { get; }
         bool HasAnyDevices { get; }
         IMotionEngine MotionEngine { get; }
         FirmwareVersion GetLatestSmartgloveFirmwareVersion();
+        FirmwareVersion GetLatestSmartgloveV2FirmwareVersion();
         FirmwareVersion GetLatestCoilFirmwareVersion();
         bool TryGetJalvorixDevice(BaseLiveAction liveAction, out IJalvorixDevice device);
         bool TryGetDevice(string deviceId, out IJalvorixDevice device);

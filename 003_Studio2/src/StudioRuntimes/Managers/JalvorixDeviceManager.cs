@@ -1,3 +1,4 @@
+using Entities.Abstractions.Generics;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,14 +29,10 @@ namespace StudioRuntimes.Managers
 
         public IMotionEngine MotionEngine { get; }
 
-        public IReadOnlyCollection<IJalvorixDevice> Devices
-        {
-            get
-            {
-                lock (_lock)
-                    return _devices.Values.ToList();
-            }
-        }
+        private readonly EventList<IJalvorixDevice> _deviceList = new EventList<IJalvorixDevice>();
+
+        /// <summary>The connected devices, as a list the device views follow.</summary>
+        public IReadOnlyEventList<IJalvorixDevice> Devices => _deviceList;
 
         public bool HasAnyDevices => Devices.Count > 0;
 
@@ -55,6 +52,9 @@ namespace StudioRuntimes.Managers
 
         public FirmwareVersion GetLatestSmartgloveFirmwareVersion() =>
             FirmwareFile.Latest(_usbManager.firmwareFolder, SimulatedDeviceKind.GloveLeft + "_hub")?.version ?? default;
+
+        public FirmwareVersion GetLatestSmartgloveV2FirmwareVersion() =>
+            FirmwareFile.Latest(_usbManager.firmwareFolder, "SmartgloveV2_hub")?.version ?? default;
 
         public FirmwareVersion GetLatestCoilFirmwareVersion() =>
             FirmwareFile.Latest(_usbManager.firmwareFolder, SimulatedDeviceKind.CoilPro + "_hub")?.version ?? default;
@@ -94,6 +94,7 @@ namespace StudioRuntimes.Managers
                 }
                 _devices[simulated.DeviceId] = device = new JalvorixDevice(simulated, FindLiveInput, _usbManager);
             }
+            _deviceList.Add(device);
             foreach (IStudioScene scene in OpenScenes())
                 AddLiveInput(scene, device);
             onAnyDeviceAddedOrRemoved?.Invoke(this, new DeviceAddedRemovedArgs(device, true, connectionType));
@@ -107,6 +108,7 @@ namespace StudioRuntimes.Managers
                 if (!_devices.Remove(simulated.DeviceId, out device))
                     return;
             }
+            _deviceList.Remove(device);
             foreach (IStudioScene scene in OpenScenes())
             foreach (BaseLiveInputComponent input in scene.world.GetComponents<BaseLiveInputComponent>().Where(c => c.DeviceID == device.DeviceID))
                 input.IsLive = false;

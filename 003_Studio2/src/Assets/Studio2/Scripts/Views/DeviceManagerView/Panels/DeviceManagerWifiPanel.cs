@@ -140,7 +140,7 @@ namespace Assets.Studio2.Scripts.Views.DeviceManagerView.Panels
 
         private void ReceiverIpDropdown_onDropdownOpenRequest(object sender, EventArgs e)
         {
-            var options = new EventList<GenericDropdownOption>(_localIPAddresses.Select(x => new GenericDropdownOption(optionName: x.ToString())));
+            var options = new EventList<GenericDropdownOption>(_localIPAddresses.Select(x => new GenericDropdownOption(x.ToString())));
             _receiverIpDropdown.InitializeDropdown(options, SelectedReceiverIP, "");
         }
 
@@ -162,7 +162,7 @@ namespace Assets.Studio2.Scripts.Views.DeviceManagerView.Panels
         private void SecurityTypeDropdown_onDropdownOpenRequest(object sender, EventArgs e)
         {
             var deviceSecurityTypes = SelectedDevice.GetSupportedSecurityTypes();
-            var options = new EventList<GenericDropdownOption>(deviceSecurityTypes.Select(x => new GenericDropdownOption(optionName: x.GetDescription())));
+            var options = new EventList<GenericDropdownOption>(deviceSecurityTypes.Select(x => new GenericDropdownOption(x.GetDescription())));
             _securityTypeDropdown.InitializeDropdown(options, SelectedSecurityType, "");
         }
 

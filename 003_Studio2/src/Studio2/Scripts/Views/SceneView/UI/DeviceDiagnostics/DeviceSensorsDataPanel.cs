@@ -1,4 +1,5 @@
 using DeviceLibrary.WiFi;
+using EntityTypes.LiveInputFrames;
 using Jalvorix;
 using Jalvorix.Smartsuit.Studio;
 using Studio2.Scripts.UI.ColorManagement;

@@ -139,7 +139,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.Calibration
 
             if (StudioUIManager.uiContextManager.IsCalibrationAllowed() == false)
             {
-                NotificationSystem.Log("Calibration is not allowed in this state", Type: NotificationType.ERROR);
+                NotificationSystem.Log("Calibration is not allowed in this state", NotificationType.ERROR);
                 return;
             }
 
