@@ -3,7 +3,6 @@ using Jalvorix.Smartsuit.Studio;
 using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.Managers;
 using Studio2.Scripts.Managers.ShortcutsManager.DataStructures;
-using Studio2.Scripts.UI.ShortcutsManager;
 using UnityEngine;
 using UnityEngine.InputSystem;
 
