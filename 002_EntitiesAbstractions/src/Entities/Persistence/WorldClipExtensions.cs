@@ -12,5 +12,14 @@ namespace Entities.Persistence {
         /// <summary>The root entities the clips animate, each once, leaving out those not in their clip's world.</summary>
         public static List<Entity> GetClipEntities(this IEnumerable<AnimationClip> clips) =>
             clips.Select(c => c.TryGetMainTargetEntity(out var e) ? e : null).Where(e => e != null).Distinct().ToList();
+
+        /// <summary>A lone clip as a take of the world: added through the clip player that holds it, a group of one made for it if none does.</summary>
+        public static void AddClipPlayer(this World world, AnimationClip clip) => world.AddClipPlayer(GetOrCreateClipPlayer(world, clip));
+
+        public static void SetActiveClip(this World world, AnimationClip clip) =>
+            world.SetActiveClip(clip == null ? null : GetOrCreateClipPlayer(world, clip));
+
+        private static IClipPlayer GetOrCreateClipPlayer(World world, AnimationClip clip) =>
+            world.clipPlayers.FirstOrDefault(p => p.GetClips().Contains(clip)) ?? new ClipGroup(clip.name, new[] { clip });
     }
 }
