@@ -5,6 +5,7 @@ using Assets.Studio2.Scripts.Views.Entities3DView;
 using Assets.Studio2.Scripts.Views.SceneView.UI.ActorProfile;
 using Assets.Studio2.Scripts.Views.SceneView.UI.Calibration;
 using DeviceLibrary;
+using DeviceLibrary.Helpers;
 using Entities;
 using Entities.Abstractions.Generics;
 using Entities.Components;
