@@ -41,6 +41,8 @@ namespace UnityEngine
         public Vector3[] normals { get; set; } = Array.Empty<Vector3>();
         public Vector2[] uv { get => uvChannels.TryGetValue(0, out var u) ? u : Array.Empty<Vector2>(); set => uvChannels[0] = value; }
         public Matrix4x4[] bindposes { get; set; } = Array.Empty<Matrix4x4>();
+        /// <summary>Fills the list with the bind poses (cleared first), as Unity does.</summary>
+        public void GetBindposes(System.Collections.Generic.List<Matrix4x4> list) { list.Clear(); list.AddRange(bindposes); }
         public Bounds bounds { get; set; }
         public int vertexCount => vertices.Length;
         public int[] triangles { get => subMeshes.SelectMany(s => s).ToArray(); set { subMeshes.Clear(); subMeshes.Add(value); } }

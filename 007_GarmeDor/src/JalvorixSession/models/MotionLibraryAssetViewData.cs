@@ -44,7 +44,11 @@ namespace JalvorixSession.models
 
         public string name { get; set; }
         public string Name => name;
-        public string creator_name => molibAssetMetaData.publisher_name ?? molibAssetMetaData.publisher;
+        public string creator_name
+        {
+            get => molibAssetMetaData.publisher_name ?? molibAssetMetaData.publisher;
+            set => molibAssetMetaData.SetPublisherName(value);
+        }
         public string CreatorName => creator_name;
         public MolibAssetMetaData molibAssetMetaData { get; } = new MolibAssetMetaData();
 

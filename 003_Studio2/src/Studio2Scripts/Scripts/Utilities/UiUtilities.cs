@@ -124,8 +124,13 @@ namespace Studio2.Scripts.Utilities
             TimeHelper.UnixTimeInMillisecondsToDateTime(unixTimeMilliseconds).ToLocalTime()
                 .ToString("MMM d, yyyy", CultureInfo.InvariantCulture);
 
-        public static string SingularPluralCountText(long count, string singular) =>
+        public static string SingularPluralCountText(this long count, string singular) =>
             $"{count} {singular}{(count == 1 ? string.Empty : "s")}";
+
+        public static string SingularPluralCountText(this int count, string singular) => SingularPluralCountText((long)count, singular);
+
+        public static string SingularPluralCountText(this double count, string singular) =>
+            $"{count.ToString(CultureInfo.InvariantCulture)} {singular}{(count == 1 ? string.Empty : "s")}";
 
         public static string UppercaseFirstLetter(string text) =>
             string.IsNullOrEmpty(text) ? text : char.ToUpper(text[0]) + text.Substring(1);
