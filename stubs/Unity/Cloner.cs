@@ -110,7 +110,11 @@ namespace UnityEngine
         static object CopyInstance(object value, Dictionary<object, object> map)
         {
             if (map.TryGetValue(value, out var done)) return done;
-            var copy = Activator.CreateInstance(value.GetType(), true);
+            var type = value.GetType();
+            // Unity copies serialized data without constructors; classes without a parameterless one are made bare.
+            var copy = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(type, true)
+                : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
             map[value] = copy;
             CopyFields(value, copy, map);
             return copy;

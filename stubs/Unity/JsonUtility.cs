@@ -41,6 +41,15 @@ namespace UnityEngine
                         }
                 return properties;
             }
+
+            /// <summary>As Unity does, an object without a parameterless constructor is made without running one.</summary>
+            protected override JsonObjectContract CreateObjectContract(Type objectType)
+            {
+                var contract = base.CreateObjectContract(objectType);
+                if (contract.DefaultCreator == null && !objectType.IsAbstract && !objectType.IsInterface)
+                    contract.DefaultCreator = () => System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(objectType);
+                return contract;
+            }
         }
     }
 }
