@@ -28,6 +28,12 @@ namespace Stubs.DeviceService
         public string DriverVersion => $"{VERSION} (Git Sha: {Convert.ToHexString(SHA1.HashData(Encoding.ASCII.GetBytes(VERSION))).Substring(0, 8).ToLowerInvariant()})";
 
         public bool GlovesFilterEnabled { get; set; }
+
+        /// <summary>Whether the driver runs; stopping it drops its devices and ends a debug recording.</summary>
+        public bool IsDriverRunning { get; private set; } = true;
+
+        /// <summary>The file the driver's debug recording goes to while one runs, else null.</summary>
+        public string RecordingFilename { get; private set; }
         public int? SensorHubPort { get; private set; }
 
         public IReadOnlyList<SimulatedDevice> Devices
@@ -61,6 +67,21 @@ namespace Stubs.DeviceService
                 _devices.Remove(device);
             }
             DeviceDisconnected?.Invoke(device);
+        }
+
+        public void StartDriver() => IsDriverRunning = true;
+
+        public void StopDriver()
+        {
+            IsDriverRunning = false;
+            RecordingFilename = null;
+            foreach (var device in Devices)
+                Disconnect(device.DeviceId);
+        }
+
+        public void SetRecordingEnabled(bool enabled)
+        {
+            RecordingFilename = !enabled || !IsDriverRunning ? null : RecordingFilename ?? $"driver_recording_{DateTime.Now:yyyyMMdd_HHmmss}.bin";
         }
 
         /// <summary>Opens the sensor hub's UDP port on loopback (again on a new port).</summary>

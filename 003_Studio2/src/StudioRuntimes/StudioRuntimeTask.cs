@@ -9,6 +9,7 @@ namespace StudioRuntimes
 
         public string Title { get; }
         public StudioRuntimeTaskId Id { get; }
+        public StudioRuntimeTaskId StudioRuntimeTaskId => Id;
         public float CurrentProgress { get; private set; }
 
         public StudioRuntimeTask(string title, StudioRuntimeTaskId id)

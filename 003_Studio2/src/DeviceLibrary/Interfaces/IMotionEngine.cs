@@ -7,5 +7,11 @@ namespace DeviceLibrary.Interfaces
     {
         Task<string> GetDriverVersionAsync();
         void SetGlovesFilterCalculatorEnabled(bool enabled);
+        bool IsDeviceDriverRunning { get; }
+        void StartDeviceDriver();
+        void StopDeviceDriver();
+        bool IsDriverRecordingEnabled { get; }
+        string DriverRecordingFilename { get; }
+        void SetRecordingEnabled(bool enabled);
     }
 }

@@ -7,5 +7,6 @@ public enum DashboardPanelsEnum
     [Description("Single project")] SingleProject,
     [Description("Motion Library")] MotionLibrary,
     [Description("Samples")] Samples,
-    [Description("Team Library")] TeamLibrary
+    [Description("Team Library")] TeamLibrary,
+    [Description("Home")] Recent = Home
 }

@@ -131,7 +131,7 @@ namespace Assets.Studio2.Scripts.Views.LibraryView.CartView
 
             foreach (var cartItem in CartItems)
                 if (!motionLibraryManager.IsAssetPurchased(cartItem))
-                    totalCost += cartItem.molibAssetMetaData.price_usd;
+                    totalCost += (int)Math.Ceiling(cartItem.molibAssetMetaData.price_usd);
 
             return totalCost;
         }

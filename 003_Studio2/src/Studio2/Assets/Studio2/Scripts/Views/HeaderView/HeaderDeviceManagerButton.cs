@@ -70,8 +70,8 @@ namespace Assets.Studio2.Scripts.Views.HeaderView
 
             foreach (var x in jalvorixDevices)
             {
-                if (x.IsUSBConnected) JalvorixDeviceManager_onAnyDeviceAddedOrRemoved(this, new DeviceAddedRemovedArgs(x, ConnectionType.USB, true));
-                if (x.IsWiFiConnected) JalvorixDeviceManager_onAnyDeviceAddedOrRemoved(this, new DeviceAddedRemovedArgs(x, ConnectionType.WiFi, true));
+                if (x.IsUSBConnected) JalvorixDeviceManager_onAnyDeviceAddedOrRemoved(this, new DeviceAddedRemovedArgs(x, true, ConnectionType.USB));
+                if (x.IsWiFiConnected) JalvorixDeviceManager_onAnyDeviceAddedOrRemoved(this, new DeviceAddedRemovedArgs(x, true, ConnectionType.WiFi));
             }
 
             _remoteApiDeviceManager.onDeviceConnected += RemoteApiDeviceManager_onDeviceConnected;

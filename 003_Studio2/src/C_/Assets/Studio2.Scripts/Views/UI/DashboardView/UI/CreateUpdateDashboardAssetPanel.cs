@@ -76,7 +76,7 @@ namespace Assets.Studio2.Scripts.Views.UI.DashboardView.UI
         protected override void Awake()
         {
             base.Awake();
-            _logger = Logger.GetLogger<CreateUpdateDashboardAssetPanel>().WithUnityContext(this);
+            _logger = Entities.Abstractions.Helper.Logger.GetLogger<CreateUpdateDashboardAssetPanel>().WithUnityContext(this);
 
             _dashboardTeamProjectsRule = new DashboardTeamProjectsRule();
             _dashboardTeamProjectsRule.SetOnlyUserModifiable(true);

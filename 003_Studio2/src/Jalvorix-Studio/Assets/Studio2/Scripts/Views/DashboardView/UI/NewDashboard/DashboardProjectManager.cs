@@ -49,7 +49,7 @@ namespace Assets.Studio2.Scripts.Views.DashboardView.UI.NewDashboard
             InstancerRule.SetApplyMaxRange(true);
             InstancerRule.UpdateMaxRangeValue(_projectsInitiallyVisible);
             base.Awake();
-            _logger = Logger.GetLogger<DashboardProjectManager>().WithUnityContext(this);
+            _logger = Entities.Abstractions.Helper.Logger.GetLogger<DashboardProjectManager>().WithUnityContext(this);
             _dashboardAPI.onDashboardDataLoaded += DashboardAPI_onDashboardDataLoaded;
             _dashboardAPI.onProjectAdded += DashboardAPI_onProjectAdded;
             _dashboardAPI.onProjectDeleted += DashboardAPI_onProjectDeleted;

@@ -96,14 +96,14 @@ namespace Assets.Studio2.Scripts.Views.DashboardView.UI.NewDashboard.Panels
             if (_selectedProject.IsUserModifiable())
             {
                 menu.AddMenuItem(new ContextMenuItem(
-                    text: "Rename project",
-                    resultCallBack: OpenProjectRenamePanel,
+                    label: "Rename project",
+                    onClick: OpenProjectRenamePanel,
                     interactable: _canModifyDeleteProject
                 ));
 
                 menu.AddMenuItem(new ContextMenuItem(
-                    text: "Delete project",
-                    resultCallBack: OpenDeleteConfirmation,
+                    label: "Delete project",
+                    onClick: OpenDeleteConfirmation,
                     interactable: _canModifyDeleteProject
                 ));
             }
@@ -114,8 +114,8 @@ namespace Assets.Studio2.Scripts.Views.DashboardView.UI.NewDashboard.Panels
             }
 
             menu.AddMenuItem(new ContextMenuItem(
-                text: "Copy project ID to clipboard",
-                resultCallBack: CopyProjectIdToClipboard
+                label: "Copy project ID to clipboard",
+                onClick: CopyProjectIdToClipboard
             ));
         }
         public override void NavigateBack()
