@@ -1,12 +1,8 @@
 using UnityEngine;
 
-/// <summary>Extension forms of the UI's rect-transform look-ups.</summary>
+/// <summary>Rect-transform measures for the UI (the look-ups themselves are UnityHelper's extensions).</summary>
 public static class UnityComponentExtensions
 {
-    public static RectTransform GetRectTransform(this Component component) => component.transform as RectTransform;
-
-    public static RectTransform GetRectTransform(this GameObject gameObject) => gameObject.transform as RectTransform;
-
     /// <summary>The rect's corners in world (for a screen-space canvas, screen) coordinates; rounded to whole pixels on request.</summary>
     public static Rect GetWorldRect(this RectTransform rectTransform, bool roundToInt = false)
     {
