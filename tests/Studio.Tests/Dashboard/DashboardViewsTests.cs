@@ -1,4 +1,6 @@
 using System.Threading.Tasks;
+using Assets.Studio2.Scripts.Managers.Dummy;
+using Assets.Studio2.Scripts.Views.DashboardView.UI.NewDashboard;
 using Studio2.Scripts.Views.DashboardView.UI.NewDashboard;
 using Studio2.Scripts.Views.LoadingScreenView;
 using StudioRuntimes;
@@ -42,6 +44,21 @@ namespace Studio.Tests.Dashboard
             Assert.True(tabs.HomePanelSelected);
             Assert.Equal(Runtime.teamAPI.GetTeam(Runtime.teamAPI.selectedTeamId).name, tabs.TeamName);
         }
-    }
 
+        [Fact]
+        public async Task Help_entry_starts_and_stops_the_device_driver_debug_recording()
+        {
+            await Boot();
+            var entry = View.Create<GenericHelpAndSupportEntry>();
+            entry.Initialize(new StudioMixPanelTrackingManagerDummy(), Runtime.JalvorixDeviceManager, Runtime.sceneManager, () => { });
+            Assert.Equal("Start device recording", entry.DriverRecordingText);
+
+            entry.ToggleDriverRecording();
+            Assert.True(Runtime.JalvorixDeviceManager.MotionEngine.IsDriverRecordingEnabled);
+            Assert.Equal("Stop device recording", entry.DriverRecordingText);
+
+            entry.ToggleDriverRecording();
+            Assert.False(entry.IsDriverRecordingEnabled);
+        }
+    }
 }
