@@ -23,6 +23,10 @@ namespace Studio.Tests.Dashboard
 
         protected readonly Scene View = new Scene();
 
+        /// <summary>A serialized reference of a view, as the scene wired it.</summary>
+        protected static T Get<T>(object target, string field) =>
+            (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+
         /// <summary>An instancer's entry prefab: an inactive template holding the entry view.</summary>
         protected static GameObject Template<T>() where T : Component
         {

@@ -1,6 +1,9 @@
 using System.Threading.Tasks;
 using Assets.Studio2.Scripts.Managers.Dummy;
 using Assets.Studio2.Scripts.Views.DashboardView.UI.NewDashboard;
+using Assets.Studio2.Scripts.Views.UI.DashboardView.UI;
+using GarmeDor.models;
+using TMPro;
 using Studio2.Scripts.Views.DashboardView.UI.NewDashboard;
 using Studio2.Scripts.Views.LoadingScreenView;
 using StudioRuntimes;
@@ -59,6 +62,25 @@ namespace Studio.Tests.Dashboard
 
             entry.ToggleDriverRecording();
             Assert.False(entry.IsDriverRecordingEnabled);
+        }
+
+        [Fact]
+        public async Task New_project_panel_refuses_an_empty_name_and_creates_a_named_project()
+        {
+            await Boot();
+            var panel = View.Create<CreateUpdateDashboardAssetPanel>();
+            var added = new TaskCompletionSource<RmpProject>();
+            Runtime.dashboardAPI.onProjectAdded += (_, project) => added.TrySetResult(project);
+
+            panel.OpenCreateUpdateProjectPanel(ActionType.CREATE, Runtime.loginAPI.user);
+            Assert.Equal("Please enter a name", panel.ErrorMessage);
+            panel.CreateOrUpdate();
+            Assert.False(added.Task.IsCompleted);
+
+            Get<TMP_InputField>(panel, "nameInputField").text = "Shoot day";
+            Assert.False(panel.HasError);
+            panel.CreateOrUpdate();
+            Assert.Equal("Shoot day", (await Within(added)).name);
         }
     }
 }
