@@ -13,7 +13,7 @@ namespace Studio.Tests.Dashboard
     /// <summary>A signed-in runtime behind StudioRuntimeUnity, the dependency-injection environment and the UI manager, as the
     /// dashboard scene holds them; views are built with the Unity scene helper.</summary>
     [Xunit.Collection("Unity")]
-    public abstract class DashboardTestBase : RuntimeTestBase
+    public abstract class DashboardTestBase : RuntimeTestBase, IDisposable
     {
         protected sealed class Scene : UnityScene
         {
