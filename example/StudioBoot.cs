@@ -5,10 +5,14 @@ using System.Reflection;
 using System.Threading;
 using DorvaTix;
 using Newtonsoft.Json.Linq;
+using Studio2.Scripts.InfoContent;
+using Studio2.Scripts.Managers.ShortcutsManager.DataStructures;
+using UnityEngine.EventSystems;
 using Studio2.Scripts;
 using Studio2.Scripts.DependencyInjection.Shared;
 using Studio2.Scripts.Views.Splash;
 using Stubs.AppSync;
+using Stubs.UpdateServer;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -25,18 +29,21 @@ namespace Example
         private const string STUDIO_SCENE = "Studio";
 
         public AppSyncStandIn Backend { get; }
+        public UpdateServerStandIn UpdateServer { get; }
         public SplashScreen Splash { get; private set; }
         public StudioEnvironment Environment { get; private set; }
 
         private StudioBoot(string runFolder)
         {
             Backend = new AppSyncStandIn();
+            UpdateServer = new UpdateServerStandIn();
             string streamingAssets = Path.Combine(runFolder, "StreamingAssets");
             Directory.CreateDirectory(streamingAssets);
             foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "StreamingAssets")))
                 File.Copy(file, Path.Combine(streamingAssets, Path.GetFileName(file)), true);
             JObject localSettings = JObject.Parse(Backend.SettingsJson);
             localSettings["DebugSettings"] = new JObject { ["Environment"] = "LocalHost" };
+            localSettings["StudioUpdater"] = new JObject { ["Url"] = UpdateServer.BaseUrl };
             File.WriteAllText(Path.Combine(streamingAssets, "settings.local.json"), localSettings.ToString());
 
             Application.streamingAssetsPath = streamingAssets;
@@ -83,6 +90,16 @@ namespace Example
             Environment = environmentObject.AddComponent<StudioEnvironment>();
             Type managerType = typeof(StudioEnvironment).Assembly.GetType("Studio2.Scripts.DependencyInjection.DependencyInjectionManager");
             Wire(environmentObject.AddComponent(managerType), "environment", Environment);
+            // The scene's input, shortcuts (with the presets of both platforms) and info content assets.
+            environmentObject.AddComponent<EventSystem>();
+            var shortcuts = environmentObject.AddComponent<Studio2.Scripts.Managers.ShortcutsManager.ShortcutsManager>();
+            Wire(shortcuts, "windowsShortcutsPreset", Asset<ShortcutsPresetScriptableObject>("WindowsShortcutsPreset.json"));
+            Wire(shortcuts, "macOsShortcutsPreset", Asset<ShortcutsPresetScriptableObject>("MacOsShortcutsPreset.json"));
+            Wire(environmentObject.AddComponent<StudioInfoContentManager>(), "_config", new StudioInfoContentManager.StudioInfoContentConfig
+            {
+                StudioReleasesInfo = Asset<StudioReleases>("StudioReleases.json"),
+                OnboardingSections = Asset<OnboardingSections>("OnboardingSections.json"),
+            });
             environmentObject.SetActive(true);
         }
 
@@ -99,6 +116,14 @@ namespace Example
             return true;
         }
 
+        /// <summary>An asset the scene references, read from its data shipped beside the example (see example.csproj).</summary>
+        private static T Asset<T>(string file) where T : ScriptableObject
+        {
+            var asset = ScriptableObject.CreateInstance<T>();
+            JsonUtility.FromJsonOverwrite(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Assets", file)), asset);
+            return asset;
+        }
+
         private static void Wire(object component, string field, object value)
         {
             FieldInfo info = null;
@@ -111,6 +136,7 @@ namespace Example
         {
             SceneManager.sceneLoaded -= SceneManager_sceneLoaded;
             Backend.Dispose();
+            UpdateServer.Dispose();
         }
     }
 }
