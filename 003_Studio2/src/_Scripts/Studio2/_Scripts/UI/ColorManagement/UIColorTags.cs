@@ -219,6 +219,8 @@ namespace Studio2.Scripts.UI.ColorManagement
         [InspectorName("Input Devices/Status/Update Available Bg")]                       InputDeviceStatusUpdateAvailableBg = 813,
         [InspectorName("Input Devices/Coil Capture Space/Connected")]                     CoilCaptureSpaceConnected = 814,
         [InspectorName("Input Devices/Coil Capture Space/Disconnected")]                  CoilCaptureSpaceDisconnected = 815,
+        CoilConnectedEffectivePrimary = CoilCaptureSpaceConnected,
+        CoilConnectedInefectivePrimary = CoilCaptureSpaceDisconnected,
         InputDeviceStatusConnecting = InputDeviceStatusInitializing,
         InputDeviceStatusConnectingBackground = InputDeviceStatusInitializingBg,
         DeviceDiagnosticConnected = InputDeviceStatusConnected,
