@@ -1,0 +1,30 @@
+using System;
+using System.IO;
+using System.Linq;
+using Example;
+using Xunit;
+
+namespace Studio.Tests.Start
+{
+    [Collection("Unity")]
+    public class StartTests
+    {
+        [Fact]
+        public void BootRunsTheStartChainAndTheRuntimeIsReachable()
+        {
+            string runFolder = Path.Combine(Path.GetTempPath(), "studio-start-" + Guid.NewGuid().ToString("N"));
+            using (StudioBoot boot = StudioBoot.Start(runFolder))
+            {
+                Assert.True(boot.RunUntil(() => boot.Splash?.ProgressLines.Contains("INITIALIZATION COMPLETE") == true, TimeSpan.FromSeconds(60)),
+                    string.Join("\n", boot.Splash?.ProgressLines ?? Array.Empty<string>()));
+                Assert.Equal("STARTING", boot.Splash.ProgressLines.First());
+                Assert.Contains("StudioRuntimeUnity InitializeRuntime end", boot.Splash.ProgressLines);
+                Assert.NotNull(StudioRuntimeUnity.sceneManager);
+                Assert.NotNull(StudioRuntimeUnity.JalvorixDeviceManager);
+                Assert.Same(StudioRuntimeUnity.sceneManager, boot.Environment.sceneManager);
+                Assert.Same(StudioRuntimeUnity.loginAPI, boot.Environment.studioLoginManager);
+            }
+            Directory.Delete(runFolder, true);
+        }
+    }
+}
