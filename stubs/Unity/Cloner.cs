@@ -104,6 +104,13 @@ namespace UnityEngine
                 foreach (var item in list) copy.Add(CopyValue(item, map));
                 return copy;
             }
+            if (value is IDictionary dictionary && type.IsGenericType)
+            {
+                // A serializable dictionary (SerializedDictionary) keeps its entries, as Unity serializes them.
+                var copy = (IDictionary)Activator.CreateInstance(type);
+                foreach (DictionaryEntry entry in dictionary) copy[CopyValue(entry.Key, map)] = CopyValue(entry.Value, map);
+                return copy;
+            }
             return CopyInstance(value, map);
         }
 
