@@ -181,7 +181,7 @@ namespace Assets.Studio2.Scripts.Views.Entities3DView
         {
             AsyncThread.RunOnMainThread(() =>
             {
-                var connectedColor = _isCoilConnected ? UIColorTags.CoilConnectedEffectivePrimary : UIColorTags.CoilConnectedInefectivePrimary;
+                var connectedColor = _isCoilConnected ? UIColorTags.CoilCaptureSpaceConnected : UIColorTags.CoilCaptureSpaceDisconnected;
                 _captureSpaceMaterial.SetColor("_Color", StudioColorManager.GetColor(connectedColor));
                 if (!_isCoilConnected)
                 {
