@@ -48,6 +48,7 @@ namespace Studio.Tests.Dashboard
             manager.GetType().GetField("environment").SetValue(manager, env);
             environment.SetActive(true);
             View.Create<StudioUIManager>(m => Scene.Set(m, "_config", new StudioUIManager.StudioUIManagerConfig()));
+            View.Create<UICanvasRegister>();
             View.Create<UICanvasOrderController>();
         }
 
