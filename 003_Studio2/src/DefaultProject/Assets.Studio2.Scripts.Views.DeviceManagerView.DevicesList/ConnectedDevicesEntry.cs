@@ -23,7 +23,7 @@ namespace Assets.Studio2.Scripts.Views.DeviceManagerView.DevicesList
 
         public string DeviceStatus => value.StatusMessage;
         public Sprite DeviceTypeSprite => InputDeviceUtilities.GetInputDeviceIcon(value, SpriteSizes.LARGE);
-        public Color StatusTextColor => value.GetDeviceStatusColorTag().GetColor();
+        public Color StatusTextColor => UnityHelper.GetColor(value.GetDeviceStatusColorTag());
 
         protected override void OnEntryStart()
         {
