@@ -27,6 +27,7 @@ using Entities.Extensions;
 using Entities.Animation;
 using Entities.Animation.ClipPlayer;
 using Entities.Helper;
+using Entities.Persistence;
 using Entities.Persistence.IWorld;
 using Jalvorix;
 using Jalvorix.Configuration;
@@ -37,6 +38,7 @@ using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.LiveProductionMetrics;
 using Studio2.Scripts.Views.ExporterView;
 using StudioRuntimes;
+using StudioRuntimes.Utilities;
 using StudioRuntimes.Exceptions;
 using StudioRuntimes.FileAPI.Team;
 using StudioRuntimes.Managers;
@@ -1103,7 +1105,7 @@ namespace Studio2.Scripts.Views.ExporterView.UI
 
                 foreach (var individualClip in clipPlayer.GetClips())
                 {
-                    exportTasks.Add(GetClipExportTask(individualClip, clipParentName, index++));
+                    if (index++ == 1) exportTasks.Add(GetClipExportTask(clipPlayer, clipParentName)); // the exporter writes each motion of the take to a file of its own
                 }
             }
             else
@@ -1143,7 +1145,7 @@ namespace Studio2.Scripts.Views.ExporterView.UI
             {
                 foreach (var clipGuid in exportTask.ClipGuidsToExport)
                 {
-                    var clip = ((WorldBase)_activeScene.world).GetClipPlayerByID(clipGuid);
+                    var clip = ((global::Entities.Persistence.WorldBase)_activeScene.world).GetClipPlayerByID(clipGuid);
                     motionCount += clip.GetClips().Count;
                     clip.GetClipExportedEntities(exportTask.Options);
                     worldsData.Add(MixpanelPropertiesBuilder.GetMixpanelWorldData(clip,
