@@ -1,10 +1,21 @@
+using System.Linq;
+using Entities;
+using Entities.Components.LiveInput;
+using Entities.ExposedDetails.Methods;
+using Entities.Persistence;
+using GarmeDor.models;
+using Serilog;
 using Studio.Tests.Support;
+using Studio2.Scripts.Models.Sources;
+using Studio2.Scripts.Views.DetailsView.UI;
 using Studio2.Scripts.UI;
 using Studio2.Scripts.Views.DetailsView.UI.PropertyTypes;
 using Studio2.Scripts.Views.ProgressorView.UI;
 using StudioRuntimes;
+using StudioRuntimes.Managers;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Studio.Tests.UI
@@ -54,5 +65,31 @@ namespace Studio.Tests.UI
             Assert.Equal(1f, row.Progress);
             Assert.Equal(1, refreshes);
         }
+
+        [Fact]
+        public void Clicking_a_component_method_runs_it_through_the_scene_but_calibrate_is_refused()
+        {
+            var world = new World();
+            var coil = new Entity("Coil").AddComponent<CoilProComponent>();
+            world.Add(coil.entity);
+            var scene = new StudioScene(Log.Logger, null, new RmpScene { name = "Scene" }, world, null);
+            coil.AddResidualSample(System.Numerics.Vector3.Zero, 1f);
+            var method = new ComponentMethod(ExposedMethodFactory.GetMethods(coil).First());
+            method.UpdateActiveScene(scene);
+            var row = Create<EntityComponentMethodEntry>();
+            row.InitializeData(method);
+            var button = row.gameObject.AddComponent<Button>();
+            button.onClick.AddListener(row.Execute);
+
+            Click(button);
+
+            Assert.Empty(coil.ResidualSamples);
+            Assert.Single(scene.SceneCommands);
+            var calibrate = Create<EntityComponentMethodEntry>();
+            calibrate.InitializeData(new ComponentMethod(new ExposedMethodContainer<CoilProComponent>(coil, typeof(DetailsEditorsTests).GetMethod(nameof(Calibrate)))));
+            Assert.Throws<System.NotSupportedException>(calibrate.Execute);
+        }
+
+        public static void Calibrate() { }
     }
 }
