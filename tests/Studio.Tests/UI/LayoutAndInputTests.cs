@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Assets.Studio2.Scripts.UI;
 using Assets.Studio2.Scripts.UI.Inputs;
 using Studio.Tests.Support;
@@ -63,6 +64,22 @@ namespace Studio.Tests.UI
             Assert.Equal(50, element.preferredHeight);
             content.sizeDelta = new Vector2(100, 120);
             Assert.Equal(120, element.preferredHeight);
+        }
+
+        [Fact]
+        public void Loading_ellipsis_grows_every_half_second_and_starts_over()
+        {
+            PlayerLoop.FrameSeconds = 0.25f;
+            var dots = Create<AnimatedEllipsis>();
+            var seen = new List<string> { dots.EllipsesText };
+            for (int i = 0; i < 3; i++)
+            {
+                PlayerLoop.RunFrames(2);
+                seen.Add(dots.EllipsesText);
+            }
+            PlayerLoop.FrameSeconds = 1f / 60;
+
+            Assert.Equal(new[] { ".", "..", "...", "." }, seen);
         }
     }
 }
