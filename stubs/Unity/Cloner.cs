@@ -76,7 +76,7 @@ namespace UnityEngine
             {
                 var v = f.GetValue(from);
                 if (v == null || v is Object || v is string || v is UnityEventBase || v.GetType().IsValueType || v is Array
-                    || (v is IList && v.GetType().IsGenericType) || (v.GetType().IsDefined(typeof(SerializableAttribute), false) && !(v is IDictionary)))
+                    || (v is IList && v.GetType().IsGenericType) || (v.GetType().IsDefined(typeof(SerializableAttribute), false) && !(v is IDictionary && v.GetType().Assembly == typeof(IDictionary).Assembly)))
                     f.SetValue(to, CopyValue(v, map));
             }
         }
