@@ -22,32 +22,22 @@ namespace Studio.Tests.Dashboard
         }
 
         protected readonly Scene View = new Scene();
-
-        /// <summary>A serialized reference of a view, as the scene wired it.</summary>
-        protected static T Get<T>(object target, string field) =>
-            (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
-
-        /// <summary>An instancer's entry prefab: an inactive template holding the entry view.</summary>
-        protected static GameObject Template<T>() where T : Component
-        {
-            var template = new GameObject("prefabSource");
-            template.SetActive(false);
-            template.AddComponent<T>();
-            return template;
-        }
         protected StudioRuntime Runtime;
+        GameObject environment;
 
         protected async Task Boot()
         {
             (Runtime, _) = await SignedInRuntime();
             typeof(StudioRuntimeUnity).GetProperty("studio", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Runtime);
-            var environment = new GameObject("environment");
+            typeof(Studio2.Scripts.DependencyInjection.DependencySolver).GetField("manager", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            environment = new GameObject("environment");
             environment.SetActive(false);
             var env = environment.AddComponent<StudioEnvironment>();
             var manager = environment.AddComponent(typeof(StudioEnvironment).Assembly.GetType("Studio2.Scripts.DependencyInjection.DependencyInjectionManager"));
             manager.GetType().GetField("environment").SetValue(manager, env);
             environment.SetActive(true);
             View.Create<StudioUIManager>(m => Scene.Set(m, "_config", new StudioUIManager.StudioUIManagerConfig()));
+            View.Create<Studio2.Scripts.Managers.ShortcutsManager.ShortcutsManager>();
             View.Create<UICanvasRegister>();
             View.Create<UICanvasOrderController>();
         }
@@ -55,6 +45,7 @@ namespace Studio.Tests.Dashboard
         public new void Dispose()
         {
             View.Dispose();
+            UnityEngine.Object.DestroyImmediate(environment);
             typeof(StudioRuntimeUnity).GetProperty("studio", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             base.Dispose();
         }
