@@ -5,6 +5,8 @@ namespace Entities.ExposedDetails {
     public abstract class BaseExposedDetail {
         public string name { get; }
         public ExposedPropertyType propertyType { get; }
+        /// <summary>The detail's position in the event list that holds it; -1 outside a list.</summary>
+        public int index { get; internal set; } = -1;
 
         protected BaseExposedDetail(string name, ExposedPropertyType propertyType) {
             this.name = name;

@@ -49,7 +49,7 @@ namespace Entities.ExposedDetails.DetailContainers {
         private void Refresh() {
             nestedDetails.Clear();
             for (var i = 0; i < _list.Count; i++)
-                nestedDetails.Add(new ExposedClassContainer($"{_list[i]?.GetType().Name} {i}", _list[i]));
+                nestedDetails.Add(new ExposedClassContainer($"{_list[i]?.GetType().Name} {i}", _list[i]) { index = i });
         }
     }
 }

@@ -86,7 +86,7 @@ namespace Assets.Studio2.Scripts.UI.Popups
             }
             catch (System.Exception e)
             {
-                MessageBox.ErrorPopupPanel.ShowMessage(ErrorCode.STUDIO_UPDATE_FAILED, e, gameObject);
+                ErrorPopupPanel.ShowMessage(ErrorCode.STUDIO_UPDATE_FAILED, e, gameObject);
             }
             finally
             {
