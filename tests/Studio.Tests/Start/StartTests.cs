@@ -12,6 +12,9 @@ namespace Studio.Tests.Start
         [Fact]
         public void BootRunsTheStartChainAndTheRuntimeIsReachable()
         {
+            // A fresh process has not chosen its environment yet; other tests in this process may have read it.
+            typeof(Studio2Environment).GetField("s_lazyEnvironment", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+                .SetValue(null, new Lazy<global::GarmeDor.models.auth.AuthEnvironment>(() => global::GarmeDor.models.auth.AuthEnvironment.PRODUCTION));
             string runFolder = Path.Combine(Path.GetTempPath(), "studio-start-" + Guid.NewGuid().ToString("N"));
             using (StudioBoot boot = StudioBoot.Start(runFolder))
             {
