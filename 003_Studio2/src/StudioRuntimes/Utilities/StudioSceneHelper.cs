@@ -44,5 +44,20 @@ namespace StudioRuntimes.Utilities
 
         public static bool CanBeDeleted(this ISceneElement sceneElement, IStudioScene activeScene) =>
             sceneElement != null && sceneElement.GetSceneElementType().CanBeDeleted(activeScene);
+
+        /// <summary>The outliner section that lists elements of this kind, whose fold state the player prefs keep.</summary>
+        public static CollapsibleSections GetCollapsibleSection(this SceneElementType sceneElementType)
+        {
+            switch (sceneElementType)
+            {
+                case SceneElementType.ACTOR: return CollapsibleSections.OUTLINER_ENTITIES;
+                case SceneElementType.CHARACTER: return CollapsibleSections.OUTLINER_CHARACTERS;
+                case SceneElementType.LIVE: return CollapsibleSections.OUTLINER_LIVE_INPUTS;
+                case SceneElementType.CLIP:
+                case SceneElementType.ClipFolder: return CollapsibleSections.OUTLINER_CLIPS;
+                case SceneElementType.COIL: return CollapsibleSections.OUTLINER_GLOBAL_POS;
+                default: return CollapsibleSections.OUTLINER_GENERIC_ENTITIES;
+            }
+        }
     }
 }

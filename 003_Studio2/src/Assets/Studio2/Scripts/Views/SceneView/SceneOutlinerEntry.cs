@@ -341,7 +341,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
 
         public bool ShowOverrideBackground => _overrideBackgroundColorTag != UIColorTags.UnselectedBackground;
         public bool IsInteractable => value is { IsInteractable: true };
-        public float CanvasGroupAlpha => IsInteractable.GetInteractableAlpha();
+        public float CanvasGroupAlpha => UiUtilities.GetInteractableAlpha(IsInteractable);
         public virtual Color LabelColor => GetLabelColor();
         public virtual Color IconColor => GetIconColor();
         public Color OverrideBackgroundColor => StudioColorManager.GetColor(_overrideBackgroundColorTag);

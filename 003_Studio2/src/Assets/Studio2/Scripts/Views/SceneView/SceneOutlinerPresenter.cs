@@ -10,6 +10,7 @@ using StudioRuntimes;
 using StudioRuntimes.Login;
 using StudioRuntimes.Managers;
 using StudioRuntimes.Presets;
+using StudioRuntimes.Utilities;
 using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels;
 using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.Models.Sources.ContextMenu;

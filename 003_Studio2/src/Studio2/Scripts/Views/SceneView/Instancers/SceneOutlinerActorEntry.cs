@@ -104,11 +104,11 @@ namespace Assets.Studio2.Scripts.Views.SceneView.Entries
         public string PairedCoilTooltipText => GetPairedCoilTooltipText();
 
         public Sprite CharacterSprite => StudioIconManager.Config.SceneEntryTypes[SceneElementType.GUIDED_ACTOR];
-        public Sprite BodySprite => InputDeviceUtilities.GetInputDeviceTypeIcon(InputDeviceTypes.SUIT, SpriteSize: SpriteSizes.SMALL);
-        public Sprite HandLeftSprite => InputDeviceUtilities.GetInputDeviceTypeIcon(InputDeviceTypes.SMARTGLOVE_LEFT, SpriteSize: SpriteSizes.SMALL);
-        public Sprite HandRightSprite => InputDeviceUtilities.GetInputDeviceTypeIcon(InputDeviceTypes.SMARTGLOVE_RIGHT, SpriteSize: SpriteSizes.SMALL);
-        public Sprite FaceSprite => InputDeviceUtilities.GetInputDeviceTypeIcon(InputDeviceTypes.FACE_MOUNT, SpriteSize: SpriteSizes.SMALL);
-        public Sprite CoilSprite => InputDeviceUtilities.GetInputDeviceTypeIcon(InputDeviceTypes.COIL, SpriteSize: SpriteSizes.SMALL);
+        public Sprite BodySprite => InputDeviceUtilities.GetInputDeviceTypeIcon(InputDeviceTypes.SUIT, size: SpriteSizes.SMALL);
+        public Sprite HandLeftSprite => InputDeviceUtilities.GetInputDeviceTypeIcon(InputDeviceTypes.SMARTGLOVE_LEFT, size: SpriteSizes.SMALL);
+        public Sprite HandRightSprite => InputDeviceUtilities.GetInputDeviceTypeIcon(InputDeviceTypes.SMARTGLOVE_RIGHT, size: SpriteSizes.SMALL);
+        public Sprite FaceSprite => InputDeviceUtilities.GetInputDeviceTypeIcon(InputDeviceTypes.FACE_MOUNT, size: SpriteSizes.SMALL);
+        public Sprite CoilSprite => InputDeviceUtilities.GetInputDeviceTypeIcon(InputDeviceTypes.COIL, size: SpriteSizes.SMALL);
         public Sprite VisibilitySprite => StudioIconManager.Config.visibilityIcons[_valueCast.VisibilityState];
 
         public void CycleVisibilityState()

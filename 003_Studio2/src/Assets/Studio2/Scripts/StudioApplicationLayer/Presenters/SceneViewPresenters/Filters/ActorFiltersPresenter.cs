@@ -96,7 +96,7 @@ namespace Studio2.Scripts.StudioApplicationLayer.Presenters.SceneViewPresenters.
             UpdateFilters();
         }
 
-        private void SelectedActorClip_onChangeRequested(object sender, EventArgs e)
+        private void SelectedActorClip_onChangeRequested(object sender, TimeRangeLong e)
         {
             UpdateFilters();
         }
@@ -316,7 +316,7 @@ namespace Studio2.Scripts.StudioApplicationLayer.Presenters.SceneViewPresenters.
         private void TrackHandFilterToggledMetric(ActorHandsFilters filterType, bool enabled)
         {
             if (!_selectedClipHandsLayer.TryGetFirstLayerLiveInputComponent(
-                    out SmartglovesComponent smartglovesComponent))
+                    out BaseLiveInputComponent smartglovesComponent))
             {
                 _logger.Warning(
                     $"Could not find any {typeof(BaseLiveInputComponent)} in layer {_selectedClipHandsLayer.GetType()}");
