@@ -24,4 +24,16 @@ public static class UnityComponentExtensions
 
         return new Rect(min.x, min.y, max.x - min.x, max.y - min.y);
     }
+
+    /// <summary>Where the rect ends along x (its right edge).</summary>
+    public static float EndX(this Rect rect) => rect.x + rect.width;
+
+    /// <summary>Where the rect ends along y.</summary>
+    public static float EndY(this Rect rect) => rect.y + rect.height;
+
+    /// <summary>Whether the two rects share part of their x range (one stands above or below the other).</summary>
+    public static bool IntersectsX(this Rect rect, Rect other) => rect.x < other.EndX() && other.x < rect.EndX();
+
+    /// <summary>Whether the two rects share part of their y range (one stands beside the other).</summary>
+    public static bool IntersectsY(this Rect rect, Rect other) => rect.y < other.EndY() && other.y < rect.EndY();
 }

@@ -16,6 +16,19 @@ namespace UnityEngine.UI
         public RectTransform viewport { get; set; }
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
 
+        Scrollbar verticalScrollbarField;
+        /// <summary>The vertical scrollbar; its size is the share of the content the viewport shows.</summary>
+        public Scrollbar verticalScrollbar
+        {
+            get
+            {
+                if (verticalScrollbarField != null && content != null)
+                    verticalScrollbarField.size = content.rect.height <= 0 ? 1 : View.rect.height / content.rect.height;
+                return verticalScrollbarField;
+            }
+            set => verticalScrollbarField = value;
+        }
+
         RectTransform View => viewport != null ? viewport : (RectTransform)transform;
         float Hidden(int axis) => Math.Max(0, content.rect.size[axis] - View.rect.size[axis]);
 

@@ -108,7 +108,11 @@ namespace DeviceLibrary.Helpers
         public static bool IsFirmwareUpdateAllowed(DeviceError error) => error is DeviceError.NONE or DeviceError.BOOTLOADER_ACTIVE
             or DeviceError.FIRMWARE_UPDATE_REQUIRED or DeviceError.HUB_SENSOR_VERSION_MISMATCH;
 
-        public static bool IsFirmwareUpdateSuggested(DeviceError error) => error is DeviceError.BOOTLOADER_ACTIVE or DeviceError.FIRMWARE_UPDATE_REQUIRED
+        public static bool IsFirmwareUpdateSuggested(this DeviceError error) => error is DeviceError.BOOTLOADER_ACTIVE or DeviceError.FIRMWARE_UPDATE_REQUIRED
+            or DeviceError.HUB_SENSOR_VERSION_MISMATCH;
+
+        /// <summary>The device cannot run until updated: its firmware is too old, or its hub and sensors run different versions.</summary>
+        public static bool IsFirmwareUpdateRequired(this DeviceError error) => error is DeviceError.FIRMWARE_UPDATE_REQUIRED
             or DeviceError.HUB_SENSOR_VERSION_MISMATCH;
     }
 }

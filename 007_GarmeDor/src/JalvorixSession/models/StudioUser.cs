@@ -19,6 +19,8 @@ namespace JalvorixSession.models
         public bool isAdmin => role == RmpUserRole.Owner || role == RmpUserRole.Admin;
         public bool canCreate => role != RmpUserRole.Viewer;
         public bool canUseTeamBalance => isAdmin;
+        /// <summary>Topping up the team balance spends money for the team: owners and admins only.</summary>
+        public bool canAddToTeamBalance => isAdmin;
 
         /// <summary>Whether the user gave a name (the display name falls back to the email otherwise).</summary>
         public bool HasName() => !string.IsNullOrWhiteSpace(displayName) && displayName != email;

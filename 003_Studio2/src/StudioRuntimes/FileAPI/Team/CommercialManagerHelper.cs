@@ -22,6 +22,6 @@ namespace StudioRuntimes.FileAPI.Team
 
         public static bool HasNoCreatorSeatsLimit(IPlanEntitlements entitlements) => entitlements.CreatorSeatsLimit <= 0;
 
-        public static bool CanUpgradePlan(IPlanEntitlements entitlements) => entitlements.PlanType == RmpPlanType.FREE;
+        public static bool CanUpgradePlan(this IPlanEntitlements entitlements) => entitlements.PlanType == RmpPlanType.FREE;
     }
 }

@@ -19,6 +19,7 @@ using Studio2.Scripts.Models;
 using Studio2.Scripts.Utilities;
 using StudioRuntimes.Managers;
 using StudioRuntimes.Presets;
+using StudioRuntimes.FileAPI.Team;
 using StudioRuntimes.Utilities;
 using static Studio2.Scripts.Utilities.UiUtilities;
 
