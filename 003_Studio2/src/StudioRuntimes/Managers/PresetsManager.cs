@@ -51,7 +51,7 @@ namespace StudioRuntimes.Managers
             foreach (EventList<IStudioPreset> list in _presets.Values)
                 list.Clear();
             foreach (RmpPreset preset in presets.Where(p => !p.is_deleted))
-                GetPresets(ToStudioPresetType(preset.PresetType)).Add(new StudioPreset(preset));
+                GetPresets(ToStudioPresetType(preset.PresetType)).Add(StudioPreset.Create(preset));
         }
 
         public EventList<IStudioPreset> GetPresets(StudioPresetType presetType)
@@ -83,7 +83,7 @@ namespace StudioRuntimes.Managers
                 preset_id = Guid.NewGuid().ToString(), team_id = _teamAPI.selectedTeamId, name = presetName,
                 PresetType = ToRmpPresetType(presetType), preset_data = JsonConvert.SerializeObject(presetData),
             }, true);
-            var preset = new StudioPreset(created);
+            var preset = StudioPreset.Create(created);
             GetPresets(presetType).Add(preset);
             return preset;
         }

@@ -13,6 +13,15 @@ namespace StudioRuntimes.Presets
             this.preset = preset;
         }
 
+        /// <summary>The preset as the kind its type names, so its data reads as that kind's data.</summary>
+        public static StudioPreset Create(RmpPreset preset) => Managers.PresetsManager.ToStudioPresetType(preset.PresetType) switch
+        {
+            StudioPresetType.ACTOR_PROFILE => new ActorProfileStudioPreset(preset),
+            StudioPresetType.EXPORT_OPTIONS => new ExportOptionsStudioPreset(preset),
+            StudioPresetType.FACE_FILTERS => new FaceFiltersStudioPreset(preset),
+            _ => new StudioPreset(preset),
+        };
+
         public StudioPresetType PresetType => Managers.PresetsManager.ToStudioPresetType(preset.PresetType);
         public string PresetTypeName => PresetType switch
         {
