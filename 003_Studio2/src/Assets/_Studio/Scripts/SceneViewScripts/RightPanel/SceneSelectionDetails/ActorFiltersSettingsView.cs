@@ -54,11 +54,11 @@ namespace Assets.Studio2.Scripts.Views.SceneView.RightPanel.SceneSelectionDetail
             // Setup of MeasurementInputFields
             _elevationTrackingStepHeightInputField.onInputChanged += _stepHeightInputField_onInputChanged;
             _elevationTrackingStepHeightInputField.onInputCommitted += _stepHeightInputField_onInputCommitted;
-            _elevationTrackingStepHeightInputField.SetMinMaxMeters(min: 0.1f, max: 0.5f);
+            _elevationTrackingStepHeightInputField.SetMinMaxMeters(minMeters: 0.1f, maxMeters: 0.5f);
 
             _trackerSnapDistanceInputField.onInputChanged += _trackerSnapDistanceInputField_onInputChanged;
             _trackerSnapDistanceInputField.onInputCommitted += _trackerSnapDistanceInputField_onInputCommitted;
-            _trackerSnapDistanceInputField.SetMinMaxMeters(min: 0.1f, max: 10f);
+            _trackerSnapDistanceInputField.SetMinMaxMeters(minMeters: 0.1f, maxMeters: 10f);
 
             _faceCaptureEntry.onValueChanged += FaceCaptureEntry_onValueChanged;
         }
