@@ -18,6 +18,8 @@ namespace EntityTypes {
 
         public TimeLong(TimeLong other) { ticks = other.ticks; }
 
+        public static TimeLong Seconds(double seconds) => new TimeLong(seconds);
+
         public static TimeLong Min(TimeLong a, TimeLong b) => a < b ? a : b;
         public static TimeLong Max(TimeLong a, TimeLong b) => a > b ? a : b;
 

@@ -33,6 +33,9 @@ namespace Entities.Animation {
             _ => layer.role,
         };
 
+        /// <summary>The actor the take animates, or null when it is not in the world.</summary>
+        public NewtonComponent GetMainTargetNewton() => TryGetMainTargetEntity(out var target) ? target.GetComponentInChildren<NewtonComponent>() : null;
+
         public BaseLayer GetBodyLayer() => GetLayerWithRole(LayerRole.Suit);
         public bool HasFaceLayer() => GetFaceLayer() != null;
         public BaseLayer GetFaceLayer() => GetLayerWithRole(LayerRole.FaceCapture);

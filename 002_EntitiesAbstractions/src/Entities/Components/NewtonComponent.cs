@@ -2,10 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
+using Entities.Animation.Actions;
+using Entities.Animation.AnimXCurves;
+using Entities.Animation.Layers;
 using Entities.Components.Animation;
 using Entities.Components.LiveInput;
 using Entities.Components.Locomotion;
 using Entities.Helper;
+using EntityTypes;
 using EntityTypes.Animation;
 using EntityTypes.CommandApiTypes;
 
@@ -221,6 +225,28 @@ namespace Entities.Components {
         }
 
         #endregion
+
+        /// <summary>Writes the given foot lock curves (true while a foot is locked) into the action as the "isLocked" curves of
+        /// the feet, on the action's main target; replacing clears the keys there first, else the keys are merged in.
+        /// Shifting moves the keys so that time zero falls on the action's first key.</summary>
+        public void CopyFootLocksCurves(TimeAction action, bool replace, bool shiftToActionStart, FloatCurve leftFoot, FloatCurve rightFoot) {
+            var animatable = animatableComponent;
+            var gait = footGaitAnalyzerComponent;
+            if (action == null || animatable == null || gait == null) return;
+            action.SetAnimatableTarget(BaseLayer.MAIN_TARGET, animatable);
+            var offset = shiftToActionStart ? action.GetKeyRange().start : TimeLong.zero;
+            CopyFootLocksCurve(action, animatable.GetPathForPropertyInComponent(gait.LeftFootAnalyzer, "isLocked").ToString(), leftFoot, replace, offset);
+            CopyFootLocksCurve(action, animatable.GetPathForPropertyInComponent(gait.RightFootAnalyzer, "isLocked").ToString(), rightFoot, replace, offset);
+        }
+
+        private static void CopyFootLocksCurve(TimeAction action, string path, FloatCurve source, bool replace, TimeLong offset) {
+            if (source == null) return;
+            var target = action.fCurves.GetOrAdd(BaseLayer.MAIN_TARGET + "/" + path, CurveKeyType.Constant);
+            if (replace)
+                while (target.keyCount > 0) target.RemoveKey(target.keyCount - 1);
+            for (var i = 0; i < source.keyCount; i++)
+                target.AddKey(source.GetKeyTime(i) + offset, source.GetKeyValue(i));
+        }
 
         /// <summary>The mean of the bound bones' world positions, or the entity's position when none are bound.</summary>
         public Vector3 GetCenterOfMass() {

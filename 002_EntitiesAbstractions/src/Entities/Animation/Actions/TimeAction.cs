@@ -19,6 +19,10 @@ namespace Entities.Animation.Actions {
 
         public static string CurvePath(Guid entityGuid, string channel) => entityGuid + "/" + channel;
 
+        /// <summary>A property curve of one of the action's animatable targets (by its key, e.g. the main target), or null.</summary>
+        public FloatCurve GetFCurve(string animatableKey, string propertyPath) =>
+            fCurves.TryGetCurve(animatableKey + "/" + propertyPath, out var curve) ? curve : null;
+
         /// <summary>The time of the first key and of the last key of all curves.</summary>
         public TimeRangeLong GetKeyRange() {
             var curves = fCurves.GetAllCurves().Where(c => c.keyCount > 0).ToList();

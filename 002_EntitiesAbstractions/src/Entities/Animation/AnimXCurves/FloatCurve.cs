@@ -16,7 +16,7 @@ namespace Entities.Animation.AnimXCurves {
         /// <summary>Raised with the time at which the curve changed.</summary>
         public event EventHandler<TimeLong> onChangeRequested;
 
-        public FloatCurve(string path, CurveKeyType keyType = CurveKeyType.Linear) {
+        public FloatCurve(string path = null, CurveKeyType keyType = CurveKeyType.Linear) {
             this.path = path;
             this.keyType = keyType;
         }
@@ -43,6 +43,12 @@ namespace Entities.Animation.AnimXCurves {
             _keys[info.index] = key;
             onChangeRequested?.Invoke(this, key.time);
         }
+
+        /// <summary>Adds a key of a true/false curve (1 or 0).</summary>
+        public int AddKey(TimeLong time, bool value) => AddKey(time, value ? 1f : 0f);
+
+        /// <summary>Tells the curve's listeners it changed from this time on.</summary>
+        public void RaiseChangeRequested(TimeLong time) => onChangeRequested?.Invoke(this, time);
 
         /// <summary>Adds a key, or sets the value of the key already at that time. Returns its index.</summary>
         public int AddKey(TimeLong time, float value) {

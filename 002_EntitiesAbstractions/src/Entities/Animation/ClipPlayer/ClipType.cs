@@ -3,6 +3,7 @@ namespace Entities.Animation.ClipPlayer {
     public enum ClipType {
         Default = 0,
         Group = 1,
+        MULTI = Group,
         Loop = 2,
     }
 }
