@@ -235,12 +235,14 @@ namespace Entities.Components {
             if (action == null || animatable == null || gait == null) return;
             action.SetAnimatableTarget(BaseLayer.MAIN_TARGET, animatable);
             var offset = shiftToActionStart ? action.GetKeyRange().start : TimeLong.zero;
-            CopyFootLocksCurve(action, animatable.GetPathForPropertyInComponent(gait.LeftFootAnalyzer, "isLocked").ToString(), leftFoot, replace, offset);
-            CopyFootLocksCurve(action, animatable.GetPathForPropertyInComponent(gait.RightFootAnalyzer, "isLocked").ToString(), rightFoot, replace, offset);
+            CopyFootLocksCurve(action, animatable, gait.LeftFootAnalyzer, leftFoot, replace, offset);
+            CopyFootLocksCurve(action, animatable, gait.RightFootAnalyzer, rightFoot, replace, offset);
         }
 
-        private static void CopyFootLocksCurve(TimeAction action, string path, FloatCurve source, bool replace, TimeLong offset) {
-            if (source == null) return;
+        private static void CopyFootLocksCurve(TimeAction action, AnimatableComponent animatable, EntityComponent footAnalyzer, FloatCurve source,
+            bool replace, TimeLong offset) {
+            if (source == null || footAnalyzer == null) return;
+            var path = animatable.GetPathForPropertyInComponent(footAnalyzer, "isLocked").ToString();
             var target = action.fCurves.GetOrAdd(BaseLayer.MAIN_TARGET + "/" + path, CurveKeyType.Constant);
             if (replace)
                 while (target.keyCount > 0) target.RemoveKey(target.keyCount - 1);
