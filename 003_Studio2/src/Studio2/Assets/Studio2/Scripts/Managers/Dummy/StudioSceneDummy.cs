@@ -330,7 +330,7 @@ namespace Assets.Studio2.Scripts.Managers.Dummy
             return await BaseDeleteSceneElementLACS(sceneElement);
         }
         
-        private Task<bool> BaseDeleteSceneElementLACS(SceneElement sceneElement)
+        private Task<bool> BaseDeleteSceneElementLACS(ISceneElement sceneElement)
         {
             if (sceneElement is Entity)
             {
@@ -390,7 +390,7 @@ namespace Assets.Studio2.Scripts.Managers.Dummy
         public async Task<bool> ImportFBXFile(string fbxFilePath, FbxImporterOptions fbxImporterOptions, RmpAssetType assetType)
         {
             var importer = new FbxImporter();
-            var result = (WorldBase)await importer.ReadWorldAsync(fbxFilePath, fbxImporterOptions);
+            var result = (World)await importer.ReadWorldAsync(fbxFilePath, fbxImporterOptions);
             var entity = result.RootEntities[0];
             
             var clipPlayers = result.animation.sceneAnimationClips.ToList();
@@ -515,7 +515,7 @@ namespace Assets.Studio2.Scripts.Managers.Dummy
         /// </summary>
         /// <param name="sceneElement">Element to retry</param>
         /// <exception cref="Exception">Will throw an exception if trying to re-sync element that hasn't failed at first to create.</exception>
-        public async Task RetrySyncingFailedElement(SceneElement sceneElement)
+        public async Task RetrySyncingFailedElement(ISceneElement sceneElement)
         {
             if (!sceneElement.isSyncingFailed)
                 throw new Exception("Trying to re-sync an element that hasn't failed:" + sceneElement.name);
@@ -829,7 +829,7 @@ namespace Assets.Studio2.Scripts.Managers.Dummy
         #endregion
         #endregion
 
-        public WorldAnimatorController worldAnimatorController => new WorldAnimatorController();
+        public WorldAnimatorController worldAnimatorController => new WorldAnimatorController(world, false);
         public PostProcessAnimatorController postProcessController => new PostProcessAnimatorController("Studio Scene Dummy Post Process");
 
         public Stack<ICommand> UndoStack => _entitiesCommandManager.undoStack;
