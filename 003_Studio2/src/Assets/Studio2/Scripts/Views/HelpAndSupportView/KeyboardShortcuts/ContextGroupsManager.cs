@@ -25,9 +25,9 @@ namespace Assets.Studio2.Scripts.Views.HelpAndSupportView.KeyboardShortcuts
 
         public void SetContextGroupsAndShortcuts(Dictionary<ShortcutGroup, List<ShortcutCombination>> contextGroupsAndShortcuts)
         {
+            this.contextGroupsAndShortcuts = contextGroupsAndShortcuts;
             contextGroups.Clear();
             contextGroups.AddRange(contextGroupsAndShortcuts.Keys);
-            this.contextGroupsAndShortcuts = contextGroupsAndShortcuts;
         }
 
         private void UpdateGroupShortcuts(ContextGroupEntry contextGroupEntry)
