@@ -14,7 +14,7 @@ namespace Studio.Tests.Support
 
     /// <summary>
     /// Builds objects as their scene would: the component on a new object, its empty serialized references
-    /// (Component or GameObject fields that are public or [SerializeField]) filled with fresh objects under it
+    /// (Component, GameObject or ScriptableObject fields that are public or [SerializeField]) filled with fresh objects under it
     /// (a prefab with a template object), then Awake/OnEnable and, through one frame of the player loop, Start. Destroys what it made afterwards.
     /// </summary>
     [Collection("Unity")]
@@ -44,6 +44,7 @@ namespace Studio.Tests.Support
 
         static object Fresh(Type type, string name, GameObject parent)
         {
+            if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract) return Activator.CreateInstance(type, true);
             if (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type)) return null;
             var child = new GameObject(name, typeof(RectTransform));
             child.transform.SetParent((name.Contains("prefab", StringComparison.OrdinalIgnoreCase) ? templates : parent).transform, false);

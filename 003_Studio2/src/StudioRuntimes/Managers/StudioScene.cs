@@ -280,7 +280,7 @@ namespace StudioRuntimes.Managers
         public SceneElementMetadata GetSceneElementMetadata(ISceneElement sceneElement)
         {
             if (!_assets.TryGetValue(sceneElement.guid, out RmpAsset asset))
-                return null;
+                return new SceneElementMetadata(null, DateTime.UtcNow, DateTime.UtcNow); // not uploaded yet: made here, now
             return new SceneElementMetadata(asset.created_by?.Value, DateTimeOffset.FromUnixTimeMilliseconds(asset.created_at).UtcDateTime,
                 DateTimeOffset.FromUnixTimeMilliseconds(asset.last_modified).UtcDateTime);
         }

@@ -1,0 +1,38 @@
+using System.Threading.Tasks;
+using Assets.Studio2.Scripts.Views.Entities3DView;
+using Assets.Studio2.Scripts.Views.SceneView;
+using Studio.Tests.Dashboard;
+using StudioRuntimes;
+using Xunit;
+
+namespace Studio.Tests.Support
+{
+    /// <summary>The Studio canvas as its scene holds it: a signed-in runtime (DashboardTestBase), the entity visualizer and the
+    /// scene presenter, with a new scene of a new project opened through the runtime.</summary>
+    [Collection("Unity")]
+    public abstract class SceneTestBase : DashboardTestBase, System.IDisposable
+    {
+        protected ScenePresenter Presenter;
+        protected IStudioScene ActiveScene;
+
+        protected async Task OpenScene()
+        {
+            await Boot();
+            View.Create<Studio2.Scripts.UI.MessageBox.ErrorPopupPanel>();
+            View.Create<Assets.Studio2.Scripts.UI.DragAndDrop.DragAndDropManager>();
+            View.Create<EntityVisualizer>();
+            Presenter = View.Create<ScenePresenter>();
+            var project = await Runtime.dashboardAPI.CreateProject(Runtime.teamAPI.selectedTeamId, "P");
+            var scene = await Runtime.dashboardAPI.CreateScene(Runtime.teamAPI.selectedTeamId, project.project_id, "S");
+            ActiveScene = await Runtime.OpenScene(scene.team_id, project.project_id, scene.scene_id, null, true, true);
+            UnityEngine.PlayerLoop.Tick();
+        }
+
+        public new void Dispose()
+        {
+            if (ActiveScene != null) Runtime.UnloadScene(ActiveScene.sceneId);
+            base.Dispose();
+            if (ScenePresenter.instance == Presenter) ScenePresenter.instance = null;
+        }
+    }
+}
