@@ -86,5 +86,6 @@ namespace UnityEngine.CrashReportHandler
     {
         internal static readonly Dictionary<string, string> metadata = new Dictionary<string, string>();
         public static void SetUserMetadata(string key, string value) => metadata[key] = value;
+        public static string GetUserMetadata(string key) => metadata.TryGetValue(key, out var value) ? value : null;
     }
 }

@@ -95,6 +95,7 @@ namespace Studio2.Scripts.Managers
             if (_userReportMetaData.ContainsKey(key))
             {
                 _userReportMetaData.Remove(key);
+                CrashReportHandler.SetUserMetadata(key, null);
             }
 
             UpdateCustomMetadata();
