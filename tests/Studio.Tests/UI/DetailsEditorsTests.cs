@@ -60,6 +60,7 @@ namespace Studio.Tests.UI
             row.InitializeData(task);
             label.SetActive(true);
             task.Report(1.5f);
+            PlayerLoop.Tick(); // the refresh runs on the main thread
 
             Assert.Equal("Creating scene", shown);
             Assert.Equal(1f, row.Progress);

@@ -62,7 +62,7 @@ namespace Studio2.Scripts.UI.Elements
         {
             try
             {
-                _confirmAction.DynamicInvoke(InputFieldText);
+                _confirmAction(InputFieldText);
             }
             catch (ErrorCodeException e)
             {

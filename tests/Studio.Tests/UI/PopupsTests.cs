@@ -1,0 +1,106 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading.Tasks;
+using Assets.Studio2.Scripts.UI.Elements;
+using GarmeDor;
+using Jalvorix.Smartsuit.Studio;
+using Studio2.Scripts.Exceptions;
+using Studio2.Scripts.UI.Elements;
+using Studio2.Scripts.UI.MessageBox;
+using UnityEngine.InputSystem;
+using Xunit;
+
+namespace Studio.Tests.UI
+{
+    public class PopupsTests : UiTestBase
+    {
+        [Fact]
+        public async Task Error_box_queues_failures_counts_repeats_and_its_buttons_link_help_and_copy_the_trace()
+        {
+            await Boot();
+            ErrorPopupPanel.AddAwakeException(ErrorCode.STUDIO_RUNTIME, new Exception("No settings"));
+            var box = View.Create<ErrorPopupPanel>();
+            Assert.Equal("Jalvorix Studio failed to initialize", box.ErrorTitle);
+            ErrorPopupPanel.ShowMessage(ErrorCode.LOGIN_FAILED, new InvalidOperationException("Wrong password"));
+            ErrorPopupPanel.ShowMessage(ErrorCode.LOGIN_FAILED, new InvalidOperationException("Wrong password"));
+            ErrorPopupPanel.ShowMessage(new ErrorCodeException(ErrorCode.CALIBRATION_FAILED, new Exception("Actor moved")));
+
+            box.CloseFloatingPanel();
+            Assert.Equal(("Failed to login", "Wrong password", "1"), (box.ErrorTitle, box.ErrorDescription, box.MessageRepeatNumber));
+            Assert.True(File.Exists(Path.Combine(StudioRuntimeUnity.ErrorLogFilePath, box.ErrorLogFileName)));
+            Assert.Equal("Contact support", box.ErrorPopupButtonText);
+            box.ErrorPopupButtonPressed();
+            Assert.Equal("https://go.vendor.example/report_a_bug", (string)LastTracked("error_popup_button_pressed")["error_url"]);
+
+            box.CloseFloatingPanel();
+            Assert.True(box.IsVisible);
+            Assert.Equal(("Failed to calibrate Actor", "Actor moved", "Learn more"), (box.ErrorTitle, box.ErrorDescription, box.ErrorPopupButtonText));
+            box.CopyStacktraceToClipboard();
+            Assert.StartsWith("System.Exception: Actor moved", UnityEngine.GUIUtility.systemCopyBuffer);
+            Assert.Equal(4, Tracked.FindAll(e => e.event_name == "error_popup_shown").Count);
+            box.CloseFloatingPanel();
+            Assert.False(box.IsVisible);
+            Assert.Null(box.ErrorTitle);
+            box.OpenErrorLogFile();
+            Assert.Equal(2, Tracked.FindAll(e => e.event_name == "error_popup_button_pressed").Count);
+        }
+
+        [Fact]
+        public async Task Enter_confirms_the_dialog_and_a_refused_role_shows_its_own_error()
+        {
+            await Boot();
+            var box = View.Create<ErrorPopupPanel>();
+            var dialog = View.Create<ConfirmationDialogPanel>();
+            int deleted = 0;
+            dialog.SetValuesAndOpen("Delete scene", "Scene S will be deleted.", async () => deleted++, ErrorCode.DELETE_SCENE_FAILED, cannotUndo: true);
+            Assert.EndsWith("You cannot undo this action.", dialog.Description);
+            Press(Key.Enter);
+            Assert.Equal(1, deleted);
+            Assert.False(dialog.IsVisible);
+            Press(Key.Enter);
+            Assert.Equal(1, deleted);
+
+            dialog.SetValuesAndOpen("Delete scene", "", () => throw new ApiException("no", ApiException.ApiResult.InsufficientRole), ErrorCode.DELETE_SCENE_FAILED);
+            dialog.OnConfirm();
+            Assert.False(dialog.IsVisible);
+            Assert.Equal("Your team role cannot perform this action", box.ErrorTitle);
+        }
+
+        [Fact]
+        public async Task Generic_popup_shows_its_texts_and_runs_and_tracks_its_only_button()
+        {
+            await Boot();
+            var popup = View.Create<GenericFloatingPanel>();
+
+            FloatingPanel.OpenGenericPopup(GenericPopups.STUDIO_UPDATE_AVAILABLE);
+            Assert.Equal("You're running an older version of Jalvorix Studio", popup.TitleText);
+            Assert.Equal(("Download Jalvorix Studio", false), (popup.PrimaryActionText, popup.HasSecondaryAction));
+            popup.InvokePrimaryAction();
+
+            Assert.Equal("studio_update_available", (string)LastTracked("generic_popup_button_clicked")["popup"]);
+            Assert.Throws<InvalidOperationException>(popup.InvokeSecondaryAction);
+        }
+
+        [Fact]
+        public async Task Text_prompt_refuses_an_empty_name_and_a_failing_rename_shows_the_actions_error()
+        {
+            await Boot();
+            var box = View.Create<ErrorPopupPanel>();
+            var prompt = View.Create<GenericStringInputFloatingPanel>();
+            var names = new List<string>();
+            FloatingPanel.OpenGenericStringInputPopup(new GenericStringInputFieldPanelData("Rename take", names.Add, initialValue: "Take 1"));
+            prompt.OnInputFieldValueChanged(" ");
+            Assert.Equal(("Field cannot be empty", false), (prompt.ErrorMessageText, prompt.CanConfirm));
+            prompt.OnInputFieldValueChanged("Take 2");
+            Assert.True(prompt.CanConfirm);
+            prompt.InvokeConfirmAction();
+            Assert.Equal(new[] { "Take 2" }, names);
+            Assert.False(prompt.IsVisible);
+
+            FloatingPanel.OpenGenericStringInputPopup(new GenericStringInputFieldPanelData("Rename device", _ => throw new ErrorCodeException(ErrorCode.DEVICE_RENAME_FAILED)));
+            prompt.InvokeConfirmAction();
+            Assert.Equal("Failed to update the device name", box.ErrorTitle);
+        }
+    }
+}
