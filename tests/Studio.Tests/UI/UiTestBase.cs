@@ -9,6 +9,7 @@ using GarmeDor.models.inputs;
 using Newtonsoft.Json.Linq;
 using Studio.Tests.Dashboard;
 using Studio.Tests.Managers;
+using Studio2.Scripts.InfoContent;
 using Studio2.Scripts.Managers;
 using Studio2.Scripts.Managers.ShortcutsManager;
 using Studio2.Scripts.UI.MessageBox;
@@ -36,6 +37,7 @@ namespace Studio.Tests.UI
             Directory.CreateDirectory(StudioRuntimeUnity.ErrorLogFilePath);
             foreach (var log in StudioRuntimeUnity.StudioLogFiles)
                 File.WriteAllText(Path.Combine(StudioRuntimeUnity.LogFilePath, log + ".log"), log + " lines");
+            StudioRuntimeUnity.playerPrefs = new StudioPlayerPrefs();
             StudioRuntimeUnity.mixPanelTrackingManager = new StudioMixPanelTrackingManager("test");
             StudioRuntimeUnity.mixpanelEventPublisher = this;
             View.Create<EventSystem>();
@@ -43,6 +45,18 @@ namespace Studio.Tests.UI
             // The test's thread is Unity's main thread; it changes across awaits, and a booted Studio may have left another one set.
             AsyncThread.ForceRunOnSameThreadForDebugging = true;
             ShortcutsManager.instance.SetShortcutsPreset(ShippedAssetTests.Preset(OperatingSystem.IsWindows() ? "Windows" : "MacOs"));
+        }
+
+        GameObject _assets;
+
+        /// <summary>A prefab holding the entry component, as an instancer's prefabSource.</summary>
+        protected GameObject Template<T>() where T : Component
+        {
+            if (_assets == null) { _assets = new GameObject("assets"); _assets.SetActive(false); }
+            var template = new GameObject("prefabSource", typeof(RectTransform));
+            template.transform.SetParent(_assets.transform);
+            template.AddComponent<T>();
+            return template;
         }
 
         protected static void Press(Key key)
@@ -56,7 +70,10 @@ namespace Studio.Tests.UI
         public new void Dispose()
         {
             base.Dispose();
-            typeof(ErrorPopupPanel).GetField("s_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            UnityEngine.Object.DestroyImmediate(_assets);
+            StudioRuntimeUnity.playerPrefs = null;
+            foreach (var singleton in new[] { typeof(ErrorPopupPanel), typeof(StudioInfoContentManager) })
+                singleton.GetField("s_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             StudioRuntimeUnity.mixPanelTrackingManager = null;
             GUIUtility.systemCopyBuffer = "";
             StudioRuntimeUnity.mixpanelEventPublisher = null;

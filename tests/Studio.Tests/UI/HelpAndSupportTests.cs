@@ -1,0 +1,106 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading.Tasks;
+using Assets.Studio2.Scripts.UI;
+using Assets.Studio2.Scripts.UI.Elements;
+using Assets.Studio2.Scripts.UIComponents.Elements;
+using Assets.Studio2.Scripts.Views.HelpAndSupportView;
+using Jalvorix.Smartsuit.Studio;
+using Studio.Tests.Managers;
+using Studio2.Scripts.InfoContent;
+using Studio2.Scripts.Utilities;
+using UnityEngine;
+using Xunit;
+
+namespace Studio.Tests.UI
+{
+    public class HelpAndSupportTests : UiTestBase
+    {
+        static PaginatedModalPage Page(string name, string article = null)
+        {
+            var page = new PaginatedModalPage { MixpanelName = name, SuperText = "New", TitleText = name + " title", BodyText = "Body", HasButton = article != null, ButtonText = "Read" };
+            if (article != null) Scene.Set(page, "_helpArticleUrl", Enum.Parse<HelpArticles>(article));
+            return page;
+        }
+
+        [Fact]
+        public async Task Onboarding_modal_pages_forward_tracks_each_step_and_its_button_opens_the_guide()
+        {
+            await Boot();
+            var modal = View.Create<PaginatedModal>(m => Scene.Set(m, "_pages", new[] { Page("intro"), Page("calibrate", "CALIBRATION_GUIDE") }));
+
+            FloatingPanel.Open(FloatingPanelIdentity.PAGINATED_MODAL_BASE);
+            Assert.Equal(("intro title", "1/2", false, false), (modal.TitleText, modal.PaginationText, modal.HasPrevPage, modal.HasButton));
+            modal.NextPage();
+            Assert.Equal(("calibrate title", "2/2", false, true), (modal.TitleText, modal.PaginationText, modal.HasNextPage, modal.ShowPrimaryButton));
+            modal.OnButtonClicked();
+
+            Assert.Equal("paginated_modal_base", (string)LastTracked("paginated_modal_shown")["modal_name"]);
+            Assert.Equal(1, (int)LastTracked("paginated_modal_page_changed")["page_to"]);
+            Assert.Equal(HelpArticles.CALIBRATION_GUIDE.GetUrl(), (string)LastTracked("paginated_modal_button_clicked")["button_url"]);
+            Assert.Throws<InvalidOperationException>(modal.NextPage);
+        }
+
+        [Fact]
+        public async Task Onboarding_hint_shows_its_section_text_until_closed_or_hints_are_turned_off()
+        {
+            await Boot();
+            View.Create<StudioInfoContentManager>(m => Scene.Set(m, "_config", new StudioInfoContentManager.StudioInfoContentConfig
+            {
+                OnboardingSections = ShippedAssetTests.Asset<OnboardingSections>("Studio2/Assets/Studio2/Scripts/InfoContent/Data/OnboardingSections.json")
+            }));
+            var hint = View.Create<OnboardingInfoBox>();
+            var other = View.Create<OnboardingInfoBox>();
+
+            hint.Initialize(OnboardingSection.DETAILS_TRANSFORM);
+            other.Initialize(OnboardingSection.DETAILS_ACTOR_FILTERS);
+            Assert.True(hint.IsVisible);
+            Assert.StartsWith("Move, rotate and scale", hint.OnboardingText);
+            Assert.False(hint.ShowLinkButton);
+            Assert.Throws<InvalidOperationException>(hint.OpenLink);
+
+            hint.CloseOnboardingInfoBox();
+            Assert.False(hint.IsVisible);
+            Assert.True(other.IsVisible);
+            StudioRuntimeUnity.playerPrefs.studioSettingsOptions.IsOnboardingContentEnabled.Value = false;
+            Assert.False(other.IsVisible);
+        }
+
+        [Fact]
+        public async Task Whats_new_lists_the_running_version_from_the_build_file_and_opens_its_release_notes()
+        {
+            await Boot();
+            string shipped = Application.streamingAssetsPath;
+            Application.streamingAssetsPath = Directory.CreateDirectory(Path.Combine(DataPath, "StreamingAssets")).FullName;
+            File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "studio_version.txt"), "2.3.4.5");
+            File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "studio_environment.json"), "{\"branch\":\"release\",\"commit_hash\":\"abcdef123\"}");
+            ResetBuildVersion();
+            try
+            {
+                View.Create<StudioInfoContentManager>(m => Scene.Set(m, "_config", new StudioInfoContentManager.StudioInfoContentConfig
+                {
+                    StudioReleasesInfo = ShippedAssetTests.Asset<StudioReleases>("Studio2/Assets/Studio2/Scripts/InfoContent/Data/StudioReleases.json")
+                }));
+                var list = View.Create<WhatsNewEntriesInstancerV2>(i => Scene.Set(i, "prefabSource", Template<WhatsNewEntryV2>()));
+                var entry = list.GetComponentInChildren<WhatsNewEntryV2>();
+
+                Assert.Equal("What's new in Studio 2.3.4.5", entry.displayName);
+                entry.OpenLink();
+                Assert.Equal(HelpArticles.STUDIO_RELEASE_NOTES.GetUrl(), (string)LastTracked("whats_new_entry_clicked")["url"]);
+                Assert.Equal("release-2.3.4.5 (abcdef1)", BuildVersionFileReader.EnvironmentVersion);
+            }
+            finally
+            {
+                Application.streamingAssetsPath = shipped;
+                ResetBuildVersion();
+            }
+        }
+
+        static void ResetBuildVersion()
+        {
+            foreach (var name in new[] { "s_version", "s_environment", "s_environmentVersion" })
+                typeof(BuildVersionFileReader).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        }
+    }
+}
