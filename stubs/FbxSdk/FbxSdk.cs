@@ -1,12 +1,14 @@
 // Stand-in for the Autodesk FBX SDK's C# bindings (Autodesk.Fbx; not served): a scene of nodes with local
 // translation and rotation, animation stacks, layers and curves, and an exporter that writes what it is given
-// as an ASCII FBX 7 document (node tree, properties, curves and their connections). No binary writer.
+// as an ASCII FBX 7 document (node tree, properties, curves and their connections), and an importer that reads
+// such a document back into a scene. No binary writer or reader.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace Autodesk.Fbx
 {
@@ -20,7 +22,7 @@ namespace Autodesk.Fbx
     {
         private static long s_nextId = 1000;
         public long Id { get; } = System.Threading.Interlocked.Increment(ref s_nextId);
-        public string Name { get; protected set; }
+        public string Name { get; protected internal set; }
     }
 
     public struct FbxDouble3
@@ -33,8 +35,9 @@ namespace Autodesk.Fbx
     {
         public const long TICKS_PER_SECOND = 46186158000L;
         public long Ticks { get; }
-        private FbxTime(long ticks) => Ticks = ticks;
+        internal FbxTime(long ticks) => Ticks = ticks;
         public static FbxTime FromSecondDouble(double seconds) => new FbxTime((long)Math.Round(seconds * TICKS_PER_SECOND));
+        public double GetSecondDouble() => Ticks / (double)TICKS_PER_SECOND;
     }
 
     public class FbxScene : FbxObject
@@ -51,6 +54,7 @@ namespace Autodesk.Fbx
 
         public static FbxScene Create(FbxManager manager, string name) => new FbxScene(name);
         public FbxNode GetRootNode() => _root;
+        public FbxAnimStack GetCurrentAnimationStack() => Stacks.FirstOrDefault();
     }
 
     public class FbxNode : FbxObject
@@ -71,7 +75,16 @@ namespace Autodesk.Fbx
 
         public static FbxNode Create(FbxScene scene, string name) => new FbxNode(scene, name);
 
-        public void AddChild(FbxNode child) => child.Parent = this;
+        private readonly List<FbxNode> _children = new List<FbxNode>();
+
+        public void AddChild(FbxNode child)
+        {
+            child.Parent = this;
+            _children.Add(child);
+        }
+
+        public int GetChildCount() => _children.Count;
+        public FbxNode GetChild(int index) => _children[index];
     }
 
     public class FbxPropertyDouble3
@@ -88,6 +101,7 @@ namespace Autodesk.Fbx
         }
 
         public void Set(FbxDouble3 value) => Value = value;
+        public FbxDouble3 Get() => Value;
 
         /// <summary>The curve of one channel ("X", "Y" or "Z") in a layer, made when asked to.</summary>
         public FbxAnimCurve GetCurve(FbxAnimLayer layer, string channel, bool create)
@@ -111,6 +125,8 @@ namespace Autodesk.Fbx
         }
 
         public void AddMember(FbxAnimLayer layer) => Layers.Add(layer);
+        public int GetMemberCount() => Layers.Count;
+        public FbxAnimLayer GetMember(int index) => Layers[index];
     }
 
     public class FbxAnimLayer : FbxObject
@@ -137,6 +153,9 @@ namespace Autodesk.Fbx
         }
 
         public void KeySetValue(int index, float value) => Keys[index] = (Keys[index].time, value);
+        public int KeyGetCount() => Keys.Count;
+        public FbxTime KeyGetTime(int index) => new FbxTime(Keys[index].time);
+        public float KeyGetValue(int index) => Keys[index].value;
     }
 
     public class FbxExporter
@@ -198,6 +217,85 @@ namespace Autodesk.Fbx
             }
             text.Append("}\nConnections:  {\n").Append(connections).Append("}\n");
             File.WriteAllText(_path, text.ToString());
+            return true;
+        }
+
+        public void Destroy() => _path = null;
+    }
+
+    /// <summary>Reads an ASCII FBX document as <see cref="FbxExporter"/> writes it: its models (with their local
+    /// translation and rotation), take, layers and curves, joined by the document's connections.</summary>
+    public class FbxImporter
+    {
+        private static readonly Regex s_object = new Regex(@"^(\w+): (-?\d+), ""\w+::([^""]*)""");
+        private string _path;
+
+        public static FbxImporter Create(FbxManager manager, string name) => new FbxImporter();
+
+        public bool Initialize(string path)
+        {
+            _path = path;
+            return File.Exists(path) && File.ReadLines(path).FirstOrDefault()?.StartsWith("; FBX") == true;
+        }
+
+        public bool Import(FbxScene scene)
+        {
+            if (_path == null) return false;
+            var objects = new Dictionary<long, object>();
+            var curveNodes = new Dictionary<long, (string name, FbxAnimLayer layer, FbxNode node, string property)>();
+            var curveLinks = new List<(FbxAnimCurve curve, long curveNode, string channel)>();
+            object current = null;
+            string array = null;
+            foreach (var line in File.ReadLines(_path).Select(l => l.Trim()))
+            {
+                var match = s_object.Match(line);
+                if (match.Success)
+                {
+                    var (kind, id, name) = (match.Groups[1].Value, long.Parse(match.Groups[2].Value), match.Groups[3].Value);
+                    current = kind switch
+                    {
+                        "Model" => new FbxNode(scene, name),
+                        "AnimationStack" => FbxAnimStack.Create(scene, name),
+                        "AnimationLayer" => FbxAnimLayer.Create(scene, name),
+                        "AnimationCurve" => new FbxAnimCurve(""),
+                        _ => null,
+                    };
+                    if (kind == "AnimationCurveNode") curveNodes[id] = (name, null, null, null);
+                    if (current != null) objects[id] = current;
+                }
+                else if (line.StartsWith("P: ") && current is FbxNode node)
+                {
+                    var v = line.Split(',').Reverse().Take(3).Reverse().Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToArray();
+                    (line.StartsWith("P: \"Lcl Translation\"") ? node.LclTranslation : node.LclRotation).Set(new FbxDouble3(v[0], v[1], v[2]));
+                }
+                else if (line.StartsWith("KeyTime:") || line.StartsWith("KeyValueFloat:")) array = line.Split(':')[0];
+                else if (line.StartsWith("a: ") && current is FbxAnimCurve curve)
+                {
+                    var values = line.Substring(3).Split(',');
+                    for (var i = 0; i < values.Length; i++)
+                        if (array == "KeyTime") curve.Keys.Add((long.Parse(values[i]), 0f));
+                        else curve.Keys[i] = (curve.Keys[i].time, float.Parse(values[i], CultureInfo.InvariantCulture));
+                }
+                else if (line.StartsWith("C: "))
+                {
+                    var parts = line.Substring(3).Split(',').Select(x => x.Trim().Trim('"')).ToArray();
+                    var (child, parent) = (long.Parse(parts[1]), long.Parse(parts[2]));
+                    objects.TryGetValue(child, out var c);
+                    objects.TryGetValue(parent, out var p);
+                    if (c is FbxNode n) (p as FbxNode ?? scene.GetRootNode()).AddChild(n);
+                    else if (c is FbxAnimLayer layer && p is FbxAnimStack stack) stack.AddMember(layer);
+                    else if (c is FbxAnimCurve animCurve) curveLinks.Add((animCurve, parent, parts[3].Substring(2)));
+                    else if (curveNodes.TryGetValue(child, out var cn))
+                        curveNodes[child] = p is FbxAnimLayer l ? (cn.name, l, cn.node, cn.property) : (cn.name, cn.layer, (FbxNode)p, parts[3]);
+                }
+            }
+            foreach (var (curve, curveNode, channel) in curveLinks)
+            {
+                var cn = curveNodes[curveNode];
+                curve.Name = channel;
+                var property = cn.property == cn.node.LclTranslation.Name ? cn.node.LclTranslation : cn.node.LclRotation;
+                property.Curves[(cn.layer, channel)] = curve;
+            }
             return true;
         }
 

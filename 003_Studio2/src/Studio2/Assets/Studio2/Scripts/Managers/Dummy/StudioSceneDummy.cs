@@ -13,6 +13,7 @@ using Entities.Animation.AnimXCurves;
 using Entities.Animation.ClipPlayer;
 using Entities.Animation.Constraints;
 using Entities.Animation.Layers;
+using Entities.Animation.TimeTransform;
 using Entities.Animator;
 using Entities.Components;
 using Entities.Components.Animation;
