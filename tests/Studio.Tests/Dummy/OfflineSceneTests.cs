@@ -35,6 +35,7 @@ namespace Studio.Tests.Dummy
     {
         readonly string _dir = Path.Combine(Path.GetTempPath(), "studio-offline-" + Guid.NewGuid());
         readonly string _dataPath = UnityEngine.Application.dataPath;
+        readonly bool _standalone = StudioRuntimeUnity.isStandaloneUnityScene;
 
         public OfflineSceneTests()
         {
@@ -49,7 +50,7 @@ namespace Studio.Tests.Dummy
         {
             base.Dispose();
             UnityEngine.Application.dataPath = _dataPath;
-            StudioRuntimeUnity.isStandaloneUnityScene = false;
+            StudioRuntimeUnity.isStandaloneUnityScene = _standalone;
             ShaderTestUIController.instance = null;
             Directory.Delete(_dir, true);
         }
