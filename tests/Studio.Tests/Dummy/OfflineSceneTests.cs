@@ -93,6 +93,37 @@ namespace Studio.Tests.Dummy
         }
 
         [Fact]
+        public async Task A_take_made_offline_joins_the_world_and_its_folder_but_is_not_deleted_while_still_syncing()
+        {
+            var scene = new StudioSceneDummy();
+            var take = new AnimationClip("take", scene.world.RootEntities[0].guid);
+            var folder = scene.FindFolderById(await scene.CreateFolder("Takes", "/"));
+
+            Assert.True(await scene.CreateClip(take));
+            await scene.UpdateAssetToFolder(take, folder);
+
+            Assert.Contains(take, scene.world.clipPlayers.SelectMany(p => p.GetClips()));
+            Assert.Equal(folder.folderId, scene.GetFolderIdForAsset(take));
+            await Assert.ThrowsAsync<Exception>(() => scene.DeleteSceneElementLACS(take));
+            await Assert.ThrowsAsync<ArgumentException>(() => scene.CreateClip(new AnimationClip("", take.mainTargetGuid)));
+            await scene.DeleteFolder(folder);
+            Assert.Equal(global::GarmeDor.models.ValueObjects.FolderId.EmptyFolderId, scene.GetFolderIdForAsset(take));
+        }
+
+        [Fact]
+        public async Task A_camera_added_offline_is_an_entity_of_the_world_until_deleted()
+        {
+            var scene = new StudioSceneDummy();
+
+            var camera = await scene.CreateDefaultAsset(RmpAssetType.Camera);
+
+            Assert.True(camera.TryGetComponent<CameraComponent>(out _));
+            Assert.Contains(camera, scene.world.RootEntities);
+            Assert.True(await scene.DeleteSceneElementEntity(camera));
+            Assert.DoesNotContain(camera, scene.world.RootEntities);
+        }
+
+        [Fact]
         public void Moving_a_layer_in_time_moves_what_it_plays_and_undo_puts_it_back()
         {
             var scene = new StudioSceneDummy();
