@@ -20,7 +20,8 @@ namespace Studio.Tests.Support
             await Boot();
             View.Create<Studio2.Scripts.UI.MessageBox.ErrorPopupPanel>();
             View.Create<Assets.Studio2.Scripts.UI.DragAndDrop.DragAndDropManager>();
-            View.Create<EntityVisualizer>();
+            View.Create<EntityVisualizer>(v => Scene.Set(v, "outlineLayers", new SerializedDictionary<string, string>
+                { ["FULLBODY"] = "OutlineFull", ["HANDS"] = "OutlineHandsOnly", ["FACE"] = "OutlineFace", ["HANDSFACE"] = "OutlineHandsFace" }));
             Presenter = View.Create<ScenePresenter>();
             var project = await Runtime.dashboardAPI.CreateProject(Runtime.teamAPI.selectedTeamId, "P");
             var scene = await Runtime.dashboardAPI.CreateScene(Runtime.teamAPI.selectedTeamId, project.project_id, "S");

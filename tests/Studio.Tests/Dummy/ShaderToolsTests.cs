@@ -1,0 +1,38 @@
+using System;
+using System.Threading.Tasks;
+using Assets.Studio2.Scripts.Views.Entities3DView;
+using Entities.Helper.Enums;
+using GarmeDor.models.assets;
+using Studio.Tests.Support;
+using Studio2.Scripts.TemporaryScripts;
+using Xunit;
+
+namespace Studio.Tests.Dummy
+{
+    /// <summary>The shader test tools' buttons on the entity selected in the open scene.</summary>
+    public class ShaderToolsTests : SceneTestBase, IDisposable
+    {
+        public new void Dispose()
+        {
+            base.Dispose();
+            ShaderTestUIController.instance = null;
+        }
+
+        [Fact]
+        public async Task The_shader_tools_ghost_the_selected_actor_and_switch_its_mesh_to_hide_the_gloves()
+        {
+            await OpenScene();
+            var actor = await ActiveScene.CreateDefaultAsset(RmpAssetType.Person);
+            var tools = View.Create<ShaderTestUIController>();
+            var shown = EntityVisualizer.Instance.FindVisualizedEntity(actor);
+            tools.SetVisibilityGhosted();
+            Assert.Equal(EntityVisibilityState.SHOWN, shown.GetVisibilityState());
+
+            Presenter.SelectSceneItem(actor);
+            tools.SetVisibilityGhosted();
+            tools.ToggleHandsOnly();
+
+            Assert.Equal((EntityVisibilityState.GHOSTED, MeshVisibilityState.HIDE_GLOVES), (shown.GetVisibilityState(), shown.GetMeshVisibilityState()));
+        }
+    }
+}
