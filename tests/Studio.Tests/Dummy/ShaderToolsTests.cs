@@ -19,7 +19,7 @@ namespace Studio.Tests.Dummy
         }
 
         [Fact]
-        public async Task The_shader_tools_ghost_the_selected_actor_and_switch_its_mesh_to_hide_the_gloves()
+        public async Task The_shader_tools_ghost_the_selected_actor_hide_its_gloves_and_follow_it_with_the_camera()
         {
             await OpenScene();
             var actor = await ActiveScene.CreateDefaultAsset(RmpAssetType.Person);
@@ -27,12 +27,16 @@ namespace Studio.Tests.Dummy
             var shown = EntityVisualizer.Instance.FindVisualizedEntity(actor);
             tools.SetVisibilityGhosted();
             Assert.Equal(EntityVisibilityState.SHOWN, shown.GetVisibilityState());
+            Entities.Entity followed = null;
+            Presenter.onRequestCameraFollow += (_, e) => followed = e.EntityToFollow;
 
             Presenter.SelectSceneItem(actor);
             tools.SetVisibilityGhosted();
             tools.ToggleHandsOnly();
+            tools.SetCameraFollow();
 
             Assert.Equal((EntityVisibilityState.GHOSTED, MeshVisibilityState.HIDE_GLOVES), (shown.GetVisibilityState(), shown.GetMeshVisibilityState()));
+            Assert.Same(actor, followed);
         }
     }
 }
