@@ -40,6 +40,7 @@ namespace Studio.Tests.Managers
                 Assert.ThrowsAny<Exception>(() => http.PostAsync($"http://127.0.0.1:{oldPort}/v1/wrong-key/recording/start", new StringContent("{}")).Result);
                 Assert.Throws<SocketException>(() => new UdpClient(new IPEndPoint(IPAddress.Loopback, golemPort)));
             }
+            typeof(AsyncThread).GetField("s_mainThreadId", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, -1); // as before the boot
             Directory.Delete(runFolder, true);
         }
     }
