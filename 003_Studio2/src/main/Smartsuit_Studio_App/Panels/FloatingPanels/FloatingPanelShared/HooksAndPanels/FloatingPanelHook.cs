@@ -23,6 +23,8 @@ namespace Jalvorix.Smartsuit.Studio
 			hookTransform = this.GetRectTransform();
 			
 			panel = FloatingPanel.Get(identity);
+			if (panel)
+				RegisterEvents();
 			HookStarted();
 		}
 		
