@@ -6,6 +6,7 @@ using Studio.Tests.Support;
 using Studio2.Scripts.DependencyInjection.Shared;
 using Studio.Scripts.Jalvorix.UI;
 using StudioRuntimes;
+using Studio2.Scripts.Managers;
 using UnityEngine;
 
 namespace Studio.Tests.Dashboard
@@ -18,16 +19,29 @@ namespace Studio.Tests.Dashboard
         protected sealed class Scene : UnityScene
         {
             public new T Create<T>(Action<T> wire = null) where T : Component => base.Create(wire);
+            public new T Prefab<T>(Action<T> wire = null) where T : Component => base.Prefab(wire);
             public static new void Set(object target, string field, object value) => UnityScene.Set(target, field, value);
+            public static new void Click(Component target, int clickCount = 1) => UnityScene.Click(target, clickCount);
+            public static T Get<T>(object target, string field)
+            {
+                for (var t = target.GetType(); t != null; t = t.BaseType)
+                    if (t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) is FieldInfo f)
+                        return (T)f.GetValue(target);
+                throw new MissingFieldException(target.GetType().Name, field);
+            }
         }
 
         protected readonly Scene View = new Scene();
         protected StudioRuntime Runtime;
+        protected string Email;
         GameObject environment;
 
         protected async Task Boot()
         {
-            (Runtime, _) = await SignedInRuntime();
+            (Runtime, Email) = await SignedInRuntime();
+            typeof(StudioRuntimeUnity).GetProperty("persistentDataPath").SetValue(null, DataPath);
+            StudioRuntimeUnity.playerPrefs = StudioPlayerPrefs.LoadFromFile(Logger);
+            StudioRuntimeUnity.mixPanelTrackingManager = new Assets.Studio2.Scripts.Managers.Dummy.StudioMixPanelTrackingManagerDummy();
             typeof(StudioRuntimeUnity).GetProperty("studio", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Runtime);
             typeof(Studio2.Scripts.DependencyInjection.DependencySolver).GetField("manager", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             environment = new GameObject("environment");
@@ -42,11 +56,45 @@ namespace Studio.Tests.Dashboard
             View.Create<UICanvasOrderController>();
         }
 
+        /// <summary>Signs the user in again, as the views built after the first sign-in would have seen it, and waits for the dashboard data.</summary>
+        protected async Task SignInAgain()
+        {
+            var loaded = new TaskCompletionSource<bool>();
+            EventHandler done = (_, _) => loaded.TrySetResult(true);
+            Runtime.dashboardAPI.onDashboardDataLoaded += done;
+            Xunit.Assert.True(await Runtime.loginAPI.SignIn(Email, PASSWORD));
+            await Within(loaded);
+            Runtime.dashboardAPI.onDashboardDataLoaded -= done;
+            PlayerLoop.Tick();
+        }
+
+        /// <summary>Runs frames until the condition holds (async handlers of the views finish in between).</summary>
+        protected static async Task Until(Func<bool> condition)
+        {
+            for (var sw = System.Diagnostics.Stopwatch.StartNew(); !condition(); await Task.Delay(10))
+            {
+                PlayerLoop.Tick();
+                if (sw.Elapsed > TimeSpan.FromSeconds(5)) throw new TimeoutException();
+            }
+        }
+
+        /// <summary>Waits for StudioRuntimeUnity.OpenScene to end: the scene active and its last step (the rating panel's action count) done.</summary>
+        protected async Task SceneOpened(global::GarmeDor.models.RmpScene scene)
+        {
+            var rating = StudioRuntimeUnity.playerPrefs.studioRatingOptions;
+            await Until(() => Scene.Get<int>(rating, "_trackedActionsPerformed") > 0);
+            await Task.Delay(50);
+            Xunit.Assert.Equal(scene.scene_id, Runtime.sceneManager.GetActiveIStudioScene()?.sceneId);
+        }
+
         public new void Dispose()
         {
             View.Dispose();
             UnityEngine.Object.DestroyImmediate(environment);
             typeof(StudioRuntimeUnity).GetProperty("studio", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            typeof(StudioRuntimeUnity).GetProperty("persistentDataPath").SetValue(null, null);
+            StudioRuntimeUnity.playerPrefs = null;
+            StudioRuntimeUnity.mixPanelTrackingManager = null;
             base.Dispose();
         }
     }

@@ -27,14 +27,30 @@ namespace Studio.Tests.Support
             var go = new GameObject(typeof(T).Name, typeof(RectTransform));
             made.Add(go);
             go.SetActive(false);
-            var c = go.AddComponent<T>();
-            for (var t = typeof(T); t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
-                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && f.GetValue(c) == null && Fresh(f.FieldType, f.Name, go) is object v)
-                        f.SetValue(c, v);
+            var c = Fill(go.AddComponent<T>());
             wire?.Invoke(c);
             go.SetActive(true);
             PlayerLoop.Tick();
+            return c;
+        }
+
+        /// <summary>A prefab (asset) of T: on a template object that never runs, its references filled as Create fills them.</summary>
+        protected T Prefab<T>(Action<T> wire = null) where T : Component
+        {
+            var go = new GameObject(typeof(T).Name, typeof(RectTransform));
+            made.Add(go);
+            go.transform.SetParent(templates.transform, false);
+            var c = Fill(go.AddComponent<T>());
+            wire?.Invoke(c);
+            return c;
+        }
+
+        static T Fill<T>(T c) where T : Component
+        {
+            for (var t = c.GetType(); t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && f.GetValue(c) == null && Fresh(f.FieldType, f.Name, c.gameObject) is object v)
+                        f.SetValue(c, v);
             return c;
         }
 
