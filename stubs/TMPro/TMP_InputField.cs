@@ -1,6 +1,6 @@
 // Stands in for TMPro.TMP_InputField: a click focuses it; while focused, the characters the host types
 // (UnityEngine.Input.TypeText) go into the text each frame, firing onValueChanged; Enter fires onSubmit
-// and ends the edit (onEndEdit), as losing the selection does. Setting text from code fires onValueChanged too, unless without notify.
+// and ends the edit (onEndEdit), as losing the selection or being disabled does. Setting text from code fires onValueChanged too, unless without notify.
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -59,6 +59,13 @@ namespace TMPro
         public override void OnDeselect(BaseEventData eventData)
         {
             base.OnDeselect(eventData);
+            EndEdit();
+        }
+
+        /// <summary>Disabled (its panel closed), it ends the edit, as Unity's DeactivateInputField does.</summary>
+        protected override void OnDisable()
+        {
+            base.OnDisable();
             EndEdit();
         }
 

@@ -24,23 +24,8 @@ namespace Studio.Tests.Dashboard
                 strip.gameObject.AddComponent<HorizontalLayoutGroup>();
                 ((RectTransform)strip.transform).sizeDelta = new Vector2(300, 100);
             });
-            DashboardProjectsPanelInstancer Instancer(ScrollRect s) => View.Create<DashboardProjectsPanelInstancer>(i => { Scene.Set(i, "prefabSource", tile.gameObject); Scene.Set(i, "container", s.content); });
-            ScrollRect Scroll() => View.Create<ScrollRect>(s =>
-            {
-                ((RectTransform)s.transform).sizeDelta = new Vector2(100, 100);
-                s.content = (RectTransform)new GameObject("content", typeof(RectTransform)).transform;
-                s.content.SetParent(s.transform, false);
-                s.content.sizeDelta = new Vector2(100, 1000);
-            });
-            var (scroll, listScroll) = (Scroll(), Scroll());
-            var (grid, list) = (Instancer(scroll), Instancer(listScroll));
-            gridScroll = scroll;
-            var panel = View.Create<DashboardProjectManager>(p =>
-            {
-                Scene.Set(p, "Instancers", new SerializedDictionary<ViewLayoutType, DashboardProjectsPanelInstancer> { [ViewLayoutType.Grid] = grid, [ViewLayoutType.List] = list });
-                Scene.Set(p, "ScrollRects", new SerializedDictionary<ViewLayoutType, ScrollRect> { [ViewLayoutType.Grid] = scroll, [ViewLayoutType.List] = listScroll });
-            });
-            scroll.onValueChanged.AddListener(panel.OnScrollRectValueChanged);
+            var panel = EntriesPanel<DashboardProjectManager, DashboardProjectsPanelInstancer>(tile, out gridScroll);
+            gridScroll.onValueChanged.AddListener(panel.OnScrollRectValueChanged);
             return panel;
         }
 

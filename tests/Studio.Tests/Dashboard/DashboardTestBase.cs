@@ -50,8 +50,14 @@ namespace Studio.Tests.Dashboard
             var manager = environment.AddComponent(typeof(StudioEnvironment).Assembly.GetType("Studio2.Scripts.DependencyInjection.DependencyInjectionManager"));
             manager.GetType().GetField("environment").SetValue(manager, env);
             environment.SetActive(true);
+            View.Create<UnityEngine.EventSystems.EventSystem>();
             View.Create<StudioUIManager>(m => Scene.Set(m, "_config", new StudioUIManager.StudioUIManagerConfig()));
-            View.Create<Studio2.Scripts.Managers.ShortcutsManager.ShortcutsManager>();
+            View.Create<Studio2.Scripts.Managers.ShortcutsManager.ShortcutsManager>(m =>
+            {
+                Scene.Set(m, "windowsShortcutsPreset", Studio.Tests.Managers.ShippedAssetTests.Preset("Windows"));
+                Scene.Set(m, "macOsShortcutsPreset", Studio.Tests.Managers.ShippedAssetTests.Preset("MacOs"));
+            });
+            View.Create<UiShortcutsContextManager>();
             View.Create<UICanvasRegister>();
             View.Create<UICanvasOrderController>();
         }
@@ -85,6 +91,36 @@ namespace Studio.Tests.Dashboard
             await Until(() => Scene.Get<int>(rating, "_trackedActionsPerformed") > 0);
             await Task.Delay(50);
             Xunit.Assert.Equal(scene.scene_id, Runtime.sceneManager.GetActiveIStudioScene()?.sceneId);
+        }
+
+        /// <summary>The keys pressed down one after the other, then let go, a frame each.</summary>
+        protected static void Press(params UnityEngine.InputSystem.Key[] keys)
+        {
+            foreach (var key in keys) { UnityEngine.InputSystem.Keyboard.current[key].SetPressed(true); PlayerLoop.Tick(); }
+            foreach (var key in keys) UnityEngine.InputSystem.Keyboard.current[key].SetPressed(false);
+            PlayerLoop.Tick();
+        }
+
+        /// <summary>A dashboard panel as its scene holds it: a grid and a list instancer of the tile prefab, each in its scroll rect's content.</summary>
+        protected P EntriesPanel<P, I>(Component tile, out UnityEngine.UI.ScrollRect gridScroll) where P : Component where I : Component
+        {
+            UnityEngine.UI.ScrollRect Scroll() => View.Create<UnityEngine.UI.ScrollRect>(s =>
+            {
+                ((RectTransform)s.transform).sizeDelta = new Vector2(100, 100);
+                s.content = (RectTransform)new GameObject("content", typeof(RectTransform)).transform;
+                s.content.SetParent(s.transform, false);
+                s.content.sizeDelta = new Vector2(100, 1000);
+            });
+            I Instancer(UnityEngine.UI.ScrollRect s) => View.Create<I>(i => { Scene.Set(i, "prefabSource", tile.gameObject); Scene.Set(i, "container", s.content); });
+            var (grid, list) = (Scroll(), Scroll());
+            gridScroll = grid;
+            return View.Create<P>(p =>
+            {
+                if (Scene.Get<object>(p, "SortingController") is Component sorting)
+                    Scene.Set(sorting, "_sortingTypeDropdown", sorting.gameObject.AddComponent<Assets.Studio2.Scripts.UI.Dropdowns.GenericDropdown.GenericDropdownField>());
+                Scene.Set(p, "Instancers", new SerializedDictionary<ViewLayoutType, I> { [ViewLayoutType.Grid] = Instancer(grid), [ViewLayoutType.List] = Instancer(list) });
+                Scene.Set(p, "ScrollRects", new SerializedDictionary<ViewLayoutType, UnityEngine.UI.ScrollRect> { [ViewLayoutType.Grid] = grid, [ViewLayoutType.List] = list });
+            });
         }
 
         public new void Dispose()
