@@ -37,10 +37,8 @@ namespace Studio.Tests.UI
             Directory.CreateDirectory(StudioRuntimeUnity.ErrorLogFilePath);
             foreach (var log in StudioRuntimeUnity.StudioLogFiles)
                 File.WriteAllText(Path.Combine(StudioRuntimeUnity.LogFilePath, log + ".log"), log + " lines");
-            StudioRuntimeUnity.playerPrefs = new StudioPlayerPrefs();
             StudioRuntimeUnity.mixPanelTrackingManager = new StudioMixPanelTrackingManager("test");
             StudioRuntimeUnity.mixpanelEventPublisher = this;
-            View.Create<EventSystem>();
             await base.Boot();
             // The test's thread is Unity's main thread; it changes across awaits, and a booted Studio may have left another one set.
             AsyncThread.ForceRunOnSameThreadForDebugging = true;
