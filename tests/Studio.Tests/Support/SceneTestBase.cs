@@ -22,11 +22,15 @@ namespace Studio.Tests.Support
             View.Create<Assets.Studio2.Scripts.UI.DragAndDrop.DragAndDropManager>();
             View.Create<EntityVisualizer>();
             Presenter = View.Create<ScenePresenter>();
+            BeforeSceneOpens();
             var project = await Runtime.dashboardAPI.CreateProject(Runtime.teamAPI.selectedTeamId, "P");
             var scene = await Runtime.dashboardAPI.CreateScene(Runtime.teamAPI.selectedTeamId, project.project_id, "S");
             ActiveScene = await Runtime.OpenScene(scene.team_id, project.project_id, scene.scene_id, null, true, true);
             UnityEngine.PlayerLoop.Tick();
         }
+
+        /// <summary>Views that follow the presenter (built after it, as the scene's execution order has them) go here.</summary>
+        protected virtual void BeforeSceneOpens() { }
 
         public new void Dispose()
         {
