@@ -40,6 +40,11 @@ namespace Studio.Tests.SceneView
         /// <summary>The rows a section shows.</summary>
         protected T[] Rows<T>(SceneElementType type) where T : SceneOutlinerEntry => Sections[type].GetComponentsInChildren<T>().Where(e => e.value != null).ToArray();
 
+        sealed class Input : UnityScene { public static void Tap(Component c) => Click(c); }
+
+        /// <summary>A left click on the control, as the input module gives it.</summary>
+        protected static void Click(Component target) => Input.Tap(target);
+
         public new void Dispose()
         {
             base.Dispose();

@@ -4,6 +4,11 @@ using Assets.Studio2.Scripts.Views.SceneView;
 using Assets.Studio2.Scripts.Views.SceneView.Entries;
 using GarmeDor.models.assets;
 using StudioRuntimes.Utilities;
+using Assets.Studio2.Scripts.Views.Entities3DView;
+using Entities.Components;
+using Entities.Components.Animation;
+using Entities.Helper.Enums;
+using Studio2.Scripts.UI.MouseBehaviours;
 using Xunit;
 
 namespace Studio.Tests.SceneView
@@ -26,6 +31,61 @@ namespace Studio.Tests.SceneView
             ActiveScene = await Runtime.OpenScene(team, project, scene, null, false, false);
             UnityEngine.PlayerLoop.Tick();
             Assert.Equal(new[] { actor.name }, Rows<SceneOutlinerActorEntry>(SceneElementType.Actor).Select(r => r.displayName));
+        }
+
+        [Fact]
+        public async Task Renames_visibility_changes_and_removals_in_the_scene_show_in_the_outliner()
+        {
+            await OpenScene();
+            var actor = await ActiveScene.CreateDefaultAsset(RmpAssetType.Person);
+            UnityEngine.PlayerLoop.Tick();
+            var row = Rows<SceneOutlinerActorEntry>(SceneElementType.Actor).Single();
+
+            ActiveScene.RenameEntity(actor, "Ada");
+            ActiveScene.ChangeEntityVisibilityState(actor.GetComponent<AnimatableComponent>(), EntityVisibilityState.HIDE);
+            UnityEngine.PlayerLoop.Tick();
+            Assert.Equal("Ada", row.displayName);
+            Assert.True(row.ShowVisibilityIcon);
+
+            await ActiveScene.DeleteSceneElement(actor);
+            UnityEngine.PlayerLoop.Tick();
+            Assert.Empty(Rows<SceneOutlinerActorEntry>(SceneElementType.Actor));
+        }
+
+        [Fact]
+        public async Task Clicking_an_actor_row_selects_it_outlines_it_in_3d_and_gives_it_transform_handles()
+        {
+            await OpenScene();
+            var actor = await ActiveScene.CreateDefaultAsset(RmpAssetType.Person);
+            UnityEngine.PlayerLoop.Tick();
+            var row = Rows<SceneOutlinerActorEntry>(SceneElementType.Actor).Single();
+
+            Click(row.GetComponentInChildren<DoubleClickUIBehaviour>());
+            Assert.True(row.isSelected);
+            Assert.Same(row.value, Presenter.SelectedSceneItem);
+            Assert.True(EntityVisualizer.Instance.FindVisualizedEntity(actor).IsOutlineVisible());
+            Assert.Same(actor, ((UIActor)row.value).Transform.Position.Entity);
+            Assert.True(((UIActor)row.value).Transform.Position.IsAvailable);
+
+            Presenter.ClearSceneItemSelection();
+            Assert.False(row.isSelected);
+            Assert.False(EntityVisualizer.Instance.FindVisualizedEntity(actor).IsOutlineVisible());
+        }
+
+        [Fact]
+        public async Task Typing_a_new_name_into_a_selected_actor_row_renames_the_actor()
+        {
+            await OpenScene();
+            var actor = await ActiveScene.CreateDefaultAsset(RmpAssetType.Person);
+            UnityEngine.PlayerLoop.Tick();
+            var row = Rows<SceneOutlinerActorEntry>(SceneElementType.Actor).Single();
+
+            row.value.RaiseOnStartRenameRequested();
+            Assert.True(row.IsBeingRenamed);
+            row.RequestRename("Ada");
+            UnityEngine.PlayerLoop.Tick();
+            Assert.Equal("Ada", actor.name);
+            Assert.Equal("Ada", row.displayName);
         }
     }
 }

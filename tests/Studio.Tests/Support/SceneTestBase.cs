@@ -20,7 +20,8 @@ namespace Studio.Tests.Support
             await Boot();
             View.Create<Studio2.Scripts.UI.MessageBox.ErrorPopupPanel>();
             View.Create<Assets.Studio2.Scripts.UI.DragAndDrop.DragAndDropManager>();
-            View.Create<EntityVisualizer>();
+            View.Create<EntityVisualizer>(v => Scene.Set(v, "outlineLayers", new SerializedDictionary<string, string>
+                { ["FULLBODY"] = "Outline", ["HANDS"] = "OutlineHands", ["FACE"] = "OutlineFace", ["HANDSFACE"] = "OutlineHandsFace" }));
             Presenter = View.Create<ScenePresenter>();
             BeforeSceneOpens();
             var project = await Runtime.dashboardAPI.CreateProject(Runtime.teamAPI.selectedTeamId, "P");
