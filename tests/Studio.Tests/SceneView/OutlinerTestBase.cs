@@ -1,9 +1,14 @@
 using System.Linq;
+using System.Threading.Tasks;
 using Assets.Studio2.Scripts.Views.SceneView;
 using Assets.Studio2.Scripts.Views.SceneView.Entries;
 using Studio.Tests.Support;
 using StudioRuntimes.Utilities;
+using Assets.Studio2.Scripts.UI.Elements;
+using Assets.Studio2.Scripts.Views.HelpAndSupportView.KeyboardShortcuts;
+using Studio2.Scripts.Views.ContextMenuView;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 namespace Studio.Tests.SceneView
 {
@@ -11,6 +16,8 @@ namespace Studio.Tests.SceneView
     public abstract class OutlinerTestBase : SceneTestBase
     {
         protected SceneOutlinerView Outliner;
+        protected ContextMenuPanel Menu;
+        protected ConfirmationDialogPanel Confirmation;
         protected readonly SerializedDictionary<SceneElementType, SceneOutlinerInstancer> Sections = new();
         readonly GameObject assets = Inactive();
 
@@ -25,6 +32,9 @@ namespace Studio.Tests.SceneView
 
         protected override void BeforeSceneOpens()
         {
+            Menu = View.Create<ContextMenuPanel>(p => Scene.Set(p.GetComponentInChildren<ContextMenuViewManager>(true), "prefabSource", Prefab<ContextMenuViewEntry>(
+                e => Scene.Set(e.GetComponentInChildren<ShortcutKeysManager>(true), "prefabSource", Prefab<KeyEntry>().gameObject)).gameObject));
+            Confirmation = View.Create<ConfirmationDialogPanel>();
             var clip = Prefab<SceneOutlinerClipEntry>().gameObject;
             Section<SceneOutlinerInstancerActor, SceneOutlinerActorEntry>(SceneElementType.Actor);
             Section<SceneOutlinerInstancerCharacter, SceneOutlinerCharacterEntry>(SceneElementType.Character);
@@ -35,6 +45,31 @@ namespace Studio.Tests.SceneView
             Section<SceneOutlinerInstancerClipFolder, SceneOutlinerClipFolderEntry>(SceneElementType.ClipFolder, Prefab<SceneOutlinerClipFolderEntry>(
                 f => Scene.Set(f.GetComponentInChildren<SceneOutlinerInstancerClip>(true), "prefabSource", clip)).gameObject);
             Outliner = View.Create<SceneOutlinerView>(v => Scene.Set(v, "_entryInstancers", Sections));
+        }
+
+        /// <summary>Closes the open scene and opens it again from its local copy.</summary>
+        protected async Task Reopen()
+        {
+            var (team, project, scene) = (ActiveScene.teamId, ActiveScene.projectId, ActiveScene.sceneId);
+            Runtime.UnloadScene(scene);
+            ActiveScene = await Runtime.OpenScene(team, project, scene, null, false, false);
+            PlayerLoop.Tick();
+        }
+
+        /// <summary>Right-clicks the row and picks the menu's item at that path of titles.</summary>
+        protected void Choose(SceneOutlinerEntry row, params string[] path)
+        {
+            row.GetComponentInChildren<RightClickContextMenu>().OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right });
+            var items = Menu.MenuItems.ToList();
+            foreach (var title in path[..^1]) items = items.Single(i => i.Title == title).subOptions.ToList();
+            items.Single(i => i.Title == path[^1]).Action();
+            PlayerLoop.Tick();
+        }
+
+        /// <summary>Runs frames until the condition holds (work the program awaits finishes on its own time), for at most five seconds.</summary>
+        protected static async Task Until(System.Func<bool> condition)
+        {
+            for (var i = 0; i < 500 && !condition(); i++) { await Task.Delay(10); PlayerLoop.Tick(); }
         }
 
         /// <summary>The rows a section shows.</summary>

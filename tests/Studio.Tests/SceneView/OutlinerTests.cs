@@ -87,5 +87,45 @@ namespace Studio.Tests.SceneView
             Assert.Equal("Ada", actor.name);
             Assert.Equal("Ada", row.displayName);
         }
+    
+        [Fact]
+        public async Task A_folded_section_stays_folded_in_the_next_scene_counts_new_entries_and_the_outliner_hides_while_recording()
+        {
+            await OpenScene();
+            var actors = Sections[SceneElementType.Actor];
+            actors.ToggleExpanded();
+            await ActiveScene.CreateDefaultAsset(RmpAssetType.Person);
+            UnityEngine.PlayerLoop.Tick();
+            Assert.True(actors.ShowLabelForNewNumberOfEntries);
+            Assert.Equal("1", actors.NumberOfEntriesString);
+
+            await Reopen();
+            Assert.False(actors.IsExpanded);
+            Assert.True(Sections[SceneElementType.Clip].IsExpanded);
+
+            StudioUIManager.uiContextManager.SetIsRecording(true);
+            Assert.False(Outliner.ShowPanel);
+        }
+    
+        [Fact]
+        public async Task Removing_an_actor_from_its_menu_asks_first_and_cancel_keeps_it()
+        {
+            await OpenScene();
+            var actor = await ActiveScene.CreateDefaultAsset(RmpAssetType.Person);
+            UnityEngine.PlayerLoop.Tick();
+            var row = Rows<SceneOutlinerActorEntry>(SceneElementType.Actor).Single();
+
+            Choose(row, "Remove from scene");
+            Assert.True(Confirmation.IsVisible);
+            Assert.Contains(actor.name, Confirmation.Description);
+            Confirmation.OnCancel();
+            Assert.Contains(actor, ActiveScene.world.RootEntities);
+
+            Choose(row, "Remove from scene");
+            Confirmation.OnConfirm();
+            await Until(() => !ActiveScene.world.RootEntities.Contains(actor));
+            Assert.DoesNotContain(actor, ActiveScene.world.RootEntities);
+            Assert.Empty(Rows<SceneOutlinerActorEntry>(SceneElementType.Actor));
+        }
     }
 }
