@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading.Tasks;
+using Example;
+using UnityEngine;
+using Xunit;
+
+namespace Studio.Tests.Managers
+{
+    /// <summary>Studio started as the example starts it; what the boot set globally is put back afterwards.</summary>
+    [Collection("Unity")]
+    public class BootedStudioTests : IDisposable
+    {
+        readonly string runFolder = Directory.CreateTempSubdirectory("studio-booted-").FullName;
+        readonly StudioBoot boot;
+
+        public BootedStudioTests()
+        {
+            typeof(Studio2Environment).GetField("s_lazyEnvironment", BindingFlags.NonPublic | BindingFlags.Static)
+                .SetValue(null, new Lazy<global::GarmeDor.models.auth.AuthEnvironment>(() => global::GarmeDor.models.auth.AuthEnvironment.PRODUCTION));
+            boot = StudioBoot.Start(runFolder);
+            Assert.True(boot.RunUntil(() => boot.Splash?.ProgressLines.Contains("INITIALIZATION COMPLETE") == true, TimeSpan.FromSeconds(60)));
+        }
+
+        public void Dispose()
+        {
+            boot.Dispose();
+            typeof(AsyncThread).GetField("s_mainThreadId", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, -1);
+            typeof(Application).GetProperty(nameof(Application.HasQuit)).SetValue(null, false);
+            Directory.Delete(runFolder, true);
+        }
+
+        static int FreePort(bool udp = false)
+        {
+            using var socket = new Socket(AddressFamily.InterNetwork, udp ? SocketType.Dgram : SocketType.Stream, udp ? ProtocolType.Udp : ProtocolType.Tcp);
+            socket.Bind(new IPEndPoint(IPAddress.Loopback, 0));
+            return ((IPEndPoint)socket.LocalEndPoint).Port;
+        }
+
+        [Fact]
+        public void Changing_the_command_api_port_or_adding_a_golem_port_in_the_settings_restarts_those_listeners()
+        {
+            var settings = StudioRuntimeUnity.studioSettingsOptions;
+            int oldPort = settings.commandApiPort.Value, newPort = FreePort(), golemPort = FreePort(udp: true);
+
+            settings.commandApiPort.Value = newPort;
+            settings.sonyGolemListenPorts.Add(golemPort);
+
+            using var http = new HttpClient();
+            var answer = http.PostAsync($"http://127.0.0.1:{newPort}/v1/wrong-key/recording/start", new StringContent("{}")).Result;
+            Assert.Equal(HttpStatusCode.Unauthorized, answer.StatusCode);
+            Assert.ThrowsAny<Exception>(() => http.PostAsync($"http://127.0.0.1:{oldPort}/v1/wrong-key/recording/start", new StringContent("{}")).Result);
+            Assert.Throws<SocketException>(() => new UdpClient(new IPEndPoint(IPAddress.Loopback, golemPort)));
+        }
+
+        [Fact]
+        public void Closing_the_window_waits_for_the_exit_work_then_quits()
+        {
+            var exitWork = new TaskCompletionSource();
+            Func<object, EventArgs, Task> onExit = (_, _) => exitWork.Task;
+            StudioRuntimeUnity.onApplicationExit += onExit;
+            try
+            {
+                Application.Quit();
+                boot.RunUntil(() => false, TimeSpan.FromMilliseconds(200));
+                Assert.False(Application.HasQuit); // refused while the exit work runs
+
+                exitWork.SetResult();
+                Assert.True(boot.RunUntil(() => Application.HasQuit, TimeSpan.FromSeconds(10)));
+            }
+            finally { StudioRuntimeUnity.onApplicationExit -= onExit; }
+        }
+    }
+}
