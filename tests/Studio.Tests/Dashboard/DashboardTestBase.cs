@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using Studio2.Scripts.UI.ColorManagement;
 using System.Reflection;
 using System.Threading.Tasks;
 using Studio.Tests.Runtime;
@@ -12,7 +14,7 @@ using UnityEngine;
 namespace Studio.Tests.Dashboard
 {
     /// <summary>A signed-in runtime behind StudioRuntimeUnity, the dependency-injection environment and the UI manager, as the
-    /// dashboard scene holds them; views are built with the Unity scene helper.</summary>
+    /// dashboard scene holds them, with player prefs, log files and a colour theme of its own; views are built with the Unity scene helper.</summary>
     [Xunit.Collection("Unity")]
     public abstract class DashboardTestBase : RuntimeTestBase, IDisposable
     {
@@ -21,7 +23,6 @@ namespace Studio.Tests.Dashboard
             public new T Create<T>(Action<T> wire = null) where T : Component => base.Create(wire);
             public new T Prefab<T>(Action<T> wire = null) where T : Component => base.Prefab(wire);
             public static new void Set(object target, string field, object value) => UnityScene.Set(target, field, value);
-            public static new void Click(Component target, int clickCount = 1) => UnityScene.Click(target, clickCount);
             public static T Get<T>(object target, string field)
             {
                 for (var t = target.GetType(); t != null; t = t.BaseType)
@@ -35,13 +36,20 @@ namespace Studio.Tests.Dashboard
         protected StudioRuntime Runtime;
         protected string Email;
         GameObject environment;
+        string persistentDataPath;
+        static readonly PropertyInfo DataFolder = typeof(StudioRuntimeUnity).GetProperty(nameof(StudioRuntimeUnity.persistentDataPath));
+        Studio2.Scripts.Managers.StudioPlayerPrefs playerPrefs;
 
         protected async Task Boot()
         {
             (Runtime, Email) = await SignedInRuntime();
-            typeof(StudioRuntimeUnity).GetProperty("persistentDataPath").SetValue(null, DataPath);
-            StudioRuntimeUnity.playerPrefs = StudioPlayerPrefs.LoadFromFile(Logger);
+            (persistentDataPath, playerPrefs) = (StudioRuntimeUnity.persistentDataPath, StudioRuntimeUnity.playerPrefs);
+            DataFolder.SetValue(null, DataPath);
+            StudioRuntimeUnity.playerPrefs = Studio2.Scripts.Managers.StudioPlayerPrefs.LoadFromFile(Logger);
             StudioRuntimeUnity.mixPanelTrackingManager = new Assets.Studio2.Scripts.Managers.Dummy.StudioMixPanelTrackingManagerDummy();
+            typeof(StudioRuntimeUnity).GetMethod("InitializeLogFileFolders", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            foreach (var log in StudioRuntimeUnity.StudioLogFiles)
+                File.AppendAllText(Path.Combine(StudioRuntimeUnity.LogFilePath, StudioRuntimeUnity.GetLogFileName(log)), "");
             typeof(StudioRuntimeUnity).GetProperty("studio", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Runtime);
             typeof(Studio2.Scripts.DependencyInjection.DependencySolver).GetField("manager", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             environment = new GameObject("environment");
@@ -50,6 +58,10 @@ namespace Studio.Tests.Dashboard
             var manager = environment.AddComponent(typeof(StudioEnvironment).Assembly.GetType("Studio2.Scripts.DependencyInjection.DependencyInjectionManager"));
             manager.GetType().GetField("environment").SetValue(manager, env);
             environment.SetActive(true);
+            var theme = new ColorTheme();
+            Scene.Set(theme, "studioColors", new SerializedDictionary<StudioColorTags, Color> { [StudioColorTags.ColorNotFound] = Color.magenta });
+            View.Create<StudioColorManager>(m => Scene.Set(m, "_config", new StudioColorManager.StudioColorManagerConfig { currentTheme = theme }));
+            View.Create<StudioIconManager>(m => Scene.Set(m, "_config", BlankArt(new StudioIconManager.StudioIconManagerConfig())));
             View.Create<UnityEngine.EventSystems.EventSystem>();
             View.Create<StudioUIManager>(m => Scene.Set(m, "_config", new StudioUIManager.StudioUIManagerConfig()));
             View.Create<Studio2.Scripts.Managers.ShortcutsManager.ShortcutsManager>(m =>
@@ -123,13 +135,28 @@ namespace Studio.Tests.Dashboard
             });
         }
 
+        /// <summary>The icon set as the scene's asset holds it, every icon a blank placeholder: each sprite, and each enum- or bool-keyed sprite table full.</summary>
+        static T BlankArt<T>(T config)
+        {
+            foreach (var f in config.GetType().GetFields())
+            {
+                var t = f.FieldType;
+                if (t == typeof(Sprite)) f.SetValue(config, new Sprite());
+                else if (t.IsGenericType && t.GetGenericArguments() is [var key, var value] && value == typeof(Sprite) && (key.IsEnum || key == typeof(bool)))
+                    foreach (var k in key.IsEnum ? Enum.GetValues(key) : new object[] { false, true })
+                        ((System.Collections.IDictionary)f.GetValue(config))[k] = new Sprite();
+                else if (t.IsClass && t.IsNested && f.GetValue(config) is object nested) BlankArt(nested);
+            }
+            return config;
+        }
+
         public new void Dispose()
         {
             View.Dispose();
             UnityEngine.Object.DestroyImmediate(environment);
             typeof(StudioRuntimeUnity).GetProperty("studio", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            typeof(StudioRuntimeUnity).GetProperty("persistentDataPath").SetValue(null, null);
-            StudioRuntimeUnity.playerPrefs = null;
+            DataFolder.SetValue(null, persistentDataPath);
+            StudioRuntimeUnity.playerPrefs = playerPrefs;
             StudioRuntimeUnity.mixPanelTrackingManager = null;
             base.Dispose();
         }
