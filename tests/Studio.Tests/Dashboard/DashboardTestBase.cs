@@ -96,11 +96,21 @@ namespace Studio.Tests.Dashboard
             }
         }
 
+        /// <summary>Runs frames until the value is there, and gives it.</summary>
+        protected static async Task<T> Until<T>(Func<T> value) where T : class
+        {
+            T found = null;
+            await Until(() => (found = value()) != null);
+            return found;
+        }
+
         /// <summary>Waits for StudioRuntimeUnity.OpenScene to end: the scene active and its last step (the rating panel's action count) done.</summary>
+        int scenesOpened;
         protected async Task SceneOpened(global::GarmeDor.models.RmpScene scene)
         {
             var rating = StudioRuntimeUnity.playerPrefs.studioRatingOptions;
-            await Until(() => Scene.Get<int>(rating, "_trackedActionsPerformed") > 0);
+            await Until(() => Scene.Get<int>(rating, "_trackedActionsPerformed") > scenesOpened);
+            scenesOpened++;
             await Task.Delay(50);
             Xunit.Assert.Equal(scene.scene_id, Runtime.sceneManager.GetActiveIStudioScene()?.sceneId);
         }
