@@ -8,6 +8,7 @@ using global::GarmeDor.models.inputs;
 using global::GarmeDor.models.ValueObjects;
 using Studio2.Scripts.Models;
 using Studio2.Scripts.FilteredEventLists;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -70,6 +71,26 @@ namespace Studio.Tests.Dashboard
             var copy = await Until(() => Runtime.dashboardAPI.dashboardData.scenes.SingleOrDefault(s => s.name == "Boxing"));
             await SceneOpened(copy);
             Assert.Equal(global::GarmeDor.models.RmpProject.SAMPLE_PROJECT_NAME, StudioUIManager.config.selectedProject.Value.name);
+        }
+    
+        [Fact]
+        public async Task Promo_tiles_show_the_downloaded_image_or_the_fallback_and_a_studio_link_opens_its_dashboard_tab()
+        {
+            var image = $"{Server.BaseUrl}/files/promo/1.png";
+            (await new System.Net.Http.HttpClient().PutAsync(image, new System.Net.Http.ByteArrayContent(new byte[] { 1, 2, 3 }))).EnsureSuccessStatusCode();
+            Server.PromoTiles.Add(new JObject { ["Id"] = "1", ["Title"] = "New motions", ["ImageUrl"] = image, ["Link"] = "studio/dashboard/motion-library", ["CreatedAt"] = 1 });
+            Server.PromoTiles.Add(new JObject { ["Id"] = "2", ["Title"] = "Tips", ["ImageUrl"] = "tips", ["CreatedAt"] = 2 });
+            await Boot();
+            var tiles = View.Create<DashboardHomePromoTilesInstancer>(i => Scene.Set(i, "prefabSource", View.Prefab<DashboardHomePromoTile>().gameObject));
+            await Runtime.teamAPI.SelectTeam(Runtime.teamAPI.selectedTeamId);
+            var (news, tips) = await Until(() => tiles.GetComponentsInChildren<DashboardHomePromoTile>() is { Length: 2 } t && !t[0].ShowFallbackThumbnail ? (t[0], t[1]) : default);
+            Assert.Equal(("New motions", true), (news.displayName, news.HasLink));
+            Assert.True(tips.ShowFallbackThumbnail); // no image shipped under that name
+            tips.RequestSelect();
+            Assert.Equal(DashboardPanelsEnum.Home, StudioUIManager.uiContextManager.selectedDashboardPanelView.Value);
+
+            news.RequestSelect();
+            Assert.Equal(DashboardPanelsEnum.MotionLibrary, StudioUIManager.uiContextManager.selectedDashboardPanelView.Value);
         }
     }
 }

@@ -58,6 +58,8 @@ namespace Studio.Tests.Dashboard
             var manager = environment.AddComponent(typeof(StudioEnvironment).Assembly.GetType("Studio2.Scripts.DependencyInjection.DependencyInjectionManager"));
             manager.GetType().GetField("environment").SetValue(manager, env);
             environment.SetActive(true);
+            StudioUIManager.Initialize(StudioRuntimeUnity.sceneAssetDownloader, StudioRuntimeUnity.s_InfoManager);
+            Studio2.Scripts.FilteredEventLists.FilteredEventListRuleManager.SetDashboardAPI(Runtime.dashboardAPI);
             var theme = new ColorTheme();
             Scene.Set(theme, "studioColors", new SerializedDictionary<StudioColorTags, Color> { [StudioColorTags.ColorNotFound] = Color.magenta });
             View.Create<StudioColorManager>(m => Scene.Set(m, "_config", new StudioColorManager.StudioColorManagerConfig { currentTheme = theme }));
@@ -97,10 +99,10 @@ namespace Studio.Tests.Dashboard
         }
 
         /// <summary>Runs frames until the value is there, and gives it.</summary>
-        protected static async Task<T> Until<T>(Func<T> value) where T : class
+        protected static async Task<T> Until<T>(Func<T> value)
         {
-            T found = null;
-            await Until(() => (found = value()) != null);
+            T found = default;
+            await Until(() => !Equals(found = value(), default(T)));
             return found;
         }
 
@@ -168,6 +170,7 @@ namespace Studio.Tests.Dashboard
             DataFolder.SetValue(null, persistentDataPath);
             StudioRuntimeUnity.playerPrefs = playerPrefs;
             StudioRuntimeUnity.mixPanelTrackingManager = null;
+            StudioUIManager.Initialize(null, null);
             base.Dispose();
         }
     }
