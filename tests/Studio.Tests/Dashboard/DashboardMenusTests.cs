@@ -53,5 +53,21 @@ namespace Studio.Tests.Dashboard
             Assert.Null(Runtime.loginAPI.user);
             Assert.False(menu.IsVisible);
         }
+    
+        [Fact]
+        public async Task Onboarding_opens_on_a_users_first_sign_in_only_and_turns_its_pages()
+        {
+            await Boot();
+            var onboarding = OnCanvas<Assets.Studio2.Scripts.Views.DashboardView.OnboardingPanel>();
+            await SignInAgain();
+            Assert.True(onboarding.IsVisible);
+            Assert.Contains(Runtime.loginAPI.user.userId, StudioRuntimeUnity.playerPrefs.firstTimeLoggedUsers);
+            onboarding.SetOnboardingPage(Assets.Studio2.Scripts.Views.DashboardView.OnboardingPanel.OnboardingPage.Third);
+            Assert.Equal(3, onboarding.OnboardingInt);
+            onboarding.CloseFloatingPanel();
+
+            await SignInAgain();
+            Assert.False(onboarding.IsVisible);
+        }
     }
 }

@@ -76,6 +76,14 @@ namespace Studio.Tests.Dashboard
             View.Create<UICanvasOrderController>();
         }
 
+        StudioCanvas canvas;
+        /// <summary>A panel placed on a Studio canvas, as floating panels are, so it can be brought to the front.</summary>
+        protected T OnCanvas<T>(Action<T> wire = null) where T : Component => View.Create<T>(p =>
+        {
+            p.transform.SetParent((canvas ??= View.Create<StudioCanvas>()).transform, false);
+            wire?.Invoke(p);
+        });
+
         /// <summary>Signs the user in again, as the views built after the first sign-in would have seen it, and waits for the dashboard data.</summary>
         protected async Task SignInAgain()
         {
