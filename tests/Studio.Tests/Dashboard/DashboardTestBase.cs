@@ -46,7 +46,7 @@ namespace Studio.Tests.Dashboard
             (persistentDataPath, playerPrefs) = (StudioRuntimeUnity.persistentDataPath, StudioRuntimeUnity.playerPrefs);
             DataFolder.SetValue(null, DataPath);
             StudioRuntimeUnity.playerPrefs = Studio2.Scripts.Managers.StudioPlayerPrefs.LoadFromFile(Logger);
-            StudioRuntimeUnity.mixPanelTrackingManager = new Assets.Studio2.Scripts.Managers.Dummy.StudioMixPanelTrackingManagerDummy();
+            StudioRuntimeUnity.mixPanelTrackingManager ??= new Assets.Studio2.Scripts.Managers.Dummy.StudioMixPanelTrackingManagerDummy();
             typeof(StudioRuntimeUnity).GetMethod("InitializeLogFileFolders", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
             foreach (var log in StudioRuntimeUnity.StudioLogFiles)
                 File.AppendAllText(Path.Combine(StudioRuntimeUnity.LogFilePath, StudioRuntimeUnity.GetLogFileName(log)), "");
