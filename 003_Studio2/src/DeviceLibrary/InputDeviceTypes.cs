@@ -1,23 +1,23 @@
 namespace DeviceLibrary
 {
-    /// <summary>The part of the body (or the role) an input device covers.</summary>
+    /// <summary>The part of the body (or the role) an input device covers; the other spellings the code uses are the same values.</summary>
     public enum InputDeviceTypes
     {
         NONE,
         SUIT,
-        suit,
-        Body,
+        suit = SUIT,
+        Body = SUIT,
         LEFT_HAND,
-        LeftHand,
-        gloveLeft,
-        SMARTGLOVE_LEFT,
+        LeftHand = LEFT_HAND,
+        gloveLeft = LEFT_HAND,
+        SMARTGLOVE_LEFT = LEFT_HAND,
         RIGHT_HAND,
-        RightHand,
-        gloveRight,
-        SMARTGLOVE_RIGHT,
+        RightHand = RIGHT_HAND,
+        gloveRight = RIGHT_HAND,
+        SMARTGLOVE_RIGHT = RIGHT_HAND,
         FACECAP,
-        face,
-        FACE_MOUNT,
+        face = FACECAP,
+        FACE_MOUNT = FACECAP,
         COIL,
         COIL_PRO,
     }

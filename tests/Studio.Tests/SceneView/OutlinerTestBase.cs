@@ -1,4 +1,13 @@
+using System.Collections.Generic;
 using System.Linq;
+using DorvaTix;
+using Entities;
+using Entities.Animation.ClipPlayer;
+using Entities.Components;
+using Entities.Components.LiveInput;
+using EntityTypes;
+using Stubs.DeviceService;
+using Xunit;
 using System.Threading.Tasks;
 using Assets.Studio2.Scripts.Views.SceneView;
 using Assets.Studio2.Scripts.Views.SceneView.Entries;
@@ -13,13 +22,18 @@ using UnityEngine.EventSystems;
 namespace Studio.Tests.SceneView
 {
     /// <summary>The scene outliner as the Studio canvas holds it: its seven section instancers, each with its entry prefab, over the scene presenter.</summary>
-    public abstract class OutlinerTestBase : SceneTestBase
+    public abstract class OutlinerTestBase : SceneTestBase, System.IDisposable
     {
         protected SceneOutlinerView Outliner;
         protected ContextMenuPanel Menu;
         protected ConfirmationDialogPanel Confirmation;
         protected readonly SerializedDictionary<SceneElementType, SceneOutlinerInstancer> Sections = new();
         readonly GameObject assets = Inactive();
+        static readonly System.Reflection.PropertyInfo Profiler = typeof(StudioRuntimeUnity).GetProperty(nameof(StudioRuntimeUnity.jalvorixProfiler));
+        readonly Studio2.Scripts.Managers.IStudioMixPanelTrackingManager tracking = StudioRuntimeUnity.mixPanelTrackingManager;
+
+        /// <summary>The analytics the start sets up, its dummy here.</summary>
+        protected OutlinerTestBase() => StudioRuntimeUnity.mixPanelTrackingManager = new Assets.Studio2.Scripts.Managers.Dummy.StudioMixPanelTrackingManagerDummy();
 
         static GameObject Inactive() { var a = new GameObject("assets"); a.SetActive(false); return a; }
 
@@ -35,6 +49,10 @@ namespace Studio.Tests.SceneView
             Menu = View.Create<ContextMenuPanel>(p => Scene.Set(p.GetComponentInChildren<ContextMenuViewManager>(true), "prefabSource", Prefab<ContextMenuViewEntry>(
                 e => Scene.Set(e.GetComponentInChildren<ShortcutKeysManager>(true), "prefabSource", Prefab<KeyEntry>().gameObject)).gameObject));
             Confirmation = View.Create<ConfirmationDialogPanel>();
+            View.Create<Assets.Studio2.Scripts.Views.UserRatingView.UserRatingPanel>();
+            Profiler.SetValue(null, View.Create<JalvorixProfilerManager>());
+            Studio2.Scripts.Managers.ShortcutsManager.ShortcutsManager.instance.SetShortcutsPreset(
+                Managers.ShippedAssetTests.Preset(SystemInfo.operatingSystemFamily == OperatingSystemFamily.Windows ? "Windows" : "MacOs"));
             var clip = Prefab<SceneOutlinerClipEntry>().gameObject;
             Section<SceneOutlinerInstancerActor, SceneOutlinerActorEntry>(SceneElementType.Actor);
             Section<SceneOutlinerInstancerCharacter, SceneOutlinerCharacterEntry>(SceneElementType.Character);
@@ -72,6 +90,29 @@ namespace Studio.Tests.SceneView
             for (var i = 0; i < 500 && !condition(); i++) { await Task.Delay(10); PlayerLoop.Tick(); }
         }
 
+        readonly List<SimulatedDevice> devices = new();
+
+        /// <summary>Switches a simulated device on near the computer; it goes off again after the test.</summary>
+        protected SimulatedDevice Connect(SimulatedDeviceKind kind, string name)
+        {
+            var device = new SimulatedDevice(kind, kind + "-" + System.Guid.NewGuid().ToString("N"), name, 0x01020300, 0x01020300) { OverWiFi = true };
+            DeviceService.Instance.Connect(device);
+            devices.Add(device);
+            PlayerLoop.Tick();
+            return device;
+        }
+
+        /// <summary>Pairs a new suit with the actor and records a two-second take, as the record and stop buttons do.</summary>
+        protected async Task<IClipPlayer> RecordTake(Entity actor, string name = "Take 1")
+        {
+            var suit = Connect(SimulatedDeviceKind.Suit, "Suit " + name);
+            Presenter.PairLiveInputWithActor(actor.GetComponent<NewtonComponent>(), ActiveScene.world.GetComponents<BodyCaptureComponent>().Single(c => c.DeviceID == suit.DeviceId));
+            Assert.True(await Presenter.RequestRecord(TimeLong.zero, name));
+            var guid = await Presenter.RequestStopRecord(new TimeLong(2, 1f), null, false);
+            PlayerLoop.Tick();
+            return ActiveScene.world.animation.sceneAnimationClips.Single(c => c.guid == guid);
+        }
+
         /// <summary>The rows a section shows.</summary>
         protected T[] Rows<T>(SceneElementType type) where T : SceneOutlinerEntry => Sections[type].GetComponentsInChildren<T>().Where(e => e.value != null).ToArray();
 
@@ -82,8 +123,11 @@ namespace Studio.Tests.SceneView
 
         public new void Dispose()
         {
+            foreach (var device in devices) DeviceService.Instance.Disconnect(device.DeviceId);
             base.Dispose();
             Object.DestroyImmediate(assets);
+            StudioRuntimeUnity.mixPanelTrackingManager = tracking;
+            Profiler.SetValue(null, null);
         }
     }
 }

@@ -5,6 +5,7 @@ using Assets.Studio2.Scripts.Views.SceneView.Entries;
 using GarmeDor.models.assets;
 using StudioRuntimes.Utilities;
 using Assets.Studio2.Scripts.Views.Entities3DView;
+using Entities.Animation;
 using Entities.Components;
 using Entities.Components.Animation;
 using Entities.Helper.Enums;
@@ -123,9 +124,33 @@ namespace Studio.Tests.SceneView
 
             Choose(row, "Remove from scene");
             Confirmation.OnConfirm();
-            await Until(() => !ActiveScene.world.RootEntities.Contains(actor));
+            await Until(() => Rows<SceneOutlinerActorEntry>(SceneElementType.Actor).Length == 0);
             Assert.DoesNotContain(actor, ActiveScene.world.RootEntities);
             Assert.Empty(Rows<SceneOutlinerActorEntry>(SceneElementType.Actor));
+        }
+    
+        [Fact]
+        public async Task The_clips_plus_makes_a_folder_in_rename_state_and_a_clip_moved_there_from_its_menu_shows_inside_it()
+        {
+            await OpenScene();
+            var take = await RecordTake(await ActiveScene.CreateDefaultAsset(RmpAssetType.Person));
+            var clipRow = Rows<SceneOutlinerClipEntry>(SceneElementType.Clip).Single();
+
+            Sections[SceneElementType.Clip].RaiseOnAddButtonPressed();
+            await Until(() => Rows<SceneOutlinerClipFolderEntry>(SceneElementType.ClipFolder).Length == 1);
+            var folderRow = Rows<SceneOutlinerClipFolderEntry>(SceneElementType.ClipFolder).Single();
+            Assert.True(folderRow.IsBeingRenamed);
+            Assert.Equal("", folderRow.ExpandButtonText);
+
+            Choose(clipRow, "Move to folder", "New folder");
+            await Until(() => folderRow.FolderClipsCount == "1");
+            Assert.True(ActiveScene.IsInFolder(take, out _));
+            Assert.Equal("Collapse", folderRow.ExpandButtonText);
+            Assert.Equal(new[] { "Take 1" }, folderRow.GetComponentsInChildren<SceneOutlinerClipEntry>().Select(r => r.displayName));
+            Assert.DoesNotContain(Rows<SceneOutlinerClipEntry>(SceneElementType.Clip), r => r.transform.parent == Sections[SceneElementType.Clip].transform);
+
+            folderRow.ToggleIsExpanded();
+            Assert.Equal("Expand", folderRow.ExpandButtonText);
         }
     }
 }

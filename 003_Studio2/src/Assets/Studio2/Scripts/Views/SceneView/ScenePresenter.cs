@@ -1958,6 +1958,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
                     break;
                 case UIClipFolder clipFolder:
                     clipFolder.StartInRenameState(!addedOnSceneLoad);
+                    if (!addedOnSceneLoad) clipFolder.RaiseOnStartRenameRequested(); // its entry may be made already
                     break;
             }
 

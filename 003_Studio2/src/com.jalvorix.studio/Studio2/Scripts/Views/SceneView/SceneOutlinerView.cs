@@ -130,6 +130,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
                 case SceneElementType.ImportedCharacter:
                     Presenter.OpenImportCharacterPanel();
                     break;
+                case SceneElementType.Clip:
                 case SceneElementType.ClipFolder:
                 {
                     try

@@ -119,7 +119,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.SceneOutlinerContextMenuBuilder
             var options = new List<IContextMenuItem>();
             var pairLiveInputSubMenuOptions = new EventList<IContextMenuItem>();
             
-            foreach (var inputDeviceType in Enum.GetValues(typeof(InputDeviceTypes)).Cast<InputDeviceTypes>())
+            foreach (var inputDeviceType in Enum.GetValues(typeof(InputDeviceTypes)).Cast<InputDeviceTypes>().Distinct())
             {
                 if (inputDeviceType.CanPairToActor() == false)
                     continue;

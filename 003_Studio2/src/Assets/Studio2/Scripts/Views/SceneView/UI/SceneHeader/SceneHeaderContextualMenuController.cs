@@ -342,7 +342,7 @@ namespace Studio2.Scripts.Views.SceneView.UI.SceneHeader
             }
 
             // Add context menu items for all devices that can be paired.
-            foreach (InputDeviceTypes inputDeviceType in Enum.GetValues(typeof(InputDeviceTypes)))
+            foreach (InputDeviceTypes inputDeviceType in System.Linq.Enumerable.Distinct(Enum.GetValues<InputDeviceTypes>()))
             {
                 if (inputDeviceType.CanPairToActor())
                 {
