@@ -126,7 +126,6 @@ namespace Studio.Tests.SceneView
             Confirmation.OnConfirm();
             await Until(() => Rows<SceneOutlinerActorEntry>(SceneElementType.Actor).Length == 0);
             Assert.DoesNotContain(actor, ActiveScene.world.RootEntities);
-            Assert.Empty(Rows<SceneOutlinerActorEntry>(SceneElementType.Actor));
         }
     
         [Fact]
