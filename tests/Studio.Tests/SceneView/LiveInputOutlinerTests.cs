@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Threading.Tasks;
 using Assets.Studio2.Scripts.Views.SceneView.Entries;
+using Assets.Studio2.Scripts.Views.SceneView.UI.CommercialFlows;
 using Entities.Components;
 using GarmeDor.models.assets;
 using Stubs.DeviceService;
@@ -29,6 +30,21 @@ namespace Studio.Tests.SceneView
             Choose(row, "Unpair live input", row.PairedBodyName);
             Assert.False(row.IsBodyPaired);
             Assert.Equal(((byte)0, (byte)0, (byte)0), suit.RingLed);
+        }
+
+        [Fact]
+        public async Task Pairing_face_capture_on_the_free_plan_opens_the_paywall_and_pairs_nothing()
+        {
+            await OpenScene();
+            var paywall = View.Create<GenericPaywallFloatingPanel>();
+            await ActiveScene.CreateDefaultAsset(RmpAssetType.Person);
+            Connect(SimulatedDeviceKind.PhoneApp, "Phone");
+            var row = Rows<SceneOutlinerActorEntry>(SceneElementType.Actor).Single();
+
+            Choose(row, "Pair with live input", "Phone");
+            Assert.True(paywall.IsVisible);
+            Assert.Equal("You don't have access to face capture", paywall.GetTitleText(), ignoreCase: true);
+            Assert.False(row.IsFacePaired);
         }
     }
 }
