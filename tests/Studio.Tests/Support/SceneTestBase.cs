@@ -15,23 +15,34 @@ namespace Studio.Tests.Support
         protected ScenePresenter Presenter;
         protected IStudioScene ActiveScene;
 
+        Studio2.Scripts.Managers.IStudioMixPanelTrackingManager mixPanel;
+
         protected async Task OpenScene()
         {
+            (mixPanel, StudioRuntimeUnity.mixPanelTrackingManager) = (StudioRuntimeUnity.mixPanelTrackingManager, new Assets.Studio2.Scripts.Managers.Dummy.StudioMixPanelTrackingManagerDummy());
+            AsyncThread.ForceRunOnSameThreadForDebugging = true; // the test's thread is Unity's main thread, whichever test started the runtime first
             await Boot();
             View.Create<Studio2.Scripts.UI.MessageBox.ErrorPopupPanel>();
             View.Create<Assets.Studio2.Scripts.UI.DragAndDrop.DragAndDropManager>();
-            View.Create<EntityVisualizer>();
+            View.Create<EntityVisualizer>(v => Scene.Set(v, "outlineLayers", new SerializedDictionary<string, string>
+                { ["FULLBODY"] = "Outline", ["HANDS"] = "OutlineHands", ["FACE"] = "OutlineFace", ["HANDSFACE"] = "OutlineHandsFace" }));
             Presenter = View.Create<ScenePresenter>();
+            BeforeSceneOpens();
             var project = await Runtime.dashboardAPI.CreateProject(Runtime.teamAPI.selectedTeamId, "P");
             var scene = await Runtime.dashboardAPI.CreateScene(Runtime.teamAPI.selectedTeamId, project.project_id, "S");
             ActiveScene = await Runtime.OpenScene(scene.team_id, project.project_id, scene.scene_id, null, true, true);
             UnityEngine.PlayerLoop.Tick();
         }
 
+        /// <summary>Views that follow the presenter (built after it, as the scene's execution order has them) go here.</summary>
+        protected virtual void BeforeSceneOpens() { }
+
         public new void Dispose()
         {
             if (ActiveScene != null) Runtime.UnloadScene(ActiveScene.sceneId);
             base.Dispose();
+            StudioRuntimeUnity.mixPanelTrackingManager = mixPanel;
+            AsyncThread.ForceRunOnSameThreadForDebugging = false;
             if (ScenePresenter.instance == Presenter) ScenePresenter.instance = null;
         }
     }

@@ -185,6 +185,7 @@ namespace Studio2.Scripts.Views.Entities3DView
                 case EntityVisibilityState.Default:
                     SetAlphaAndColliderState(new Alpha(1), true);
                     break;
+                case EntityVisibilityState.ShowEntityWithMeshHidden:
                 case EntityVisibilityState.Hide:
                     SetAlphaAndColliderState(new Alpha(0), false);
                     break;

@@ -1,0 +1,62 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Assets.Studio2.Scripts.Views.Entities3DView;
+using Entities.Helper.Enums;
+using GarmeDor.models.assets;
+using Studio.Tests.Support;
+using UnityEngine;
+using UnityEngine.Rendering.Universal;
+using Xunit;
+
+namespace Studio.Tests.Views3D
+{
+    public class EntityVisualizerTests : SceneTestBase
+    {
+        [Fact]
+        public async Task An_actor_added_to_the_scene_appears_in_3D_follows_its_moves_and_goes_when_deleted()
+        {
+            await OpenScene();
+            var actor = await ActiveScene.CreateDefaultAsset(RmpAssetType.Person);
+            var go = EntityVisualizer.Instance.GetEntityGameObject(actor);
+            Assert.Equal(actor.name, go.name);
+            actor.transform.localPosition = new System.Numerics.Vector3(1, 0, 2);
+            UnityEngine.PlayerLoop.Tick();
+            Assert.Equal(new Vector3(1, 0, 2), go.transform.localPosition);
+
+            Assert.True(await ActiveScene.DeleteSceneElementEntity(actor));
+            UnityEngine.PlayerLoop.Tick();
+            Assert.True(go == null);
+            Assert.Throws<KeyNotFoundException>(() => EntityVisualizer.Instance.GetEntityGameObject(actor));
+        }
+
+        [Fact]
+        public async Task The_selected_actor_is_outlined_and_while_another_records_it_is_hidden()
+        {
+            LayerMask.Layers.Add("Outline");
+            try
+            {
+                await OpenScene();
+                var visualizer = EntityVisualizer.Instance;
+                var outline = new ScriptableRendererFeature { name = "Outline" };
+                Scene.Set(visualizer, "_forwardRenderer", new UniversalRendererData { rendererFeatures = { outline } });
+                var a = await ActiveScene.CreateDefaultAsset(RmpAssetType.Person);
+                var b = await ActiveScene.CreateDefaultAsset(RmpAssetType.Person);
+
+                Presenter.SelectSceneItem(Presenter.ActorHandler.GetSceneItem(a));
+                UnityEngine.PlayerLoop.Tick();
+                Assert.Equal(LayerMask.NameToLayer("Outline"), visualizer.GetEntityGameObject(a).layer);
+                Assert.Equal(0, visualizer.GetEntityGameObject(b).layer);
+
+                Presenter.SetIsRecording(true, new[] { a });
+                Assert.Equal(EntityVisibilityState.ShowEntityWithMeshHidden, visualizer.FindVisualizedEntity(b).GetVisibilityState());
+                Assert.Equal(EntityVisibilityState.ShowEntity, visualizer.FindVisualizedEntity(a).GetVisibilityState());
+                Presenter.SetIsRecording(false, null);
+                Assert.Equal(EntityVisibilityState.ShowEntity, visualizer.FindVisualizedEntity(b).GetVisibilityState());
+
+                StudioRuntimeUnity.playerPrefs.studioSettingsOptions.IsMeshOutlineEnabled.Value = false;
+                Assert.False(outline.isActive);
+            }
+            finally { LayerMask.Layers.Remove("Outline"); }
+        }
+    }
+}
