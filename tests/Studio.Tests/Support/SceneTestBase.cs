@@ -22,6 +22,7 @@ namespace Studio.Tests.Support
             (mixPanel, StudioRuntimeUnity.mixPanelTrackingManager) = (StudioRuntimeUnity.mixPanelTrackingManager, new Assets.Studio2.Scripts.Managers.Dummy.StudioMixPanelTrackingManagerDummy());
             AsyncThread.ForceRunOnSameThreadForDebugging = true; // the test's thread is Unity's main thread, whichever test started the runtime first
             await Boot();
+            StudioUIManager.Initialize(Runtime.sceneAssetDownloader, Runtime.InfoManager);
             View.Create<Studio2.Scripts.UI.MessageBox.ErrorPopupPanel>();
             View.Create<Assets.Studio2.Scripts.UI.DragAndDrop.DragAndDropManager>();
             View.Create<EntityVisualizer>(v => Scene.Set(v, "outlineLayers", new SerializedDictionary<string, string>
@@ -43,6 +44,7 @@ namespace Studio.Tests.Support
             base.Dispose();
             StudioRuntimeUnity.mixPanelTrackingManager = mixPanel;
             AsyncThread.ForceRunOnSameThreadForDebugging = false;
+            StudioUIManager.Initialize(null, null);
             if (ScenePresenter.instance == Presenter) ScenePresenter.instance = null;
         }
     }
