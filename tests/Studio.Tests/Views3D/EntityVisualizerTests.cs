@@ -32,7 +32,7 @@ namespace Studio.Tests.Views3D
         [Fact]
         public async Task The_selected_actor_is_outlined_and_while_another_records_it_is_hidden()
         {
-            LayerMask.Layers.Add("Outline");
+            LayerMask.Layers.Add("OutlineFull");
             try
             {
                 await OpenScene();
@@ -44,7 +44,7 @@ namespace Studio.Tests.Views3D
 
                 Presenter.SelectSceneItem(Presenter.ActorHandler.GetSceneItem(a));
                 UnityEngine.PlayerLoop.Tick();
-                Assert.Equal(LayerMask.NameToLayer("Outline"), visualizer.GetEntityGameObject(a).layer);
+                Assert.Equal(LayerMask.NameToLayer("OutlineFull"), visualizer.GetEntityGameObject(a).layer);
                 Assert.Equal(0, visualizer.GetEntityGameObject(b).layer);
 
                 Presenter.SetIsRecording(true, new[] { a });
@@ -56,7 +56,7 @@ namespace Studio.Tests.Views3D
                 StudioRuntimeUnity.playerPrefs.studioSettingsOptions.IsMeshOutlineEnabled.Value = false;
                 Assert.False(outline.isActive);
             }
-            finally { LayerMask.Layers.Remove("Outline"); }
+            finally { LayerMask.Layers.Remove("OutlineFull"); }
         }
     }
 }
