@@ -15,11 +15,8 @@ namespace Studio.Tests.Support
         protected ScenePresenter Presenter;
         protected IStudioScene ActiveScene;
 
-        Studio2.Scripts.Managers.IStudioMixPanelTrackingManager mixPanel;
-
         protected async Task OpenScene()
         {
-            (mixPanel, StudioRuntimeUnity.mixPanelTrackingManager) = (StudioRuntimeUnity.mixPanelTrackingManager, new Assets.Studio2.Scripts.Managers.Dummy.StudioMixPanelTrackingManagerDummy());
             AsyncThread.ForceRunOnSameThreadForDebugging = true; // the test's thread is Unity's main thread, whichever test started the runtime first
             await Boot();
             StudioUIManager.Initialize(Runtime.sceneAssetDownloader, Runtime.InfoManager);
@@ -42,7 +39,6 @@ namespace Studio.Tests.Support
         {
             if (ActiveScene != null) Runtime.UnloadScene(ActiveScene.sceneId);
             base.Dispose();
-            StudioRuntimeUnity.mixPanelTrackingManager = mixPanel;
             AsyncThread.ForceRunOnSameThreadForDebugging = false;
             StudioUIManager.Initialize(null, null);
             if (ScenePresenter.instance == Presenter) ScenePresenter.instance = null;
