@@ -1,0 +1,89 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Assets.Studio2.Scripts.Views.SceneView;
+using Assets.Studio2.Scripts.Views.SceneView.Entries;
+using Studio.Tests.Support;
+using StudioRuntimes.Utilities;
+using Assets.Studio2.Scripts.UI.Elements;
+using Assets.Studio2.Scripts.Views.HelpAndSupportView.KeyboardShortcuts;
+using Studio2.Scripts.Views.ContextMenuView;
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+namespace Studio.Tests.SceneView
+{
+    /// <summary>The scene outliner as the Studio canvas holds it: its seven section instancers, each with its entry prefab, over the scene presenter.</summary>
+    public abstract class OutlinerTestBase : SceneTestBase
+    {
+        protected SceneOutlinerView Outliner;
+        protected ContextMenuPanel Menu;
+        protected ConfirmationDialogPanel Confirmation;
+        protected readonly SerializedDictionary<SceneElementType, SceneOutlinerInstancer> Sections = new();
+        readonly GameObject assets = Inactive();
+
+        static GameObject Inactive() { var a = new GameObject("assets"); a.SetActive(false); return a; }
+
+        /// <summary>An entry prefab: built with its references, kept under an inactive object so it never runs.</summary>
+        T Prefab<T>(System.Action<T> wire = null) where T : Component
+            => View.Create<T>(e => { e.transform.SetParent(assets.transform); wire?.Invoke(e); });
+
+        void Section<TInstancer, TEntry>(SceneElementType type, GameObject prefab = null) where TInstancer : SceneOutlinerInstancer where TEntry : SceneOutlinerEntry
+            => Sections[type] = View.Create<TInstancer>(i => Scene.Set(i, "prefabSource", prefab ?? Prefab<TEntry>().gameObject));
+
+        protected override void BeforeSceneOpens()
+        {
+            Menu = View.Create<ContextMenuPanel>(p => Scene.Set(p.GetComponentInChildren<ContextMenuViewManager>(true), "prefabSource", Prefab<ContextMenuViewEntry>(
+                e => Scene.Set(e.GetComponentInChildren<ShortcutKeysManager>(true), "prefabSource", Prefab<KeyEntry>().gameObject)).gameObject));
+            Confirmation = View.Create<ConfirmationDialogPanel>();
+            var clip = Prefab<SceneOutlinerClipEntry>().gameObject;
+            Section<SceneOutlinerInstancerActor, SceneOutlinerActorEntry>(SceneElementType.Actor);
+            Section<SceneOutlinerInstancerCharacter, SceneOutlinerCharacterEntry>(SceneElementType.Character);
+            Section<SceneOutlinerInstancerLiveInput, SceneOutlinerLiveInputEntry>(SceneElementType.LiveInput);
+            Section<SceneOutlinerInstancerCoilPro, SceneOutlinerGlobalPositionDeviceEntry>(SceneElementType.CoilPro);
+            Section<SceneOutlinerInstancerGenericEntities, SceneOutlinerGenericEntityEntry>(SceneElementType.Generic);
+            Section<SceneOutlinerInstancerClip, SceneOutlinerClipEntry>(SceneElementType.Clip, clip);
+            Section<SceneOutlinerInstancerClipFolder, SceneOutlinerClipFolderEntry>(SceneElementType.ClipFolder, Prefab<SceneOutlinerClipFolderEntry>(
+                f => Scene.Set(f.GetComponentInChildren<SceneOutlinerInstancerClip>(true), "prefabSource", clip)).gameObject);
+            Outliner = View.Create<SceneOutlinerView>(v => Scene.Set(v, "_entryInstancers", Sections));
+        }
+
+        /// <summary>Closes the open scene and opens it again from its local copy.</summary>
+        protected async Task Reopen()
+        {
+            var (team, project, scene) = (ActiveScene.teamId, ActiveScene.projectId, ActiveScene.sceneId);
+            Runtime.UnloadScene(scene);
+            ActiveScene = await Runtime.OpenScene(team, project, scene, null, false, false);
+            PlayerLoop.Tick();
+        }
+
+        /// <summary>Right-clicks the row and picks the menu's item at that path of titles.</summary>
+        protected void Choose(SceneOutlinerEntry row, params string[] path)
+        {
+            row.GetComponentInChildren<RightClickContextMenu>().OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right });
+            var items = Menu.MenuItems.ToList();
+            foreach (var title in path[..^1]) items = items.Single(i => i.Title == title).subOptions.ToList();
+            items.Single(i => i.Title == path[^1]).Action();
+            PlayerLoop.Tick();
+        }
+
+        /// <summary>Runs frames until the condition holds (work the program awaits finishes on its own time), for at most five seconds.</summary>
+        protected static async Task Until(System.Func<bool> condition)
+        {
+            for (var i = 0; i < 500 && !condition(); i++) { await Task.Delay(10); PlayerLoop.Tick(); }
+        }
+
+        /// <summary>The rows a section shows.</summary>
+        protected T[] Rows<T>(SceneElementType type) where T : SceneOutlinerEntry => Sections[type].GetComponentsInChildren<T>().Where(e => e.value != null).ToArray();
+
+        sealed class Input : UnityScene { public static void Tap(Component c) => Click(c); }
+
+        /// <summary>A left click on the control, as the input module gives it.</summary>
+        protected static void Click(Component target) => Input.Tap(target);
+
+        public new void Dispose()
+        {
+            base.Dispose();
+            Object.DestroyImmediate(assets);
+        }
+    }
+}
