@@ -14,8 +14,10 @@ namespace DeviceLibrary.Models
         public RsiBandType RsiBand { get; set; }
         public DhcpMode DhcpMode { get; set; }
         public int ReceiverPort { get; set; }
-        public IPAddress ReceiverIp { get; set; }
-        public IPAddress DeviceIp { get; set; }
-        public IPAddress GatewayIp { get; set; }
+        private IPAddress _receiverIp, _deviceIp, _gatewayIp;
+        /// <summary>An address not yet set reads as 0.0.0.0 (IPAddress.Any), as the Wi-Fi panel shows and checks it.</summary>
+        public IPAddress ReceiverIp { get => _receiverIp ?? IPAddress.Any; set => _receiverIp = value; }
+        public IPAddress DeviceIp { get => _deviceIp ?? IPAddress.Any; set => _deviceIp = value; }
+        public IPAddress GatewayIp { get => _gatewayIp ?? IPAddress.Any; set => _gatewayIp = value; }
     }
 }

@@ -90,7 +90,8 @@ namespace Studio2.Scripts.DependencyInjection
             {
                 List<(IInjectAttribute, FieldInfo)> fieldInfos = new List<(IInjectAttribute, FieldInfo)>();
                 //Gets all the attribute fields and pairs them up with the attribute value
-                foreach (FieldInfo field in script.GetType()
+                for (var type = script.GetType(); type != null; type = type.BaseType) // base classes' private fields too
+                foreach (FieldInfo field in type
                              .GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance |
                                         BindingFlags.Public | BindingFlags.NonPublic))
                 {

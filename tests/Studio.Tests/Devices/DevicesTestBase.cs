@@ -1,0 +1,70 @@
+using System;
+using System.Threading.Tasks;
+using Studio.Tests.Support;
+using Stubs.DeviceService;
+using UnityEngine;
+
+namespace Studio.Tests.Devices
+{
+    /// <summary>The Studio canvas (SceneTestBase) with the analytics tracker the program's standalone scenes use, entry prefabs
+    /// and simulated devices connected to the device service for the test.</summary>
+    public abstract class DevicesTestBase : SceneTestBase, IDisposable
+    {
+        readonly GameObject assets = Inactive();
+        readonly System.Collections.Generic.List<string> connected = new();
+
+        static GameObject Inactive() { var a = new GameObject("assets"); a.SetActive(false); return a; }
+
+        protected DevicesTestBase() => StudioRuntimeUnity.mixPanelTrackingManager = new Assets.Studio2.Scripts.Managers.Dummy.StudioMixPanelTrackingManagerDummy();
+
+        /// <summary>The runtime signed in (with a scene open if asked), listening for devices on USB as StudioRuntimeUnity starts it.</summary>
+        protected async Task Start(bool openScene = false)
+        {
+            await (openScene ? OpenScene() : Boot());
+            if (!openScene) View.Create<Studio2.Scripts.UI.MessageBox.ErrorPopupPanel>();
+            await Runtime.ReceiversManager.USBManager.StartListening();
+        }
+
+        /// <summary>An entry prefab: built with its references, kept under an inactive object so it never runs.</summary>
+        protected T Prefab<T>(Action<T> wire = null) where T : Component
+            => View.Create<T>(e => { e.transform.SetParent(assets.transform); wire?.Invoke(e); });
+
+        protected SimulatedDevice Connect(SimulatedDeviceKind kind, string name, bool usb = true, uint firmware = 0x01020300)
+        {
+            var device = new SimulatedDevice(kind, kind + "-" + Guid.NewGuid().ToString("N"), name, firmware, firmware) { OverUsb = usb, OverWiFi = !usb };
+            connected.Add(device.DeviceId);
+            DeviceService.Instance.Connect(device);
+            return device;
+        }
+
+        /// <summary>Runs frames until what the user waits for shows (work the views started goes on in the background), or 5 s pass.</summary>
+        protected static async Task<bool> Until(Func<bool> shown)
+        {
+            for (int i = 0; i < 500 && !shown(); i++)
+            {
+                await Task.Delay(10);
+                PlayerLoop.Tick();
+            }
+            return shown();
+        }
+
+        /// <summary>What the user is sent to in the browser (the stand-in prints each address opened) while the action runs.</summary>
+        protected static string Browsed(Action action)
+        {
+            var was = Console.Out;
+            var printed = new System.IO.StringWriter();
+            Console.SetOut(printed);
+            try { action(); }
+            finally { Console.SetOut(was); }
+            return printed.ToString();
+        }
+
+        public new void Dispose()
+        {
+            foreach (var id in connected) DeviceService.Instance.Disconnect(id);
+            base.Dispose();
+            UnityEngine.Object.DestroyImmediate(assets);
+            StudioRuntimeUnity.mixPanelTrackingManager = null;
+        }
+    }
+}
