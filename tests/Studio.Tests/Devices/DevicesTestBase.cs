@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace Studio.Tests.Devices
 {
-    /// <summary>The Studio canvas (SceneTestBase) with the analytics tracker the program's standalone scenes use, entry prefabs
+    /// <summary>The Studio canvas (SceneTestBase) with entry prefabs
     /// and simulated devices connected to the device service for the test.</summary>
     public abstract class DevicesTestBase : SceneTestBase, IDisposable
     {
@@ -14,8 +14,6 @@ namespace Studio.Tests.Devices
         readonly System.Collections.Generic.List<string> connected = new();
 
         static GameObject Inactive() { var a = new GameObject("assets"); a.SetActive(false); return a; }
-
-        protected DevicesTestBase() => StudioRuntimeUnity.mixPanelTrackingManager = new Assets.Studio2.Scripts.Managers.Dummy.StudioMixPanelTrackingManagerDummy();
 
         /// <summary>The runtime signed in (with a scene open if asked), listening for devices on USB as StudioRuntimeUnity starts it.</summary>
         protected async Task Start(bool openScene = false)
@@ -64,7 +62,6 @@ namespace Studio.Tests.Devices
             foreach (var id in connected) DeviceService.Instance.Disconnect(id);
             base.Dispose();
             UnityEngine.Object.DestroyImmediate(assets);
-            StudioRuntimeUnity.mixPanelTrackingManager = null;
         }
     }
 }
