@@ -22,18 +22,26 @@ namespace Studio.Tests.Managers
             PlayerLoop.Tick();
         }
 
+        T Panel<T>(Vector2 size) where T : FloatingPanel => Create<T>(p =>
+        {
+            p.GetComponent<RectTransform>().pivot = new Vector2(0, 1);
+            p.GetComponent<RectTransform>().sizeDelta = size;
+            p.DefaultOn = true;
+        });
+
+        ProgressPanel HookedPanel()
+        {
+            Managers();
+            var panel = Panel<ProgressPanel>(new Vector2(400, 300));
+            Create<FloatingPanelHookDraggable>(h => { h.identity = FloatingPanelIdentity.PROGRESS_PANEL; h.transform.position = new Vector3(480, 540); });
+            PlayerLoop.Tick();
+            return panel;
+        }
+
         [Fact]
         public void A_panel_dragged_near_the_screen_edge_snaps_to_it_and_cannot_leave_the_screen()
         {
-            Managers();
-            var panel = Create<ProgressPanel>(p =>
-            {
-                p.GetComponent<RectTransform>().pivot = new Vector2(0, 1);
-                p.GetComponent<RectTransform>().sizeDelta = new Vector2(400, 300);
-                p.DefaultOn = true;
-            });
-            var hook = Create<FloatingPanelHookDraggable>(h => { h.identity = FloatingPanelIdentity.PROGRESS_PANEL; h.transform.position = new Vector3(480, 540); });
-            PlayerLoop.Tick();
+            var panel = HookedPanel();
             var start = panel.PanelTransform.position;
 
             Drag(panel, new Vector2(500, 500), new Vector2(500 + (1920 - 400 - 10 - start.x), 500)); // 10 px short of the right edge
@@ -42,6 +50,18 @@ namespace Studio.Tests.Managers
 
             Drag(panel, new Vector2(500, 500), new Vector2(500, 5000)); // far above the top
             Assert.Equal(1080, panel.PanelTransform.position.y, 2);
+        }
+
+        [Fact]
+        public void A_panel_dragged_near_another_open_panel_snaps_beside_it()
+        {
+            var panel = HookedPanel();
+            var other = Panel<Assets.Studio2.Scripts.Views.HelpAndSupportView.AboutPanel>(new Vector2(520, 1080));
+            other.PanelTransform.position = new Vector3(1400, 1080);
+            var start = panel.PanelTransform.position;
+
+            Drag(panel, new Vector2(500, 500), new Vector2(500 + (1400 - 400 - 12 - start.x), 500)); // 12 px short of the other panel
+            Assert.Equal(1400 - 400, panel.PanelTransform.position.x, 2);
         }
 
         [Fact]
