@@ -9,6 +9,7 @@ using GarmeDor.models.inputs;
 using Newtonsoft.Json.Linq;
 using Studio.Tests.Dashboard;
 using Studio.Tests.Managers;
+using Studio.Scripts.Jalvorix.UI;
 using Studio2.Scripts.InfoContent;
 using Studio2.Scripts.Managers;
 using Studio2.Scripts.Managers.ShortcutsManager;
@@ -42,6 +43,7 @@ namespace Studio.Tests.UI
             StudioRuntimeUnity.mixpanelEventPublisher = this;
             View.Create<EventSystem>();
             await base.Boot();
+            View.Create<UIScaler>();
             // The test's thread is Unity's main thread; it changes across awaits, and a booted Studio may have left another one set.
             AsyncThread.ForceRunOnSameThreadForDebugging = true;
             ShortcutsManager.instance.SetShortcutsPreset(ShippedAssetTests.Preset(OperatingSystem.IsWindows() ? "Windows" : "MacOs"));
@@ -50,13 +52,24 @@ namespace Studio.Tests.UI
         GameObject _assets;
 
         /// <summary>A prefab holding the entry component, as an instancer's prefabSource.</summary>
-        protected GameObject Template<T>() where T : Component
+        protected GameObject Template<T>(Action<T> wire = null) where T : Component
         {
             if (_assets == null) { _assets = new GameObject("assets"); _assets.SetActive(false); }
             var template = new GameObject("prefabSource", typeof(RectTransform));
             template.transform.SetParent(_assets.transform);
-            template.AddComponent<T>();
+            var entry = template.AddComponent<T>();
+            wire?.Invoke(entry);
             return template;
+        }
+
+        /// <summary>A part of a prefab or view: the component on a new child object.</summary>
+        protected static T Child<T>(Component parent, Action<T> wire = null) where T : Component
+        {
+            var child = new GameObject(typeof(T).Name, typeof(RectTransform));
+            child.transform.SetParent(parent.transform, false);
+            var component = child.AddComponent<T>();
+            wire?.Invoke(component);
+            return component;
         }
 
         protected static void Press(Key key)
@@ -72,6 +85,7 @@ namespace Studio.Tests.UI
             base.Dispose();
             UnityEngine.Object.DestroyImmediate(_assets);
             StudioRuntimeUnity.playerPrefs = null;
+            UIScaler.instance = null;
             foreach (var singleton in new[] { typeof(ErrorPopupPanel), typeof(StudioInfoContentManager) })
                 singleton.GetField("s_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             StudioRuntimeUnity.mixPanelTrackingManager = null;
