@@ -1,12 +1,17 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Assets.Studio2.Scripts.Models.Sources;
+using Assets.Studio2.Scripts.UI.Dropdowns.GenericDropdown;
 using Assets.Studio2.Scripts.Views.HelpAndSupportView.KeyboardShortcuts;
+using Entities.Abstractions.Generics;
+using Jalvorix.Smartsuit.Studio;
 using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels;
 using Studio2.Scripts.Models.Sources.ContextMenu;
 using Studio2.Scripts.Views.ContextMenuView;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Studio.Tests.UI
@@ -34,7 +39,7 @@ namespace Studio.Tests.UI
             {
                 invoker.AddMenuItem(new ContextMenuItem("Undo", () => chosen.Add("undo"), keyboardShortcut: "undo"));
                 invoker.AddDividerLine();
-                invoker.AddMenuItem(new ContextMenuItem("Export", () => { }, subItems: new Entities.Abstractions.Generics.EventList<IContextMenuItem> { new ContextMenuItem("FBX", () => chosen.Add("fbx")) }));
+                invoker.AddMenuItem(new ContextMenuItem("Export", () => { }, subItems: new EventList<IContextMenuItem> { new ContextMenuItem("FBX", () => chosen.Add("fbx")) }));
             };
             Input.mousePosition = new Vector3(300, 200, 0);
 
@@ -54,6 +59,37 @@ namespace Studio.Tests.UI
             Assert.Equal(new[] { "fbx" }, chosen);
             Assert.False(menu.IsVisible);
             Assert.False(invoker.IsOpen);
+        }
+
+        [Fact]
+        public async Task Dropdown_opens_sized_to_the_field_with_the_current_option_selected_and_a_locked_option_cannot_be_chosen()
+        {
+            await Boot();
+            var panel = View.Create<GenericDropdownPanel>(p => Scene.Set(p.GetComponentInChildren<GenericDropdownManager>(true), "prefabSource",
+                Template<DropdownSelectionEntry>(e => ((RectTransform)e.transform).sizeDelta = new Vector2(0, 30))));
+            var field = View.Create<GenericDropdownField>(f =>
+            {
+                f.hookRequest.identity = FloatingPanelIdentity.GENERIC_DROPDOWN_PANEL;
+                ((RectTransform)f.transform).sizeDelta = new Vector2(200, 30);
+            });
+            var options = new EventList<GenericDropdownOption> { new GenericDropdownOption("Name"), new GenericDropdownOption("Date"), new GenericDropdownOption("Size", isLocked: true) };
+            field.onDropdownOpenRequest += (_, _) => field.InitializeDropdown(options, "Date");
+            GenericDropdownOption chosen = null;
+            field.onDropdownOptionSelected += (_, o) => chosen = o;
+            var button = field.GetComponentInChildren<Button>();
+            button.onClick.AddListener(field.RequestOpenDropdown);
+
+            Click(button);
+            Assert.True(panel.IsVisible);
+            Assert.Equal(new Vector2(200, 90), ((RectTransform)panel.transform).sizeDelta);
+            var rows = panel.GetComponentsInChildren<DropdownSelectionEntry>();
+            Assert.Equal(new[] { false, true, false }, rows.Select(r => r.isSelected));
+            rows[2].RequestSelect();
+            Assert.True(panel.IsVisible);
+            rows[0].RequestSelect();
+
+            Assert.Equal("Name", chosen.Name);
+            Assert.False(panel.IsVisible);
         }
     }
 }

@@ -18,6 +18,7 @@ using StudioRuntimes.Mixpanel;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
+using UnityEngine.UI;
 
 namespace Studio.Tests.UI
 {
@@ -71,6 +72,8 @@ namespace Studio.Tests.UI
             wire?.Invoke(component);
             return component;
         }
+
+        protected static void Click(Button button) => button.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
 
         protected static void Press(Key key)
         {

@@ -36,10 +36,10 @@ namespace Assets.Studio2.Scripts.UI.Dropdowns.GenericDropdown
         
         public void SetDataSource(EventList<GenericDropdownOption> dataSourceList, GenericDropdownOption selectedOption, string emptyText = "")
         {
+            _selectedOption = selectedOption;
             _dropdownOptions.UnLinkAndClear();
             _dropdownOptions.LinkTo(dataSourceList);
             
-            _selectedOption = selectedOption;
             
             EmptyStateText = string.IsNullOrEmpty(emptyText) ? "List is empty" : emptyText;
             
