@@ -9,6 +9,7 @@ using GarmeDor.models.inputs;
 using Newtonsoft.Json.Linq;
 using Studio.Tests.Dashboard;
 using Studio.Tests.Managers;
+using Studio.Tests.Support;
 using Studio.Scripts.Jalvorix.UI;
 using Studio2.Scripts.InfoContent;
 using Studio2.Scripts.Managers;
@@ -22,9 +23,9 @@ using UnityEngine.UI;
 
 namespace Studio.Tests.UI
 {
-    /// <summary>The signed-in runtime and UI managers of DashboardTestBase, with the analytics manager the program starts
+    /// <summary>The signed-in runtime and UI managers of DashboardTestBase (and the open scene of SceneTestBase), with the analytics manager the program starts
     /// (its events kept here) and the runtime's data folder as Studio's, holding the two log files.</summary>
-    public abstract class UiTestBase : DashboardTestBase, IMixpanelEventPublisher
+    public abstract class UiTestBase : SceneTestBase, IMixpanelEventPublisher
     {
         protected readonly List<RmpMixpanelInput> Tracked = new List<RmpMixpanelInput>();
         public Task SendMixPanelEvent(RmpMixpanelInput input) { lock (Tracked) Tracked.Add(input); return Task.CompletedTask; }
@@ -33,7 +34,11 @@ namespace Studio.Tests.UI
 
         static readonly PropertyInfo DataFolder = typeof(StudioRuntimeUnity).GetProperty("persistentDataPath");
 
-        protected new async Task Boot()
+        protected new Task Boot() => Around(base.Boot);
+
+        protected new Task OpenScene(Action beforeOpen = null) => Around(() => base.OpenScene(beforeOpen));
+
+        async Task Around(Func<Task> start)
         {
             DataFolder.SetValue(null, DataPath);
             Directory.CreateDirectory(StudioRuntimeUnity.ErrorLogFilePath);
@@ -43,10 +48,10 @@ namespace Studio.Tests.UI
             StudioRuntimeUnity.mixPanelTrackingManager = new StudioMixPanelTrackingManager("test");
             StudioRuntimeUnity.mixpanelEventPublisher = this;
             View.Create<EventSystem>();
-            await base.Boot();
-            View.Create<UIScaler>();
             // The test's thread is Unity's main thread; it changes across awaits, and a booted Studio may have left another one set.
             AsyncThread.ForceRunOnSameThreadForDebugging = true;
+            await start();
+            View.Create<UIScaler>();
             ShortcutsManager.instance.SetShortcutsPreset(ShippedAssetTests.Preset(OperatingSystem.IsWindows() ? "Windows" : "MacOs"));
         }
 
@@ -75,11 +80,13 @@ namespace Studio.Tests.UI
 
         protected static void Click(Button button) => button.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
 
-        protected static void Press(Key key)
+        /// <summary>The platform's shortcut modifier (Ctrl, or Cmd on the Mac preset).</summary>
+        protected static readonly Key Mod = OperatingSystem.IsWindows() ? Key.LeftCtrl : Key.LeftMeta;
+
+        protected static void Press(params Key[] keys)
         {
-            Keyboard.current[key].SetPressed(true);
-            PlayerLoop.Tick();
-            Keyboard.current[key].SetPressed(false);
+            foreach (var key in keys) { Keyboard.current[key].SetPressed(true); PlayerLoop.Tick(); }
+            foreach (var key in keys) Keyboard.current[key].SetPressed(false);
             PlayerLoop.Tick();
         }
 
