@@ -3,12 +3,21 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using Assets.Studio2.Scripts.UI.Elements;
+using Assets.Studio2.Scripts.UI.Popups;
+using DeviceLibrary.Models;
+using GarmeDor.models;
+using GarmeDor.models.auth;
+using Jalvorix.Configuration;
+using Stubs.DeviceService;
+using Stubs.UpdateServer;
 using GarmeDor;
 using Jalvorix.Smartsuit.Studio;
 using Studio2.Scripts.Exceptions;
 using Studio2.Scripts.UI.Elements;
 using Studio2.Scripts.UI.MessageBox;
+using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Studio.Tests.UI
@@ -101,6 +110,87 @@ namespace Studio.Tests.UI
             FloatingPanel.OpenGenericStringInputPopup(new GenericStringInputFieldPanelData("Rename device", _ => throw new ErrorCodeException(ErrorCode.DEVICE_RENAME_FAILED)));
             prompt.InvokeConfirmAction();
             Assert.Equal("Failed to update the device name", box.ErrorTitle);
+        }
+
+        [Fact]
+        public async Task A_usb_device_with_newer_firmware_prompts_once_per_device()
+        {
+            Directory.CreateDirectory(Path.Combine(DataPath, "Firmware"));
+            foreach (var part in new[] { "hub", "sensor" }) File.WriteAllBytes(Path.Combine(DataPath, "Firmware", $"Suit_{part}_1.3.0.0.bin"), new byte[1]);
+            await Boot();
+            View.Create<Assets.Studio2.Scripts.Views.DeviceManagerView.DeviceManagerFloatingPanel>();
+            var prompt = View.Create<FirmwareUpdateNotificationPanel>();
+            var suit = new SimulatedDevice(SimulatedDeviceKind.Suit, "suit-" + Guid.NewGuid().ToString("N"), "Suit", 0x01020000, 0x01020000) { OverUsb = true, OverWiFi = true };
+            try
+            {
+                DeviceService.Instance.Connect(suit);
+                Assert.True(prompt.IsVisible);
+                Assert.Equal(("New hub firmware: v1.3.0.0", true), (prompt.NewHubVersionText, prompt.IsUSBConnected));
+                prompt.CloseFloatingPanel();
+                DeviceService.Instance.Disconnect(suit.DeviceId);
+                DeviceService.Instance.Connect(suit);
+                Assert.False(prompt.IsVisible);
+            }
+            finally { DeviceService.Instance.Disconnect(suit.DeviceId); }
+        }
+
+        [Fact]
+        public async Task Coil_pro_firmware_hint_shows_once_a_session()
+        {
+            await Boot();
+            var hint = View.Create<CoilProPotentialFirmwareUpdatePanel>();
+
+            hint.TryShowPanel(FirmwareVersion.Parse("2.1.0.0"), StudioRuntimeUnity.mixPanelTrackingManager);
+            Assert.Equal("Latest firmware: v2.1.0.0", hint.LatestFirmwareVersionText);
+            hint.CloseFloatingPanel();
+            hint.TryShowPanel(FirmwareVersion.Parse("2.1.0.0"), StudioRuntimeUnity.mixPanelTrackingManager);
+            Assert.False(hint.IsVisible);
+            Assert.Single(Tracked, e => e.event_name == "coil_pro_potential_firmware_update_panel_shown");
+        }
+
+        [Fact]
+        public async Task Update_panel_shows_the_offered_version_a_failed_update_shows_the_error_and_closing_skips_the_version()
+        {
+            var server = new UpdateServerStandIn();
+            server.Publish("STUDIO", "LocalHost", new Version(2, 2), "UpdateRecommended", "Feature", "New panel", new byte[1]);
+            await Boot();
+            var box = View.Create<ErrorPopupPanel>();
+            var updates = View.Create<StudioUpdateManager>();
+            SettingsManager.AddJson($"{{\"StudioUpdater\":{{\"Url\":\"{server.BaseUrl}\",\"DisableVersionChecks\":false}}}}");
+            await updates.Initialize(SettingsManager.Current, new Version(2, 0), RmpUserPlatform.STUDIO, AuthEnvironment.LocalHost, StudioRuntimeUnity.mixPanelTrackingManager);
+            var panel = View.Create<StudioUpdatePanel>();
+            try
+            {
+                panel.OpenFloatingPanel();
+                Assert.Equal(("2.2", true), (panel.NewStudioVersion, panel.ShowRecommendedUpdate));
+                panel.UpdateStudio(); // the offered package is no archive
+                for (int i = 0; i < 100 && panel.IsUpdating; i++) await Task.Delay(50);
+
+                Assert.Equal("Jalvorix Studio update failed", box.ErrorTitle);
+                Assert.True(panel.CanClose);
+                panel.CloseFloatingPanel();
+                Assert.True(StudioRuntimeUnity.playerPrefs.StudioVersionChecks.WasVersionSkipped(new Version(2, 2)));
+            }
+            finally { typeof(StudioUpdateManager).GetProperty("Instance").SetValue(null, null); server.Dispose(); }
+        }
+
+        [Fact]
+        public async Task Terms_can_be_accepted_only_after_scrolling_to_the_end()
+        {
+            await Boot();
+            var terms = View.Create<AcceptTermsOfUsePopupPanel>();
+            int accepted = 0;
+            terms.AcceptTermsOfUseRequested += (_, _) => accepted++;
+            var scroll = terms.GetComponentInChildren<ScrollRect>(true);
+            terms.OpenFloatingPanel();
+
+            scroll.onValueChanged.Invoke(new Vector2(0, 0.5f));
+            Assert.False(terms.CanAcceptTermsOfUse);
+            scroll.onValueChanged.Invoke(new Vector2(0, 0));
+            Assert.True(terms.CanAcceptTermsOfUse);
+            terms.AcceptTermsOfUseRequest();
+            Assert.Equal(1, accepted);
+            Assert.False(terms.IsVisible);
         }
     }
 }

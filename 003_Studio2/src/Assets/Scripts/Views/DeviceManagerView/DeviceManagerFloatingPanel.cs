@@ -71,6 +71,7 @@ namespace Assets.Studio2.Scripts.Views.DeviceManagerView
 
         protected override void OnDestroy()
         {
+            base.OnDestroy();
             _jalvorixDeviceManager.onAnyDeviceAddedOrRemoved -= JalvorixDeviceManager_onAnyDeviceAddedOrRemoved;
         }
 

@@ -42,6 +42,7 @@ namespace Assets.Studio2.Scripts.UI.Popups
 
         protected override void OnDestroy()
         {
+            base.OnDestroy();
             if (_scrollRect != null)
             {
                 _scrollRect.onValueChanged.RemoveListener(OnScrollChanged);
