@@ -1,16 +1,19 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Assets.Studio2.Scripts.UI;
 using Assets.Studio2.Scripts.UI.Elements;
 using Assets.Studio2.Scripts.UIComponents.Elements;
 using Assets.Studio2.Scripts.Views.HelpAndSupportView;
+using Assets.Studio2.Scripts.Views.HelpAndSupportView.KeyboardShortcuts;
 using Jalvorix.Smartsuit.Studio;
 using Studio.Tests.Managers;
 using Studio2.Scripts.InfoContent;
 using Studio2.Scripts.Utilities;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 
 namespace Studio.Tests.UI
@@ -101,6 +104,29 @@ namespace Studio.Tests.UI
         {
             foreach (var name in new[] { "s_version", "s_environment", "s_environmentVersion" })
                 typeof(BuildVersionFileReader).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        }
+
+        [Fact]
+        public async Task Shortcut_key_toggles_the_shortcuts_panel_listing_each_group_with_its_keys()
+        {
+            await Boot();
+            var panel = View.Create<KeyboardShortcutsPanel>(p =>
+            {
+                Scene.Set(p.GetComponentInChildren<ShortcutContextsManager>(true), "prefabSource", Template<ShortcutContextEntry>());
+                Scene.Set(p.GetComponentInChildren<ContextGroupsManager>(true), "prefabSource", Template<ContextGroupEntry>(g =>
+                    Scene.Set(g, "groupShortcutsManager", Child<GroupShortcutsManager>(g, m => Scene.Set(m, "prefabSource", Template<KeyboardShortcutEntry>(e =>
+                        Scene.Set(e, "shortcutKeysManager", Child<ShortcutKeysManager>(e, k => Scene.Set(k, "prefabSource", Template<KeyEntry>())))))))));
+            });
+
+            Press(Mod, Key.Slash);
+            Assert.True(panel.IsVisible);
+            var contexts = panel.GetComponentsInChildren<ShortcutContextEntry>();
+            Assert.Equal("Global", contexts[0].ContextName);
+            Assert.True(contexts[0].IsSelected);
+            var undo = panel.GetComponentsInChildren<KeyboardShortcutEntry>().Single(e => e.ShortcutName == "Undo");
+            Assert.Equal(new[] { Mod == Key.LeftCtrl ? "L Ctrl" : "L Meta", "Z" }, undo.GetComponentsInChildren<KeyEntry>().Select(k => k.Key));
+            Press(Mod, Key.Slash);
+            Assert.False(panel.IsVisible);
         }
     }
 }
