@@ -127,6 +127,13 @@ namespace Studio2.Scripts.Views.GraphView.UI
 
             // Subscribe
             areGraphKeysVisible.onValueChanged += GlobalKeysVisible_onValueChanged;
+            graphKeysManager.onOnlyThisKeySelected += GraphKeysManager_onOnlyThisKeySelected;
+            graphKeysManager.onSelectedKeyAdded += GraphKeysManager_onKeyAddedToSelectedList;
+            graphKeysManager.onSelectedKeyRemoved += GraphKeysManager_onKeyRemovedFromSelectedList;
+            graphKeysManager.onKeyStartedDragging += GraphKeysManager_onKeyStartedDragging;
+            graphKeysManager.onKeyEndedDragging += GraphKeysManager_onKeyEndedDragging;
+            graphKeysManager.onKeyDragging += GraphKeysManager_onKeyDragging;
+            graphKeysManager.SetDataSource(Keys);
 
             // Do any first-time start updates
             graphCurvesDrawer.SetGraphVisibility(value.visible);
@@ -214,7 +221,11 @@ namespace Studio2.Scripts.Views.GraphView.UI
         public void DeleteSelectedKeys()
         {
             // call delete for only selected keys
+            var deleted = graphKeysManager.GetSelectedKeyEntries().Select(x => x.value.keyInfo.index).OrderByDescending(i => i).ToList();
             graphKeysManager.DeleteSelectedKeys();
+            foreach (var index in deleted) (value.curve as FloatCurve)?.RemoveKey(index);
+            ReindexKeys();
+            RefreshPainting();
         }
 
         public void DeselectAllKeys()
@@ -265,9 +276,9 @@ namespace Studio2.Scripts.Views.GraphView.UI
         {
             // Get the selected GraphKeys
             var selectedGraphKeys = graphKeysManager.GetSelectedKeyEntries();
-            if (selectedGraphKeys.Count > 0)
+            foreach (var keyEntry in selectedGraphKeys)
             {
-                selectedGraphKeys[0].CalculateMovingValues(e.relativeMovement);
+                MoveKey(keyEntry, e);
             }
         }
 
@@ -340,9 +351,19 @@ namespace Studio2.Scripts.Views.GraphView.UI
         private void SetKeyValueAndMoveItInCurve(GraphKey key, float newKeyTime, float newKeyValue)
         {
             key.keyInfo.value = newKeyValue;
+            (value.curve as FloatCurve)?.SetKeyInfo(key.keyInfo);
             value.curve.MoveKey(key.keyInfo.index, new TimeLong(newKeyTime));
+            key.keyInfo.time = new TimeLong(newKeyTime);
+            ReindexKeys();
+            RefreshPainting();
 
             RaiseOnValueChanged();
+        }
+
+        /// <summary>The shown keys follow the curve's key order after a key moved or went.</summary>
+        private void ReindexKeys()
+        {
+            foreach (var key in Keys) key.keyInfo.index = value.curve.GetNearestIndex(key.keyInfo.time);
         }
 
         private void Curve_onKeyRemoved(object sender, GraphKey e)

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Entities.Animator;
+using Studio2.Scripts.DependencyInjection;
 using Studio2.Scripts.Models;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -14,6 +16,9 @@ namespace Studio2.Scripts.Views.GraphView.UI
     public class GraphKeysManager : EntryGenericInstancer<GraphKeyEntry>
     {
         private readonly List<GraphKeyEntry> _selectedEntries = new List<GraphKeyEntry>();
+
+        [StudioInject(StudioInjectionKey.WorldAnimatorController)]
+        private EventVariable<WorldAnimatorController> _worldAnimatorController;
 
         public event EventHandler onOnlyThisKeySelected;
         public event EventHandler<GraphKey> onSelectedKeyAdded;
@@ -29,6 +34,7 @@ namespace Studio2.Scripts.Views.GraphView.UI
         protected override void OnEntryToBeCreated(GraphKeyEntry entry)
         {
             base.OnEntryToBeCreated(entry);
+            entry.UpdateWorldAnimatorController(_worldAnimatorController);
             entry.onGraphKeyEntryClicked += Entry_onGraphKeyEntryClicked;
             entry.onGraphKeyBeginDragging += Entry_onGraphKeyBeginDragging;
             entry.onGraphKeyDragging += Entry_onGraphKeyDragging;

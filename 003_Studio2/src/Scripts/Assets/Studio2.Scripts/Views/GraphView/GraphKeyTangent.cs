@@ -126,6 +126,11 @@ namespace Studio2.Scripts.Views.GraphView.UI
         GraphKey GetNeighbouringKey()
         {
             KeyInfo keyInfo = new KeyInfo();
+            int neighbourIndex = currentBezierKey.keyInfo.index + (isInWeight ? -1 : 1);
+            if (neighbourIndex < 0 || neighbourIndex >= graphInterfaceEntry.value.curve.keyCount)
+            {
+                return null;
+            }
 
             if (isInWeight)
             {
@@ -200,10 +205,21 @@ namespace Studio2.Scripts.Views.GraphView.UI
             if (Input.GetKey(KeyCode.LeftShift))
                 lockedTangent = true;
 
+            // The dragged handle's weight and slope land in the key and its curve; a locked tangent keeps both slopes equal
+            var keyInfo = currentBezierKey.keyInfo;
             if (isInWeight)
             {
-                return;
+                keyInfo.tanIn = new KeyTangent(valueModifier, angle);
+                if (lockedTangent) keyInfo.tanOut = new KeyTangent(keyInfo.tanOut.x, angle);
             }
+            else
+            {
+                keyInfo.tanOut = new KeyTangent(valueModifier, angle);
+                if (lockedTangent) keyInfo.tanIn = new KeyTangent(keyInfo.tanIn.x, angle);
+            }
+            currentBezierKey.keyInfo = keyInfo;
+            ((FloatCurve)graphInterfaceEntry.value.curve).SetKeyInfo(keyInfo);
+            graphInterfaceEntry.RefreshGraph();
         }
 
         (float, float) TangentValue(Vector2 origin, Vector2 target, Vector2 destination)

@@ -25,7 +25,7 @@ namespace Assets.Studio2.Scripts.Views.GraphView.UI
             entry.onKeyDragging += Entry_onKeyDragging;
             entry.onKeyEndDragging += Entry_onKeyEndDragging;
 
-            onGraphEntryAdded(this, entry);
+            onGraphEntryAdded?.Invoke(this, entry);
         }
 
         private void UpdateBezierHandleVisibility()
@@ -54,7 +54,7 @@ namespace Assets.Studio2.Scripts.Views.GraphView.UI
             entry.onKeyDragging -= Entry_onKeyDragging;
             entry.onKeyEndDragging -= Entry_onKeyEndDragging;
 
-            onGraphEntryRemoved(this, entry);
+            onGraphEntryRemoved?.Invoke(this, entry);
         }
 
 
