@@ -21,6 +21,7 @@ namespace Studio.Tests.Dashboard
         {
             public new T Create<T>(Action<T> wire = null) where T : Component => base.Create(wire);
             public static new void Set(object target, string field, object value) => UnityScene.Set(target, field, value);
+            public static new void Click(Component target, int clickCount = 1) => UnityScene.Click(target, clickCount);
         }
 
         protected readonly Scene View = new Scene();

@@ -15,7 +15,7 @@ namespace Studio.Tests.Support
         protected ScenePresenter Presenter;
         protected IStudioScene ActiveScene;
 
-        protected async Task OpenScene()
+        protected async Task OpenScene(System.Action beforeOpening = null)
         {
             await Boot();
             View.Create<Studio2.Scripts.UI.MessageBox.ErrorPopupPanel>();
@@ -23,6 +23,7 @@ namespace Studio.Tests.Support
             View.Create<EntityVisualizer>(v => Scene.Set(v, "outlineLayers", new SerializedDictionary<string, string>
                 { ["FULLBODY"] = "OutlineFull", ["HANDS"] = "OutlineHandsOnly", ["FACE"] = "OutlineFace", ["HANDSFACE"] = "OutlineHandsFace" }));
             Presenter = View.Create<ScenePresenter>();
+            beforeOpening?.Invoke();
             var project = await Runtime.dashboardAPI.CreateProject(Runtime.teamAPI.selectedTeamId, "P");
             var scene = await Runtime.dashboardAPI.CreateScene(Runtime.teamAPI.selectedTeamId, project.project_id, "S");
             ActiveScene = await Runtime.OpenScene(scene.team_id, project.project_id, scene.scene_id, null, true, true);
