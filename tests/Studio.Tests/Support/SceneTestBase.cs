@@ -18,6 +18,7 @@ namespace Studio.Tests.Support
         protected async Task OpenScene(System.Action beforeOpening = null)
         {
             await Boot();
+            AsyncThread.ForceRunOnSameThreadForDebugging = true; // the test's thread is the main thread, whichever test ran before
             View.Create<Studio2.Scripts.UI.MessageBox.ErrorPopupPanel>();
             View.Create<Assets.Studio2.Scripts.UI.DragAndDrop.DragAndDropManager>();
             View.Create<EntityVisualizer>(v => Scene.Set(v, "outlineLayers", new SerializedDictionary<string, string>
@@ -35,6 +36,7 @@ namespace Studio.Tests.Support
             if (ActiveScene != null) Runtime.UnloadScene(ActiveScene.sceneId);
             base.Dispose();
             if (ScenePresenter.instance == Presenter) ScenePresenter.instance = null;
+            AsyncThread.ForceRunOnSameThreadForDebugging = false;
         }
     }
 }

@@ -17,7 +17,7 @@ namespace Studio.Tests.Timeline
             SceneHistoryPanel panel = null;
             await OpenScene(() =>
             {
-                panel = View.Create<SceneHistoryPanel>(p => Scene.Set(p.GetComponentInChildren<SceneHistoryInstancer>(true), "prefabSource", Prefabs.Of<SceneHistoryEntry>().gameObject));
+                panel = View.Create<SceneHistoryPanel>(p => Scene.Set(p.GetComponentInChildren<SceneHistoryInstancer>(true), "prefabSource", View.Prefab<SceneHistoryEntry>().gameObject));
                 Assert.False(panel.CanUndo);
                 Assert.Throws<NullReferenceException>(panel.UndoLatest);
             });

@@ -25,7 +25,6 @@ namespace Studio.Tests.Timeline
         public async Task Selecting_an_actor_shows_its_transform_section_and_a_typed_position_moves_it()
         {
             await OpenScene();
-            View.Create<UnityEngine.EventSystems.EventSystem>();
             var position = VectorField(out var y);
             var transformView = View.Create<SceneObjectTransformView>(v => Scene.Set(v, "_positionInputField", position));
             var section = View.Create<SceneSelectionDetailsPanelSection>(s => Scene.Set(s, "_sectionContent", transformView));
