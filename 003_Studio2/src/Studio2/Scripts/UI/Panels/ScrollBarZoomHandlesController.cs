@@ -228,14 +228,15 @@ namespace Assets.Studio2.Scripts.UI
 
         private const float ZOOM_STEP = 0.05f;
         
+        // A negative delta narrows the visible part (see SetZoomLevelFromDelta), which is zooming in
         public void ZoomIn()
         {
-            SetZoomLevelFromDelta(ZOOM_STEP);
+            SetZoomLevelFromDelta(-ZOOM_STEP);
         }
 
         public void ZoomOut()
         {
-            SetZoomLevelFromDelta(-ZOOM_STEP);
+            SetZoomLevelFromDelta(ZOOM_STEP);
         }
 
         public bool CanZoomIn()

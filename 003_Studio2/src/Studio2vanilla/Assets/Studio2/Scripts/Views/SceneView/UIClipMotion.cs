@@ -18,7 +18,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
 
         public UIClipMotion(AnimationClip clip) : base(clip)
 		{
-			PlayRange = clip.playRange;
+			PlayRange = clip.GetPlayRange();
             LayersMinTime = clip.GetLayersMinTime();
             LayersMaxTime = clip.GetLayersMaxTime();
 		}
