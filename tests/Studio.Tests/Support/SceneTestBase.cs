@@ -17,13 +17,15 @@ namespace Studio.Tests.Support
 
         protected async Task OpenScene(System.Action beforeOpening = null)
         {
+            AsyncThread.ForceRunOnSameThreadForDebugging = true; // the test's thread is Unity's main thread, whichever test started the runtime first
             await Boot();
-            AsyncThread.ForceRunOnSameThreadForDebugging = true; // the test's thread is the main thread, whichever test ran before
+            StudioUIManager.Initialize(Runtime.sceneAssetDownloader, Runtime.InfoManager);
             View.Create<Studio2.Scripts.UI.MessageBox.ErrorPopupPanel>();
             View.Create<Assets.Studio2.Scripts.UI.DragAndDrop.DragAndDropManager>();
             View.Create<EntityVisualizer>(v => Scene.Set(v, "outlineLayers", new SerializedDictionary<string, string>
                 { ["FULLBODY"] = "OutlineFull", ["HANDS"] = "OutlineHandsOnly", ["FACE"] = "OutlineFace", ["HANDSFACE"] = "OutlineHandsFace" }));
             Presenter = View.Create<ScenePresenter>();
+            BeforeSceneOpens();
             beforeOpening?.Invoke();
             var project = await Runtime.dashboardAPI.CreateProject(Runtime.teamAPI.selectedTeamId, "P");
             var scene = await Runtime.dashboardAPI.CreateScene(Runtime.teamAPI.selectedTeamId, project.project_id, "S");
@@ -31,12 +33,16 @@ namespace Studio.Tests.Support
             UnityEngine.PlayerLoop.Tick();
         }
 
+        /// <summary>Views that follow the presenter (built after it, as the scene's execution order has them) go here.</summary>
+        protected virtual void BeforeSceneOpens() { }
+
         public new void Dispose()
         {
             if (ActiveScene != null) Runtime.UnloadScene(ActiveScene.sceneId);
             base.Dispose();
-            if (ScenePresenter.instance == Presenter) ScenePresenter.instance = null;
             AsyncThread.ForceRunOnSameThreadForDebugging = false;
+            StudioUIManager.Initialize(null, null);
+            if (ScenePresenter.instance == Presenter) ScenePresenter.instance = null;
         }
     }
 }
