@@ -35,7 +35,7 @@ namespace Studio.Tests.Managers
             Directory.Delete(runFolder, true);
         }
 
-        static int FreePort(bool udp = false)
+        internal static int FreePort(bool udp = false)
         {
             using var socket = new Socket(AddressFamily.InterNetwork, udp ? SocketType.Dgram : SocketType.Stream, udp ? ProtocolType.Udp : ProtocolType.Tcp);
             socket.Bind(new IPEndPoint(IPAddress.Loopback, 0));
