@@ -1,5 +1,10 @@
 using System;
 using System.IO;
+using System.Linq;
+using Entities.Persistence.Notifications;
+using Stubs.DeviceService;
+using Assets.Studio2.Scripts.Views.DeviceManagerView;
+using Assets.Studio2.Scripts.Views.DeviceManagerView.Panels;
 using System.Threading.Tasks;
 using Assets.Studio2.Scripts.Views.UserRatingView;
 using Studio2.Scripts.Utilities;
@@ -54,6 +59,29 @@ namespace Studio.Tests.Dashboard
             PlayerLoop.Tick();
             Assert.False(header.IsSceneLoaded);
             Assert.True(header.IsDashboardCanvasShown);
+        }
+
+        [Fact]
+        public async Task Device_button_turns_connected_with_a_toast_when_a_suit_joins_and_warns_when_it_leaves()
+        {
+            await Boot();
+            OnCanvas<DeviceManagerFloatingPanel>(p => Scene.Set(p, "_panels", new SerializedDictionary<DevicePropertiesPanelView, DeviceManagerBasePanel>()));
+            var button = View.Create<Assets.Studio2.Scripts.Views.HeaderView.HeaderDeviceManagerButton>();
+            await SignInAgain();
+            Assert.False(button.HasConnectedDevices);
+            var toasts = NotificationSystem.notifications;
+            int before = toasts.Count;
+
+            var suit = new SimulatedDevice(SimulatedDeviceKind.Suit, "suit-" + Guid.NewGuid().ToString("N"), "Suit", 0x01020300, 0x01020300) { OverWiFi = true };
+            DeviceService.Instance.Connect(suit);
+            await Until(() => button.HasConnectedDevices && toasts.Count > before);
+            Assert.False(button.HasAnyDeviceError);
+            Assert.Equal(NotificationType.Default, toasts[before].Type);
+            Assert.Equal("Open", toasts[before].ButtonText);
+
+            DeviceService.Instance.Disconnect(suit.DeviceId);
+            await Until(() => !button.HasConnectedDevices && toasts.Any(t => t.Type == NotificationType.Warning));
+            foreach (var toast in toasts.Skip(before).ToList()) NotificationSystem.RemoveNotification(toast);
         }
 
         public new void Dispose()
