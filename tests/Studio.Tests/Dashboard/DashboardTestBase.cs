@@ -51,6 +51,7 @@ namespace Studio.Tests.Dashboard
             foreach (var log in StudioRuntimeUnity.StudioLogFiles)
                 File.AppendAllText(Path.Combine(StudioRuntimeUnity.LogFilePath, StudioRuntimeUnity.GetLogFileName(log)), "");
             typeof(StudioRuntimeUnity).GetProperty("studio", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Runtime);
+            StudioRuntimeUnity.syncFrameworkManager = Runtime.syncFrameworkManager;
             typeof(Studio2.Scripts.DependencyInjection.DependencySolver).GetField("manager", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             environment = new GameObject("environment");
             environment.SetActive(false);
@@ -80,6 +81,7 @@ namespace Studio.Tests.Dashboard
         /// <summary>A panel placed on a Studio canvas, as floating panels are, so it can be brought to the front.</summary>
         protected T OnCanvas<T>(Action<T> wire = null) where T : Component => View.Create<T>(p =>
         {
+            if (canvas == null) View.Create<UIScaler>();
             p.transform.SetParent((canvas ??= View.Create<StudioCanvas>()).transform, false);
             wire?.Invoke(p);
         });
@@ -178,6 +180,8 @@ namespace Studio.Tests.Dashboard
             DataFolder.SetValue(null, persistentDataPath);
             StudioRuntimeUnity.playerPrefs = playerPrefs;
             StudioRuntimeUnity.mixPanelTrackingManager = null;
+            StudioRuntimeUnity.syncFrameworkManager = null;
+            if (canvas != null) UIScaler.instance = null;
             StudioUIManager.Initialize(null, null);
             base.Dispose();
         }
