@@ -52,6 +52,8 @@ namespace Studio.Tests.Dashboard
                 File.AppendAllText(Path.Combine(StudioRuntimeUnity.LogFilePath, StudioRuntimeUnity.GetLogFileName(log)), "");
             typeof(StudioRuntimeUnity).GetProperty("studio", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Runtime);
             StudioRuntimeUnity.syncFrameworkManager = Runtime.syncFrameworkManager;
+            Runtime.InitializeMotionLibrary(Logger, global::GarmeDor.models.auth.AuthEnvironment.LocalHost);
+            Studio2.Scripts.Views.LibraryView.MotionLibraryImageDownloadManager.SetAssetDownloader(StudioRuntimeUnity.libraryAssetDownloader);
             typeof(Studio2.Scripts.DependencyInjection.DependencySolver).GetField("manager", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             environment = new GameObject("environment");
             environment.SetActive(false);
@@ -181,6 +183,7 @@ namespace Studio.Tests.Dashboard
             StudioRuntimeUnity.playerPrefs = playerPrefs;
             StudioRuntimeUnity.mixPanelTrackingManager = null;
             StudioRuntimeUnity.syncFrameworkManager = null;
+            Studio2.Scripts.Views.LibraryView.MotionLibraryImageDownloadManager.Dispose();
             if (canvas != null) UIScaler.instance = null;
             StudioUIManager.Initialize(null, null);
             base.Dispose();
