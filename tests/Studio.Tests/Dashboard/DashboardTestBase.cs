@@ -23,6 +23,7 @@ namespace Studio.Tests.Dashboard
             public new T Create<T>(Action<T> wire = null) where T : Component => base.Create(wire);
             public new T Prefab<T>(Action<T> wire = null) where T : Component => base.Prefab(wire);
             public static new void Set(object target, string field, object value) => UnityScene.Set(target, field, value);
+            public static new void Click(Component target, int clickCount = 1) => UnityScene.Click(target, clickCount);
             public static T Get<T>(object target, string field)
             {
                 for (var t = target.GetType(); t != null; t = t.BaseType)
@@ -40,7 +41,8 @@ namespace Studio.Tests.Dashboard
         static readonly PropertyInfo DataFolder = typeof(StudioRuntimeUnity).GetProperty(nameof(StudioRuntimeUnity.persistentDataPath));
         Studio2.Scripts.Managers.StudioPlayerPrefs playerPrefs;
 
-        protected async Task Boot()
+        /// <param name="motionLibrary">Whether the runtime's motion library is started, as the start does (it then loads the library's index on team changes).</param>
+        protected async Task Boot(bool motionLibrary = false)
         {
             (Runtime, Email) = await SignedInRuntime();
             (persistentDataPath, playerPrefs) = (StudioRuntimeUnity.persistentDataPath, StudioRuntimeUnity.playerPrefs);
@@ -52,7 +54,7 @@ namespace Studio.Tests.Dashboard
                 File.AppendAllText(Path.Combine(StudioRuntimeUnity.LogFilePath, StudioRuntimeUnity.GetLogFileName(log)), "");
             typeof(StudioRuntimeUnity).GetProperty("studio", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Runtime);
             StudioRuntimeUnity.syncFrameworkManager = Runtime.syncFrameworkManager;
-            Runtime.InitializeMotionLibrary(Logger, global::GarmeDor.models.auth.AuthEnvironment.LocalHost);
+            if (motionLibrary) Runtime.InitializeMotionLibrary(Logger, global::GarmeDor.models.auth.AuthEnvironment.LocalHost);
             Studio2.Scripts.Views.LibraryView.MotionLibraryImageDownloadManager.SetAssetDownloader(StudioRuntimeUnity.libraryAssetDownloader);
             typeof(Studio2.Scripts.DependencyInjection.DependencySolver).GetField("manager", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             environment = new GameObject("environment");

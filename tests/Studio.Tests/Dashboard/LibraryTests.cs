@@ -28,7 +28,7 @@ namespace Studio.Tests.Dashboard
         public async Task Cart_totals_its_items_against_the_empty_team_balance_and_the_two_step_purchase_is_refused()
         {
             Catalogue();
-            await Boot();
+            await Boot(motionLibrary: true);
             View.Create<Studio2.Scripts.UI.MessageBox.ErrorPopupPanel>();
             var items = View.Create<CartItemsManager>(m => Scene.Set(m, "prefabSource", View.Prefab<CartItemEntry>().gameObject));
             var cart = OnCanvas<CartViewFloatingPanel>(p => Scene.Set(p, "cartItemsManager", items));
