@@ -15,15 +15,19 @@ namespace Studio.Tests.Support
         protected ScenePresenter Presenter;
         protected IStudioScene ActiveScene;
 
-        protected async Task OpenScene()
+        /// <param name="beforeOpen">Builds what the scene holds before a scene opens (views listening for it).</param>
+        protected async Task OpenScene(System.Action beforeOpen = null)
         {
+            AsyncThread.ForceRunOnSameThreadForDebugging = true; // the test's thread is Unity's main thread, whichever test started the runtime first
             await Boot();
+            StudioUIManager.Initialize(Runtime.sceneAssetDownloader, Runtime.InfoManager);
             View.Create<Studio2.Scripts.UI.MessageBox.ErrorPopupPanel>();
             View.Create<Assets.Studio2.Scripts.UI.DragAndDrop.DragAndDropManager>();
             View.Create<EntityVisualizer>(v => Scene.Set(v, "outlineLayers", new SerializedDictionary<string, string>
                 { ["FULLBODY"] = "OutlineFull", ["HANDS"] = "OutlineHandsOnly", ["FACE"] = "OutlineFace", ["HANDSFACE"] = "OutlineHandsFace" }));
             Presenter = View.Create<ScenePresenter>();
             BeforeSceneOpens();
+            beforeOpen?.Invoke();
             var project = await Runtime.dashboardAPI.CreateProject(Runtime.teamAPI.selectedTeamId, "P");
             var scene = await Runtime.dashboardAPI.CreateScene(Runtime.teamAPI.selectedTeamId, project.project_id, "S");
             ActiveScene = await Runtime.OpenScene(scene.team_id, project.project_id, scene.scene_id, null, true, true);
@@ -37,6 +41,8 @@ namespace Studio.Tests.Support
         {
             if (ActiveScene != null) Runtime.UnloadScene(ActiveScene.sceneId);
             base.Dispose();
+            AsyncThread.ForceRunOnSameThreadForDebugging = false;
+            StudioUIManager.Initialize(null, null);
             if (ScenePresenter.instance == Presenter) ScenePresenter.instance = null;
         }
     }
