@@ -42,7 +42,8 @@ namespace Studio.Tests.Dashboard
         Studio2.Scripts.Managers.StudioPlayerPrefs playerPrefs;
 
         /// <param name="motionLibrary">Whether the runtime's motion library is started, as the start does (it then loads the library's index on team changes).</param>
-        protected async Task Boot(bool motionLibrary = false)
+        protected Task Boot() => Boot(false);
+        protected async Task Boot(bool motionLibrary)
         {
             (Runtime, Email) = await SignedInRuntime();
             (persistentDataPath, playerPrefs) = (StudioRuntimeUnity.persistentDataPath, StudioRuntimeUnity.playerPrefs);
