@@ -70,8 +70,8 @@ namespace Entities.Persistence {
 
         public void AddClipPlayer(IClipPlayer clip) {
             if (clipPlayers.Contains(clip)) return;
+            foreach (var animationClip in clip.GetClips()) animationClip.world = this; // before the add, so its listeners find the clips' targets
             clipPlayers.Add(clip);
-            foreach (var animationClip in clip.GetClips()) animationClip.world = this;
         }
 
         public IClipPlayer GetClipPlayerByID(Guid guid) => clipPlayers.FirstOrDefault(c => c.guid == guid);
