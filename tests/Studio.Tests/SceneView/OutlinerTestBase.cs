@@ -51,8 +51,7 @@ namespace Studio.Tests.SceneView
             Confirmation = View.Create<ConfirmationDialogPanel>();
             View.Create<Assets.Studio2.Scripts.Views.UserRatingView.UserRatingPanel>();
             Profiler.SetValue(null, View.Create<JalvorixProfilerManager>());
-            Studio2.Scripts.Managers.ShortcutsManager.ShortcutsManager.instance.SetShortcutsPreset(
-                Managers.ShippedAssetTests.Preset(SystemInfo.operatingSystemFamily == OperatingSystemFamily.Windows ? "Windows" : "MacOs"));
+            StudioUIManager.uiContextManager.SetMainStudioCanvas(MainStudioCanvas.Scene); // the header's scene tab
             var clip = Prefab<SceneOutlinerClipEntry>().gameObject;
             Section<SceneOutlinerInstancerActor, SceneOutlinerActorEntry>(SceneElementType.Actor);
             Section<SceneOutlinerInstancerCharacter, SceneOutlinerCharacterEntry>(SceneElementType.Character);
@@ -111,6 +110,14 @@ namespace Studio.Tests.SceneView
             var guid = await Presenter.RequestStopRecord(new TimeLong(2, 1f), null, false);
             PlayerLoop.Tick();
             return ActiveScene.world.animation.sceneAnimationClips.Single(c => c.guid == guid);
+        }
+
+        /// <summary>Presses the keys together and lets them go, a frame each, as the keyboard does.</summary>
+        protected static void Press(params UnityEngine.InputSystem.Key[] keys)
+        {
+            foreach (var key in keys) { UnityEngine.InputSystem.Keyboard.current[key].SetPressed(true); PlayerLoop.Tick(); }
+            foreach (var key in keys) UnityEngine.InputSystem.Keyboard.current[key].SetPressed(false);
+            PlayerLoop.Tick();
         }
 
         /// <summary>The rows a section shows.</summary>
