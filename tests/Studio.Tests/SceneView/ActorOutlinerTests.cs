@@ -1,6 +1,8 @@
 using System.Linq;
 using System.Threading.Tasks;
 using Assets.Studio2.Scripts.Views.SceneView.Entries;
+using Assets.Studio2.Scripts.Views.SceneView;
+using Entities.Components;
 using Entities.Components.Animation;
 using Entities.Extensions;
 using Entities.Helper.Enums;
@@ -52,6 +54,31 @@ namespace Studio.Tests.SceneView
             Choose(row, "Stop camera follow");
             Assert.Null(asked.EntityToFollow);
             Assert.False(((Assets.Studio2.Scripts.Views.SceneView.UIActor)row.value).IsFollowedByCamera);
+        }
+    
+        [Fact]
+        public async Task Retargeting_an_actor_to_a_character_from_its_menu_links_the_rows_and_detaching_unlinks_them()
+        {
+            await OpenScene();
+            var actor = await ActiveScene.CreateDefaultAsset(RmpAssetType.Person);
+            var character = new Entities.Entity("Robot");
+            character.AddComponent<HumanoidComponent>();
+            character.AddComponent<AnimatableComponent>();
+            await ActiveScene.CreateSceneElementEntity(character, RmpAssetType.Character);
+            UnityEngine.PlayerLoop.Tick();
+            var row = Rows<SceneOutlinerActorEntry>(SceneElementType.Actor).Single();
+            var characterRow = Rows<SceneOutlinerCharacterEntry>(SceneElementType.Character).Single();
+
+            Choose(row, "Retarget to Character", "Robot");
+            Assert.True(row.IsRetargeted);
+            Assert.Equal("Robot", row.RetargetedCharacterName);
+            Presenter.SelectSceneItem(actor);
+            Assert.True(characterRow.IsSecondarySelected);
+            Assert.Equal(Relationship.Related, characterRow.SelectionRelationship);
+
+            Choose(row, "Detach from Robot");
+            Assert.False(row.IsRetargeted);
+            Assert.False(characterRow.IsSecondarySelected);
         }
     }
 }

@@ -137,6 +137,7 @@ namespace StudioRuntimes.Managers
         public void RaiseStopRecordingCommand(CommandAPIRecordingInput input) => onStopRecordingCommand?.Invoke(this, input);
         public void RaiseTrackerCommand(CommandAPITrackerInput input) => onTrackerCommand?.Invoke(this, input);
         public void RaiseLiveStreamCommand(CommandAPILiveStreamInput input) => OnLiveStreamCommand?.Invoke(this, input);
+        public void RaiseActorRetargetUpdated(NewtonComponent actor, AnimatableComponent previousTarget, AnimatableComponent newTarget) => onActorRetargetUpdated?.Invoke(actor, previousTarget, newTarget);
 
         #endregion
 

@@ -4,6 +4,7 @@ using Entities;
 using Entities.Components;
 using Entities.Components.Animation;
 using Entities.Helper;
+using StudioRuntimes.Managers;
 
 namespace StudioRuntimes.Utilities
 {
@@ -61,13 +62,18 @@ namespace StudioRuntimes.Utilities
                 scene.AddComponent(actorRoot, typeof(RetargetedSkinSourceComponent));
                 source = actorRoot.GetComponent<RetargetedSkinSourceComponent>();
             }
+            AnimatableComponent previous = source.target.component?.entity?.root.GetComponentInChildren<AnimatableComponent>();
             source.SetTarget(humanoid);
+            (scene as StudioScene)?.RaiseActorRetargetUpdated(actorRoot.GetComponentInChildren<NewtonComponent>(), previous, humanoid.entity.root.GetComponentInChildren<AnimatableComponent>());
         }
 
         public static void DetachActorFromCharacter(IStudioScene scene, Entity actor)
         {
-            if (actor != null && actor.IsRetargetedToCharacter(out _, out RetargetedSkinSourceComponent source))
+            if (actor != null && actor.IsRetargetedToCharacter(out Entity character, out RetargetedSkinSourceComponent source))
+            {
                 scene.RemoveComponent(source);
+                (scene as StudioScene)?.RaiseActorRetargetUpdated(actor.root.GetComponentInChildren<NewtonComponent>(), character.root.GetComponentInChildren<AnimatableComponent>(), null);
+            }
         }
     }
 }
