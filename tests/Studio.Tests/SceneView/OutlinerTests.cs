@@ -151,5 +151,20 @@ namespace Studio.Tests.SceneView
             folderRow.ToggleIsExpanded();
             Assert.Equal("Expand", folderRow.ExpandButtonText);
         }
+    
+        [Fact]
+        public async Task The_sync_button_uploads_the_open_scene_as_it_is_now()
+        {
+            await OpenScene();
+            var actor = await ActiveScene.CreateDefaultAsset(RmpAssetType.Person);
+            ActiveScene.RenameEntity(actor, "Ada");
+            var synced = new TaskCompletionSource<bool>();
+            Runtime.sceneSyncing.onSyncingCompleted += (_, args) => synced.TrySetResult(args.success);
+
+            Sections[SceneElementType.Clip].RaiseOnSyncSceneButtonPressed();
+            Assert.True(await synced.Task.WaitAsync(System.TimeSpan.FromSeconds(10)));
+            var uploaded = await Runtime.sceneSyncing.Download(ActiveScene.teamId, ActiveScene.projectId, ActiveScene.sceneId);
+            Assert.Equal("Ada", uploaded.RootEntities.Single(e => e.guid == actor.guid).name);
+        }
     }
 }
