@@ -46,5 +46,32 @@ namespace Studio.Tests.SceneView
             Assert.Equal("You don't have access to face capture", paywall.GetTitleText(), ignoreCase: true);
             Assert.False(row.IsFacePaired);
         }
+    
+        [Fact]
+        public async Task A_suit_row_is_live_renames_the_suit_refusing_a_too_long_name_switches_boost_mode_and_goes_dark_when_the_suit_goes()
+        {
+            await OpenScene();
+            var suit = Connect(SimulatedDeviceKind.Suit, "Suit A");
+            var row = Rows<SceneOutlinerLiveInputEntry>(SceneElementType.LiveInput).Single();
+            Assert.True(row.IsLive);
+
+            Choose(row, "Rename");
+            Assert.True(row.IsBeingRenamed);
+            row.RequestRename("A name far too long for a suit");
+            await Until(() => !row.IsSavingNewName);
+            Assert.Equal("Suit A", suit.Name);
+            Choose(row, "Rename");
+            row.RequestRename("Stage");
+            await Until(() => row.displayName.StartsWith("Stage"));
+            Assert.Equal("Stage", suit.Name);
+
+            Choose(row, "Enable boost mode");
+            await Until(() => suit.BoostMode);
+            Assert.True(suit.BoostMode);
+
+            DeviceService.Instance.Disconnect(suit.DeviceId);
+            UnityEngine.PlayerLoop.Tick();
+            Assert.False(row.IsLive);
+        }
     }
 }
