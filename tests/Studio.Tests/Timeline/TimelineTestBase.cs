@@ -14,6 +14,7 @@ using Studio.Tests.Support;
 using StudioRuntimes;
 using Assets.Studio2.Scripts.UI;
 using Assets.Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline;
+using Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline.DragResizeBarLogic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -43,7 +44,7 @@ namespace Studio.Tests.Timeline
             PlayerLoop.Tick();
         }
 
-        /// <summary>The timeline panel, its zoom scrollbar over a 400-pixel-wide scroll view.</summary>
+        /// <summary>The timeline panel, its zoom scrollbar over a 400-pixel-wide scroll view (200 pixels a second for the take).</summary>
         protected LacsTimelineView Timeline() => Built<LacsTimelineView>(t =>
         {
             var scroll = View.Create<ScrollRect>();
@@ -51,6 +52,11 @@ namespace Studio.Tests.Timeline
             scroll.viewport.sizeDelta = new Vector2(400, 100);
             scroll.content = View.Create<RectTransform>();
             Scene.Set(t.GetComponentInChildren<ScrollBarZoomHandlesController>(true), "scrollRectsHorizontal", new[] { scroll });
+            foreach (var bar in t.GetComponentsInChildren<LayerBarTransformController>(true))
+            {
+                Scene.Get<RectTransform>(bar, "barRectTransform").pivot = new Vector2(0, 0.5f); // bars grow rightwards from their start
+                Scene.Get<TimelineBarRectResizeHandlerBase>(bar, "rightResizeHandlerBase").type = ResizeType.Right;
+            }
         });
 
         /// <summary>Builds T as the scene's prefab holds it: every serialized reference, and theirs in turn, a fresh object under it.</summary>

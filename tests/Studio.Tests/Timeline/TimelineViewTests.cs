@@ -2,7 +2,11 @@ using System.Linq;
 using System.Threading.Tasks;
 using Assets.Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline;
 using EntityTypes;
+using Entities.Animation.Layers;
+using Entities.Helper;
 using Studio2.Scripts.Managers.ShortcutsManager;
+using Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline.DragResizeBarLogic;
+using UnityEngine.EventSystems;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
@@ -71,6 +75,31 @@ namespace Studio.Tests.Timeline
             Press(Key.O);
 
             Assert.Equal(Take.GetPlayRange().start, Take.GetPlayRange().end);
+        }
+    
+        static void Drag(Component handle, float pixels)
+        {
+            var pointer = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, delta = new Vector2(pixels, 0) };
+            ((IBeginDragHandler)handle).OnBeginDrag(pointer);
+            ((IDragHandler)handle).OnDrag(pointer);
+            ((IEndDragHandler)handle).OnEndDrag(pointer);
+            PlayerLoop.Tick();
+        }
+
+        [Fact]
+        public async Task Dragging_a_layer_bar_moves_the_layer_in_time_and_dragging_its_right_edge_trims_it()
+        {
+            await ActiveTake();
+            var layer = Take.GetClips().Single().GetLayers().Single();
+            var entry = timeline.GetComponentInChildren<LACSLayerEntry>();
+
+            Drag(entry.GetComponentInChildren<TimelineBarRectDragableObject>(), 100);
+            Assert.Equal(0.5, layer.range.start.GetSeconds(), 2);
+            Drag(entry.GetComponentsInChildren<TimelineBarRectResizeHandlerBase>().Single(h => h.type == ResizeType.Right), -100);
+
+            Assert.Equal(2.0, ((BaseTimeActionLayer)layer).range.end.GetSeconds(), 2);
+            ActiveScene.Undo();
+            Assert.Equal(2.5, layer.range.end.GetSeconds(), 2);
         }
     }
 }
