@@ -7,6 +7,7 @@ using Entities.Animation;
 using Entities.Animation.ClipPlayer;
 using Entities.Animation.Actions;
 using Entities.Animation.Layers;
+using Entities.Animation.Constraints;
 using EntityTypes;
 using GarmeDor.models.assets;
 using Studio.Scripts.Jalvorix.UI;
@@ -20,11 +21,12 @@ using UnityEngine.UI;
 
 namespace Studio.Tests.Timeline
 {
-    /// <summary>An open scene with an actor and a two-second take of it, made the active clip.</summary>
+    /// <summary>An open scene with an actor and a two-second take of it with foot locks (none yet), made the active clip.</summary>
     public abstract class TimelineTestBase : SceneTestBase
     {
         protected IClipPlayer Take;
         protected Entity Actor;
+        protected FootKinematicConstraint FootLocks;
 
         protected async Task RecordTake(Action beforeOpening = null)
         {
@@ -34,6 +36,8 @@ namespace Studio.Tests.Timeline
             var x = action.fCurves.GetOrAdd(TimeAction.CurvePath(Actor.guid, "localPosition.x"));
             x.AddKey(TimeLong.zero, 0f);
             x.AddKey(new TimeLong(2.0), 1f);
+            FootLocks = new FootKinematicConstraint(Actor.guid, Actor.guid, Actor.guid);
+            action.constraints.Add(FootLocks);
             var clip = new ActorClip(Actor.name, Actor.guid);
             clip.AddLayer(new TimeActionInstanceLayer(action, TimeLong.zero, null, "Body") { role = ActorClip.LayerRole.Suit });
             Take = new ClipGroup("Take", new System.Collections.Generic.List<AnimationClip> { clip });

@@ -101,5 +101,23 @@ namespace Studio.Tests.Timeline
             ActiveScene.Undo();
             Assert.Equal(2.5, layer.range.end.GetSeconds(), 2);
         }
+    
+        [Fact]
+        public async Task Clicking_an_empty_foot_lane_adds_a_foot_lock_there_but_not_inside_one()
+        {
+            await ActiveTake();
+            var lane = timeline.GetComponentsInChildren<FootLocomotionEntryManager>().Single(m => Scene.Get<Foot>(m, "_foot") == Foot.Left);
+            var rect = (RectTransform)lane.transform;
+            var click = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = (Vector2)rect.position + new Vector2(200 - rect.rect.width / 2, 0) };
+
+            lane.OnPointerClick(click);
+            PlayerLoop.Tick();
+            Assert.Equal(1f, FootLocks.leftFootLock.Evaluate(new TimeLong(1.05)));
+            var keys = FootLocks.leftFootLock.keyCount;
+            Assert.Single(lane.GetComponentsInChildren<LocomotionSegmentEntry>());
+            lane.OnPointerClick(click);
+
+            Assert.Equal(keys, FootLocks.leftFootLock.keyCount);
+        }
     }
 }
