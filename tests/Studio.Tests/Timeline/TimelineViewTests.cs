@@ -2,7 +2,11 @@ using System.Linq;
 using System.Threading.Tasks;
 using Assets.Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline;
 using EntityTypes;
+using Entities.Animation.Layers;
+using Entities.Helper;
 using Studio2.Scripts.Managers.ShortcutsManager;
+using Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline.DragResizeBarLogic;
+using UnityEngine.EventSystems;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
@@ -71,6 +75,49 @@ namespace Studio.Tests.Timeline
             Press(Key.O);
 
             Assert.Equal(Take.GetPlayRange().start, Take.GetPlayRange().end);
+        }
+    
+        static void Drag(Component handle, float pixels)
+        {
+            var pointer = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, delta = new Vector2(pixels, 0) };
+            ((IBeginDragHandler)handle).OnBeginDrag(pointer);
+            ((IDragHandler)handle).OnDrag(pointer);
+            ((IEndDragHandler)handle).OnEndDrag(pointer);
+            PlayerLoop.Tick();
+        }
+
+        [Fact]
+        public async Task Dragging_a_layer_bar_moves_the_layer_in_time_and_dragging_its_right_edge_trims_it()
+        {
+            await ActiveTake();
+            var layer = Take.GetClips().Single().GetLayers().Single();
+            var entry = timeline.GetComponentInChildren<LACSLayerEntry>();
+
+            Drag(entry.GetComponentInChildren<TimelineBarRectDragableObject>(), 100);
+            Assert.Equal(0.5, layer.range.start.GetSeconds(), 2);
+            Drag(entry.GetComponentsInChildren<TimelineBarRectResizeHandlerBase>().Single(h => h.type == ResizeType.Right), -100);
+
+            Assert.Equal(2.0, ((BaseTimeActionLayer)layer).range.end.GetSeconds(), 2);
+            ActiveScene.Undo();
+            Assert.Equal(2.5, layer.range.end.GetSeconds(), 2);
+        }
+    
+        [Fact]
+        public async Task Clicking_an_empty_foot_lane_adds_a_foot_lock_there_but_not_inside_one()
+        {
+            await ActiveTake();
+            var lane = timeline.GetComponentsInChildren<FootLocomotionEntryManager>().Single(m => Scene.Get<Foot>(m, "_foot") == Foot.Left);
+            var rect = (RectTransform)lane.transform;
+            var click = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = (Vector2)rect.position + new Vector2(200 - rect.rect.width / 2, 0) };
+
+            lane.OnPointerClick(click);
+            PlayerLoop.Tick();
+            Assert.Equal(1f, FootLocks.leftFootLock.Evaluate(new TimeLong(1.05)));
+            var keys = FootLocks.leftFootLock.keyCount;
+            Assert.Single(lane.GetComponentsInChildren<LocomotionSegmentEntry>());
+            lane.OnPointerClick(click);
+
+            Assert.Equal(keys, FootLocks.leftFootLock.keyCount);
         }
     }
 }
