@@ -6,13 +6,18 @@ using Assets.Studio2.Scripts.Views.SceneView.UI.CommercialFlows;
 using EntitiesExporters.Export;
 using Jalvorix.Smartsuit.Studio;
 using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels;
-using Studio.Tests.Support;
+using Entities.Components;
+using Entities.Components.LiveInput;
+using GarmeDor.models.assets;
+using Newtonsoft.Json.Linq;
+using Studio.Tests.SceneView;
+using Stubs.DeviceService;
 using UnityEngine.UI;
 using Xunit;
 
 namespace Studio.Tests.Views3D
 {
-    public class ExportPanelTests : SceneTestBase
+    public class ExportPanelTests : SuitSceneTestBase
     {
         ExportPanel panel;
         GenericDropdownField formats;
@@ -20,6 +25,7 @@ namespace Studio.Tests.Views3D
 
         protected override void BeforeSceneOpens()
         {
+            base.BeforeSceneOpens();
             dropdown = View.Create<GenericDropdownPanel>(p =>
             {
                 p.gameObject.AddComponent<LayoutElement>();
@@ -33,7 +39,13 @@ namespace Studio.Tests.Views3D
                 f.hookRequest = f.gameObject.AddComponent<FloatingPanelHookOnRequest>();
                 f.hookRequest.identity = FloatingPanelIdentity.GENERIC_DROPDOWN_PANEL;
             });
-            panel = View.Create<ExportPanel>(p => Scene.Set(p, "exportFormatDropdownField", formats));
+            var entry = View.Create<Assets.Studio2.Scripts.Views.SceneView.UI.LACS.ExportClipEntry>();
+            entry.gameObject.SetActive(false); // the list's prefab
+            panel = View.Create<ExportPanel>(p =>
+            {
+                Scene.Set(p, "exportFormatDropdownField", formats);
+                Scene.Set(Scene.Get<ExportClipsManager>(p, "exportClipsManager"), "prefabSource", entry.gameObject);
+            });
         }
 
         DropdownSelectionEntry Pick(string name)
@@ -58,6 +70,33 @@ namespace Studio.Tests.Views3D
             Assert.Equal("BVH", panel.ExportFormat);
             Assert.Equal(ExportFormats.BVH, Presenter.GetExportOptions().Format);
             Assert.False(dropdown.IsVisible);
+        }
+    
+        [Fact]
+        public async Task Exporting_a_take_needs_the_plan_for_its_format_and_then_writes_the_file()
+        {
+            await SuitActor();
+            Assert.True(await Presenter.RequestRecord(EntityTypes.TimeLong.zero, "Take"));
+            await Presenter.RequestStopRecord(new EntityTypes.TimeLong(2, 1f), null, false);
+            await Until(() => Presenter.ClipHandler.GetAllSceneItems().Any());
+            Presenter.ClipHandler.GetAllSceneItems().Single().ToggleIsSelectedForExport();
+            Assert.Equal("Export 1 clip", panel.ExportButtonText);
+            panel.Export(); // no folder chosen yet
+            Assert.StartsWith("Export path  not found", Entities.Persistence.Notifications.NotificationSystem.notifications.Last().Message);
+            Assert.True(panel.MainExportWindowVisible);
+            StudioRuntimeUnity.playerPrefs.SetExportDirectory(DataPath);
+
+            panel.Export();
+            await Until(() => !panel.IsExporting);
+            Assert.True(panel.ExportFinishedError); // the free plan exports no file format
+
+            Server.TeamEntitlements[Runtime.teamAPI.selectedTeamId.Value] = JObject.Parse("{\"plan\":\"STARTER\",\"access_export_file_formats\":[\"BVH\"]}");
+            await ((StudioRuntimes.FileAPI.Team.TeamAPI)Runtime.teamAPI).LoadTeams();
+            panel.ReturnToExportWindow();
+            Pick("BVH").RequestSelect();
+            panel.Export();
+            await Until(() => panel.ExportFinishedSuccess);
+            Assert.NotEmpty(System.IO.Directory.GetFiles(DataPath, "*.bvh"));
         }
     }
 }

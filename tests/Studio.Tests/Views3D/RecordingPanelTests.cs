@@ -15,37 +15,19 @@ using Xunit;
 namespace Studio.Tests.Views3D
 {
     /// <summary>The recording panel of the Studio canvas over an open scene with an actor paired to a suit.</summary>
-    public class RecordingPanelTests : OutlinerTestBase, IDisposable
+    public class RecordingPanelTests : SuitSceneTestBase
     {
         RecordingPanel panel;
         CalibrationRecommendationPanel recommendation;
         RecordedClipRatingPanel rating;
-        SimulatedDevice suit;
-
-        static readonly System.Reflection.PropertyInfo Profiler = typeof(StudioRuntimeUnity).GetProperty(nameof(StudioRuntimeUnity.jalvorixProfiler));
-        readonly object profiler = Profiler.GetValue(null);
 
         protected override void BeforeSceneOpens()
         {
             base.BeforeSceneOpens();
-            Profiler.SetValue(null, View.Create<DorvaTix.JalvorixProfilerManager>()); // on the runtime's object, which measures the frame rate while recording
             recommendation = View.Create<CalibrationRecommendationPanel>();
             rating = View.Create<RecordedClipRatingPanel>();
-            View.Create<Assets.Studio2.Scripts.Views.UserRatingView.UserRatingPanel>();
             panel = View.Create<RecordingPanel>(p => Scene.Get<Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels.FloatingPanelHookOnRequest>(p, "calibrationPanelHook").identity
                 = Jalvorix.Smartsuit.Studio.FloatingPanelIdentity.RECORDING_VIEW_CALIBRATION_RECOMMENDATION);
-        }
-
-        async Task<Entities.Entity> SuitActor()
-        {
-            await OpenScene();
-            var actor = await ActiveScene.CreateDefaultAsset(RmpAssetType.Person);
-            suit = new SimulatedDevice(SimulatedDeviceKind.Suit, "suit-" + Guid.NewGuid().ToString("N"), "Suit", 0x01020300, 0x01020300) { OverWiFi = true };
-            DeviceService.Instance.Connect(suit);
-            var input = ActiveScene.world.GetComponents<BodyCaptureComponent>().Single(c => c.DeviceID == suit.DeviceId);
-            Runtime.InputPairingManager.PairLiveInputWithActor(ActiveScene, actor.GetComponentInChildren<NewtonComponent>(), input, true);
-            UnityEngine.PlayerLoop.Tick();
-            return actor;
         }
 
         [Fact]
@@ -111,13 +93,6 @@ namespace Studio.Tests.Views3D
             await Until(() => !Presenter.IsRecording && Presenter.ClipHandler.GetAllSceneItems().Any());
             Assert.Equal("Take 7", Presenter.ClipHandler.GetAllSceneItems().Single().Name);
             Assert.Null(Presenter.ActiveClip); // back to live
-        }
-
-        public new void Dispose()
-        {
-            if (suit != null) DeviceService.Instance.Disconnect(suit.DeviceId);
-            Profiler.SetValue(null, profiler);
-            base.Dispose();
         }
     }
 }
