@@ -6,9 +6,9 @@ using UnityEngine;
 
 namespace Studio.Tests.Devices
 {
-    /// <summary>The Studio canvas (SceneTestBase) with entry prefabs
+    /// <summary>The Studio canvas with its scene outliner (OutlinerTestBase) and entry prefabs
     /// and simulated devices connected to the device service for the test.</summary>
-    public abstract class DevicesTestBase : SceneTestBase, IDisposable
+    public abstract class DevicesTestBase : SceneView.OutlinerTestBase, IDisposable
     {
         readonly GameObject assets = Inactive();
         readonly System.Collections.Generic.List<string> connected = new();

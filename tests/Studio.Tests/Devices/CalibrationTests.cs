@@ -1,0 +1,103 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Assets.Studio2.Scripts.UI;
+using Assets.Studio2.Scripts.Views.SceneView.UI.Calibration;
+using Entities.Components;
+using Entities.Components.LiveInput;
+using GarmeDor.models.assets;
+using Jalvorix.Smartsuit.Studio;
+using Studio2.Scripts.Managers;
+using Studio2.Scripts.Models;
+using Studio2.Scripts.Utilities;
+using Studio2.Scripts.Views.SceneView.UI.SceneHeader;
+using Stubs.DeviceService;
+using Xunit;
+
+namespace Studio.Tests.Devices
+{
+    /// <summary>Calibration from the scene header, through the calibration handler and its overlay, on an actor paired to a suit.</summary>
+    public class CalibrationTests : DevicesTestBase
+    {
+        CalibrationHandler handler;
+        CalibrationOverlayPanel overlay;
+        CalibrationVideoPanel video;
+        SceneHeaderContextualMenuController header;
+
+        protected override void BeforeSceneOpens()
+        {
+            base.BeforeSceneOpens();
+            View.Create<UnityEngine.Camera>(c => c.tag = "MainCamera");
+            ObjectGenericInstancer List<T>() where T : UnityEngine.Component => View.Create<ObjectGenericInstancer>(i => Scene.Set(i, "prefabSource", Prefab<T>().gameObject));
+            overlay = View.Create<CalibrationOverlayPanel>(p =>
+            {
+                Scene.Set(p, "_actorsInRangeInstancer", List<CoilCalibratingActorEntry>());
+                Scene.Set(p, "_instructionStringsInstancer", List<CalibrationInstructionsEntry>());
+                Scene.Set(p, "_actorNamesInstancer", List<CalibratedActorNameEntry>());
+            });
+            View.Create<Assets.Studio2.Scripts.Views.UserRatingView.UserRatingPanel>(p => Scene.Set(p, "questions", new Assets.Studio2.Scripts.Views.UserRatingView.UserRatingQuestion[0]));
+            handler = View.Create<CalibrationHandler>();
+            video = View.Create<CalibrationVideoPanel>();
+            header = View.Create<SceneHeaderContextualMenuController>();
+        }
+
+        async Task<(NewtonComponent newton, SimulatedDevice suit)> SelectedActor(bool paired = true)
+        {
+            await Start(openScene: true);
+            StudioRuntimeUnity.studioSettingsOptions.calibrationCountdown.Value = 1;
+            var actor = await ActiveScene.CreateDefaultAsset(RmpAssetType.Person);
+            var newton = actor.GetComponentInChildren<NewtonComponent>();
+            var suit = Connect(SimulatedDeviceKind.Suit, "Suit", usb: false);
+            if (paired)
+            {
+                var input = ActiveScene.world.GetComponents<BodyCaptureComponent>().Single(c => c.DeviceID == suit.DeviceId);
+                Runtime.InputPairingManager.PairLiveInputWithActor(ActiveScene, newton, input, true);
+            }
+            Presenter.SelectSceneItem(actor);
+            UnityEngine.PlayerLoop.Tick();
+            return (newton, suit);
+        }
+
+        [Fact]
+        public async Task Calibrating_the_selected_actor_counts_down_calibrates_its_suit_and_offers_the_tutorial_video_once()
+        {
+            var (newton, suit) = await SelectedActor();
+            Assert.Equal(newton.entity.name, header.SelectedEntityName);
+            Assert.True(header.IsCalibrateButtonEnabled);
+
+            header.CalibrateSelectedActor();
+            Assert.True(overlay.IsVisible);
+            Assert.Equal($"Calibrating {newton.entity.name}", overlay.SuperText);
+            Assert.Equal("1", overlay.CountdownText);
+            Assert.True(overlay.ShowCancelButton);
+
+            Assert.True(await Until(() => video.IsVisible && !Runtime.isCalibrating));
+            Assert.False(overlay.IsVisible);
+            Assert.Equal((byte)255, suit.RingLed.g);
+            Assert.False(StudioRuntimeUnity.playerPrefs.showCalibrationTutorialVideo.Value);
+            Assert.Contains(HelpArticles.CALIBRATION_GUIDE.GetUrl(), Browsed(video.OnVideoPlayClicked));
+            Assert.False(video.IsVisible);
+        }
+
+        [Fact]
+        public async Task A_cancelled_countdown_leaves_the_suit_uncalibrated_and_calibration_is_refused_while_recording()
+        {
+            var (newton, suit) = await SelectedActor();
+            StudioRuntimeUnity.studioSettingsOptions.calibrationCountdown.Value = 3;
+            var paired = suit.RingLed;
+            header.CalibrateSelectedActor();
+            handler.CancelCalibrationOperation();
+            Assert.True(await Until(() => !overlay.IsVisible && !Runtime.isCalibrating));
+            Assert.Equal(paired, suit.RingLed);
+
+            StudioUIManager.uiContextManager.SetIsRecording(true);
+            try
+            {
+                Assert.False(header.IsCalibrateButtonEnabled);
+                Assert.Equal("Calibration not allowed in the current state", header.CalibrateButtonTooltipText);
+                header.CalibrateSelectedActor();
+                Assert.False(overlay.IsVisible);
+            }
+            finally { StudioUIManager.uiContextManager.SetIsRecording(false); }
+        }
+    }
+}
