@@ -40,27 +40,12 @@ namespace Studio.Tests.Devices
             header = View.Create<SceneHeaderContextualMenuController>();
         }
 
-        async Task<(NewtonComponent newton, SimulatedDevice suit)> SelectedActor(bool paired = true)
-        {
-            await Start(openScene: true);
-            StudioRuntimeUnity.studioSettingsOptions.calibrationCountdown.Value = 1;
-            var actor = await ActiveScene.CreateDefaultAsset(RmpAssetType.Person);
-            var newton = actor.GetComponentInChildren<NewtonComponent>();
-            var suit = Connect(SimulatedDeviceKind.Suit, "Suit", usb: false);
-            if (paired)
-            {
-                var input = ActiveScene.world.GetComponents<BodyCaptureComponent>().Single(c => c.DeviceID == suit.DeviceId);
-                Runtime.InputPairingManager.PairLiveInputWithActor(ActiveScene, newton, input, true);
-            }
-            Presenter.SelectSceneItem(actor);
-            UnityEngine.PlayerLoop.Tick();
-            return (newton, suit);
-        }
-
         [Fact]
         public async Task Calibrating_the_selected_actor_counts_down_calibrates_its_suit_and_offers_the_tutorial_video_once()
         {
-            var (newton, suit) = await SelectedActor();
+            var (actor, suit) = await PairedSelectedActor();
+            var newton = actor.GetComponentInChildren<NewtonComponent>();
+            StudioRuntimeUnity.studioSettingsOptions.calibrationCountdown.Value = 1;
             Assert.Equal(newton.entity.name, header.SelectedEntityName);
             Assert.True(header.IsCalibrateButtonEnabled);
 
@@ -81,7 +66,7 @@ namespace Studio.Tests.Devices
         [Fact]
         public async Task A_cancelled_countdown_leaves_the_suit_uncalibrated_and_calibration_is_refused_while_recording()
         {
-            var (newton, suit) = await SelectedActor();
+            var (_, suit) = await PairedSelectedActor();
             StudioRuntimeUnity.studioSettingsOptions.calibrationCountdown.Value = 3;
             var paired = suit.RingLed;
             header.CalibrateSelectedActor();

@@ -23,9 +23,37 @@ namespace Studio.Tests.Devices
             await Runtime.ReceiversManager.USBManager.StartListening();
         }
 
+        /// <summary>An actor added to the open scene, paired to a suit on Wi-Fi and selected in the outliner.</summary>
+        protected async Task<(Entities.Entity actor, SimulatedDevice suit)> PairedSelectedActor()
+        {
+            await Start(openScene: true);
+            var actor = await ActiveScene.CreateDefaultAsset(global::GarmeDor.models.assets.RmpAssetType.Person);
+            var suit = Connect(SimulatedDeviceKind.Suit, "Suit", usb: false);
+            var input = System.Linq.Enumerable.Single(ActiveScene.world.GetComponents<Entities.Components.LiveInput.BodyCaptureComponent>(), c => c.DeviceID == suit.DeviceId);
+            Runtime.InputPairingManager.PairLiveInputWithActor(ActiveScene, actor.GetComponentInChildren<Entities.Components.NewtonComponent>(), input, true);
+            Presenter.SelectSceneItem(actor);
+            PlayerLoop.Tick();
+            return (actor, suit);
+        }
+
         /// <summary>An entry prefab: built with its references, kept under an inactive object so it never runs.</summary>
         protected T Prefab<T>(Action<T> wire = null) where T : Component
             => View.Create<T>(e => { e.transform.SetParent(assets.transform); wire?.Invoke(e); });
+
+        /// <summary>Fills a prefab component's empty serialized references with children of its own (so each copy gets its own), as its prefab holds them.</summary>
+        protected static T Fill<T>(T component) where T : Component
+        {
+            for (var t = component.GetType(); t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
+                foreach (var f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && f.GetValue(component) == null
+                        && (f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType)))
+                    {
+                        var child = new GameObject(f.Name, typeof(RectTransform));
+                        child.transform.SetParent(component.transform, false);
+                        f.SetValue(component, f.FieldType == typeof(GameObject) ? child : child.AddComponent(f.FieldType));
+                    }
+            return component;
+        }
 
         protected SimulatedDevice Connect(SimulatedDeviceKind kind, string name, bool usb = true, uint firmware = 0x01020300)
         {
