@@ -46,7 +46,13 @@ namespace Studio.Tests.Runtime
             Assert.False(await other.loginAPI.SignIn(email, "Wrong0Password"));
             Assert.Equal("NotAuthorized", failure);
 
+            // The runtime asks for this device's access only after the dashboard has loaded: wait for the seat.
             var devices = await runtime.loginAPI.ListUserDevices();
+            for (var i = 0; i < 100 && devices.Single().devices.Count == 0; i++)
+            {
+                await Task.Delay(50);
+                devices = await runtime.loginAPI.ListUserDevices();
+            }
             Assert.Equal(runtime.deviceLimitManager.deviceId, devices.Single().devices.Single().device_id);
             var api = new TeamApi(Logger, AuthEnvironment.LocalHost) { AuthToken = () => runtime.loginAPI.userSession.idToken };
             Assert.Null(await new DeviceLimitManager(Logger, api, "other-device", "Other").InvokeDeviceAccess(runtime.loginAPI.user.userId, runtime.teamAPI.selectedTeamId));
