@@ -23,7 +23,6 @@ namespace Studio.Tests.Dashboard
             public new T Create<T>(Action<T> wire = null) where T : Component => base.Create(wire);
             public new T Prefab<T>(Action<T> wire = null) where T : Component => base.Prefab(wire);
             public static new void Set(object target, string field, object value) => UnityScene.Set(target, field, value);
-            public static new void Click(Component target, int clickCount = 1) => UnityScene.Click(target, clickCount);
             public static T Get<T>(object target, string field)
             {
                 for (var t = target.GetType(); t != null; t = t.BaseType)
@@ -47,10 +46,10 @@ namespace Studio.Tests.Dashboard
             (persistentDataPath, playerPrefs) = (StudioRuntimeUnity.persistentDataPath, StudioRuntimeUnity.playerPrefs);
             DataFolder.SetValue(null, DataPath);
             StudioRuntimeUnity.playerPrefs = Studio2.Scripts.Managers.StudioPlayerPrefs.LoadFromFile(Logger);
+            StudioRuntimeUnity.mixPanelTrackingManager ??= new Assets.Studio2.Scripts.Managers.Dummy.StudioMixPanelTrackingManagerDummy();
             typeof(StudioRuntimeUnity).GetMethod("InitializeLogFileFolders", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
             foreach (var log in StudioRuntimeUnity.StudioLogFiles)
                 File.AppendAllText(Path.Combine(StudioRuntimeUnity.LogFilePath, StudioRuntimeUnity.GetLogFileName(log)), "");
-            StudioRuntimeUnity.mixPanelTrackingManager ??= new Assets.Studio2.Scripts.Managers.Dummy.StudioMixPanelTrackingManagerDummy();
             typeof(StudioRuntimeUnity).GetProperty("studio", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Runtime);
             typeof(Studio2.Scripts.DependencyInjection.DependencySolver).GetField("manager", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             environment = new GameObject("environment");
@@ -59,6 +58,8 @@ namespace Studio.Tests.Dashboard
             var manager = environment.AddComponent(typeof(StudioEnvironment).Assembly.GetType("Studio2.Scripts.DependencyInjection.DependencyInjectionManager"));
             manager.GetType().GetField("environment").SetValue(manager, env);
             environment.SetActive(true);
+            StudioUIManager.Initialize(StudioRuntimeUnity.sceneAssetDownloader, StudioRuntimeUnity.s_InfoManager);
+            Studio2.Scripts.FilteredEventLists.FilteredEventListRuleManager.SetDashboardAPI(Runtime.dashboardAPI);
             var theme = new ColorTheme();
             Scene.Set(theme, "studioColors", new SerializedDictionary<StudioColorTags, Color> { [StudioColorTags.ColorNotFound] = Color.magenta });
             View.Create<StudioColorManager>(m => Scene.Set(m, "_config", new StudioColorManager.StudioColorManagerConfig { currentTheme = theme }));
@@ -75,20 +76,13 @@ namespace Studio.Tests.Dashboard
             View.Create<UICanvasOrderController>();
         }
 
-        /// <summary>The icon set as the scene's asset holds it, every icon a blank placeholder: each sprite, and each enum- or bool-keyed sprite table full.</summary>
-        static T BlankArt<T>(T config)
+        StudioCanvas canvas;
+        /// <summary>A panel placed on a Studio canvas, as floating panels are, so it can be brought to the front.</summary>
+        protected T OnCanvas<T>(Action<T> wire = null) where T : Component => View.Create<T>(p =>
         {
-            foreach (var f in config.GetType().GetFields())
-            {
-                var t = f.FieldType;
-                if (t == typeof(Sprite)) f.SetValue(config, new Sprite());
-                else if (t.IsGenericType && t.GetGenericArguments() is [var key, var value] && value == typeof(Sprite) && (key.IsEnum || key == typeof(bool)))
-                    foreach (var k in key.IsEnum ? Enum.GetValues(key) : new object[] { false, true })
-                        ((System.Collections.IDictionary)f.GetValue(config))[k] = new Sprite();
-                else if (t.IsClass && t.IsNested && f.GetValue(config) is object nested) BlankArt(nested);
-            }
-            return config;
-        }
+            p.transform.SetParent((canvas ??= View.Create<StudioCanvas>()).transform, false);
+            wire?.Invoke(p);
+        });
 
         /// <summary>Signs the user in again, as the views built after the first sign-in would have seen it, and waits for the dashboard data.</summary>
         protected async Task SignInAgain()
@@ -112,11 +106,21 @@ namespace Studio.Tests.Dashboard
             }
         }
 
+        /// <summary>Runs frames until the value is there, and gives it.</summary>
+        protected static async Task<T> Until<T>(Func<T> value)
+        {
+            T found = default;
+            await Until(() => !Equals(found = value(), default(T)));
+            return found;
+        }
+
         /// <summary>Waits for StudioRuntimeUnity.OpenScene to end: the scene active and its last step (the rating panel's action count) done.</summary>
+        int scenesOpened;
         protected async Task SceneOpened(global::GarmeDor.models.RmpScene scene)
         {
             var rating = StudioRuntimeUnity.playerPrefs.studioRatingOptions;
-            await Until(() => Scene.Get<int>(rating, "_trackedActionsPerformed") > 0);
+            await Until(() => Scene.Get<int>(rating, "_trackedActionsPerformed") > scenesOpened);
+            scenesOpened++;
             await Task.Delay(50);
             Xunit.Assert.Equal(scene.scene_id, Runtime.sceneManager.GetActiveIStudioScene()?.sceneId);
         }
@@ -151,6 +155,21 @@ namespace Studio.Tests.Dashboard
             });
         }
 
+        /// <summary>The icon set as the scene's asset holds it, every icon a blank placeholder: each sprite, and each enum- or bool-keyed sprite table full.</summary>
+        static T BlankArt<T>(T config)
+        {
+            foreach (var f in config.GetType().GetFields())
+            {
+                var t = f.FieldType;
+                if (t == typeof(Sprite)) f.SetValue(config, new Sprite());
+                else if (t.IsGenericType && t.GetGenericArguments() is [var key, var value] && value == typeof(Sprite) && (key.IsEnum || key == typeof(bool)))
+                    foreach (var k in key.IsEnum ? Enum.GetValues(key) : new object[] { false, true })
+                        ((System.Collections.IDictionary)f.GetValue(config))[k] = new Sprite();
+                else if (t.IsClass && t.IsNested && f.GetValue(config) is object nested) BlankArt(nested);
+            }
+            return config;
+        }
+
         public new void Dispose()
         {
             View.Dispose();
@@ -159,6 +178,7 @@ namespace Studio.Tests.Dashboard
             DataFolder.SetValue(null, persistentDataPath);
             StudioRuntimeUnity.playerPrefs = playerPrefs;
             StudioRuntimeUnity.mixPanelTrackingManager = null;
+            StudioUIManager.Initialize(null, null);
             base.Dispose();
         }
     }

@@ -17,7 +17,9 @@ namespace Studio.Tests.Support
 
         protected async Task OpenScene()
         {
+            AsyncThread.ForceRunOnSameThreadForDebugging = true; // the test's thread is Unity's main thread, whichever test started the runtime first
             await Boot();
+            StudioUIManager.Initialize(Runtime.sceneAssetDownloader, Runtime.InfoManager);
             View.Create<Studio2.Scripts.UI.MessageBox.ErrorPopupPanel>();
             View.Create<Assets.Studio2.Scripts.UI.DragAndDrop.DragAndDropManager>();
             View.Create<EntityVisualizer>(v => Scene.Set(v, "outlineLayers", new SerializedDictionary<string, string>
@@ -37,6 +39,8 @@ namespace Studio.Tests.Support
         {
             if (ActiveScene != null) Runtime.UnloadScene(ActiveScene.sceneId);
             base.Dispose();
+            AsyncThread.ForceRunOnSameThreadForDebugging = false;
+            StudioUIManager.Initialize(null, null);
             if (ScenePresenter.instance == Presenter) ScenePresenter.instance = null;
         }
     }
