@@ -26,6 +26,8 @@ namespace Studio.Tests.Start
                 Assert.NotNull(StudioRuntimeUnity.JalvorixDeviceManager);
                 Assert.Same(StudioRuntimeUnity.sceneManager, boot.Environment.sceneManager);
                 Assert.Same(StudioRuntimeUnity.loginAPI, boot.Environment.studioLoginManager);
+                // Serilog is set up from the settings' "Serilog" section: its file sink writes the start to logs/studio.log.
+                Assert.Contains("StudioRuntimeUnity", File.ReadAllText(Path.Combine(StudioRuntimeUnity.LogFilePath, "studio.log")));
             }
             Directory.Delete(runFolder, true);
         }
