@@ -9,6 +9,8 @@ using GarmeDor.models.inputs;
 using Newtonsoft.Json.Linq;
 using Studio.Tests.Dashboard;
 using Studio.Tests.Managers;
+using Studio.Tests.Support;
+using Studio.Scripts.Jalvorix.UI;
 using Studio2.Scripts.InfoContent;
 using Studio2.Scripts.Managers;
 using Studio2.Scripts.Managers.ShortcutsManager;
@@ -17,12 +19,13 @@ using StudioRuntimes.Mixpanel;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
+using UnityEngine.UI;
 
 namespace Studio.Tests.UI
 {
-    /// <summary>The signed-in runtime and UI managers of DashboardTestBase, with the analytics manager the program starts
+    /// <summary>The signed-in runtime and UI managers of DashboardTestBase (and the open scene of SceneTestBase), with the analytics manager the program starts
     /// (its events kept here) and the runtime's data folder as Studio's, holding the two log files.</summary>
-    public abstract class UiTestBase : DashboardTestBase, IMixpanelEventPublisher
+    public abstract class UiTestBase : SceneTestBase, IMixpanelEventPublisher
     {
         protected readonly List<RmpMixpanelInput> Tracked = new List<RmpMixpanelInput>();
         public Task SendMixPanelEvent(RmpMixpanelInput input) { lock (Tracked) Tracked.Add(input); return Task.CompletedTask; }
@@ -31,7 +34,11 @@ namespace Studio.Tests.UI
 
         static readonly PropertyInfo DataFolder = typeof(StudioRuntimeUnity).GetProperty("persistentDataPath");
 
-        protected new async Task Boot()
+        protected new Task Boot() => Around(base.Boot);
+
+        protected new Task OpenScene(Action beforeOpen = null) => Around(() => base.OpenScene(beforeOpen));
+
+        async Task Around(Func<Task> start)
         {
             DataFolder.SetValue(null, DataPath);
             Directory.CreateDirectory(StudioRuntimeUnity.ErrorLogFilePath);
@@ -39,29 +46,45 @@ namespace Studio.Tests.UI
                 File.WriteAllText(Path.Combine(StudioRuntimeUnity.LogFilePath, log + ".log"), log + " lines");
             StudioRuntimeUnity.mixPanelTrackingManager = new StudioMixPanelTrackingManager("test");
             StudioRuntimeUnity.mixpanelEventPublisher = this;
-            await base.Boot();
             // The test's thread is Unity's main thread; it changes across awaits, and a booted Studio may have left another one set.
             AsyncThread.ForceRunOnSameThreadForDebugging = true;
+            await start();
+            View.Create<UIScaler>();
             ShortcutsManager.instance.SetShortcutsPreset(ShippedAssetTests.Preset(OperatingSystem.IsWindows() ? "Windows" : "MacOs"));
         }
 
         GameObject _assets;
 
         /// <summary>A prefab holding the entry component, as an instancer's prefabSource.</summary>
-        protected GameObject Template<T>() where T : Component
+        protected GameObject Template<T>(Action<T> wire = null) where T : Component
         {
             if (_assets == null) { _assets = new GameObject("assets"); _assets.SetActive(false); }
             var template = new GameObject("prefabSource", typeof(RectTransform));
             template.transform.SetParent(_assets.transform);
-            template.AddComponent<T>();
+            var entry = template.AddComponent<T>();
+            wire?.Invoke(entry);
             return template;
         }
 
-        protected static void Press(Key key)
+        /// <summary>A part of a prefab or view: the component on a new child object.</summary>
+        protected static T Child<T>(Component parent, Action<T> wire = null) where T : Component
         {
-            Keyboard.current[key].SetPressed(true);
-            PlayerLoop.Tick();
-            Keyboard.current[key].SetPressed(false);
+            var child = new GameObject(typeof(T).Name, typeof(RectTransform));
+            child.transform.SetParent(parent.transform, false);
+            var component = child.AddComponent<T>();
+            wire?.Invoke(component);
+            return component;
+        }
+
+        protected static void Click(Button button) => button.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+
+        /// <summary>The platform's shortcut modifier (Ctrl, or Cmd on the Mac preset).</summary>
+        protected static readonly Key Mod = OperatingSystem.IsWindows() ? Key.LeftCtrl : Key.LeftMeta;
+
+        protected static void Press(params Key[] keys)
+        {
+            foreach (var key in keys) { Keyboard.current[key].SetPressed(true); PlayerLoop.Tick(); }
+            foreach (var key in keys) Keyboard.current[key].SetPressed(false);
             PlayerLoop.Tick();
         }
 
@@ -70,6 +93,7 @@ namespace Studio.Tests.UI
             base.Dispose();
             UnityEngine.Object.DestroyImmediate(_assets);
             StudioRuntimeUnity.playerPrefs = null;
+            UIScaler.instance = null;
             foreach (var singleton in new[] { typeof(ErrorPopupPanel), typeof(StudioInfoContentManager) })
                 singleton.GetField("s_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             StudioRuntimeUnity.mixPanelTrackingManager = null;
