@@ -31,8 +31,11 @@ namespace Studio.Tests.Runtime
             // Signing out forgets the token: the run after that shows the login form.
             next.loginAPI.SignOut();
             int formShown = 0;
-            LoginController.onLoginFormShown += (_, _) => formShown++;
-            Assert.False(await (await NewRuntime()).loginAPI.SignInWithRefreshToken());
+            System.EventHandler shown = (_, _) => formShown++;
+            LoginController.onLoginFormShown += shown;
+            var third = await NewRuntime();
+            try { Assert.False(await third.loginAPI.SignInWithRefreshToken()); }
+            finally { LoginController.onLoginFormShown -= shown; }
             Assert.Equal(1, formShown);
         }
 
