@@ -62,6 +62,16 @@ namespace Studio.Tests.Runtime
         }
 
         [Fact]
+        public async Task A_refused_face_capture_trial_is_kept_in_the_team_entitlements()
+        {
+            var (runtime, _) = await SignedInRuntime();
+            Assert.False(runtime.CommercialManager.GetSelectedTeamEntitlementsOrDefault().TrialRejected);
+            var trial = await runtime.session.StartS2FCTrialSubscription(runtime.teamAPI.selectedTeamId);
+            Assert.False(trial.result);
+            Assert.True(runtime.CommercialManager.GetSelectedTeamEntitlementsOrDefault().TrialRejected);
+        }
+
+        [Fact]
         public async Task Analytics_events_are_kept_until_a_signed_in_user_can_post_them()
         {
             var mixpanel = new MixpanelEventPersistenceSystem(Logger, Path.Combine(DataPath, "mixpanel"), AuthEnvironment.LocalHost, 60000);

@@ -24,7 +24,7 @@ namespace Studio.Tests.Runtime
 
         protected RuntimeTestBase() => SettingsManager.AddJson("{\"InternetConnectivityManager\":{\"IntervalSeconds\":60}}");
 
-        public void ReportError(Exception exception) => Errors.Add(exception);
+        public void ReportError(Exception exception) { lock (Errors) Errors.Add(exception); }
 
         protected async Task<StudioRuntime> NewRuntime()
         {
@@ -55,10 +55,13 @@ namespace Studio.Tests.Runtime
 
         public new void Dispose()
         {
+            // The errors of the test's run: work that the disposal below cuts short (a dashboard still loading) fails by design.
+            Exception[] errors;
+            lock (Errors) errors = Errors.ToArray();
             foreach (var runtime in _runtimes)
                 runtime.Dispose();
             base.Dispose();
-            Assert.Empty(Errors);
+            Assert.Empty(errors);
         }
     }
 }
