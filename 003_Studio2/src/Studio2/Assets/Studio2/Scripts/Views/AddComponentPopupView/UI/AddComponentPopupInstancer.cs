@@ -14,6 +14,8 @@ namespace Studio2.Scripts.Views.AddComponentPopupView.UI
             {
                 components.Add(new ComponentType(component));
             }
+
+            SetDataSource(components);
         }
 
     }

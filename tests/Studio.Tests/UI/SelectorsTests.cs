@@ -1,0 +1,63 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Entities.Abstractions.Generics;
+using Entities.Components;
+using GarmeDor.models.assets;
+using Assets.Studio2.Scripts.UI;
+using Jalvorix.Smartsuit.Studio;
+using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels;
+using Studio2.Scripts.Views.AddComponentPopupView.UI;
+using Studio2.Scripts.Views.DetailsView.UI.PropertyTypes;
+using Studio2.Scripts.Views.EnumSelectorView;
+using Studio2.Scripts.Views.EnumSelectorView.UI;
+using Xunit;
+
+namespace Studio.Tests.UI
+{
+    public class SelectorsTests : UiTestBase
+    {
+        enum Axis { X, Y, Z }
+
+        [Fact]
+        public async Task Enum_field_opens_its_value_list_and_the_picked_value_becomes_the_property()
+        {
+            await Boot();
+            var selector = View.Create<EnumSelectorPanel>(p => Scene.Set(p.GetComponentInChildren<EnumSelectorPopUpManager>(true), "prefabSource", Template<EnumSelectorEntry>()));
+            var field = View.Create<EnumComponentPropertyTypeViewEntry>(f => f.GetComponentInChildren<FloatingPanelHookOnRequest>(true).identity = FloatingPanelIdentity.ENUM_SELECTOR_VIEW);
+            field.Initialize(Axis.X, false);
+            field.InitializeEnumDropDown(new EventList<Enum> { Axis.X, Axis.Y, Axis.Z });
+            object reported = null;
+            field.onPropertyValueChanged += (_, v) => reported = v;
+
+            field.GetComponentInChildren<FloatingPanelHookOnRequest>().GrabControl();
+            var entries = selector.GetComponentsInChildren<EnumSelectorEntry>();
+            Assert.Equal(new[] { "X", "Y", "Z" }, entries.Select(e => e.Name));
+            entries[2].RequestSelect();
+
+            Assert.Equal(Axis.Z, reported);
+            Assert.Equal("Z", field.EnumString);
+            Assert.False(selector.IsVisible);
+        }
+
+        [Fact]
+        public async Task Add_component_list_offers_the_addable_components_and_an_actor_neither_live_nor_in_the_take_gets_none()
+        {
+            await OpenScene();
+            var popup = View.Create<AddComponentPopupPanel>(p => Child<AddComponentPopupInstancer>(p, i => Scene.Set(i, "prefabSource",
+                Template<AddComponentTypeEntry>(e => Scene.Set(e, "hoverinDropdownOption", Child<HoveringDropdownOption>(e))))));
+            var actor = await ActiveScene.CreateDefaultAsset(RmpAssetType.Person);
+            popup.OpenFloatingPanel();
+            UnityEngine.PlayerLoop.Tick(); // the list fills when the panel first shows
+            var offered = popup.GetComponentsInChildren<AddComponentTypeEntry>().Select(e => e.Name).ToList();
+            Assert.Contains("Coil Pro", offered);
+            Assert.DoesNotContain("Transform", offered);
+            var light = popup.GetComponentsInChildren<AddComponentTypeEntry>().Single(e => e.Name == "Light");
+            Presenter.SelectSceneItem(actor);
+
+            light.AddComponentToEntity();
+            Assert.Null(actor.GetComponent<LightComponent>());
+            Assert.False(popup.IsVisible);
+        }
+    }
+}
