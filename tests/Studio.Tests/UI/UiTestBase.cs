@@ -96,7 +96,7 @@ namespace Studio.Tests.UI
             UnityEngine.Object.DestroyImmediate(_assets);
             StudioRuntimeUnity.playerPrefs = null;
             UIScaler.instance = null;
-            foreach (var singleton in new[] { typeof(ErrorPopupPanel), typeof(StudioInfoContentManager) })
+            foreach (var singleton in new[] { typeof(ErrorPopupPanel), typeof(StudioInfoContentManager), typeof(StudioIconManager) })
                 singleton.GetField("s_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             StudioRuntimeUnity.mixPanelTrackingManager = null;
             GUIUtility.systemCopyBuffer = "";

@@ -53,7 +53,7 @@ namespace Assets.Studio2.Scripts.UI.PresetsList
             EditIcon = value.PresetType switch
             {
                 StudioPresetType.ACTOR_PROFILE => StudioIconManager.Config.generalIcons.CRUDIcons.Edit,
-                StudioPresetType.BVH_IMPORT or StudioPresetType.CSV_IMPORT => StudioIconManager.Config.generalIcons.CRUDIcons.Update,
+                StudioPresetType.EXPORT_OPTIONS or StudioPresetType.FACE_FILTERS or StudioPresetType.BVH_IMPORT or StudioPresetType.CSV_IMPORT => StudioIconManager.Config.generalIcons.CRUDIcons.Update,
                 _ => throw new NotImplementedException(value.PresetType.ToString())
             };
             
@@ -79,7 +79,7 @@ namespace Assets.Studio2.Scripts.UI.PresetsList
             return value.PresetType switch
             {
                 StudioPresetType.ACTOR_PROFILE => "Edit preset",
-                StudioPresetType.BVH_IMPORT or StudioPresetType.CSV_IMPORT => CanUpdatePresetData ? "Update preset" : "Already applied",
+                StudioPresetType.EXPORT_OPTIONS or StudioPresetType.FACE_FILTERS or StudioPresetType.BVH_IMPORT or StudioPresetType.CSV_IMPORT => CanUpdatePresetData ? "Update preset" : "Already applied",
                 _ => throw new NotImplementedException(value.PresetType.ToString())
             };
         }
