@@ -15,26 +15,32 @@ namespace Studio.Tests.Support
         protected ScenePresenter Presenter;
         protected IStudioScene ActiveScene;
 
-        /// <param name="beforeOpen">Builds what the scene holds before a scene opens (views listening for it).</param>
-        protected async Task OpenScene(System.Action beforeOpen = null)
+        protected async Task OpenScene()
         {
+            AsyncThread.ForceRunOnSameThreadForDebugging = true; // the test's thread is Unity's main thread, whichever test started the runtime first
             await Boot();
+            StudioUIManager.Initialize(Runtime.sceneAssetDownloader, Runtime.InfoManager);
             View.Create<Studio2.Scripts.UI.MessageBox.ErrorPopupPanel>();
             View.Create<Assets.Studio2.Scripts.UI.DragAndDrop.DragAndDropManager>();
             View.Create<EntityVisualizer>(v => Scene.Set(v, "outlineLayers", new SerializedDictionary<string, string>
                 { ["FULLBODY"] = "OutlineFull", ["HANDS"] = "OutlineHandsOnly", ["FACE"] = "OutlineFace", ["HANDSFACE"] = "OutlineHandsFace" }));
             Presenter = View.Create<ScenePresenter>();
-            beforeOpen?.Invoke();
+            BeforeSceneOpens();
             var project = await Runtime.dashboardAPI.CreateProject(Runtime.teamAPI.selectedTeamId, "P");
             var scene = await Runtime.dashboardAPI.CreateScene(Runtime.teamAPI.selectedTeamId, project.project_id, "S");
             ActiveScene = await Runtime.OpenScene(scene.team_id, project.project_id, scene.scene_id, null, true, true);
             UnityEngine.PlayerLoop.Tick();
         }
 
+        /// <summary>Views that follow the presenter (built after it, as the scene's execution order has them) go here.</summary>
+        protected virtual void BeforeSceneOpens() { }
+
         public new void Dispose()
         {
             if (ActiveScene != null) Runtime.UnloadScene(ActiveScene.sceneId);
             base.Dispose();
+            AsyncThread.ForceRunOnSameThreadForDebugging = false;
+            StudioUIManager.Initialize(null, null);
             if (ScenePresenter.instance == Presenter) ScenePresenter.instance = null;
         }
     }

@@ -25,7 +25,6 @@ namespace Studio.Tests.UI
             await team.CreatePreset(new RmpPresetInput { preset_id = Guid.NewGuid().ToString(), team_id = Runtime.teamAPI.selectedTeamId, name = "FBX 60",
                 PresetType = RmpPresetType.EXPORT, preset_data = JsonConvert.SerializeObject(new ExportOptions { Framerate = 60d }) }, true);
             await ((StudioRuntimes.Managers.PresetsManager)Runtime.PresetsManager).Load();
-            View.Create<StudioIconManager>(m => Scene.Set(m, "_config", new StudioIconManager.StudioIconManagerConfig()));
             var panel = View.Create<PresetsListPanel>(p => Scene.Set(p.GetComponentInChildren<PresetsInstancer>(true), "prefabSource", Template<PresetsListEntry>()));
             var button = View.Create<OpenPresetsListButton>(b =>
             {

@@ -24,7 +24,7 @@ using UnityEngine.UI;
 namespace Studio.Tests.UI
 {
     /// <summary>The signed-in runtime and UI managers of DashboardTestBase (and the open scene of SceneTestBase), with the analytics manager the program starts
-    /// (its events kept here) and the runtime's data folder as Studio's, holding the two log files.</summary>
+    /// (its events kept here).</summary>
     public abstract class UiTestBase : SceneTestBase, IMixpanelEventPublisher
     {
         protected readonly List<RmpMixpanelInput> Tracked = new List<RmpMixpanelInput>();
@@ -32,27 +32,18 @@ namespace Studio.Tests.UI
 
         protected JObject LastTracked(string name) => JObject.Parse(Tracked.Last(e => e.event_name == name).event_properties);
 
-        static readonly PropertyInfo DataFolder = typeof(StudioRuntimeUnity).GetProperty("persistentDataPath");
-
         protected new Task Boot() => Around(base.Boot);
 
-        protected new Task OpenScene(Action beforeOpen = null) => Around(() => base.OpenScene(beforeOpen));
+        protected new Task OpenScene() => Around(base.OpenScene);
 
         async Task Around(Func<Task> start)
         {
-            DataFolder.SetValue(null, DataPath);
-            Directory.CreateDirectory(StudioRuntimeUnity.ErrorLogFilePath);
-            foreach (var log in StudioRuntimeUnity.StudioLogFiles)
-                File.WriteAllText(Path.Combine(StudioRuntimeUnity.LogFilePath, log + ".log"), log + " lines");
-            StudioRuntimeUnity.playerPrefs = new StudioPlayerPrefs();
             StudioRuntimeUnity.mixPanelTrackingManager = new StudioMixPanelTrackingManager("test");
             StudioRuntimeUnity.mixpanelEventPublisher = this;
-            View.Create<EventSystem>();
             // The test's thread is Unity's main thread; it changes across awaits, and a booted Studio may have left another one set.
             AsyncThread.ForceRunOnSameThreadForDebugging = true;
             await start();
             View.Create<UIScaler>();
-            ShortcutsManager.instance.SetShortcutsPreset(ShippedAssetTests.Preset(OperatingSystem.IsWindows() ? "Windows" : "MacOs"));
         }
 
         GameObject _assets;
@@ -94,14 +85,12 @@ namespace Studio.Tests.UI
         {
             base.Dispose();
             UnityEngine.Object.DestroyImmediate(_assets);
-            StudioRuntimeUnity.playerPrefs = null;
             UIScaler.instance = null;
             foreach (var singleton in new[] { typeof(ErrorPopupPanel), typeof(StudioInfoContentManager), typeof(StudioIconManager) })
                 singleton.GetField("s_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             StudioRuntimeUnity.mixPanelTrackingManager = null;
             GUIUtility.systemCopyBuffer = "";
             StudioRuntimeUnity.mixpanelEventPublisher = null;
-            DataFolder.SetValue(null, null);
             AsyncThread.ForceRunOnSameThreadForDebugging = false;
         }
     }

@@ -14,7 +14,6 @@ namespace Studio2.Scripts.Views.AddComponentPopupView.UI
             {
                 components.Add(new ComponentType(component));
             }
-
             SetDataSource(components);
         }
 
