@@ -17,10 +17,15 @@ namespace Studio2.Scripts.Views.DetailsView.UI.PropertyTypes.ContainerProperties
 
         private readonly EventList<Type> instantiationTypes = new EventList<Type>();
 
+        protected override void Awake()
+        {
+            base.Awake();
+            instantiatedEventListSelectorManager.SetDataSource(instantiationTypes);
+        }
+
         protected override void OnPanelOpen()
         {
             base.OnPanelOpen();
-            instantiatedEventListSelectorManager.SetDataSource(instantiationTypes);
 
             instantiatedEventListSelectorManager.onEntrySelected += InstantiatedEventListSelectorManager_onEntrySelected;
         }
