@@ -20,7 +20,7 @@ namespace Studio2.Scripts.Views.DetailsView.UI.ActionDetailsPanel
         private readonly LinkedEventList<BaseExposedDetail> _actionProperties = new LinkedEventList<BaseExposedDetail>();
 
         private IStudioScene _activeScene;
-        private readonly BaseLiveAction _selectedLiveAction;
+        private BaseLiveAction _selectedLiveAction;
         public string ActionName => _selectedLiveAction?.name;
         
         [SerializeField]
@@ -84,6 +84,7 @@ namespace Studio2.Scripts.Views.DetailsView.UI.ActionDetailsPanel
         private void ScenePresenter_onSelectedSceneItemChanged(object sender, SelectedSceneItemChangedEventArgs e)
         {
             _actionProperties.UnLinkAndClear();
+            _selectedLiveAction = null;
             if (_activeScene == null)
             {
                 throw new NullReferenceException(nameof(_activeScene));
@@ -91,8 +92,9 @@ namespace Studio2.Scripts.Views.DetailsView.UI.ActionDetailsPanel
 
             if (e.NewSelectedItem?.ItemType == SceneElementType.Action)
             {
+                _selectedLiveAction = ScenePresenter.instance.LiveInputHandler.GetSceneElement(e.NewSelectedItem);
                 var properties = ExposedPropertyFactory.GetProperties(
-                    ScenePresenter.instance.LiveInputHandler.GetSceneElement(e.NewSelectedItem),
+                    _selectedLiveAction,
                     _activeScene.world);
                 var exposedDetails = new EventList<BaseExposedDetail>();
                 exposedDetails.AddRange(properties.exposedDetails);
