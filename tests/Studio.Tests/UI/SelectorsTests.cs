@@ -3,6 +3,11 @@ using System.Linq;
 using System.Threading.Tasks;
 using Entities.Abstractions.Generics;
 using Entities.Components;
+using Entities.Components.LiveInput;
+using Entities.Enumerators;
+using EntityTypes.Animation;
+using Studio2.Scripts.Views.EntityMethodView.UI;
+using Studio2.Scripts.Views.EntitySelectorView.UI;
 using GarmeDor.models.assets;
 using Assets.Studio2.Scripts.UI;
 using Jalvorix.Smartsuit.Studio;
@@ -58,6 +63,32 @@ namespace Studio.Tests.UI
             light.AddComponentToEntity();
             Assert.Null(actor.GetComponent<LightComponent>());
             Assert.False(popup.IsVisible);
+        }
+
+        [Fact]
+        public async Task Entity_list_shows_the_scenes_root_entities_and_reports_the_picked_one_and_a_method_runs_on_the_selected_actor()
+        {
+            await OpenScene();
+            var actor = await ActiveScene.CreateDefaultAsset(RmpAssetType.Person);
+            var picker = View.Create<PopUpSelectorManager>(m => Scene.Set(m, "prefabSource", Template<EntitySelectorPopupEntry>()));
+            Entities.Entity picked = null;
+            picker.onSelectedEntity += (_, e) => picked = e;
+            picker.SetDataSource(ActiveScene.world.RootEntities);
+            picker.GetComponentsInChildren<EntitySelectorPopupEntry>().Single(e => e.Name == actor.name).RequestSelect();
+            Assert.Same(actor, picked);
+
+            var method = View.Create<EntityMethodEntry>();
+            method.InitializeData(new EntityMethod(typeof(HumanoidComponent).GetMethod(nameof(HumanoidComponent.SetAsReferencePose))));
+            var humanoid = actor.GetComponentInChildren<HumanoidComponent>();
+            var hips = humanoid.GetBoneEntity(HumanBodyBone.Hips);
+            hips.transform.localPosition = new System.Numerics.Vector3(0, 5, 0);
+            method.Execute(); // nothing selected
+            Assert.NotEqual(5, humanoid.referencePose[HumanBodyBone.Hips].position.Y);
+            Presenter.SelectSceneItem(actor);
+            method.Execute();
+            Assert.Equal(5, humanoid.referencePose[HumanBodyBone.Hips].position.Y);
+            method.InitializeData(new EntityMethod(typeof(CoilProComponent).GetMethod(nameof(CoilProComponent.ResetResidualVolume))));
+            Assert.Throws<InvalidOperationException>(method.Execute);
         }
     }
 }
