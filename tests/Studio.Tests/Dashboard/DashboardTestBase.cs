@@ -23,6 +23,7 @@ namespace Studio.Tests.Dashboard
             public new T Create<T>(Action<T> wire = null) where T : Component => base.Create(wire);
             public new T Prefab<T>(Action<T> wire = null) where T : Component => base.Prefab(wire);
             public static new void Set(object target, string field, object value) => UnityScene.Set(target, field, value);
+            public static new void Click(Component target, int clickCount = 1) => UnityScene.Click(target, clickCount);
             public static T Get<T>(object target, string field)
             {
                 for (var t = target.GetType(); t != null; t = t.BaseType)

@@ -34,7 +34,7 @@ namespace Studio.Tests.UI
 
         protected new Task Boot() => Around(base.Boot);
 
-        protected new Task OpenScene() => Around(base.OpenScene);
+        protected new Task OpenScene() => Around(() => base.OpenScene());
 
         async Task Around(Func<Task> start)
         {
