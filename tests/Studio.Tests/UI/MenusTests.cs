@@ -62,7 +62,7 @@ namespace Studio.Tests.UI
         }
 
         [Fact]
-        public async Task Dropdown_opens_sized_to_the_field_with_the_current_option_selected_and_closes_on_a_pick()
+        public async Task Dropdown_opens_sized_to_the_field_with_the_current_option_selected_and_reports_the_pick_once_open()
         {
             await Boot();
             var panel = View.Create<GenericDropdownPanel>(p => Scene.Set(p.GetComponentInChildren<GenericDropdownManager>(true), "prefabSource",
@@ -73,7 +73,8 @@ namespace Studio.Tests.UI
                 ((RectTransform)f.transform).sizeDelta = new Vector2(200, 30);
             });
             var options = new EventList<GenericDropdownOption> { new GenericDropdownOption("Name"), new GenericDropdownOption("Date"), new GenericDropdownOption("Size", isLocked: true) };
-            field.onDropdownOpenRequest += (_, _) => field.InitializeDropdown(options, "Date");
+            int requests = 0;
+            field.onDropdownOpenRequest += (_, _) => { requests++; field.InitializeDropdown(options, "Date"); };
             GenericDropdownOption chosen = null;
             field.onDropdownOptionSelected += (_, o) => chosen = o;
             var button = field.GetComponentInChildren<Button>();
@@ -84,6 +85,8 @@ namespace Studio.Tests.UI
             Assert.Equal(new Vector2(200, 90), ((RectTransform)panel.transform).sizeDelta);
             var rows = panel.GetComponentsInChildren<DropdownSelectionEntry>();
             Assert.Equal(new[] { false, true, false }, rows.Select(r => r.isSelected));
+            Click(button);
+            Assert.Equal(1, requests);
             rows[0].RequestSelect();
 
             Assert.Equal("Name", chosen.Name);
