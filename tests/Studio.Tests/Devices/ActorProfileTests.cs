@@ -83,6 +83,7 @@ namespace Studio.Tests.Devices
             ClickSave();
             Assert.False(panel.IsVisible);
             Assert.True(await Until(() => ActiveScene.world.GetActors().Any(a => a.name == "Ada")));
+            Assert.True(await Until(() => Scene.Get<object>(panel, "_actorProfileComponent") == null)); // the close ends once the upload has
         }
 
         [Fact]
