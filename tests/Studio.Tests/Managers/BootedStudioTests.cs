@@ -23,8 +23,11 @@ namespace Studio.Tests.Managers
         {
             typeof(Studio2Environment).GetField("s_lazyEnvironment", BindingFlags.NonPublic | BindingFlags.Static)
                 .SetValue(null, new Lazy<global::GarmeDor.models.auth.AuthEnvironment>(() => global::GarmeDor.models.auth.AuthEnvironment.PRODUCTION));
+            Directory.CreateDirectory(Path.Combine(runFolder, "data", "LocalHost", "logs"));
+            File.WriteAllText(Path.Combine(runFolder, "data", "LocalHost", "logs", "studio.log"), "the last run"); // left by the last run
             boot = StudioBoot.Start(runFolder);
-            Assert.True(boot.RunUntil(() => boot.Splash?.ProgressLines.Contains("INITIALIZATION COMPLETE") == true, TimeSpan.FromSeconds(60)));
+            Assert.True(boot.RunUntil(() => boot.Splash?.ProgressLines.Contains("INITIALIZATION COMPLETE") == true, TimeSpan.FromSeconds(60)),
+                string.Join("\n", boot.Splash?.ProgressLines ?? Array.Empty<string>()));
         }
 
         public void Dispose()
@@ -56,6 +59,15 @@ namespace Studio.Tests.Managers
             Assert.Equal(HttpStatusCode.Unauthorized, answer.StatusCode);
             Assert.ThrowsAny<Exception>(() => http.PostAsync($"http://127.0.0.1:{oldPort}/v1/wrong-key/recording/start", new StringContent("{}")).Result);
             Assert.Throws<SocketException>(() => new UdpClient(new IPEndPoint(IPAddress.Loopback, golemPort)));
+        }
+
+        [Fact]
+        public void The_last_runs_log_is_kept_as_the_previous_log_and_this_run_logs_anew()
+        {
+            Serilog.Log.Information("a line of this run");
+            Serilog.Log.CloseAndFlush();
+            Assert.Equal("the last run", File.ReadAllText(Path.Combine(StudioRuntimeUnity.LogFilePath, "studio_prev.log")));
+            Assert.Contains("a line of this run", File.ReadAllText(Path.Combine(StudioRuntimeUnity.LogFilePath, "studio.log")));
         }
 
         [Fact]
