@@ -8,11 +8,14 @@ namespace Studio.Tests.UI
 {
     public class CenterPanelTests : UiTestBase
     {
+        CenterPanel panel;
+
+        protected override void BeforeSceneOpens() => panel = View.Create<CenterPanel>();
+
         [Fact]
         public async Task Undo_and_redo_keys_step_the_open_scenes_history_and_the_presentation_key_hides_the_panel()
         {
-            CenterPanel panel = null;
-            await OpenScene(() => panel = View.Create<CenterPanel>());
+            await OpenScene();
             var actor = await ActiveScene.CreateDefaultAsset(RmpAssetType.Person);
             string name = actor.name;
             ActiveScene.RenameEntity(actor, "Bob");
