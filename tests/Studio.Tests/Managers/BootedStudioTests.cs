@@ -6,6 +6,7 @@ using System.Net.Http;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading.Tasks;
+using Entities.Persistence.Notifications;
 using Example;
 using UnityEngine;
 using Xunit;
@@ -25,9 +26,13 @@ namespace Studio.Tests.Managers
                 .SetValue(null, new Lazy<global::GarmeDor.models.auth.AuthEnvironment>(() => global::GarmeDor.models.auth.AuthEnvironment.PRODUCTION));
             Directory.CreateDirectory(Path.Combine(runFolder, "data", "LocalHost", "logs"));
             File.WriteAllText(Path.Combine(runFolder, "data", "LocalHost", "logs", "studio.log"), "the last run"); // left by the last run
+            File.WriteAllText(Path.Combine(runFolder, "data", "LocalHost", "settings.local.json"), "{\"InternetConnectivityManager\":{\"IntervalSeconds\":0.3}}");
             boot = StudioBoot.Start(runFolder);
-            Assert.True(boot.RunUntil(() => boot.Splash?.ProgressLines.Contains("INITIALIZATION COMPLETE") == true, TimeSpan.FromSeconds(60)),
-                string.Join("\n", boot.Splash?.ProgressLines ?? Array.Empty<string>()));
+            if (boot.RunUntil(() => boot.Splash?.ProgressLines.Contains("INITIALIZATION COMPLETE") == true, TimeSpan.FromSeconds(60)))
+                return;
+            string progress = string.Join("\n", boot.Splash?.ProgressLines ?? Array.Empty<string>());
+            Dispose(); // xunit does not dispose a test class whose constructor failed
+            Assert.Fail("The boot did not finish:\n" + progress);
         }
 
         public void Dispose()
@@ -68,6 +73,15 @@ namespace Studio.Tests.Managers
             Serilog.Log.CloseAndFlush();
             Assert.Equal("the last run", File.ReadAllText(Path.Combine(StudioRuntimeUnity.LogFilePath, "studio_prev.log")));
             Assert.Contains("a line of this run", File.ReadAllText(Path.Combine(StudioRuntimeUnity.LogFilePath, "studio.log")));
+        }
+
+        [Fact]
+        public void Losing_the_connection_to_the_servers_tells_the_user()
+        {
+            Assert.DoesNotContain(NotificationSystem.notifications, n => n.Message == "Internet connection lost");
+            boot.Backend.Dispose();
+            Assert.True(boot.RunUntil(() => NotificationSystem.notifications.Any(n => n.Message == "Internet connection lost"), TimeSpan.FromSeconds(10)));
+            NotificationSystem.RemoveNotification(NotificationSystem.notifications.First(n => n.Message == "Internet connection lost"));
         }
 
         [Fact]
