@@ -36,6 +36,7 @@ namespace Studio.Tests.Dashboard
         protected readonly Scene View = new Scene();
         protected StudioRuntime Runtime;
         protected string Email;
+        protected readonly string LibraryIndex = "library_" + Guid.NewGuid().ToString("N");
         GameObject environment;
         string persistentDataPath;
         static readonly PropertyInfo DataFolder = typeof(StudioRuntimeUnity).GetProperty(nameof(StudioRuntimeUnity.persistentDataPath));
@@ -55,7 +56,13 @@ namespace Studio.Tests.Dashboard
                 File.AppendAllText(Path.Combine(StudioRuntimeUnity.LogFilePath, StudioRuntimeUnity.GetLogFileName(log)), "");
             typeof(StudioRuntimeUnity).GetProperty("studio", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Runtime);
             StudioRuntimeUnity.syncFrameworkManager = Runtime.syncFrameworkManager;
-            if (motionLibrary) Runtime.InitializeMotionLibrary(Logger, global::GarmeDor.models.auth.AuthEnvironment.LocalHost);
+            if (motionLibrary)
+            {
+                // The search index of this test's own (other tests fill the stand-in's "motion_library" at the same time); the manager keeps the name it is made with.
+                Jalvorix.Configuration.SettingsManager.AddJson($"{{\"MotionLibrary\":{{\"SearchIndex\":\"{LibraryIndex}\"}}}}");
+                Runtime.InitializeMotionLibrary(Logger, global::GarmeDor.models.auth.AuthEnvironment.LocalHost);
+                Jalvorix.Configuration.SettingsManager.AddJson("{\"MotionLibrary\":{\"SearchIndex\":\"motion_library\"}}");
+            }
             Studio2.Scripts.Views.LibraryView.MotionLibraryImageDownloadManager.SetAssetDownloader(StudioRuntimeUnity.libraryAssetDownloader);
             typeof(Studio2.Scripts.DependencyInjection.DependencySolver).GetField("manager", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             environment = new GameObject("environment");

@@ -6,6 +6,9 @@ using Assets.Studio2.Scripts.Views.LibraryView.CartView;
 using EntityTypes.MotionLibrary;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using JalvorixSession;
+using Studio2.Scripts.Views.LibraryView.LibraryUiManagerSubcomponents;
+using TeamSearch;
 using Xunit;
 
 namespace Studio.Tests.Dashboard
@@ -19,7 +22,7 @@ namespace Studio.Tests.Dashboard
             {
                 objectID = id, title, categories = new[] { "locomotion" }, publisher = "org1", price_tier = price == 0 ? "Free" : "Paid", price_usd = price, fps = 30,
             });
-            AlgoliaIndices.Save("motion_library", new[] { Motion("m1", "Slow walk", 0), Motion("m2", "Fast run", 4.5f) }, null, false);
+            AlgoliaIndices.Save(LibraryIndex, new[] { Motion("m1", "Slow walk", 0), Motion("m2", "Fast run", 4.5f) }, null, false);
             foreach (var id in new[] { "m1", "m2" })
                 Server.MotionAssets.Add(JObject.Parse($"{{\"id\":\"{id}\",\"title\":\"{id}\",\"price_category\":{{\"id\":\"{(id == "m1" ? "FREE" : "P1")}\",\"price_usd\":1}}}}"));
         }
@@ -53,6 +56,40 @@ namespace Studio.Tests.Dashboard
             Assert.False(cart.PurchaseCompleted);
             Assert.False(library.IsAssetPurchased(run));
             Assert.Equal(1, library.GetCartItemsCount());
+        }
+    
+        [Fact]
+        public async Task Library_search_filters_by_category_sorts_by_name_turns_pages_and_the_team_library_holds_only_purchases()
+        {
+            var walks = Enumerable.Range(0, 21).Select(i => JObject.FromObject(new { objectID = "w" + i, title = $"Walk {i:00}", categories = new[] { "locomotion" }, publisher = "org1", price_usd = 1f }));
+            var records = walks.Append(JObject.FromObject(new { objectID = "wave", title = "Walk and wave", categories = new[] { "gesture" }, publisher = "org1", price_usd = 1f })).ToList();
+            AlgoliaIndices.Save(LibraryIndex, records, null, false);
+            AlgoliaIndices.Save(LibraryIndex + "_name_desc", records, "title", true);
+            await Boot(motionLibrary: true);
+            var library = Runtime.motionLibraryManager;
+            await library.InitializeAndLoad(Runtime.teamAPI.selectedTeamId, null);
+            var search = new MotionLibrarySearchController(library, JalvorixSession.LibraryType.Motion); // as the library view makes it
+            string shown = null;
+            search.onSearchResultsUpdated += (_, e) => shown = $"{e.resultsCount} results, page {e.paginationState.currentPage + 1} of {e.paginationState.totalPages}";
+
+            await search.SearchMotionLibrary("walk");
+            Assert.Equal("22 results, page 1 of 2", shown);
+            await search.MovePage(1);
+            Assert.Equal(("22 results, page 2 of 2", 2), (shown, search.searchResults.Count));
+            await search.MovePage(-5); // no page before the first
+            Assert.Equal("22 results, page 1 of 2", shown);
+
+            search.UpdateFilterFacetParameter(library.GetSearchParameter(MotionLibrarySearch.CATEGORIES_FACET_NAME, "gesture"), true);
+            await search.RepeatSearchWithFilters();
+            Assert.Equal("Walk and wave", search.searchResults.Single().name);
+            Assert.True(search.AnyFiltersSelected());
+            await search.RepeatLastSearchAndClearFilters();
+            await search.SetSortingType(LibraryResultsSorting.NAME_DESC);
+            Assert.Equal("Walk and wave", search.searchResults.First().name);
+
+            var team = new MotionLibrarySearchController(library, JalvorixSession.LibraryType.Team);
+            await team.SearchForAllResults();
+            Assert.Empty(team.searchResults);
         }
     }
 }
