@@ -46,6 +46,21 @@ namespace Studio.Tests.UI
         }
 
         [Fact]
+        public async Task Help_link_opens_its_article_in_the_browser()
+        {
+            await Boot();
+            var link = View.Create<HelpLink>(l => l.SetHelpArticle(HelpArticles.CALIBRATION_GUIDE));
+            var printed = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(printed);
+            try { link.OpenHelpArticleURL(); }
+            finally { Console.SetOut(console); }
+
+            Assert.Contains("Open in a browser: " + HelpArticles.CALIBRATION_GUIDE.GetUrl(), printed.ToString());
+            Assert.Equal(("Need help?", "Read our guide"), (link.HelpText, link.LinkText));
+        }
+
+        [Fact]
         public async Task Onboarding_hint_shows_its_section_text_until_closed_or_hints_are_turned_off()
         {
             await Boot();
