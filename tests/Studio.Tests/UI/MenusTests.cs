@@ -6,6 +6,8 @@ using Assets.Studio2.Scripts.UI.Dropdowns.GenericDropdown;
 using Assets.Studio2.Scripts.Views.HelpAndSupportView.KeyboardShortcuts;
 using Entities.Abstractions.Generics;
 using Jalvorix.Smartsuit.Studio;
+using Studio2.Scripts.Exceptions;
+using Studio2.Scripts.UI.MessageBox;
 using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels;
 using Studio2.Scripts.Models.Sources.ContextMenu;
 using Studio2.Scripts.Views.ContextMenuView;
@@ -59,6 +61,30 @@ namespace Studio.Tests.UI
             Assert.Equal(new[] { "fbx" }, chosen);
             Assert.False(menu.IsVisible);
             Assert.False(invoker.IsOpen);
+        }
+
+        [Fact]
+        public async Task Left_click_opens_the_menu_at_its_hook_with_the_top_arrow_and_a_failing_choice_shows_its_error()
+        {
+            await Boot();
+            var box = View.Create<ErrorPopupPanel>();
+            var menu = View.Create<LeftClickContextMenuPanel>(p => Scene.Set(p.GetComponentInChildren<ContextMenuViewManager>(true), "prefabSource", MenuEntry(false)));
+            var invoker = View.Create<LeftClickContextMenu>(i =>
+            {
+                var hook = i.GetComponentInChildren<FloatingPanelHookOnRequest>(true);
+                hook.identity = FloatingPanelIdentity.CONTEXT_MENU_FROM_PANEL_HOOK;
+                hook.transform.position = new Vector3(40, 500, 0);
+            });
+            invoker.onContextMenuOpen += (_, _) => invoker.AddMenuItem(new ContextMenuItem("Delete scene", () => throw new ErrorCodeException(ErrorCode.DELETE_SCENE_FAILED)));
+
+            invoker.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+            PlayerLoop.Tick();
+            Assert.True(menu.IsVisible && menu.ShowTopArrow);
+            Assert.Equal(new Vector3(50, 500, 0), menu.transform.position); // at the hook, nudged to keep its 100 wide body on screen
+            menu.GetComponentInChildren<ContextMenuViewEntry>().SelectEntry();
+
+            Assert.Equal("Failed to delete scene", box.ErrorTitle);
+            Assert.False(menu.IsVisible);
         }
 
         [Fact]
