@@ -41,7 +41,9 @@ namespace Studio.Tests.Dashboard
         static readonly PropertyInfo DataFolder = typeof(StudioRuntimeUnity).GetProperty(nameof(StudioRuntimeUnity.persistentDataPath));
         Studio2.Scripts.Managers.StudioPlayerPrefs playerPrefs;
 
-        protected async Task Boot()
+        /// <param name="motionLibrary">Whether the runtime's motion library is started, as the start does (it then loads the library's index on team changes).</param>
+        protected Task Boot() => Boot(false);
+        protected async Task Boot(bool motionLibrary)
         {
             (Runtime, Email) = await SignedInRuntime();
             (persistentDataPath, playerPrefs) = (StudioRuntimeUnity.persistentDataPath, StudioRuntimeUnity.playerPrefs);
@@ -52,6 +54,9 @@ namespace Studio.Tests.Dashboard
             foreach (var log in StudioRuntimeUnity.StudioLogFiles)
                 File.AppendAllText(Path.Combine(StudioRuntimeUnity.LogFilePath, StudioRuntimeUnity.GetLogFileName(log)), "");
             typeof(StudioRuntimeUnity).GetProperty("studio", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Runtime);
+            StudioRuntimeUnity.syncFrameworkManager = Runtime.syncFrameworkManager;
+            if (motionLibrary) Runtime.InitializeMotionLibrary(Logger, global::GarmeDor.models.auth.AuthEnvironment.LocalHost);
+            Studio2.Scripts.Views.LibraryView.MotionLibraryImageDownloadManager.SetAssetDownloader(StudioRuntimeUnity.libraryAssetDownloader);
             typeof(Studio2.Scripts.DependencyInjection.DependencySolver).GetField("manager", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             environment = new GameObject("environment");
             environment.SetActive(false);
@@ -81,6 +86,7 @@ namespace Studio.Tests.Dashboard
         /// <summary>A panel placed on a Studio canvas, as floating panels are, so it can be brought to the front.</summary>
         protected T OnCanvas<T>(Action<T> wire = null) where T : Component => View.Create<T>(p =>
         {
+            if (canvas == null) View.Create<UIScaler>();
             p.transform.SetParent((canvas ??= View.Create<StudioCanvas>()).transform, false);
             wire?.Invoke(p);
         });
@@ -179,6 +185,9 @@ namespace Studio.Tests.Dashboard
             DataFolder.SetValue(null, persistentDataPath);
             StudioRuntimeUnity.playerPrefs = playerPrefs;
             StudioRuntimeUnity.mixPanelTrackingManager = null;
+            StudioRuntimeUnity.syncFrameworkManager = null;
+            Studio2.Scripts.Views.LibraryView.MotionLibraryImageDownloadManager.Dispose();
+            if (canvas != null) UIScaler.instance = null;
             StudioUIManager.Initialize(null, null);
             base.Dispose();
         }
