@@ -13,6 +13,7 @@ using Assets.Studio2.Scripts.UI;
 using Jalvorix.Smartsuit.Studio;
 using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels;
 using Studio2.Scripts.Views.AddComponentPopupView.UI;
+using Studio2.Scripts.Views.ComponentSelectorView.UI;
 using Studio2.Scripts.Views.DetailsView.UI.PropertyTypes;
 using Studio2.Scripts.Views.EnumSelectorView;
 using Studio2.Scripts.Views.EnumSelectorView.UI;
@@ -43,6 +44,27 @@ namespace Studio.Tests.UI
             Assert.Equal(Axis.Z, reported);
             Assert.Equal("Z", field.EnumString);
             Assert.False(selector.IsVisible);
+        }
+
+        [Fact]
+        public async Task Component_field_lists_the_components_it_was_given_and_the_pick_or_none_becomes_the_property()
+        {
+            await Boot();
+            var selector = View.Create<ComponentSelectorPanel>(p => Scene.Set(p.GetComponentInChildren<ComponentSelectorPopUpManager>(true), "prefabSource", Template<ComponentSelectorPopUpEntry>()));
+            var field = View.Create<ComponentComponentPropertyTypeViewEntry>(f => f.GetComponentInChildren<FloatingPanelHookOnRequest>(true).identity = FloatingPanelIdentity.COMPONENT_SELECTOR_VIEW);
+            var lamps = new[] { new Entities.Entity("Key light").AddComponent<LightComponent>(), new Entities.Entity("Fill light").AddComponent<LightComponent>() };
+            field.UpdateComponentList(new EventList<Entities.Components.EntityComponent>(lamps));
+            var reported = new System.Collections.Generic.List<object>();
+            field.onPropertyValueChanged += (_, v) => reported.Add(v);
+            var hook = field.GetComponentInChildren<FloatingPanelHookOnRequest>();
+
+            hook.GrabControl();
+            selector.GetComponentsInChildren<ComponentSelectorPopUpEntry>()[1].RequestSelect();
+            Assert.False(selector.IsVisible);
+            hook.GrabControl();
+            selector.SetValueToNone();
+
+            Assert.Equal(new object[] { lamps[1], null }, reported);
         }
 
         [Fact]

@@ -29,7 +29,6 @@ namespace Studio2.Scripts.Views.DetailsView.UI.PropertyTypes
         private void HookRequest_onPanelOpened(object sender, Jalvorix.Smartsuit.Studio.FloatingPanel e)
         {
             var panel = e as ComponentSelectorPanel;
-            components.Clear();
             panel.SetData(components);
             panel.onEntitySelected += Panel_onEntitySelected;
             panel.onPanelClose += Panel_onPanelClose;
