@@ -136,7 +136,7 @@ namespace Studio.Tests.SceneView
             var clipRow = Rows<SceneOutlinerClipEntry>(SceneElementType.Clip).Single();
 
             Sections[SceneElementType.Clip].RaiseOnAddButtonPressed();
-            await Until(() => Rows<SceneOutlinerClipFolderEntry>(SceneElementType.ClipFolder).Length == 1);
+            await Until(() => Rows<SceneOutlinerClipFolderEntry>(SceneElementType.ClipFolder).SingleOrDefault()?.IsBeingRenamed == true);
             var folderRow = Rows<SceneOutlinerClipFolderEntry>(SceneElementType.ClipFolder).Single();
             Assert.True(folderRow.IsBeingRenamed);
             Assert.Equal("", folderRow.ExpandButtonText);
