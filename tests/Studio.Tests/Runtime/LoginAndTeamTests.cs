@@ -31,8 +31,11 @@ namespace Studio.Tests.Runtime
             // Signing out forgets the token: the run after that shows the login form.
             next.loginAPI.SignOut();
             int formShown = 0;
-            LoginController.onLoginFormShown += (_, _) => formShown++;
-            Assert.False(await (await NewRuntime()).loginAPI.SignInWithRefreshToken());
+            System.EventHandler shown = (_, _) => formShown++;
+            LoginController.onLoginFormShown += shown;
+            var third = await NewRuntime();
+            try { Assert.False(await third.loginAPI.SignInWithRefreshToken()); }
+            finally { LoginController.onLoginFormShown -= shown; }
             Assert.Equal(1, formShown);
         }
 
@@ -46,10 +49,26 @@ namespace Studio.Tests.Runtime
             Assert.False(await other.loginAPI.SignIn(email, "Wrong0Password"));
             Assert.Equal("NotAuthorized", failure);
 
+            // The runtime asks for this device's access only after the dashboard has loaded: wait for the seat.
             var devices = await runtime.loginAPI.ListUserDevices();
+            for (var i = 0; i < 100 && devices.Single().devices.Count == 0; i++)
+            {
+                await Task.Delay(50);
+                devices = await runtime.loginAPI.ListUserDevices();
+            }
             Assert.Equal(runtime.deviceLimitManager.deviceId, devices.Single().devices.Single().device_id);
             var api = new TeamApi(Logger, AuthEnvironment.LocalHost) { AuthToken = () => runtime.loginAPI.userSession.idToken };
             Assert.Null(await new DeviceLimitManager(Logger, api, "other-device", "Other").InvokeDeviceAccess(runtime.loginAPI.user.userId, runtime.teamAPI.selectedTeamId));
+        }
+
+        [Fact]
+        public async Task A_refused_face_capture_trial_is_kept_in_the_team_entitlements()
+        {
+            var (runtime, _) = await SignedInRuntime();
+            Assert.False(runtime.CommercialManager.GetSelectedTeamEntitlementsOrDefault().TrialRejected);
+            var trial = await runtime.session.StartS2FCTrialSubscription(runtime.teamAPI.selectedTeamId);
+            Assert.False(trial.result);
+            Assert.True(runtime.CommercialManager.GetSelectedTeamEntitlementsOrDefault().TrialRejected);
         }
 
         [Fact]

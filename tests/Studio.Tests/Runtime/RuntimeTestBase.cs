@@ -16,7 +16,7 @@ using Xunit;
 namespace Studio.Tests.Runtime
 {
     /// <summary>A runtime built by StudioRuntimeFactory against the cloud stand-in, in a fresh data folder.</summary>
-    public abstract class RuntimeTestBase : CloudTestBase, IErrorReporter
+    public abstract class RuntimeTestBase : CloudTestBase, IErrorReporter, IDisposable
     {
         protected readonly string DataPath = Path.Combine(Path.GetTempPath(), "studio-rt-" + Guid.NewGuid().ToString("N"));
         protected readonly List<Exception> Errors = new List<Exception>();
@@ -24,7 +24,7 @@ namespace Studio.Tests.Runtime
 
         protected RuntimeTestBase() => SettingsManager.AddJson("{\"InternetConnectivityManager\":{\"IntervalSeconds\":60}}");
 
-        public void ReportError(Exception exception) => Errors.Add(exception);
+        public void ReportError(Exception exception) { lock (Errors) Errors.Add(exception); }
 
         protected async Task<StudioRuntime> NewRuntime()
         {
@@ -55,10 +55,13 @@ namespace Studio.Tests.Runtime
 
         public new void Dispose()
         {
+            // The errors of the test's run: work that the disposal below cuts short (a dashboard still loading) fails by design.
+            Exception[] errors;
+            lock (Errors) errors = Errors.ToArray();
             foreach (var runtime in _runtimes)
                 runtime.Dispose();
             base.Dispose();
-            Assert.Empty(Errors);
+            Assert.Empty(errors);
         }
     }
 }

@@ -1,0 +1,123 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Assets.Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline;
+using EntityTypes;
+using Entities.Animation.Layers;
+using Entities.Helper;
+using Studio2.Scripts.Managers.ShortcutsManager;
+using Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline.DragResizeBarLogic;
+using UnityEngine.EventSystems;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+namespace Studio.Tests.Timeline
+{
+    public class TimelineViewTests : TimelineTestBase
+    {
+        LacsTimelineView timeline;
+
+        async Task ActiveTake()
+        {
+            await RecordTake(() => timeline = Timeline());
+            ShortcutsManager.instance.SetShortcutsPreset(Studio.Tests.Managers.ShippedAssetTests.Preset("Windows"));
+            StudioUIManager.uiContextManager.SetMainStudioCanvas(MainStudioCanvas.Scene);
+        }
+
+        static void Press(Key key)
+        {
+            Keyboard.current[key].SetPressed(true);
+            PlayerLoop.Tick();
+            Keyboard.current[key].SetPressed(false);
+            PlayerLoop.Tick();
+        }
+
+        [Fact]
+        public async Task The_active_take_shows_its_layer_bar_name_and_a_second_ruler()
+        {
+            await ActiveTake();
+
+            Assert.Equal("Take", timeline.SelectedClipPlayerName);
+            Assert.Equal("Body", Assert.Single(timeline.GetComponentsInChildren<LACSLayerNameEntry>()).LayerName);
+            Assert.Single(timeline.GetComponentsInChildren<LACSLayerEntry>());
+            var ruler = timeline.GetComponentsInChildren<TimelineGridEntry>().Select(e => e.ShownTime).ToList();
+            Assert.Equal(new[] { "0", "1", "2" }, ruler.Take(3));
+        }
+
+        [Fact]
+        public async Task Zooming_in_with_its_key_shows_less_of_the_take_and_out_gives_it_back()
+        {
+            await ActiveTake();
+            var whole = timeline.ZoomLevelPercentage;
+
+            Press(Key.Equals);
+            Assert.True(timeline.ZoomLevelPercentage < whole);
+            Press(Key.Minus);
+
+            Assert.Equal(whole, timeline.ZoomLevelPercentage, 3);
+        }
+
+        [Fact]
+        public async Task The_play_range_start_key_starts_the_take_s_play_range_at_the_playhead_but_never_after_its_end()
+        {
+            await ActiveTake();
+            ActiveScene.worldAnimatorController.GoTo(new TimeLong(0.5));
+            PlayerLoop.Tick();
+
+            Press(Key.I);
+            Assert.Equal(0.5, Take.GetPlayRange().start.GetSeconds(), 3);
+            ActiveScene.worldAnimatorController.GoTo(new TimeLong(1.5));
+            PlayerLoop.Tick();
+            Press(Key.O);
+            Assert.Equal(1.5, Take.GetPlayRange().end.GetSeconds(), 3);
+            ActiveScene.worldAnimatorController.GoTo(new TimeLong(0.2));
+            PlayerLoop.Tick();
+            Press(Key.O);
+
+            Assert.Equal(Take.GetPlayRange().start, Take.GetPlayRange().end);
+        }
+    
+        static void Drag(Component handle, float pixels)
+        {
+            var pointer = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, delta = new Vector2(pixels, 0) };
+            ((IBeginDragHandler)handle).OnBeginDrag(pointer);
+            ((IDragHandler)handle).OnDrag(pointer);
+            ((IEndDragHandler)handle).OnEndDrag(pointer);
+            PlayerLoop.Tick();
+        }
+
+        [Fact]
+        public async Task Dragging_a_layer_bar_moves_the_layer_in_time_and_dragging_its_right_edge_trims_it()
+        {
+            await ActiveTake();
+            var layer = Take.GetClips().Single().GetLayers().Single();
+            var entry = timeline.GetComponentInChildren<LACSLayerEntry>();
+
+            Drag(entry.GetComponentInChildren<TimelineBarRectDragableObject>(), 100);
+            Assert.Equal(0.5, layer.range.start.GetSeconds(), 2);
+            Drag(entry.GetComponentsInChildren<TimelineBarRectResizeHandlerBase>().Single(h => h.type == ResizeType.Right), -100);
+
+            Assert.Equal(2.0, ((BaseTimeActionLayer)layer).range.end.GetSeconds(), 2);
+            ActiveScene.Undo();
+            Assert.Equal(2.5, layer.range.end.GetSeconds(), 2);
+        }
+    
+        [Fact]
+        public async Task Clicking_an_empty_foot_lane_adds_a_foot_lock_there_but_not_inside_one()
+        {
+            await ActiveTake();
+            var lane = timeline.GetComponentsInChildren<FootLocomotionEntryManager>().Single(m => Scene.Get<Foot>(m, "_foot") == Foot.Left);
+            var rect = (RectTransform)lane.transform;
+            var click = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = (Vector2)rect.position + new Vector2(200 - rect.rect.width / 2, 0) };
+
+            lane.OnPointerClick(click);
+            PlayerLoop.Tick();
+            Assert.Equal(1f, FootLocks.leftFootLock.Evaluate(new TimeLong(1.05)));
+            var keys = FootLocks.leftFootLock.keyCount;
+            Assert.Single(lane.GetComponentsInChildren<LocomotionSegmentEntry>());
+            lane.OnPointerClick(click);
+
+            Assert.Equal(keys, FootLocks.leftFootLock.keyCount);
+        }
+    }
+}
