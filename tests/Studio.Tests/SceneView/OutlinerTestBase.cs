@@ -11,6 +11,7 @@ using Xunit;
 using System.Threading.Tasks;
 using Assets.Studio2.Scripts.Views.SceneView;
 using Assets.Studio2.Scripts.Views.SceneView.Entries;
+using Assets.Studio2.Scripts.Views.SceneView.SceneOutliner.Instancers;
 using Studio.Tests.Support;
 using StudioRuntimes.Utilities;
 using Assets.Studio2.Scripts.UI.Elements;
@@ -42,7 +43,12 @@ namespace Studio.Tests.SceneView
             => View.Create<T>(e => { e.transform.SetParent(assets.transform); wire?.Invoke(e); });
 
         void Section<TInstancer, TEntry>(SceneElementType type, GameObject prefab = null) where TInstancer : SceneOutlinerInstancer where TEntry : SceneOutlinerEntry
-            => Sections[type] = View.Create<TInstancer>(i => Scene.Set(i, "prefabSource", prefab ?? Prefab<TEntry>().gameObject));
+            => Sections[type] = View.Create<TInstancer>(i =>
+            {
+                Scene.Set(i, "prefabSource", prefab ?? Prefab<TEntry>().gameObject);
+                if (i.GetComponentInChildren<SceneOutlinerRootClipLogic>(true) is { } dropZone) // the clips section's drop zone, with its receiver
+                    Scene.Set(dropZone, "dragAndDropReceiver", dropZone.gameObject.AddComponent<Assets.Studio2.Scripts.UI.DragAndDrop.DragAndDropReceiverUI>());
+            });
 
         protected override void BeforeSceneOpens()
         {
