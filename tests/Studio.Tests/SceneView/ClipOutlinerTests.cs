@@ -60,5 +60,26 @@ namespace Studio.Tests.SceneView
             Choose(row, "Remove from export list");
             Assert.Empty(Presenter.ClipsToExport);
         }
+    
+        [Fact]
+        public async Task Setting_a_takes_target_actor_from_its_menu_moves_its_motion_to_the_other_actor()
+        {
+            await OpenScene();
+            var ada = await ActiveScene.CreateDefaultAsset(RmpAssetType.Person);
+            ActiveScene.RenameEntity(ada, "Ada");
+            var bo = await ActiveScene.CreateDefaultAsset(RmpAssetType.Person);
+            ActiveScene.RenameEntity(bo, "Bo");
+            var take = await RecordTake(ada);
+            var row = Rows<SceneOutlinerClipEntry>(SceneElementType.Clip).Single();
+            var motion = ((UIClip)row.value).ClipMotions.Single();
+            Assert.Equal("Ada", motion.TargetActor.Name);
+
+            Choose(row, "Set target actor", "Ada (current target)");
+            Assert.Equal("Ada", motion.TargetActor.Name);
+            Choose(row, "Set target actor", "Bo");
+            Assert.True(take.GetFirstValidClip().TryGetMainTargetEntity(out var target));
+            Assert.Same(bo, target);
+            Assert.Equal("Bo", motion.TargetActor.Name);
+        }
     }
 }

@@ -85,7 +85,8 @@ namespace Studio.Tests.SceneView
             row.GetComponentInChildren<RightClickContextMenu>().OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right });
             var items = Menu.MenuItems.ToList();
             foreach (var title in path[..^1]) items = items.Single(i => i.Title == title).subOptions.ToList();
-            items.Single(i => i.Title == path[^1]).Action();
+            var item = items.Single(i => i.Title == path[^1]);
+            if (item.IsAvailable) item.Action(); // a greyed-out item takes no click
             PlayerLoop.Tick();
         }
 

@@ -109,14 +109,15 @@ namespace Studio.Tests.SceneView
         }
     
         [Fact]
-        public async Task Removing_an_actor_from_its_menu_asks_first_and_cancel_keeps_it()
+        public async Task Removing_an_actor_by_the_delete_key_or_its_menu_asks_first_and_cancel_keeps_it()
         {
             await OpenScene();
             var actor = await ActiveScene.CreateDefaultAsset(RmpAssetType.Person);
             UnityEngine.PlayerLoop.Tick();
             var row = Rows<SceneOutlinerActorEntry>(SceneElementType.Actor).Single();
 
-            Choose(row, "Remove from scene");
+            Click(row.GetComponentInChildren<DoubleClickUIBehaviour>());
+            Press(UnityEngine.InputSystem.Key.Delete);
             Assert.True(Confirmation.IsVisible);
             Assert.Contains(actor.name, Confirmation.Description);
             Confirmation.OnCancel();
