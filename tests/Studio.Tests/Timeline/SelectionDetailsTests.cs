@@ -1,7 +1,9 @@
 using System.Threading.Tasks;
 using Assets.Studio2.Scripts.Views.SceneView.RightPanel.SceneSelectionDetails;
 using GarmeDor.models.assets;
+using Entities.Components.Animation;
 using Studio.Tests.Support;
+using StudioRuntimes.Utilities;
 using Assets.Studio2.Scripts.UIComponents.Elements;
 using TMPro;
 using UnityEngine;
@@ -9,7 +11,7 @@ using Xunit;
 
 namespace Studio.Tests.Timeline
 {
-    public class SelectionDetailsTests : SceneTestBase
+    public class SelectionDetailsTests : TimelineTestBase
     {
         Vector3InputField VectorField(out TMP_InputField y)
         {
@@ -45,6 +47,34 @@ namespace Studio.Tests.Timeline
             panel.CollapseAllSections();
             Assert.True(panel.AreAllSectionsCollapsed);
             Assert.False(StudioRuntimeUnity.playerPrefs.GetCollapsibleSectionState(transformView.CollapsibleSection, true));
+        }
+    
+        [Fact]
+        public async Task The_active_take_s_actor_retargeted_to_a_character_gets_its_options_and_mirroring_toggles_there()
+        {
+            RetargetingOptionsView options = null;
+            await RecordTake(() =>
+            {
+                options = Built<RetargetingOptionsView>();
+                var section = View.Create<SceneSelectionDetailsPanelSection>(s => Scene.Set(s, "_sectionContent", options));
+                View.Create<SceneSelectionDetailsPanel>(p => Scene.Set(p, "_sections", new System.Collections.Generic.List<SceneSelectionDetailsPanelSection> { section }));
+            });
+            var mirror = View.Create<UnityEngine.UI.Button>();
+            mirror.onClick.AddListener(options.ToggleMirrorCharacterMesh);
+            var character = await ActiveScene.CreateDefaultAsset(RmpAssetType.Character);
+            Scene.Click(mirror);
+            Assert.False(options.HasContent || options.IsMirrorCharacterMeshEnabled);
+
+            ActiveScene.CharacterizeEntity(character);
+            ActiveScene.AddComponent(character, typeof(RetargetedSkinConfigurationsComponent)); // as a character asset holds them
+            StudioRetargetingHelper.RetargetActorToCharacter(ActiveScene, Actor, character);
+            Presenter.SelectSceneItem(Actor);
+            Presenter.ClearSceneItemSelection(); // back to the active take's actor
+            Assert.True(options.HasContent);
+            Scene.Click(mirror);
+
+            Assert.True(character.GetComponentInChildren<RetargetedSkinConfigurationsComponent>().mirrorCharacterMeshEnabled);
+            Assert.True(options.IsMirrorCharacterMeshEnabled);
         }
     }
 }
