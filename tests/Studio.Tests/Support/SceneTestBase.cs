@@ -15,7 +15,8 @@ namespace Studio.Tests.Support
         protected ScenePresenter Presenter;
         protected IStudioScene ActiveScene;
 
-        protected async Task OpenScene(System.Action beforeOpening = null)
+        /// <param name="beforeOpen">Builds what the scene holds before a scene opens (views listening for it).</param>
+        protected async Task OpenScene(System.Action beforeOpen = null)
         {
             AsyncThread.ForceRunOnSameThreadForDebugging = true; // the test's thread is Unity's main thread, whichever test started the runtime first
             await Boot();
@@ -26,7 +27,7 @@ namespace Studio.Tests.Support
                 { ["FULLBODY"] = "OutlineFull", ["HANDS"] = "OutlineHandsOnly", ["FACE"] = "OutlineFace", ["HANDSFACE"] = "OutlineHandsFace" }));
             Presenter = View.Create<ScenePresenter>();
             BeforeSceneOpens();
-            beforeOpening?.Invoke();
+            beforeOpen?.Invoke();
             var project = await Runtime.dashboardAPI.CreateProject(Runtime.teamAPI.selectedTeamId, "P");
             var scene = await Runtime.dashboardAPI.CreateScene(Runtime.teamAPI.selectedTeamId, project.project_id, "S");
             ActiveScene = await Runtime.OpenScene(scene.team_id, project.project_id, scene.scene_id, null, true, true);
