@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using Assets.Studio2.Scripts.Views.SceneView.RightPanel.SceneSelectionDetails;
 using GarmeDor.models.assets;
+using Entities.Components;
 using Entities.Components.Animation;
 using Studio.Tests.Support;
 using StudioRuntimes.Utilities;
@@ -61,12 +62,14 @@ namespace Studio.Tests.Timeline
             });
             var mirror = View.Create<UnityEngine.UI.Button>();
             mirror.onClick.AddListener(options.ToggleMirrorCharacterMesh);
-            var character = await ActiveScene.CreateDefaultAsset(RmpAssetType.Character);
+            var character = new Entities.Entity("Robot"); // a character asset: humanoid, animatable, its retargeting options
+            character.AddComponent<HumanoidComponent>();
+            character.AddComponent<AnimatableComponent>();
+            character.AddComponent<RetargetedSkinConfigurationsComponent>();
+            await ActiveScene.CreateSceneElementEntity(character, RmpAssetType.Character);
             Scene.Click(mirror);
             Assert.False(options.HasContent || options.IsMirrorCharacterMeshEnabled);
 
-            ActiveScene.CharacterizeEntity(character);
-            ActiveScene.AddComponent(character, typeof(RetargetedSkinConfigurationsComponent)); // as a character asset holds them
             StudioRetargetingHelper.RetargetActorToCharacter(ActiveScene, Actor, character);
             Presenter.SelectSceneItem(Actor);
             Presenter.ClearSceneItemSelection(); // back to the active take's actor

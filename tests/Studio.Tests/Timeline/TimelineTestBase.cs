@@ -30,7 +30,12 @@ namespace Studio.Tests.Timeline
 
         protected async Task RecordTake(Action beforeOpening = null)
         {
-            await OpenScene(() => { View.Create<UIScaler>().scaleFactor.Value = 1f; beforeOpening?.Invoke(); });
+            await OpenScene(() =>
+            {
+                View.Create<UIScaler>().scaleFactor.Value = 1f;
+                View.Create<Assets.Studio2.Scripts.Views.UserRatingView.UserRatingPanel>(p => Scene.Set(p, "questions", new Assets.Studio2.Scripts.Views.UserRatingView.UserRatingQuestion[0]));
+                beforeOpening?.Invoke();
+            });
             Actor = await ActiveScene.CreateDefaultAsset(RmpAssetType.Person);
             var action = new TimeAction();
             var x = action.fCurves.GetOrAdd(TimeAction.CurvePath(Actor.guid, "localPosition.x"));
