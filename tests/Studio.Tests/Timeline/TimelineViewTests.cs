@@ -1,10 +1,12 @@
 using System.Linq;
 using System.Threading.Tasks;
+using Assets.Studio2.Scripts.Views.SceneView.UI.LACS;
 using Assets.Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline;
 using EntityTypes;
 using Entities.Animation.Layers;
 using Entities.Helper;
 using Studio2.Scripts.Managers.ShortcutsManager;
+using StudioRuntimes;
 using Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline.DragResizeBarLogic;
 using UnityEngine.EventSystems;
 using UnityEngine;
@@ -118,6 +120,28 @@ namespace Studio.Tests.Timeline
             lane.OnPointerClick(click);
 
             Assert.Equal(keys, FootLocks.leftFootLock.keyCount);
+        }
+    
+        [Fact]
+        public async Task The_take_s_export_row_warns_when_the_options_leave_nothing_to_export_and_its_remove_button_deselects_it()
+        {
+            await ActiveTake();
+            var clip = Presenter.ClipHandler.GetSceneItem(Take);
+            clip.SetIsSelectedForExport(true);
+            var row = View.Create<ExportClipEntry>();
+            row.InitializeData(clip);
+            Assert.False(row.ShowWarning);
+            var options = StudioRuntimeUnity.playerPrefs.ExportOptions;
+            options.Format = EntitiesExporters.Export.ExportFormats.BVH;
+            options.ExportBodySkeleton = false;
+            ActiveScene.RenameClipGroup((Entities.Animation.ClipPlayer.ClipGroup)Take, "Walk");
+            Assert.True(row.ShowWarning);
+            Assert.Equal("Choose the body skeleton to export.", row.WarningText);
+
+            var remove = View.Create<UnityEngine.UI.Button>();
+            remove.onClick.AddListener(row.RemoveClipFromExports);
+            Scene.Click(remove);
+            Assert.False(clip.IsSelectedForExport);
         }
     }
 }
