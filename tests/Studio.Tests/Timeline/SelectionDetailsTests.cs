@@ -79,5 +79,28 @@ namespace Studio.Tests.Timeline
             Assert.True(character.GetComponentInChildren<RetargetedSkinConfigurationsComponent>().mirrorCharacterMeshEnabled);
             Assert.True(options.IsMirrorCharacterMeshEnabled);
         }
+    
+        [Fact]
+        public async Task The_active_take_s_foot_locks_switch_off_from_the_actor_filters_while_elevation_tracking_asks_for_the_add_on_on_the_free_plan()
+        {
+            ActorFiltersSettingsView filters = null;
+            await RecordTake(() =>
+            {
+                filters = Built<ActorFiltersSettingsView>();
+                var section = View.Create<SceneSelectionDetailsPanelSection>(s => Scene.Set(s, "_sectionContent", filters));
+                View.Create<SceneSelectionDetailsPanel>(p => Scene.Set(p, "_sections", new System.Collections.Generic.List<SceneSelectionDetailsPanelSection> { section }));
+            });
+            Presenter.SelectSceneItem(Actor);
+            Presenter.ClearSceneItemSelection(); // the active take's actor
+            Assert.True(filters.IsLocomotionFilterEnabled);
+
+            filters.ToggleLocomotionFilter();
+            Assert.False(FootLocks.isConstraintActive);
+            Assert.False(filters.IsLocomotionFilterEnabled);
+            var addOn = View.Create<Assets.Studio2.Scripts.Views.SceneView.UI.CommercialFlows.SmartsuitPro2RequiredFloatingPanel>();
+            filters.ToggleLocomotionElevationTracking();
+            Assert.False(filters.IsElevationTrackingEnabled);
+            Assert.True(addOn.IsVisible);
+        }
     }
 }
