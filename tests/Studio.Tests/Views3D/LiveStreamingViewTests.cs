@@ -2,6 +2,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
+using Assets.Studio2.Scripts.UI.Dropdowns.GenericDropdown;
 using Assets.Studio2.Scripts.Views.LiveStreamingView.UI;
 using Assets.Studio2.Scripts.Views.SceneView.UI.CommercialFlows;
 using Assets.Studio2.Scripts.Views.UI.LiveStreamingView;
@@ -20,6 +21,7 @@ namespace Studio.Tests.Views3D
         LiveStreamingManager manager;
         LiveStreamingTargetConnectionsPanel settings;
         GenericPaywallFloatingPanel paywall;
+        GenericDropdownPanel dropdown;
 
         protected override void BeforeSceneOpens()
         {
@@ -29,7 +31,21 @@ namespace Studio.Tests.Views3D
             var prefabs = new UnityEngine.GameObject("prefabs"); // kept inactive, as assets never run
             prefabs.SetActive(false);
             prefabs.transform.SetParent(Presenter.transform);
-            var connection = View.Create<LiveStreamingConnectionEntry>(e => e.transform.SetParent(prefabs.transform));
+            dropdown = View.Create<GenericDropdownPanel>(p =>
+            {
+                p.gameObject.AddComponent<UnityEngine.UI.LayoutElement>();
+                p.gameObject.AddComponent<UnityEngine.UI.ScrollRect>();
+                var entries = p.GetComponentInChildren<GenericDropdownManager>(true);
+                entries.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
+                Scene.Set(entries, "prefabSource", View.Create<DropdownSelectionEntry>(e => e.transform.SetParent(prefabs.transform)).gameObject);
+            });
+            var connection = View.Create<LiveStreamingConnectionEntry>(e =>
+            {
+                e.transform.SetParent(prefabs.transform);
+                var formats = Scene.Get<GenericDropdownField>(e, "dataFormatDropdownField");
+                formats.hookRequest = formats.gameObject.AddComponent<FloatingPanelHookOnRequest>();
+                formats.hookRequest.identity = FloatingPanelIdentity.GENERIC_DROPDOWN_PANEL;
+            });
             settings = View.Create<LiveStreamingTargetConnectionsPanel>(p =>
                 Scene.Set(Scene.Get<LiveStreamingConnectionsManager>(p, "liveStreamingConnectionsManager"), "prefabSource", connection.gameObject));
             var target = View.Create<LiveStreamingTargetEntry>(e =>
@@ -55,10 +71,17 @@ namespace Studio.Tests.Views3D
             row.SetIp("127.0.0.2");
             row.SetPort("9000");
             row.ToggleIsIncluded();
+            Scene.Get<GenericDropdownField>(row, "dataFormatDropdownField").RequestOpenDropdown();
+            UnityEngine.PlayerLoop.Tick();
+            var formats = dropdown.GetComponentsInChildren<DropdownSelectionEntry>().Where(e => e.value != null).ToArray();
+            Assert.Equal(new[] { "JSON v3 LZ4", "JSON v3", "VMC", "VRChat", "JSON v4 LZ4", "JSON v4" }, formats.Select(e => e.displayName));
+            Assert.True(formats[0].isSelected);
+            formats[2].RequestSelect();
+            Assert.Equal("VMC", row.DataFormat);
             settings.CloseFloatingPanel();
 
             var saved = Studio2.Scripts.Managers.StudioPlayerPrefs.LoadFromFile(Logger).liveForwardItems.Single(i => i.target == LiveStreamingTarget.UNITY);
-            Assert.Contains(saved.liveStreamingConnectionItems, c => c.ip == "127.0.0.2" && c.port == 9000 && c.isIncluded);
+            Assert.Contains(saved.liveStreamingConnectionItems, c => c.ip == "127.0.0.2" && c.port == 9000 && c.isIncluded && c.dataFormat == LiveStreamingDataFormat.VMC);
             Assert.True(unity.EntryHasConnections);
 
             Scene.Get<FloatingPanelHookOnRequest>(unity, "panelHook").GrabControl();

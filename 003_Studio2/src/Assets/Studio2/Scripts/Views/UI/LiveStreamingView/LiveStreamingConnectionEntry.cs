@@ -1,3 +1,4 @@
+using System.Linq;
 using System;
 using Assets.Studio2.Scripts.Models.Sources;
 using Assets.Studio2.Scripts.UI.Dropdowns.GenericDropdown;
@@ -42,10 +43,10 @@ namespace Assets.Studio2.Scripts.Views.UI.LiveStreamingView
 
         private void DataFormatDropdownField_onDropdownOpenRequest(object sender, EventArgs e)
         {
-            dataFormatDropdownField.InitializeDropdown(_dataFormatDataSource, value.dataFormat.ToString(), "");
+            dataFormatDropdownField.InitializeDropdown(_dataFormatDataSource, value.dataFormat.GetDescription(), "");
         }
 
-        private readonly EventList<GenericDropdownOption> _dataFormatDataSource = GetDropdownOptions<LiveStreamingDataFormat>();
+        private readonly EventList<GenericDropdownOption> _dataFormatDataSource = new(GetDropdownOptions<LiveStreamingDataFormat>().Distinct()); // one option per format, not per spelling
 
         public string Ip => value.ip;
         public string Port => value.port.ToString();
