@@ -58,5 +58,27 @@ namespace Studio.Tests.Views3D
             }
             finally { LayerMask.Layers.Remove("OutlineFull"); }
         }
+    
+        static void Mouse(GameObject go, string message) // what Unity sends when the pointer's ray meets the object's collider
+            => typeof(EntityMouseBehaviours).GetMethod(message, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(go.GetComponent<EntityMouseBehaviours>(), null);
+
+        [Fact]
+        public async Task Hovering_an_actor_in_the_viewport_names_it_and_clicking_selects_it_unless_alt_is_held()
+        {
+            await OpenScene();
+            var actor = await ActiveScene.CreateDefaultAsset(RmpAssetType.Person);
+            var go = EntityVisualizer.Instance.GetEntityGameObject(actor);
+            StudioUIManager.config.isHovering3DViewport.Value = true;
+
+            Mouse(go, "OnMouseEnter");
+            Assert.Same(actor, StudioUIManager.config.hoveredActor.Value);
+            Input.SetKey(KeyCode.LeftAlt, true); // alt-drag orbits the camera
+            try { Mouse(go, "OnMouseDown"); } finally { Input.SetKey(KeyCode.LeftAlt, false); }
+            Assert.False(Presenter.TryGetSelectedEntity(out _));
+            Mouse(go, "OnMouseDown");
+            Assert.True(Presenter.TryGetSelectedEntity(out var selected) && selected == actor);
+            Mouse(go, "OnMouseExit");
+            Assert.Null(StudioUIManager.config.hoveredActor.Value);
+        }
     }
 }
