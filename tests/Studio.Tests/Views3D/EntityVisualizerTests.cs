@@ -80,5 +80,31 @@ namespace Studio.Tests.Views3D
             Mouse(go, "OnMouseExit");
             Assert.Null(StudioUIManager.config.hoveredActor.Value);
         }
+    
+        [Fact]
+        public async Task A_new_actor_previewed_while_its_profile_is_edited_keeps_its_3D_object_once_added_and_library_previews_stay_on_their_layer()
+        {
+            await OpenScene();
+            var visualizer = EntityVisualizer.Instance;
+            Assert.Throws<System.InvalidOperationException>(() => visualizer.DeleteTempActor()); // nothing previewed yet
+            var actor = Entities.Pipeline.EntityFactory.LoadNewtonWorld(true).RootEntities[0];
+            visualizer.ConvertTempActorEntityToUnity(actor);
+            var preview = visualizer.GetEntityGameObject(actor);
+            actor.name = "Ada";
+            Assert.True(await ActiveScene.CreateSceneElementEntity(actor, RmpAssetType.Person));
+            Assert.Same(preview, visualizer.GetEntityGameObject(actor));
+            Assert.Equal("Ada", preview.name);
+
+            LayerMask.Layers.Add("LibraryPreview");
+            try
+            {
+                var hips = visualizer.ConvertLibraryEntityToUnityAndReturnHips(Entities.Pipeline.EntityFactory.LoadNewtonWorld(true).RootEntities[0], "LibraryPreview", new Color(1, 0, 0, 1));
+                Assert.Equal("Hips", hips.name);
+                Assert.Equal(LayerMask.NameToLayer("LibraryPreview"), hips.layer);
+                visualizer.SetLibraryEntitiesVisibility("LibraryPreview", false);
+                Assert.False(hips.activeInHierarchy);
+            }
+            finally { LayerMask.Layers.Remove("LibraryPreview"); }
+        }
     }
 }
