@@ -15,7 +15,7 @@ using Xunit;
 
 namespace Studio.Tests.Devices
 {
-    /// <summary>Calibration from the scene header, through the calibration handler and its overlay, on an actor paired to a suit.</summary>
+    /// <summary>The scene header's bar for the selected actor, and calibration from it through the calibration handler and its overlay, on an actor paired to a suit.</summary>
     public class CalibrationTests : DevicesTestBase
     {
         CalibrationHandler handler;
@@ -83,6 +83,22 @@ namespace Studio.Tests.Devices
                 Assert.False(overlay.IsVisible);
             }
             finally { StudioUIManager.uiContextManager.SetIsRecording(false); }
+        }
+
+        [Fact]
+        public async Task The_header_follows_the_selected_actor_with_the_camera_until_toggled_off_but_not_while_calibrating()
+        {
+            await PairedSelectedActor();
+            Assert.True(header.IsCameraFollowVisible);
+            header.ToggleCameraFollow();
+            Assert.True(header.IsCameraFollowActive);
+            header.ToggleCameraFollow();
+            Assert.False(header.IsCameraFollowActive);
+
+            StudioUIManager.uiContextManager.SetIsInCalibrationMode(true);
+            try { header.ToggleCameraFollow(); }
+            finally { StudioUIManager.uiContextManager.SetIsInCalibrationMode(false); }
+            Assert.False(header.IsCameraFollowActive);
         }
     }
 }
