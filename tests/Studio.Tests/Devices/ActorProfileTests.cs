@@ -127,5 +127,34 @@ namespace Studio.Tests.Devices
             tooltip.TryOpenOnEntityHovered(actor);
             Assert.False(tooltip.IsVisible);
         }
+
+        [Fact]
+        public async Task A_new_actor_becomes_a_team_preset_on_a_plan_with_presets_which_is_then_edited_but_not_on_the_free_plan()
+        {
+            await Start(openScene: true);
+            View.Create<Assets.Studio2.Scripts.Views.DashboardView.DashboardPresenter>();
+            var presets = Runtime.PresetsManager.GetPresets(StudioRuntimes.Presets.StudioPresetType.ACTOR_PROFILE_PRESET);
+            panel.AddNewActor();
+            names.OnCharacterInputEnd("Ada");
+            Type(Required, "165");
+            ClickSave();
+            Assert.True(await Until(() => ActiveScene.world.GetActors().Any(a => a.name == "Ada")));
+            Assert.Empty(presets);
+
+            Server.TeamEntitlements[Runtime.teamAPI.selectedTeamId.Value] = Newtonsoft.Json.Linq.JObject.Parse("{\"plan\":\"STARTER\",\"actor_presets_limit\":2}");
+            await ((StudioRuntimes.FileAPI.Team.TeamAPI)Runtime.teamAPI).LoadTeams();
+            panel.AddNewActor();
+            names.OnCharacterInputEnd("Bo");
+            Type(Required, "180");
+            ClickSave();
+            Assert.True(await Until(() => presets.Count == 1));
+            var preset = (StudioRuntimes.Presets.IActorProfilePreset)presets.Single();
+
+            panel.OpenPresetEdit(preset);
+            Assert.Equal("Edit Actor preset", panel.PanelTitle);
+            Type(Required, "170");
+            ClickSave();
+            Assert.True(await Until(() => System.Math.Abs(preset.PresetData.GetDimensionValue(Entities.Helper.ActorDimension.TotalHeight, out _) - 1.7f) < 0.001f));
+        }
     }
 }

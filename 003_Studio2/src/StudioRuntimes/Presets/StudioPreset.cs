@@ -36,6 +36,14 @@ namespace StudioRuntimes.Presets
         public GarmeDor.models.ValueObjects.UserId CreatedBy => preset.created_by;
         public long CreatedAt => preset.created_at;
 
-        public T GetData<T>() => JsonConvert.DeserializeObject<T>(preset.preset_data);
+        private (string json, object data) _read;
+
+        /// <summary>The preset's data, read once for each stored version: an editor changing it works on the same object until the preset is saved again.</summary>
+        public T GetData<T>()
+        {
+            if (_read.json != preset.preset_data || _read.data is not T)
+                _read = (preset.preset_data, JsonConvert.DeserializeObject<T>(preset.preset_data));
+            return (T)_read.data;
+        }
     }
 }
