@@ -7,6 +7,7 @@ using Entities.Animation;
 using Entities.Animation.ClipPlayer;
 using Entities.Animation.Actions;
 using Entities.Animation.Layers;
+using Entities.Animation.Constraints;
 using EntityTypes;
 using GarmeDor.models.assets;
 using Studio.Scripts.Jalvorix.UI;
@@ -14,16 +15,18 @@ using Studio.Tests.Support;
 using StudioRuntimes;
 using Assets.Studio2.Scripts.UI;
 using Assets.Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline;
+using Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline.DragResizeBarLogic;
 using UnityEngine;
 using UnityEngine.UI;
 
 namespace Studio.Tests.Timeline
 {
-    /// <summary>An open scene with an actor and a two-second take of it, made the active clip.</summary>
+    /// <summary>An open scene with an actor and a two-second take of it with foot locks (none yet), made the active clip.</summary>
     public abstract class TimelineTestBase : SceneTestBase
     {
         protected IClipPlayer Take;
         protected Entity Actor;
+        protected FootKinematicConstraint FootLocks;
 
         protected async Task RecordTake(Action beforeOpening = null)
         {
@@ -33,6 +36,8 @@ namespace Studio.Tests.Timeline
             var x = action.fCurves.GetOrAdd(TimeAction.CurvePath(Actor.guid, "localPosition.x"));
             x.AddKey(TimeLong.zero, 0f);
             x.AddKey(new TimeLong(2.0), 1f);
+            FootLocks = new FootKinematicConstraint(Actor.guid, Actor.guid, Actor.guid);
+            action.constraints.Add(FootLocks);
             var clip = new ActorClip(Actor.name, Actor.guid);
             clip.AddLayer(new TimeActionInstanceLayer(action, TimeLong.zero, null, "Body") { role = ActorClip.LayerRole.Suit });
             Take = new ClipGroup("Take", new System.Collections.Generic.List<AnimationClip> { clip });
@@ -43,7 +48,7 @@ namespace Studio.Tests.Timeline
             PlayerLoop.Tick();
         }
 
-        /// <summary>The timeline panel, its zoom scrollbar over a 400-pixel-wide scroll view.</summary>
+        /// <summary>The timeline panel, its zoom scrollbar over a 400-pixel-wide scroll view (200 pixels a second for the take).</summary>
         protected LacsTimelineView Timeline() => Built<LacsTimelineView>(t =>
         {
             var scroll = View.Create<ScrollRect>();
@@ -51,6 +56,11 @@ namespace Studio.Tests.Timeline
             scroll.viewport.sizeDelta = new Vector2(400, 100);
             scroll.content = View.Create<RectTransform>();
             Scene.Set(t.GetComponentInChildren<ScrollBarZoomHandlesController>(true), "scrollRectsHorizontal", new[] { scroll });
+            foreach (var bar in t.GetComponentsInChildren<LayerBarTransformController>(true))
+            {
+                Scene.Get<RectTransform>(bar, "barRectTransform").pivot = new Vector2(0, 0.5f); // bars grow rightwards from their start
+                Scene.Get<TimelineBarRectResizeHandlerBase>(bar, "rightResizeHandlerBase").type = ResizeType.Right;
+            }
         });
 
         /// <summary>Builds T as the scene's prefab holds it: every serialized reference, and theirs in turn, a fresh object under it.</summary>
