@@ -28,20 +28,25 @@ namespace Studio.Tests.Parts
         }
 
         [Fact]
-        public async Task Subscribers_get_the_events_of_their_topics_and_devices()
+        public async Task Subscribers_get_the_events_of_their_topics_and_devices_until_they_dispose()
         {
             using var server = new CommandServerStandIn();
             using var client = new CommandServerClient(Logger.GetLogger(), server.EndPoint);
             var topicEvent = new TaskCompletionSource<JObject>();
             var deviceEvent = new TaskCompletionSource<JObject>();
+            var topicEvents = 0;
 
-            await client.Subscribe<JObject>("Suit", new[] { "Battery" }, e => { topicEvent.TrySetResult(e); return Task.CompletedTask; });
+            var battery = await client.Subscribe<JObject>("Suit", new[] { "Battery" }, e => { topicEvents++; topicEvent.TrySetResult(e); return Task.CompletedTask; });
             await client.DeviceSubscribe<JObject>(7, "Glove", new[] { "Pose" }, e => { deviceEvent.TrySetResult(e); return Task.CompletedTask; });
             await client.SendCommand(Publish("Suit", "Battery", new JObject { ["Level"] = 80 }));
-            await client.SendCommand(Publish("Glove", "Pose", new JObject()));
-
             Assert.Equal(80, (int)(await topicEvent.Task.WaitAsync(TimeSpan.FromSeconds(10)))["EventData"]["Level"]);
+
+            // Once disposed, the topic's events are dropped; the device event after it shows they were read.
+            battery.Dispose();
+            await client.SendCommand(Publish("Suit", "Battery", new JObject { ["Level"] = 70 }));
+            await client.SendCommand(Publish("Glove", "Pose", new JObject()));
             Assert.Equal("7", (string)(await deviceEvent.Task.WaitAsync(TimeSpan.FromSeconds(10)))["EventData"]["DeviceId"]);
+            Assert.Equal(1, topicEvents);
         }
 
         private static Command Publish(string publisher, string topic, JObject data) => new Command("Publish", new[]
