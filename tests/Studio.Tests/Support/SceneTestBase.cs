@@ -43,7 +43,6 @@ namespace Studio.Tests.Support
             base.Dispose();
             AsyncThread.ForceRunOnSameThreadForDebugging = false;
             StudioUIManager.Initialize(null, null);
-            if (ScenePresenter.instance == Presenter) ScenePresenter.instance = null;
         }
     }
 }

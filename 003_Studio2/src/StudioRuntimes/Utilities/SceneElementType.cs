@@ -24,8 +24,8 @@ namespace StudioRuntimes.Utilities
         LIVE,
         LiveInput = LIVE,
         LIVE_INPUT = LIVE,
-        Action,
         GUIDED,
         GUIDED_ACTOR = GUIDED,
+        Action = LIVE,
     }
 }

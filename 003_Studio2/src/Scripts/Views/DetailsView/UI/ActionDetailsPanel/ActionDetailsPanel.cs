@@ -90,7 +90,7 @@ namespace Studio2.Scripts.Views.DetailsView.UI.ActionDetailsPanel
                 throw new NullReferenceException(nameof(_activeScene));
             }
 
-            if (e.NewSelectedItem?.ItemType is SceneElementType.Action or SceneElementType.LIVE)
+            if (e.NewSelectedItem?.ItemType == SceneElementType.Action)
             {
                 _selectedLiveAction = ScenePresenter.instance.LiveInputHandler.GetSceneElement(e.NewSelectedItem);
                 var properties = ExposedPropertyFactory.GetProperties(
