@@ -184,7 +184,7 @@ namespace Studio.Tests.Dashboard
             return config;
         }
 
-        public new void Dispose()
+        public override void Dispose()
         {
             View.Dispose();
             UnityEngine.Object.DestroyImmediate(environment);

@@ -84,7 +84,7 @@ namespace Studio.Tests.Dashboard
             foreach (var toast in toasts.Skip(before).ToList()) NotificationSystem.RemoveNotification(toast);
         }
 
-        public new void Dispose()
+        public override void Dispose()
         {
             WindowsRegistry.Folder = registry;
             base.Dispose();

@@ -63,6 +63,9 @@ namespace Studio.Tests.Devices
             field.ApplyInputFieldValue();
         }
 
+        /// <summary>The panel's close goes on after the new actor's upload; it ends by letting go of the profile.</summary>
+        Task<bool> Closed() => Until(() => Scene.Get<object>(panel, "_actorProfileComponent") == null);
+
         [Fact]
         public async Task Adding_an_actor_needs_a_name_and_the_required_measurements_and_adds_it_to_the_scene()
         {
@@ -83,7 +86,7 @@ namespace Studio.Tests.Devices
             ClickSave();
             Assert.False(panel.IsVisible);
             Assert.True(await Until(() => ActiveScene.world.GetActors().Any(a => a.name == "Ada")));
-            Assert.True(await Until(() => Scene.Get<object>(panel, "_actorProfileComponent") == null)); // the close ends once the upload has
+            Assert.True(await Closed());
         }
 
         [Fact]
@@ -140,6 +143,7 @@ namespace Studio.Tests.Devices
             Type(Required, "165");
             ClickSave();
             Assert.True(await Until(() => ActiveScene.world.GetActors().Any(a => a.name == "Ada")));
+            Assert.True(await Closed());
             Assert.Empty(presets);
 
             Server.TeamEntitlements[Runtime.teamAPI.selectedTeamId.Value] = Newtonsoft.Json.Linq.JObject.Parse("{\"plan\":\"STARTER\",\"actor_presets_limit\":2}");
@@ -149,6 +153,7 @@ namespace Studio.Tests.Devices
             Type(Required, "180");
             ClickSave();
             Assert.True(await Until(() => presets.Count == 1));
+            Assert.True(await Closed());
             var preset = (StudioRuntimes.Presets.IActorProfilePreset)presets.Single();
 
             panel.OpenPresetEdit(preset);

@@ -85,7 +85,7 @@ namespace Studio.Tests.Devices
             return printed.ToString();
         }
 
-        public new void Dispose()
+        public override void Dispose()
         {
             foreach (var id in connected) DeviceService.Instance.Disconnect(id);
             base.Dispose();

@@ -82,7 +82,7 @@ namespace Studio.Tests.Devices
             Assert.False(view.IsSendUDPTriggerMessagesEnabled);
         }
 
-        public new void Dispose()
+        public override void Dispose()
         {
             if (unity != null)
             {

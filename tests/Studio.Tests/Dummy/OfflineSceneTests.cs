@@ -46,7 +46,7 @@ namespace Studio.Tests.Dummy
             WorldSerializer.SaveToFileWorld(Path.Combine(_dir, "StandaloneAssets", "TwoActors_2Recordings_coil.entities"), world);
         }
 
-        public new void Dispose()
+        public override void Dispose()
         {
             base.Dispose();
             UnityEngine.Application.dataPath = _dataPath;

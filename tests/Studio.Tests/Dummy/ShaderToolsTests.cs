@@ -12,7 +12,7 @@ namespace Studio.Tests.Dummy
     /// <summary>The shader test tools' buttons on the entity selected in the open scene.</summary>
     public class ShaderToolsTests : SceneTestBase, IDisposable
     {
-        public new void Dispose()
+        public override void Dispose()
         {
             base.Dispose();
             ShaderTestUIController.instance = null;

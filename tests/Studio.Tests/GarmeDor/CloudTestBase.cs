@@ -26,7 +26,7 @@ namespace Studio.Tests.GarmeDor
             SettingsManager.AddJson(Server.SettingsJson);
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             Server.Dispose();
             SettingsManager.Current.Clear();

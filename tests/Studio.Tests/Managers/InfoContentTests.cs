@@ -22,7 +22,7 @@ namespace Studio.Tests.Managers
             OnboardingSections = ShippedAssetTests.Asset<OnboardingSections>("Studio2/Assets/Studio2/Scripts/InfoContent/Data/OnboardingSections.json"),
         }));
 
-        public new void Dispose()
+        public override void Dispose()
         {
             base.Dispose();
             prefs.Dispose();

@@ -53,7 +53,7 @@ namespace Studio.Tests.Runtime
             return (runtime, email);
         }
 
-        public new void Dispose()
+        public override void Dispose()
         {
             // The errors of the test's run: work that the disposal below cuts short (a dashboard still loading) fails by design.
             Exception[] errors;

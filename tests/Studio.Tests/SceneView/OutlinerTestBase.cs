@@ -135,7 +135,7 @@ namespace Studio.Tests.SceneView
         /// <summary>A left click on the control, as the input module gives it.</summary>
         protected static void Click(Component target) => Input.Tap(target);
 
-        public new void Dispose()
+        public override void Dispose()
         {
             foreach (var device in devices) DeviceService.Instance.Disconnect(device.DeviceId);
             base.Dispose();

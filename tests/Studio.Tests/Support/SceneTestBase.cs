@@ -37,7 +37,7 @@ namespace Studio.Tests.Support
         /// <summary>Views that follow the presenter (built after it, as the scene's execution order has them) go here.</summary>
         protected virtual void BeforeSceneOpens() { }
 
-        public new void Dispose()
+        public override void Dispose()
         {
             if (ActiveScene != null) Runtime.UnloadScene(ActiveScene.sceneId);
             base.Dispose();

@@ -94,7 +94,7 @@ namespace Studio.Tests.Support
         protected static IEnumerable<T> Handlers<T>(Component target)
             => target.GetComponents<T>().Where(h => !(h is Behaviour b) || b.isActiveAndEnabled);
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             foreach (var go in made) UnityEngine.Object.DestroyImmediate(go);
         }

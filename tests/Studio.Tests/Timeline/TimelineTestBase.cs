@@ -112,7 +112,7 @@ namespace Studio.Tests.Timeline
             return null;
         }
 
-        public new void Dispose()
+        public override void Dispose()
         {
             UIScaler.instance = null;
             base.Dispose();

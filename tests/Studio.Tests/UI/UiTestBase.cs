@@ -81,7 +81,7 @@ namespace Studio.Tests.UI
             PlayerLoop.Tick();
         }
 
-        public new void Dispose()
+        public override void Dispose()
         {
             base.Dispose();
             UnityEngine.Object.DestroyImmediate(_assets);

@@ -98,7 +98,7 @@ namespace Studio.Tests.Views3D
             Assert.Equal(0.03f, RenderSettings.fogDensity);
         }
 
-        public new void Dispose()
+        public override void Dispose()
         {
             Object.DestroyImmediate(stage); // no thumbnail upload after the test's server is gone
             base.Dispose();

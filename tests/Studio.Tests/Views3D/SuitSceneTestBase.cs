@@ -35,7 +35,7 @@ namespace Studio.Tests.Views3D
             return actor;
         }
 
-        public new void Dispose()
+        public override void Dispose()
         {
             if (suit != null) DeviceService.Instance.Disconnect(suit.DeviceId);
             Profiler.SetValue(null, profiler);
