@@ -108,6 +108,7 @@ namespace Studio.Tests.Timeline
         public async Task Clicking_an_empty_foot_lane_adds_a_foot_lock_there_but_not_inside_one()
         {
             await ActiveTake();
+            Take.GetClips().OfType<Entities.Animation.AnimationClip>().Single().GetLayers().First().action.constraints.Add(new Entities.Animation.Constraints.LocomotionConstraint()); // detection, as a recorded take has: an edit is kept
             var lane = timeline.GetComponentsInChildren<FootLocomotionEntryManager>().Single(m => Scene.Get<Foot>(m, "_foot") == Foot.Left);
             var rect = (RectTransform)lane.transform;
             var click = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = (Vector2)rect.position + new Vector2(200 - rect.rect.width / 2, 0) };

@@ -30,11 +30,15 @@ namespace Entities.Animator {
             foreach (var layer in clip.GetLayers()) ChangeRequest(layer, range);
         }
 
-        /// <summary>Detects a layer's foot locks again over a range of clip time; an empty range, or onlyRange false,
-        /// processes the whole layer. Layers without a foot-lock detector and its locks are left alone.</summary>
+        /// <summary>Detects a layer's foot locks again over a range of clip time; no range, or onlyRange false, processes the
+        /// whole layer, and a range of one time only passes the change on. Layers without a foot-lock detector and its locks are left alone.</summary>
         public void ChangeRequest(BaseLayer layer, TimeRangeLong range, bool onlyRange = true) {
             if (!(layer.action is TimeAction action) || !layer.IsLocomotionConstraintAvailable(out var detector)
                 || !layer.IsFootKinematicConstraintAvailable(out var footLocks)) return;
+            if (onlyRange && range != null && !(range.duration > TimeLong.zero)) { // an edit at one time (a foot lock keyed, a layer moved): the locks stay as the user left them
+                layer.RequestChange(range);
+                return;
+            }
             if (_world == null) throw new InvalidOperationException($"{name}: no world to pose while processing '{layer.FriendlyName}'.");
             var keys = action.GetKeyRange();
             var processed = keys;
