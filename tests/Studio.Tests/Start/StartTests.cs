@@ -26,8 +26,9 @@ namespace Studio.Tests.Start
                 Assert.NotNull(StudioRuntimeUnity.JalvorixDeviceManager);
                 Assert.Same(StudioRuntimeUnity.sceneManager, boot.Environment.sceneManager);
                 Assert.Same(StudioRuntimeUnity.loginAPI, boot.Environment.studioLoginManager);
-                // Serilog is set up from the settings' "Serilog" section: its file sink writes the start to logs/studio.log.
+                // Serilog is set up from the settings' "Serilog" section: its file sinks write the start to studio.log, beside studio_sync.log.
                 Assert.Contains("StudioRuntimeUnity", File.ReadAllText(Path.Combine(StudioRuntimeUnity.LogFilePath, "studio.log")));
+                Assert.All(StudioRuntimeUnity.StudioLogFiles, log => Assert.True(File.Exists(Path.Combine(StudioRuntimeUnity.LogFilePath, StudioRuntimeUnity.GetLogFileName(log)))));
             }
             Directory.Delete(runFolder, true);
         }

@@ -47,16 +47,19 @@ namespace StudioRuntimes.FileAPI.Dashboard
             _teamId = teamId;
 
             List<RmpProjectWithScenesDTO> projects = await _teamApi.ListProjectsWithScenes(teamId) ?? new List<RmpProjectWithScenesDTO>();
-            dashboardData.Clear();
-            foreach (RmpProjectWithScenesDTO dto in projects)
+            lock (dashboardData)
             {
-                RmpProject project = RmpProject.FromDTO(dto);
-                if (project.is_deleted)
-                    continue;
-                dashboardData.projects.Add(project);
-                dashboardData.projectScenes[project.project_id] = new EventList<RmpScene>();
-                foreach (RmpScene scene in (dto.Scenes ?? new List<RmpScene>()).Where(s => !s.is_deleted))
-                    dashboardData.AddScene(scene);
+                dashboardData.Clear();
+                foreach (RmpProjectWithScenesDTO dto in projects)
+                {
+                    RmpProject project = RmpProject.FromDTO(dto);
+                    if (project.is_deleted)
+                        continue;
+                    dashboardData.projects.Add(project);
+                    dashboardData.projectScenes[project.project_id] = new EventList<RmpScene>();
+                    foreach (RmpScene scene in (dto.Scenes ?? new List<RmpScene>()).Where(s => !s.is_deleted))
+                        dashboardData.AddScene(scene);
+                }
             }
             dashboardData.sampleScenes.Clear();
             dashboardData.sampleScenes.AddRange(await _teamApi.ListSampleScenes() ?? new List<RmpScene>());
@@ -172,56 +175,69 @@ namespace StudioRuntimes.FileAPI.Dashboard
                 AddOrUpdate(scene);
         }
 
+        // Live events come on the realtime thread while the user's own create, rename or delete changes the same lists: one at a time.
         private void AddOrUpdate(RmpProject project)
         {
-            if (project == null)
-                return;
-            int index = dashboardData.projects.FindIndex(p => p.project_id == project.project_id);
-            if (index < 0)
+            lock (dashboardData)
             {
-                dashboardData.projects.Add(project);
-                onProjectAdded?.Invoke(this, project);
-                return;
+                if (project == null)
+                    return;
+                int index = dashboardData.projects.FindIndex(p => p.project_id == project.project_id);
+                if (index < 0)
+                {
+                    dashboardData.projects.Add(project);
+                    onProjectAdded?.Invoke(this, project);
+                    return;
+                }
+                dashboardData.projects[index].name = project.name;
+                dashboardData.projects[index].last_modified = project.last_modified;
+                onProjectUpdated?.Invoke(this, dashboardData.projects[index]);
             }
-            dashboardData.projects[index].name = project.name;
-            dashboardData.projects[index].last_modified = project.last_modified;
-            onProjectUpdated?.Invoke(this, dashboardData.projects[index]);
         }
 
         private void AddOrUpdate(RmpScene scene)
         {
-            if (scene == null)
-                return;
-            int index = dashboardData.scenes.FindIndex(s => s.scene_id == scene.scene_id);
-            if (index < 0)
+            lock (dashboardData)
             {
-                dashboardData.AddScene(scene);
-                onSceneAdded?.Invoke(this, scene);
-                return;
+                if (scene == null)
+                    return;
+                int index = dashboardData.scenes.FindIndex(s => s.scene_id == scene.scene_id);
+                if (index < 0)
+                {
+                    dashboardData.AddScene(scene);
+                    onSceneAdded?.Invoke(this, scene);
+                    return;
+                }
+                dashboardData.scenes[index].name = scene.name;
+                dashboardData.scenes[index].last_modified = scene.last_modified;
+                onSceneUpdated?.Invoke(this, dashboardData.scenes[index]);
             }
-            dashboardData.scenes[index].name = scene.name;
-            dashboardData.scenes[index].last_modified = scene.last_modified;
-            onSceneUpdated?.Invoke(this, dashboardData.scenes[index]);
         }
 
         private void Remove(RmpProject project, bool notify)
         {
-            RmpProject known = GetProjectFromId(project.project_id);
-            if (known == null)
-                return;
-            foreach (RmpScene scene in dashboardData.scenes.Where(s => s.project_id == project.project_id).ToList())
-                Remove(scene, notify);
-            dashboardData.projects.Remove(known);
-            dashboardData.projectScenes.Remove(known.project_id);
-            if (notify)
-                onProjectDeleted?.Invoke(this, known);
+            lock (dashboardData)
+            {
+                RmpProject known = GetProjectFromId(project.project_id);
+                if (known == null)
+                    return;
+                foreach (RmpScene scene in dashboardData.scenes.Where(s => s.project_id == project.project_id).ToList())
+                    Remove(scene, notify);
+                dashboardData.projects.Remove(known);
+                dashboardData.projectScenes.Remove(known.project_id);
+                if (notify)
+                    onProjectDeleted?.Invoke(this, known);
+            }
         }
 
         private void Remove(RmpScene scene, bool notify)
         {
-            RmpScene known = GetSceneFromId(scene.scene_id);
-            if (known != null && dashboardData.RemoveScene(known) && notify)
-                onSceneDeleted?.Invoke(this, known);
+            lock (dashboardData)
+            {
+                RmpScene known = GetSceneFromId(scene.scene_id);
+                if (known != null && dashboardData.RemoveScene(known) && notify)
+                    onSceneDeleted?.Invoke(this, known);
+            }
         }
     }
 }
