@@ -23,6 +23,7 @@ namespace Studio.Tests.Dashboard
             public new T Create<T>(Action<T> wire = null) where T : Component => base.Create(wire);
             public new T Prefab<T>(Action<T> wire = null) where T : Component => base.Prefab(wire);
             public static new void Set(object target, string field, object value) => UnityScene.Set(target, field, value);
+            public static new void Click(Component target, int clickCount = 1) => UnityScene.Click(target, clickCount);
             public static T Get<T>(object target, string field)
             {
                 for (var t = target.GetType(); t != null; t = t.BaseType)
@@ -35,12 +36,15 @@ namespace Studio.Tests.Dashboard
         protected readonly Scene View = new Scene();
         protected StudioRuntime Runtime;
         protected string Email;
+        protected readonly string LibraryIndex = "library_" + Guid.NewGuid().ToString("N");
         GameObject environment;
         string persistentDataPath;
         static readonly PropertyInfo DataFolder = typeof(StudioRuntimeUnity).GetProperty(nameof(StudioRuntimeUnity.persistentDataPath));
         Studio2.Scripts.Managers.StudioPlayerPrefs playerPrefs;
 
-        protected async Task Boot()
+        /// <param name="motionLibrary">Whether the runtime's motion library is started, as the start does (it then loads the library's index on team changes).</param>
+        protected Task Boot() => Boot(false);
+        protected async Task Boot(bool motionLibrary)
         {
             (Runtime, Email) = await SignedInRuntime();
             (persistentDataPath, playerPrefs) = (StudioRuntimeUnity.persistentDataPath, StudioRuntimeUnity.playerPrefs);
@@ -51,6 +55,15 @@ namespace Studio.Tests.Dashboard
             foreach (var log in StudioRuntimeUnity.StudioLogFiles)
                 File.AppendAllText(Path.Combine(StudioRuntimeUnity.LogFilePath, StudioRuntimeUnity.GetLogFileName(log)), "");
             typeof(StudioRuntimeUnity).GetProperty("studio", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Runtime);
+            StudioRuntimeUnity.syncFrameworkManager = Runtime.syncFrameworkManager;
+            if (motionLibrary)
+            {
+                // The search index of this test's own (other tests fill the stand-in's "motion_library" at the same time); the manager keeps the name it is made with.
+                Jalvorix.Configuration.SettingsManager.AddJson($"{{\"MotionLibrary\":{{\"SearchIndex\":\"{LibraryIndex}\"}}}}");
+                Runtime.InitializeMotionLibrary(Logger, global::GarmeDor.models.auth.AuthEnvironment.LocalHost);
+                Jalvorix.Configuration.SettingsManager.AddJson("{\"MotionLibrary\":{\"SearchIndex\":\"motion_library\"}}");
+            }
+            Studio2.Scripts.Views.LibraryView.MotionLibraryImageDownloadManager.SetAssetDownloader(StudioRuntimeUnity.libraryAssetDownloader);
             typeof(Studio2.Scripts.DependencyInjection.DependencySolver).GetField("manager", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             environment = new GameObject("environment");
             environment.SetActive(false);
@@ -80,6 +93,7 @@ namespace Studio.Tests.Dashboard
         /// <summary>A panel placed on a Studio canvas, as floating panels are, so it can be brought to the front.</summary>
         protected T OnCanvas<T>(Action<T> wire = null) where T : Component => View.Create<T>(p =>
         {
+            if (canvas == null) View.Create<UIScaler>();
             p.transform.SetParent((canvas ??= View.Create<StudioCanvas>()).transform, false);
             wire?.Invoke(p);
         });
@@ -178,6 +192,9 @@ namespace Studio.Tests.Dashboard
             DataFolder.SetValue(null, persistentDataPath);
             StudioRuntimeUnity.playerPrefs = playerPrefs;
             StudioRuntimeUnity.mixPanelTrackingManager = null;
+            StudioRuntimeUnity.syncFrameworkManager = null;
+            Studio2.Scripts.Views.LibraryView.MotionLibraryImageDownloadManager.Dispose();
+            if (canvas != null) UIScaler.instance = null;
             StudioUIManager.Initialize(null, null);
             base.Dispose();
         }

@@ -11,6 +11,7 @@ using Xunit;
 using System.Threading.Tasks;
 using Assets.Studio2.Scripts.Views.SceneView;
 using Assets.Studio2.Scripts.Views.SceneView.Entries;
+using Assets.Studio2.Scripts.Views.SceneView.SceneOutliner.Instancers;
 using Studio.Tests.Support;
 using StudioRuntimes.Utilities;
 using Assets.Studio2.Scripts.UI.Elements;
@@ -42,7 +43,12 @@ namespace Studio.Tests.SceneView
             => View.Create<T>(e => { e.transform.SetParent(assets.transform); wire?.Invoke(e); });
 
         void Section<TInstancer, TEntry>(SceneElementType type, GameObject prefab = null) where TInstancer : SceneOutlinerInstancer where TEntry : SceneOutlinerEntry
-            => Sections[type] = View.Create<TInstancer>(i => Scene.Set(i, "prefabSource", prefab ?? Prefab<TEntry>().gameObject));
+            => Sections[type] = View.Create<TInstancer>(i =>
+            {
+                Scene.Set(i, "prefabSource", prefab ?? Prefab<TEntry>().gameObject);
+                if (i.GetComponentInChildren<SceneOutlinerRootClipLogic>(true) is { } dropZone) // the clips section's drop zone, with its receiver
+                    Scene.Set(dropZone, "dragAndDropReceiver", dropZone.gameObject.AddComponent<Assets.Studio2.Scripts.UI.DragAndDrop.DragAndDropReceiverUI>());
+            });
 
         protected override void BeforeSceneOpens()
         {
@@ -51,8 +57,7 @@ namespace Studio.Tests.SceneView
             Confirmation = View.Create<ConfirmationDialogPanel>();
             View.Create<Assets.Studio2.Scripts.Views.UserRatingView.UserRatingPanel>();
             Profiler.SetValue(null, View.Create<JalvorixProfilerManager>());
-            Studio2.Scripts.Managers.ShortcutsManager.ShortcutsManager.instance.SetShortcutsPreset(
-                Managers.ShippedAssetTests.Preset(SystemInfo.operatingSystemFamily == OperatingSystemFamily.Windows ? "Windows" : "MacOs"));
+            StudioUIManager.uiContextManager.SetMainStudioCanvas(MainStudioCanvas.Scene); // the header's scene tab
             var clip = Prefab<SceneOutlinerClipEntry>().gameObject;
             Section<SceneOutlinerInstancerActor, SceneOutlinerActorEntry>(SceneElementType.Actor);
             Section<SceneOutlinerInstancerCharacter, SceneOutlinerCharacterEntry>(SceneElementType.Character);
@@ -80,7 +85,8 @@ namespace Studio.Tests.SceneView
             row.GetComponentInChildren<RightClickContextMenu>().OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right });
             var items = Menu.MenuItems.ToList();
             foreach (var title in path[..^1]) items = items.Single(i => i.Title == title).subOptions.ToList();
-            items.Single(i => i.Title == path[^1]).Action();
+            var item = items.Single(i => i.Title == path[^1]);
+            if (item.IsAvailable) item.Action(); // a greyed-out item takes no click
             PlayerLoop.Tick();
         }
 
@@ -111,6 +117,14 @@ namespace Studio.Tests.SceneView
             var guid = await Presenter.RequestStopRecord(new TimeLong(2, 1f), null, false);
             PlayerLoop.Tick();
             return ActiveScene.world.animation.sceneAnimationClips.Single(c => c.guid == guid);
+        }
+
+        /// <summary>Presses the keys together and lets them go, a frame each, as the keyboard does.</summary>
+        protected static void Press(params UnityEngine.InputSystem.Key[] keys)
+        {
+            foreach (var key in keys) { UnityEngine.InputSystem.Keyboard.current[key].SetPressed(true); PlayerLoop.Tick(); }
+            foreach (var key in keys) UnityEngine.InputSystem.Keyboard.current[key].SetPressed(false);
+            PlayerLoop.Tick();
         }
 
         /// <summary>The rows a section shows.</summary>

@@ -20,7 +20,7 @@ namespace Studio2.Scripts.Views.DetailsView.UI.ActionDetailsPanel
         private readonly LinkedEventList<BaseExposedDetail> _actionProperties = new LinkedEventList<BaseExposedDetail>();
 
         private IStudioScene _activeScene;
-        private readonly BaseLiveAction _selectedLiveAction;
+        private BaseLiveAction _selectedLiveAction;
         public string ActionName => _selectedLiveAction?.name;
         
         [SerializeField]
@@ -84,15 +84,17 @@ namespace Studio2.Scripts.Views.DetailsView.UI.ActionDetailsPanel
         private void ScenePresenter_onSelectedSceneItemChanged(object sender, SelectedSceneItemChangedEventArgs e)
         {
             _actionProperties.UnLinkAndClear();
+            _selectedLiveAction = null;
             if (_activeScene == null)
             {
                 throw new NullReferenceException(nameof(_activeScene));
             }
 
-            if (e.NewSelectedItem?.ItemType == SceneElementType.Action)
+            if (e.NewSelectedItem?.ItemType is SceneElementType.Action or SceneElementType.LIVE)
             {
+                _selectedLiveAction = ScenePresenter.instance.LiveInputHandler.GetSceneElement(e.NewSelectedItem);
                 var properties = ExposedPropertyFactory.GetProperties(
-                    ScenePresenter.instance.LiveInputHandler.GetSceneElement(e.NewSelectedItem),
+                    _selectedLiveAction,
                     _activeScene.world);
                 var exposedDetails = new EventList<BaseExposedDetail>();
                 exposedDetails.AddRange(properties.exposedDetails);
