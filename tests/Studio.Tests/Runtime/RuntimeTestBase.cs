@@ -16,7 +16,7 @@ using Xunit;
 namespace Studio.Tests.Runtime
 {
     /// <summary>A runtime built by StudioRuntimeFactory against the cloud stand-in, in a fresh data folder.</summary>
-    public abstract class RuntimeTestBase : CloudTestBase, IErrorReporter, IDisposable
+    public abstract class RuntimeTestBase : CloudTestBase, IErrorReporter
     {
         protected readonly string DataPath = Path.Combine(Path.GetTempPath(), "studio-rt-" + Guid.NewGuid().ToString("N"));
         protected readonly List<Exception> Errors = new List<Exception>();
