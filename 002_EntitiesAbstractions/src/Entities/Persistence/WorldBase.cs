@@ -48,8 +48,8 @@ namespace Entities.Persistence {
             entity.SetParent(null);
             entity.world?.Remove(entity);
             entity.world = this;
+            onEntityAdded?.Invoke(this, entity); // the world's live actions for the entity's devices first, so those who see the root find them
             RootEntities.Add(entity);
-            onEntityAdded?.Invoke(this, entity);
         }
 
         /// <summary>Removes a root (and its hierarchy) from the world, or detaches a child from its parent.</summary>

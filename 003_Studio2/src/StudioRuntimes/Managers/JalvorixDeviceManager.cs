@@ -9,6 +9,7 @@ using DeviceLibrary.USB;
 using DeviceLibrary.WiFi;
 using Entities;
 using Entities.Animation.Actions.LiveActions;
+using Entities.Components.Animation;
 using Entities.Components.LiveInput;
 using EntityTypes;
 using Stubs.DeviceService;
@@ -141,6 +142,8 @@ namespace StudioRuntimes.Managers
                 };
                 if (input is SmartglovesComponent glove)
                     glove.IsRight = device.device.Kind == SimulatedDeviceKind.GloveRight;
+                if (input is CoilProComponent)
+                    entity.AddComponent<AnimatableComponent>(); // the outliner's Coil Pro row finds its live action and visibility through it
                 input.DeviceID = device.DeviceID;
                 scene.world.AddEntityAsRoot(entity);
             }
