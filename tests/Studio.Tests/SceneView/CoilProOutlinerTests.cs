@@ -11,18 +11,23 @@ namespace Studio.Tests.SceneView
 {
     public class CoilProOutlinerTests : OutlinerTestBase
     {
-        /// <summary>The visualizer's Coil Pro prefabs (the floor gradient and the inner radius), each a renderer with its material, as the scene holds them.</summary>
         protected override void BeforeSceneOpens()
         {
             base.BeforeSceneOpens();
+            WireCoilPrefabs(() => View.Create<MeshRenderer>());
+        }
+
+        /// <summary>The visualizer's Coil Pro prefabs (the floor gradient and the inner radius), each a renderer with its material, as the scene holds them.</summary>
+        internal static void WireCoilPrefabs(System.Func<MeshRenderer> create)
+        {
             foreach (var field in new[] { "_coilFloorGradientPrefab", "_coilInnerRadiusPrefab" })
-                Scene.Set(EntityVisualizer.Instance, field, View.Create<MeshRenderer>(r =>
-                {
-                    var material = (Material)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(Material));
-                    typeof(Material).GetField("sheet", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(material, new MaterialPropertyBlock());
-                    r.material = material;
-                    r.gameObject.SetActive(false);
-                }).gameObject);
+            {
+                var (prefab, material) = (create(), (Material)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(Material)));
+                typeof(Material).GetField("sheet", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(material, new MaterialPropertyBlock());
+                prefab.material = material;
+                prefab.gameObject.SetActive(false);
+                Scene.Set(EntityVisualizer.Instance, field, prefab.gameObject);
+            }
         }
 
         [Fact]
