@@ -16,7 +16,7 @@ namespace Studio.Tests.Timeline
         async Task<LACSLayerNameEntry> TakeWith(LocomotionConstraint detector)
         {
             await RecordTake(() => { dialog = View.Create<ConfirmationDialogPanel>(); Timeline(); });
-            Take.GetClips().Single().GetLayers().Single().action.constraints.Add(detector);
+            if (detector != null) Take.GetClips().Single().GetLayers().Single().action.constraints.Add(detector);
             return Assert.Single(UnityEngine.Object.FindObjectsOfType<LACSLayerNameEntry>());
         }
 
@@ -51,6 +51,19 @@ namespace Studio.Tests.Timeline
             Assert.Equal(0f, FootLocks.leftFootLock.Evaluate(new TimeLong(1.0)));
             ActiveScene.Undo();
             Assert.Same(legacy, constraints.OfType<LocomotionConstraint>().Single());
+        }
+
+        [Fact]
+        public async Task Reverting_a_layer_without_a_foot_lock_detector_tells_the_user_and_keeps_its_locks()
+        {
+            var row = await TakeWith(null);
+            FootLocks.leftFootLock.AddKey(new TimeLong(1.0), 1f);
+
+            row.ResetLocomotionValues();
+            dialog.OnConfirm();
+
+            Assert.Equal("Layer 'Body' has no foot-lock detection to revert to", UnityEngine.Object.FindObjectOfType<Studio2.Scripts.UI.MessageBox.ErrorPopupPanel>().ErrorDescription);
+            Assert.Equal(1f, FootLocks.leftFootLock.Evaluate(new TimeLong(1.0)));
         }
     }
 }
