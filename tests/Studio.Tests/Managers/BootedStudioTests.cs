@@ -18,7 +18,7 @@ namespace Studio.Tests.Managers
     public class BootedStudioTests : IDisposable
     {
         readonly string runFolder = Directory.CreateTempSubdirectory("studio-booted-").FullName;
-        readonly StudioBoot boot;
+        internal readonly StudioBoot boot;
 
         public BootedStudioTests()
         {
@@ -38,6 +38,7 @@ namespace Studio.Tests.Managers
         public void Dispose()
         {
             boot.Dispose();
+            StudioRuntimeUnity.mixPanelTrackingManager = null; // its events folder goes with the run folder
             typeof(AsyncThread).GetField("s_mainThreadId", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, -1);
             typeof(Application).GetProperty(nameof(Application.HasQuit)).SetValue(null, false);
             Directory.Delete(runFolder, true);

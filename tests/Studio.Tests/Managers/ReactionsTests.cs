@@ -1,4 +1,13 @@
+using System;
 using System.Linq;
+using System.Reflection;
+using Entities.Persistence.Notifications;
+using GarmeDor;
+using GarmeDor.models.auth;
+using Stubs.Cognito;
+using StudioRuntimes.Managers;
+using UnityEngine;
+using UnityEngine.CrashReportHandler;
 using System.Threading.Tasks;
 using global::GarmeDor.models.assets;
 using Studio.Tests.Dashboard;
@@ -18,13 +27,14 @@ namespace Studio.Tests.Managers
         {
             await Boot();
             View.Create<Studio2.Scripts.UI.MessageBox.ErrorPopupPanel>();
+            View.Create<Assets.Studio2.Scripts.Views.UserRatingView.UserRatingPanel>();
             Button refresh = View.Create<Button>(), close = View.Create<Button>();
             var popup = OnCanvas<RefreshCloseScenePopupPanel>(p => { Scene.Set(p, "_refreshButton", refresh); Scene.Set(p, "_closeSceneButton", close); });
             var project = await Runtime.dashboardAPI.CreateProject(Runtime.teamAPI.selectedTeamId, "P");
             var scene = await Runtime.dashboardAPI.CreateScene(Runtime.teamAPI.selectedTeamId, project.project_id, "Walk");
-            _ = StudioRuntimeUnity.OpenScene(scene, SceneOpenSources.PROJECTS_VIEW);
-            await SceneOpened(scene);
+            await StudioRuntimeUnity.OpenScene(scene, SceneOpenSources.PROJECTS_VIEW);
             var first = Runtime.sceneManager.GetActiveIStudioScene();
+            Assert.Equal(MainStudioCanvas.Scene, StudioUIManager.uiContextManager.mainStudioCanvas.Value);
             var other = await NewRuntime();
             Assert.True(await other.loginAPI.SignInWithRefreshToken());
             var otherScene = await other.OpenScene(scene.team_id, scene.project_id, scene.scene_id, null, false, false);
@@ -32,9 +42,8 @@ namespace Studio.Tests.Managers
             var actor = await otherScene.CreateDefaultAsset(RmpAssetType.Person);
             await Until(() => popup.IsVisible);
             Scene.Click(refresh);
-            await SceneOpened(scene);
+            await Until(() => Runtime.sceneManager.GetActiveIStudioScene() is { } reloaded && reloaded != first && reloaded.sceneId == scene.scene_id);
             Assert.False(popup.IsVisible);
-            Assert.NotSame(first, Runtime.sceneManager.GetActiveIStudioScene()); // loaded anew
 
             otherScene.RenameEntity(otherScene.world.RootEntities.Single(e => e.guid == actor.guid), "Bo");
             await Until(() => popup.IsVisible);
@@ -58,6 +67,47 @@ namespace Studio.Tests.Managers
             log.SetValue(null, Logger); // as the start sets it
             try { Assert.Equal(ErrorCode.COPY_SCENE_FAILED, (await Assert.ThrowsAsync<ErrorCodeException>(() => StudioRuntimeUnity.CopyScene("Lost copy", gone))).errorCode); }
             finally { log.SetValue(null, null); }
+        }
+    }
+
+    /// <summary>What the started Studio (StudioRuntimeUnity's handlers of the runtime's events) shows on sign-in, on another device taking the access and on sign-out.</summary>
+    [Collection("Unity")]
+    public class SessionReactionsTests : IDisposable
+    {
+        readonly BootedStudioTests booted = new BootedStudioTests();
+        readonly GameObject ui = new GameObject("ui");
+
+        public void Dispose() { UnityEngine.Object.DestroyImmediate(ui); booted.Dispose(); }
+
+        T Run<T>(Task<T> job) { Assert.True(booted.boot.RunUntil(() => job.IsCompleted, TimeSpan.FromSeconds(10))); return job.Result; }
+
+        [Fact]
+        public void Signing_in_shows_the_user_another_device_taking_the_access_tells_them_and_signing_out_forgets_the_user()
+        {
+            ui.SetActive(false);
+            typeof(StudioUIManager).GetField("_config", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ui.AddComponent<StudioUIManager>(), new StudioUIManager.StudioUIManagerConfig());
+            ui.SetActive(true);
+            PlayerLoop.Tick();
+            var auth = new Authentication(Serilog.Log.Logger, AuthEnvironment.LocalHost);
+            string email = $"user-{Guid.NewGuid():N}@studio.example";
+            Run(auth.SignUp(new SignUpParams { email = email, password = "Passw0rdOne" }, default));
+            Run(auth.VerifyEmail(email, UserPoolStore.LastIssuedCode, default));
+
+            Assert.True(Run(StudioRuntimeUnity.loginAPI.SignIn(email, "Passw0rdOne")));
+            Assert.Equal(StudioRuntimeUnity.activeUser.userId, StudioUIManager.config.loggedInUser.Value.userId);
+            Assert.Equal(StudioRuntimeUnity.activeUser.userId.Value, CrashReportHandler.GetUserMetadata("studioUserId"));
+
+            Run(auth.SignIn(email, "Passw0rdOne", default));
+            var otherComputer = new DeviceLimitManager(Serilog.Log.Logger, new TeamApi(Serilog.Log.Logger, AuthEnvironment.LocalHost) { AuthToken = () => auth.Session.idToken }, "other", "Other");
+            var runtime = (StudioRuntimes.StudioRuntime)typeof(StudioRuntimeUnity).GetProperty("studio", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            string thisComputer = runtime.deviceLimitManager.deviceId; // holds the plan's one device once its team is loaded
+            Assert.True(booted.boot.RunUntil(() => Run(runtime.loginController.ListUserDevices()).Any(d => d.devices.Any(x => x.device_id == thisComputer)), TimeSpan.FromSeconds(10)));
+            Assert.Null(Run(otherComputer.RevokeDeviceAccess(StudioRuntimeUnity.selectedTeamId, thisComputer).ContinueWith(t => t.Exception)));
+            Assert.True(booted.boot.RunUntil(() => NotificationSystem.notifications.Any(n => n.Message.StartsWith("You logged into Jalvorix Studio on another device")), TimeSpan.FromSeconds(10)));
+            NotificationSystem.RemoveNotification(NotificationSystem.notifications.First(n => n.Message.StartsWith("You logged into")));
+
+            StudioRuntimeUnity.loginAPI.SignOut();
+            Assert.True(booted.boot.RunUntil(() => StudioUIManager.config.loggedInUser.Value == null, TimeSpan.FromSeconds(10)));
         }
     }
 }
