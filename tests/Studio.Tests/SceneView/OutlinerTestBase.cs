@@ -119,14 +119,6 @@ namespace Studio.Tests.SceneView
             return ActiveScene.world.animation.sceneAnimationClips.Single(c => c.guid == guid);
         }
 
-        /// <summary>Presses the keys together and lets them go, a frame each, as the keyboard does.</summary>
-        protected static void Press(params UnityEngine.InputSystem.Key[] keys)
-        {
-            foreach (var key in keys) { UnityEngine.InputSystem.Keyboard.current[key].SetPressed(true); PlayerLoop.Tick(); }
-            foreach (var key in keys) UnityEngine.InputSystem.Keyboard.current[key].SetPressed(false);
-            PlayerLoop.Tick();
-        }
-
         /// <summary>The rows a section shows.</summary>
         protected T[] Rows<T>(SceneElementType type) where T : SceneOutlinerEntry => Sections[type].GetComponentsInChildren<T>().Where(e => e.value != null).ToArray();
 

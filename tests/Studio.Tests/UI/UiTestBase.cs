@@ -74,13 +74,6 @@ namespace Studio.Tests.UI
         /// <summary>The platform's shortcut modifier (Ctrl, or Cmd on the Mac preset).</summary>
         protected static readonly Key Mod = OperatingSystem.IsWindows() ? Key.LeftCtrl : Key.LeftMeta;
 
-        protected static void Press(params Key[] keys)
-        {
-            foreach (var key in keys) { Keyboard.current[key].SetPressed(true); PlayerLoop.Tick(); }
-            foreach (var key in keys) Keyboard.current[key].SetPressed(false);
-            PlayerLoop.Tick();
-        }
-
         public override void Dispose()
         {
             base.Dispose();
