@@ -165,16 +165,19 @@ namespace Studio.Tests.Dummy
             }
             var (actor, character) = (Skeleton("Performer"), Skeleton("Character"));
             var clip = new AnimationClip("take", actor.entity.guid);
+            var layer = new TimeActionInstanceLayer("Recording");
+            clip.AddLayer(layer);
             var turn = Quaternion.CreateFromAxisAngle(Vector3.UnitX, 0.5f);
             actor.GetBoneEntity(HumanBodyBone.Spine).transform.localRotation = turn;
             AnimatableComponent Animatable(HumanoidComponent h) => h.entity.GetComponent<AnimatableComponent>();
 
             scene.AddConstraintΤοSelectedEntity(clip, typeof(HumanoidRetargetingConstraint), Animatable(character), character, Animatable(actor), actor);
-            clip.GetLayers()[0].Evaluate(TimeLong.zero, scene.world);
+            layer.Evaluate(TimeLong.zero, scene.world);
 
             Assert.True(Quaternion.Dot(turn, character.GetBoneEntity(HumanBodyBone.Spine).transform.localRotation) > 0.9999f);
             scene.Undo();
-            Assert.Empty(clip.GetLayers());
+            Assert.Empty(layer.action.constraints);
+            Assert.Equal((null, null), (layer.animatables.Find(t => t.key == "Character"), layer.mainTarget.component));
             Assert.Throws<ArgumentException>(() => scene.AddConstraintΤοSelectedEntity(clip, typeof(ToeBendConstraint), Animatable(character), character, Animatable(actor), actor));
         }
 

@@ -11,7 +11,7 @@ namespace EntitiesUserFunctions.Commands {
     /// <summary>Adds to a clip a constraint that puts a source's motion on a target (a humanoid retargeting: the target
     /// character follows the source actor), as the library preview adds one: on the clip's first time-action layer (a new
     /// "Retargeting Layer" when it has none), the source as the layer's main target and the target under its entity's name.
-    /// Undo takes away what it added (the layer, or else the constraint) and gives the layer back its main target.</summary>
+    /// Undo takes away what it added (the layer, or else the constraint and the target's reference) and gives the layer back its main target.</summary>
     public class AddConstraintToSelectedEntityCommand : ICommand {
         private readonly BaseClip _clip;
         private readonly Type _type;
@@ -20,7 +20,8 @@ namespace EntitiesUserFunctions.Commands {
         private TimeActionInstanceLayer _layer;
         private HumanoidRetargetingConstraint _constraint;
         private AnimatableComponent _previousMainTarget;
-        private bool _addedLayer, _addedConstraint;
+        private string _key;
+        private bool _addedLayer, _addedConstraint, _addedKey;
 
         public AddConstraintToSelectedEntityCommand(BaseClip clip, Type type, AnimatableComponent targetAnimatable, EntityComponent targetComponent,
             AnimatableComponent sourceAnimatable, EntityComponent sourceComponent) {
@@ -38,14 +39,15 @@ namespace EntitiesUserFunctions.Commands {
             _layer.mainTarget.component = _sourceAnimatable;
 
             var action = _layer.action;
-            var key = action.AddOrEditReference(_targetAnimatable.entity.name).Key;
-            _layer.animatables.Find(t => t.key == key).target.component = _targetAnimatable;
+            _addedKey = action.animatables.Find(t => t.key == _targetAnimatable.entity.name) == null;
+            _key = action.AddOrEditReference(_targetAnimatable.entity.name).Key;
+            _layer.animatables.Find(t => t.key == _key).target.component = _targetAnimatable;
             _constraint = (HumanoidRetargetingConstraint)action.GetFirstConstraintByType(_type);
             _addedConstraint = _constraint == null;
             _constraint ??= (HumanoidRetargetingConstraint)Activator.CreateInstance(_type);
             action.AddConstraint(_constraint);
             _constraint.SetComponentReference(HumanoidRetargetingConstraint.SOURCE_REFERENCE, _sourceAnimatable.GetPathForComponent(_sourceComponent), BaseLayer.MAIN_TARGET);
-            _constraint.SetComponentReference(HumanoidRetargetingConstraint.TARGET_REFERENCE, _targetAnimatable.GetPathForComponent(_targetComponent), key);
+            _constraint.SetComponentReference(HumanoidRetargetingConstraint.TARGET_REFERENCE, _targetAnimatable.GetPathForComponent(_targetComponent), _key);
 
             if (_addedLayer) _clip.AddLayer(_layer);
             else _layer.RequestChange(_layer.range);
@@ -57,6 +59,7 @@ namespace EntitiesUserFunctions.Commands {
                 return;
             }
             if (_addedConstraint) _layer.action.constraints.Remove(_constraint);
+            if (_addedKey) _layer.animatables.RemoveAll(t => t.key == _key);
             _layer.mainTarget.component = _previousMainTarget;
             _layer.RequestChange(_layer.range);
         }
