@@ -55,7 +55,7 @@ namespace Stubs.AppSync
         public JArray Organizations { get; } = new JArray();
         public JArray MotionAssets { get; } = new JArray();
         public ConcurrentDictionary<string, string> TeamAvatars { get; } = new ConcurrentDictionary<string, string>();
-        /// <summary>Entitlements a test gives a team (by team id); other teams have the free plan's.</summary>
+        /// <summary>Entitlements a test gives a team (by team id), with the licence's expires_at when they hold one; other teams have the free plan's.</summary>
         public ConcurrentDictionary<string, JObject> TeamEntitlements { get; } = new ConcurrentDictionary<string, JObject>();
         /// <summary>Analytics events received (trackEvents, trackInMixpanel).</summary>
         public JArray TrackedEvents { get; } = new JArray();
@@ -647,7 +647,7 @@ namespace Stubs.AppSync
             var copy = (JObject)team.DeepClone();
             copy["license"] = new JObject
             {
-                ["team_id"] = team["team_id"], ["role"] = Members(team).First(m => m.user == user).role, ["plan"] = "FREE", ["trial_sub_id"] = null, ["expires_at"] = null,
+                ["team_id"] = team["team_id"], ["role"] = Members(team).First(m => m.user == user).role, ["plan"] = "FREE", ["trial_sub_id"] = null, ["expires_at"] = TeamEntitlements.GetValueOrDefault(S(team, "team_id"))?["expires_at"],
                 ["entitlements"] = TeamEntitlements.TryGetValue(S(team, "team_id"), out var set) ? set.DeepClone()
                     : new JObject { ["plan"] = "FREE", ["access_export_file_formats"] = new JArray() }
             };

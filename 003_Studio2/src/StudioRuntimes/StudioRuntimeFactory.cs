@@ -36,6 +36,8 @@ namespace StudioRuntimes
 
             var login = new LoginController(logger, authentication, teamApiClient, keyValueStore);
             var teamAPI = new TeamAPI(logger, teamApiClient);
+            // The user's role in the new team, before the reactions to the team's plan (the commercial manager's) read it.
+            teamAPI.onTeamChanged += (_, _) => { if (teamAPI.teamData.teamMembers.Find(m => m.userId == login.user?.userId) is { } self) login.SetUserRole(self.role); };
             var dashboardAPI = new DashboardAPI(logger, teamApiClient);
             SceneManager sceneManager = null;
             var sceneSyncing = new SceneSyncing(logger, teamApiClient, id => sceneManager?.GetSceneFromId(id)?.world);
@@ -100,9 +102,6 @@ namespace StudioRuntimes
         /// <summary>A new team: its dashboard, and this device's access to it (refused past the plan's device limit).</summary>
         private static async System.Threading.Tasks.Task OnTeamChanged(StudioRuntime runtime, TeamChangedEventArgs args)
         {
-            JalvorixSession.models.StudioUser self = runtime.teamAPI.teamData.teamMembers.Find(m => m.userId == runtime.loginAPI.user.userId);
-            if (self != null)
-                await runtime.loginAPI.SetUserRole(self.role);
             await runtime.dashboardAPIImplementation.Load(args.Team.team_id);
             if (await runtime.deviceLimitManager.InvokeDeviceAccess(runtime.loginAPI.user.userId, args.Team.team_id) == null)
                 runtime.loginController.RaiseTeamMaxDevicesReached((await runtime.loginController.ListUserDevices()).Find(d => d.team_id == args.Team.team_id));

@@ -44,6 +44,32 @@ namespace Studio.Tests.Managers
             Directory.Delete(runFolder, true);
         }
 
+        /// <summary>Runs frames until the job ends, and gives its result.</summary>
+        internal T Run<T>(Task<T> job) { Assert.True(boot.RunUntil(() => job.IsCompleted, TimeSpan.FromSeconds(10))); return job.Result; }
+
+        /// <summary>The dashboard scene's UI manager on the object given, and a new user signed up with the sign-in stand-in and signed in
+        /// through StudioRuntimeUnity, as the login form does, its team selected.</summary>
+        internal (global::GarmeDor.Authentication auth, string email) SignIn(GameObject ui)
+        {
+            ui.SetActive(false);
+            typeof(StudioUIManager).GetField("_config", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ui.AddComponent<StudioUIManager>(), new StudioUIManager.StudioUIManagerConfig());
+            ui.SetActive(true);
+            PlayerLoop.Tick();
+            var auth = new global::GarmeDor.Authentication(Serilog.Log.Logger, global::GarmeDor.models.auth.AuthEnvironment.LocalHost);
+            string email = $"user-{Guid.NewGuid():N}@studio.example";
+            Run(auth.SignUp(new global::GarmeDor.models.auth.SignUpParams { email = email, password = PASSWORD }, default));
+            Run(auth.VerifyEmail(email, Stubs.Cognito.UserPoolStore.LastIssuedCode, default));
+            Assert.True(Run(StudioRuntimeUnity.loginAPI.SignIn(email, PASSWORD)));
+            Assert.True(boot.RunUntil(() => StudioUIManager.config.selectedTeam.Value != null, TimeSpan.FromSeconds(10)));
+            return (auth, email);
+        }
+
+        /// <summary>Runs frames a while, for the runtime's work started by a sign-in or team change (the dashboard, the device access) to end
+        /// before the test does (xunit waits for the async handlers it started).</summary>
+        internal void Settle() => boot.RunUntil(() => false, TimeSpan.FromSeconds(1));
+
+        internal const string PASSWORD = "Passw0rdOne";
+
         internal static int FreePort(bool udp = false)
         {
             using var socket = new Socket(AddressFamily.InterNetwork, udp ? SocketType.Dgram : SocketType.Stream, udp ? ProtocolType.Udp : ProtocolType.Tcp);

@@ -79,21 +79,12 @@ namespace Studio.Tests.Managers
 
         public void Dispose() { UnityEngine.Object.DestroyImmediate(ui); booted.Dispose(); }
 
-        T Run<T>(Task<T> job) { Assert.True(booted.boot.RunUntil(() => job.IsCompleted, TimeSpan.FromSeconds(10))); return job.Result; }
+        T Run<T>(Task<T> job) => booted.Run(job);
 
         [Fact]
         public void Signing_in_shows_the_user_another_device_taking_the_access_tells_them_and_signing_out_forgets_the_user()
         {
-            ui.SetActive(false);
-            typeof(StudioUIManager).GetField("_config", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ui.AddComponent<StudioUIManager>(), new StudioUIManager.StudioUIManagerConfig());
-            ui.SetActive(true);
-            PlayerLoop.Tick();
-            var auth = new Authentication(Serilog.Log.Logger, AuthEnvironment.LocalHost);
-            string email = $"user-{Guid.NewGuid():N}@studio.example";
-            Run(auth.SignUp(new SignUpParams { email = email, password = "Passw0rdOne" }, default));
-            Run(auth.VerifyEmail(email, UserPoolStore.LastIssuedCode, default));
-
-            Assert.True(Run(StudioRuntimeUnity.loginAPI.SignIn(email, "Passw0rdOne")));
+            var (auth, email) = booted.SignIn(ui);
             Assert.Equal(StudioRuntimeUnity.activeUser.userId, StudioUIManager.config.loggedInUser.Value.userId);
             Assert.Equal(StudioRuntimeUnity.activeUser.userId.Value, CrashReportHandler.GetUserMetadata("studioUserId"));
 
