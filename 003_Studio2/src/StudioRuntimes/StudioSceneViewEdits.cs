@@ -34,8 +34,12 @@ namespace StudioRuntimes
         public static void SetClipMainTarget(this IStudioScene scene, AnimationClip clip, AnimatableComponent target) =>
             Set(scene, () => clip.mainTarget.component, clip.SetMainTarget, target);
 
-        public static void RenameClip(this IStudioScene scene, BaseClip clip, string name) =>
-            Set(scene, () => clip.name, v => clip.name = v, name);
+        /// <summary>The outliner shows a take of one clip under the take's name: the take is renamed with its clip, in the same undoable change.</summary>
+        public static void RenameClip(this IStudioScene scene, BaseClip clip, string name)
+        {
+            ClipGroup take = System.Linq.Enumerable.FirstOrDefault(System.Linq.Enumerable.OfType<ClipGroup>(scene.world.clipPlayers), t => t.clipType == ClipType.Default && t.GetClips().Contains(clip as AnimationClip));
+            Set(scene, () => (clip.name, take?.name), v => { clip.name = v.Item1; if (take != null) take.name = v.Item2; }, (name, name));
+        }
 
         public static void RenameClipGroup(this IStudioScene scene, ClipGroup clipGroup, string name) =>
             Set(scene, () => clipGroup.name, v => clipGroup.name = v, name);

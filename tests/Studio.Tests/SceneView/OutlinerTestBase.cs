@@ -15,6 +15,7 @@ using Assets.Studio2.Scripts.Views.SceneView.SceneOutliner.Instancers;
 using Studio.Tests.Support;
 using StudioRuntimes.Utilities;
 using Assets.Studio2.Scripts.UI.Elements;
+using Assets.Studio2.Scripts.UI.DragAndDrop;
 using Assets.Studio2.Scripts.Views.HelpAndSupportView.KeyboardShortcuts;
 using Studio2.Scripts.Views.ContextMenuView;
 using UnityEngine;
@@ -46,12 +47,18 @@ namespace Studio.Tests.SceneView
             => Sections[type] = View.Create<TInstancer>(i =>
             {
                 Scene.Set(i, "prefabSource", prefab ?? Prefab<TEntry>().gameObject);
-                if (i.GetComponentInChildren<SceneOutlinerRootClipLogic>(true) is { } dropZone) // the clips section's drop zone, with its receiver
-                    Scene.Set(dropZone, "dragAndDropReceiver", dropZone.gameObject.AddComponent<Assets.Studio2.Scripts.UI.DragAndDrop.DragAndDropReceiverUI>());
+                if (i.GetComponentInChildren<SceneOutlinerRootClipLogic>(true) is { } dropZone) // the clips section's drop zone, with its receiver of clips
+                    Scene.Set(dropZone, "dragAndDropReceiver", Takes(dropZone.gameObject.AddComponent<DragAndDropReceiverUI>()));
             });
+
+        static DragAndDropReceiverUI Takes(DragAndDropReceiverUI receiver) { receiver.SetReceiverValidTypes(DragAndDropObjectType.CLIP); return receiver; }
 
         protected override void BeforeSceneOpens()
         {
+            var dragAndDrop = Object.FindObjectOfType<DragAndDropManager>(); // its highlighter and picked-object prefabs, as the canvas holds them
+            var highlight = dragAndDrop.GetReceiverHighlighterPrefab().AddComponent<UnityEngine.UI.Image>();
+            dragAndDrop.gameObject.AddComponent<UnityEngine.UI.CanvasScaler>();
+            Scene.Set(Scene.Get<GameObject>(dragAndDrop, "pickedObjectIndicatorPrefab").AddComponent<DragAndDropFollowMouseBehaviour>(), "image", highlight);
             Menu = View.Create<ContextMenuPanel>(p => Scene.Set(p.GetComponentInChildren<ContextMenuViewManager>(true), "prefabSource", Prefab<ContextMenuViewEntry>(
                 e => Scene.Set(e.GetComponentInChildren<ShortcutKeysManager>(true), "prefabSource", Prefab<KeyEntry>().gameObject)).gameObject));
             Confirmation = View.Create<ConfirmationDialogPanel>();
@@ -66,7 +73,11 @@ namespace Studio.Tests.SceneView
             Section<SceneOutlinerInstancerGenericEntities, SceneOutlinerGenericEntityEntry>(SceneElementType.Generic);
             Section<SceneOutlinerInstancerClip, SceneOutlinerClipEntry>(SceneElementType.Clip, clip);
             Section<SceneOutlinerInstancerClipFolder, SceneOutlinerClipFolderEntry>(SceneElementType.ClipFolder, Prefab<SceneOutlinerClipFolderEntry>(
-                f => Scene.Set(f.GetComponentInChildren<SceneOutlinerInstancerClip>(true), "prefabSource", clip)).gameObject);
+                f =>
+                {
+                    Scene.Set(f.GetComponentInChildren<SceneOutlinerInstancerClip>(true), "prefabSource", clip);
+                    Takes(Scene.Get<DragAndDropReceiverUI>(f, "dragAndDropReceiver"));
+                }).gameObject);
             Outliner = View.Create<SceneOutlinerView>(v => Scene.Set(v, "_entryInstancers", Sections));
         }
 
@@ -82,7 +93,7 @@ namespace Studio.Tests.SceneView
         /// <summary>Right-clicks the row and picks the menu's item at that path of titles.</summary>
         protected void Choose(SceneOutlinerEntry row, params string[] path)
         {
-            row.GetComponentInChildren<RightClickContextMenu>().OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right });
+            Scene.Get<RightClickContextMenu>(row, "contextMenu").OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right });
             var items = Menu.MenuItems.ToList();
             foreach (var title in path[..^1]) items = items.Single(i => i.Title == title).subOptions.ToList();
             var item = items.Single(i => i.Title == path[^1]);
@@ -121,6 +132,29 @@ namespace Studio.Tests.SceneView
 
         /// <summary>The rows a section shows.</summary>
         protected T[] Rows<T>(SceneElementType type) where T : SceneOutlinerEntry => Sections[type].GetComponentsInChildren<T>().Where(e => e.value != null).ToArray();
+
+        /// <summary>Clicks the row's rename field, types the name over its text and presses Enter; the field's end of edit goes to the row, as the entry prefab wires it.</summary>
+        protected static void TypeName(SceneOutlinerEntry row, string name)
+        {
+            var field = Scene.Get<TMPro.TMP_InputField>(row, "renameInputField");
+            field.onEndEdit.AddListener(row.RequestRename);
+            Click(field);
+            UnityEngine.Input.TypeText(new string('\b', field.text.Length) + name + "\n");
+            PlayerLoop.Tick();
+            field.onEndEdit.RemoveListener(row.RequestRename);
+        }
+
+        /// <summary>Drags the row by its sender and drops it on the receiver, the pointer over it (null: over no receiver), as the input module's drag events go through the DragAndDropManager.</summary>
+        protected static void Drag(SceneOutlinerEntry row, DragAndDropReceiverUI onto)
+        {
+            var data = new PointerEventData(EventSystem.current);
+            var sender = Scene.Get<DragAndDropSender>(row, "dragAndDropSender");
+            sender.OnBeginDrag(data);
+            PlayerLoop.Tick();
+            onto?.OnPointerEnter(data);
+            sender.OnEndDrag(data);
+            PlayerLoop.Tick();
+        }
 
         sealed class Input : UnityScene { public static void Tap(Component c) => Click(c); }
 

@@ -450,8 +450,8 @@ namespace StudioRuntimes.Managers
                 });
             }
 
-            StudioSceneFolderOperation operation = folder == null ? StudioSceneFolderOperation.Remove
-                : previous == null ? StudioSceneFolderOperation.Add : StudioSceneFolderOperation.Move;
+            // Out of a folder to the scene's root is a move to no folder: the outliner takes the clip out of the folder's row.
+            StudioSceneFolderOperation operation = previous == null ? StudioSceneFolderOperation.Add : StudioSceneFolderOperation.Move;
             onSceneElementFolderChangeArgs?.Invoke(this, new SceneElementFolderChangeArgs(sceneElement, folder, operation));
         }
 
