@@ -1,0 +1,59 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Assets.Studio2.Scripts.Views.SceneView.RightPanel.SceneSelectionDetails;
+using Assets.Studio2.Scripts.Views.SceneView.UI.DeviceDiagnostics;
+using Entities.Components;
+using Entities.Components.LiveInput;
+using Stubs.DeviceService;
+using UnityEngine;
+using Xunit;
+
+namespace Studio.Tests.Timeline
+{
+    /// <summary>The device diagnostics in the details of a selected actor: the suit and gloves paired with it.</summary>
+    public class DetailsDeviceDiagnosticsTests : Devices.DevicesTestBase
+    {
+        async Task<(SceneDeviceDiagnostics diagnostics, SceneSelectionDetailsPanelSection section)> ActorWithGloves(uint rightGloveFirmware)
+        {
+            await Start(openScene: true);
+            var diagnostics = View.Create<SceneDeviceDiagnostics>(d => // its entries as the prefab holds them, their references and theirs
+            {
+                for (var level = 0; level < 3; level++)
+                    foreach (var part in d.GetComponentsInChildren<MonoBehaviour>(true)) Fill(part);
+            });
+            var section = View.Create<SceneSelectionDetailsPanelSection>(s => Scene.Set(s, "_sectionContent", diagnostics));
+            View.Create<SceneSelectionDetailsPanel>(p => Scene.Set(p, "_sections", new List<SceneSelectionDetailsPanelSection> { section }));
+            var actor = await ActiveScene.CreateDefaultAsset(global::GarmeDor.models.assets.RmpAssetType.Person);
+            Presenter.SelectSceneItem(actor);
+            Assert.False(section.IsSectionVisible); // nothing paired yet
+
+            var devices = new[] { Connect(SimulatedDeviceKind.Suit, "Suit", usb: false), Connect(SimulatedDeviceKind.GloveLeft, "Left", usb: false),
+                Connect(SimulatedDeviceKind.GloveRight, "Right", usb: false, rightGloveFirmware) };
+            PlayerLoop.Tick();
+            foreach (var device in devices)
+                Presenter.PairLiveInputWithActor(actor.GetComponentInChildren<NewtonComponent>(),
+                    ActiveScene.world.GetComponents<BaseLiveInputComponent>().Single(c => c.DeviceID == device.DeviceId));
+            PlayerLoop.Tick();
+            return (diagnostics, section);
+        }
+
+        [Fact]
+        public async Task Pairing_a_suit_and_gloves_with_the_selected_actor_shows_each_device_s_diagnostics()
+        {
+            var (diagnostics, section) = await ActorWithGloves(0x01020300);
+            Assert.True(section.IsSectionVisible && diagnostics.ShowPairedDeviceHelpLink);
+            Assert.True(diagnostics.HasPairedBodyDevice && diagnostics.HasPairedLeftHandDevice && diagnostics.HasPairedRightHandDevice);
+            Assert.StartsWith("Suit", Scene.Get<SmartsuitDiagnosticsEntry>(diagnostics, "bodyDiagnosticsEntry").DeviceName);
+            Assert.True(Scene.Get<SmartgloveDiagnosticsEntry>(diagnostics, "leftHandDiagnosticsEntry").IsSmartglove);
+            Assert.False(diagnostics.HasInvalidSmartglovesPair);
+        }
+
+        [Fact]
+        public async Task Gloves_of_different_hub_versions_on_the_selected_actor_are_flagged_as_an_invalid_pair()
+        {
+            var (diagnostics, _) = await ActorWithGloves(0x02000000);
+            Assert.True(diagnostics.HasInvalidSmartglovesPair);
+        }
+    }
+}
