@@ -31,7 +31,12 @@ namespace Assets.Studio2.Scripts.Views.GraphView.UI
 			base.OnEntryToBeCreated(entry);
             entry.onSingleValueEntryVisibilityToggleClick += Entry_onSingleValueEntryVisibilityToggleClick;
 
-            SetDataSource(curveEntry.entries);
+            if (DataSource == null) SetDataSource(curveEntry.entries);
+        }
+
+        private void Start()
+        {
+            if (DataSource == null) SetDataSource(curveEntry.entries);
         }
 
 		protected override void OnEntryToBeDestroyed(GraphPanelCurveSingleValueEntry entry)
