@@ -102,7 +102,7 @@ namespace Studio2.Scripts.Controllers.TransformGizmo
 				_currentTransformItem.Transform.onTransformValuesUpdated += TransformHandles_onTransformValuesUpdated;
 			}
 			
-			UpdateGizmos();
+			SetGizmos();
 		}
 
 		private void TransformHandles_onTransformHandleSet(object sender, TransformType e) => SetGizmos();

@@ -222,9 +222,9 @@ namespace Assets.Studio2.Scripts.Views.Entities3DView
 
         private void UpdateFloorGradient()
         {
-            if (Math.Abs(_cachedOffsetHeight - transform.position.y) < Unity.Mathematics.math.EPSILON) return;
+            if (Math.Abs(_cachedOffsetHeight - _coilTransformComponent.position.Y) < Unity.Mathematics.math.EPSILON) return;
 
-            _cachedOffsetHeight = transform.position.y;
+            _cachedOffsetHeight = _coilTransformComponent.position.Y;
             var capSpaceLength = Math.Sqrt(Math.Pow(4.8f, 2) - Math.Pow(_cachedOffsetHeight, 2));
             var mappedLength = Unity.Mathematics.math.remap(0f, 4.8f, 0f, 0.5f, (float)capSpaceLength);
 
