@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Assets.Studio2.Scripts.UI.PresetsList;
+using Assets.Studio2.Scripts.Views.SceneView;
 using Assets.Studio2.Scripts.Views.SceneView.Entries;
 using Assets.Studio2.Scripts.Views.SceneView.UI.ActorProfile;
 using Entities.Components;
@@ -13,6 +14,8 @@ using Jalvorix.Smartsuit.Studio;
 using Newtonsoft.Json;
 using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels;
 using StudioRuntimes.Utilities;
+using Studio2.Scripts.Models.DataClasses;
+using GarmeDor.models.assets;
 using Xunit;
 
 namespace Studio.Tests.SceneView
@@ -62,6 +65,35 @@ namespace Studio.Tests.SceneView
             Assert.Equal("Tall", Rows<SceneOutlinerActorEntry>(SceneElementType.Actor).Single().displayName);
             Assert.True(Rows<SceneOutlinerActorEntry>(SceneElementType.Actor).Single().isSelected);
             Assert.False(presets.IsVisible);
+        }
+
+        static void DoubleClick(SceneOutlinerEntry row)
+        {
+            Click(row.GetComponentInChildren<Studio2.Scripts.UI.MouseBehaviours.DoubleClickUIBehaviour>());
+            Click(row.GetComponentInChildren<Studio2.Scripts.UI.MouseBehaviours.DoubleClickUIBehaviour>());
+            UnityEngine.PlayerLoop.RunFrames(60);
+        }
+
+        [Fact]
+        public async Task Double_clicking_an_actor_row_opens_its_profile_for_editing_but_in_clip_view_follows_the_actor_with_the_camera()
+        {
+            await OpenScene();
+            var actor = await ActiveScene.CreateDefaultAsset(RmpAssetType.Person);
+            await RecordTake(actor);
+            var row = Rows<SceneOutlinerActorEntry>(SceneElementType.Actor).Single();
+            RequestCameraFollowArgs asked = null;
+            Presenter.onRequestCameraFollow += (_, args) => asked = args;
+
+            DoubleClick(row);
+            Assert.True(profile.IsVisible);
+            Assert.Equal("Edit Actor profile", profile.PanelTitle);
+            Assert.Null(asked);
+            profile.CloseFloatingPanel();
+
+            Choose(Rows<SceneOutlinerClipEntry>(SceneElementType.Clip).Single(), "View/edit clip");
+            DoubleClick(row);
+            Assert.Same(actor, asked.EntityToFollow);
+            Assert.False(profile.IsVisible);
         }
     }
 }

@@ -17,6 +17,7 @@ namespace Studio.Tests.SceneView
         protected override void BeforeSceneOpens()
         {
             base.BeforeSceneOpens();
+            CoilProOutlinerTests.WireCoilPrefabs(() => View.Create<UnityEngine.MeshRenderer>());
             details = View.Create<EntityDetailsPanel>(p => Scene.Set(p.GetComponentInChildren<SceneRightDetailsPanelManager>(true), "prefabSource", View.Prefab<DetailsEntityComponentViewEntry>(
                 e => Scene.Set(e.GetComponentInChildren<Studio2.Scripts.Views.DetailsView.StudioComponentManager>(true), "prefabSource", View.Prefab<StudioComponentPropertyEntry>().gameObject)).gameObject));
         }
@@ -76,6 +77,20 @@ namespace Studio.Tests.SceneView
             await Until(() => Row() == null);
             Assert.Null(actor.GetComponent<AnimatableComponent>());
             Assert.Null(Row());
+        }
+
+        [Fact]
+        public async Task The_delete_key_on_a_selected_coil_pro_tells_the_user_it_cannot_be_removed_and_keeps_it()
+        {
+            await OpenScene();
+            Connect(Stubs.DeviceService.SimulatedDeviceKind.CoilPro, "Coil A");
+            Click(Rows<SceneOutlinerGlobalPositionDeviceEntry>(SceneElementType.CoilPro).Single().GetComponentInChildren<Studio2.Scripts.UI.MouseBehaviours.DoubleClickUIBehaviour>());
+
+            Press(UnityEngine.InputSystem.Key.Delete);
+            var told = Entities.Persistence.Notifications.NotificationSystem.notifications.Single(n => n.Message.StartsWith("It's currently not possible to remove Coil Pro"));
+            Entities.Persistence.Notifications.NotificationSystem.RemoveNotification(told);
+            Assert.False(Confirmation.IsVisible);
+            Assert.Single(Rows<SceneOutlinerGlobalPositionDeviceEntry>(SceneElementType.CoilPro));
         }
     }
 }

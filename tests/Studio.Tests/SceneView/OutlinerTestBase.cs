@@ -119,13 +119,13 @@ namespace Studio.Tests.SceneView
             return device;
         }
 
-        /// <summary>Pairs a new suit with the actor and records a two-second take, as the record and stop buttons do.</summary>
-        protected async Task<IClipPlayer> RecordTake(Entity actor, string name = "Take 1")
+        /// <summary>Pairs a new suit with the actor and records a take (two seconds unless told), as the record and stop buttons do.</summary>
+        protected async Task<IClipPlayer> RecordTake(Entity actor, string name = "Take 1", int seconds = 2)
         {
             var suit = Connect(SimulatedDeviceKind.Suit, "Suit " + name);
             Presenter.PairLiveInputWithActor(actor.GetComponent<NewtonComponent>(), ActiveScene.world.GetComponents<BodyCaptureComponent>().Single(c => c.DeviceID == suit.DeviceId));
             Assert.True(await Presenter.RequestRecord(TimeLong.zero, name));
-            var guid = await Presenter.RequestStopRecord(new TimeLong(2, 1f), null, false);
+            var guid = await Presenter.RequestStopRecord(new TimeLong(seconds, 1f), null, false);
             PlayerLoop.Tick();
             return ActiveScene.world.animation.sceneAnimationClips.Single(c => c.guid == guid);
         }

@@ -279,6 +279,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
             ClipHandler.onClipMotionChanged -= ClipHandler_onClipMotionChanged;
             ClipHandler.onClipSelectedForExportChanged -= ClipHandler_onClipSelectedForExportChanged;
 
+            RequestStopCameraFollow(); // while the scene's items are still known: the followed actor's update reaches its takes
             ClearActiveClip();
             StudioUIManager.config.OnSceneUnloaded();
             EntityVisualizer.Instance.SetActiveScene(null);
@@ -293,7 +294,6 @@ namespace Assets.Studio2.Scripts.Views.SceneView
             SceneStateChecker.HasActiveScene = false;
             SelectedSceneItem?.TryClearTransformHandles();
             SelectedSceneItem = null;
-            RequestStopCameraFollow();
             
             if (_hasActiveScene)
             {
