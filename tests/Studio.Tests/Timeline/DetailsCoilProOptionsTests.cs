@@ -54,7 +54,7 @@ namespace Studio.Tests.Timeline
         }
 
         [Fact]
-        public async Task Flipping_the_coil_and_typing_a_manual_height_land_on_the_coil_and_undo_turns_it_back()
+        public async Task Flipping_the_coil_and_typing_a_manual_height_land_on_the_coil_and_undo_takes_the_height_back()
         {
             var (options, coil, cm) = await SelectedCoilOptions();
             Click(ButtonFor(options.ToggleIsInverted));
