@@ -6,6 +6,7 @@ using Assets.Studio2.Scripts.Views.SceneView.UI.DeviceDiagnostics;
 using Entities.Components;
 using Entities.Components.LiveInput;
 using Stubs.DeviceService;
+using StudioRuntimes;
 using UnityEngine;
 using Xunit;
 
@@ -47,6 +48,20 @@ namespace Studio.Tests.Timeline
             Assert.StartsWith("Suit", Scene.Get<SmartsuitDiagnosticsEntry>(diagnostics, "bodyDiagnosticsEntry").DeviceName);
             Assert.True(Scene.Get<SmartgloveDiagnosticsEntry>(diagnostics, "leftHandDiagnosticsEntry").IsSmartglove);
             Assert.False(diagnostics.HasInvalidSmartglovesPair);
+        }
+
+        [Fact]
+        public async Task A_take_opened_with_nothing_selected_shows_the_diagnostics_of_the_suit_it_was_recorded_with()
+        {
+            var (diagnostics, section) = await ActorWithGloves(0x01020300);
+            var take = await RecordTake(ActiveScene.world.GetComponents<NewtonComponent>().Single().entity);
+            Presenter.ClearSceneItemSelection();
+            ActiveScene.SetActiveClip(take);
+            PlayerLoop.Tick();
+
+            Assert.True(section.IsSectionVisible && diagnostics.HasPairedBodyDevice);
+            Assert.False(diagnostics.ShowPairedDeviceHelpLink); // playback, not live
+            Assert.False(Scene.Get<SmartsuitDiagnosticsEntry>(diagnostics, "bodyDiagnosticsEntry").ShowLiveData);
         }
 
         [Fact]
