@@ -1,4 +1,4 @@
-// Stands in for UnityEngine's renderer side (Material, MaterialPropertyBlock, ComputeShader,
+// Stands in for UnityEngine's renderer side (Shader, Material, MaterialPropertyBlock, ComputeShader,
 // ComputeBuffer, Camera, Renderer, MeshRenderer, SkinnedMeshRenderer, Graphics): each holds the values
 // set on it and draws nothing.
 using System;
@@ -17,12 +17,21 @@ namespace UnityEngine
         public void SetTexture(string name, Texture value) => values[name] = value;
         public float GetFloat(string name) => values.TryGetValue(name, out var v) && v is float f ? f : 0;
         public Color GetColor(string name) => values.TryGetValue(name, out var v) && v is Color c ? c : default;
+        public Vector4 GetVector(string name) => values.TryGetValue(name, out var v) && v is Vector4 c ? c : default;
+    }
+
+    /// <summary>A shader asset, known by its name.</summary>
+    public sealed class Shader : Object
+    {
+        public static Shader Find(string name) => new Shader { name = name };
     }
 
     public class Material : Object
     {
         readonly PropertySheet sheet = new PropertySheet();
-        public Material(Material source) { foreach (var p in source.sheet.values) sheet.values[p.Key] = p.Value; }
+        public Material(Shader shader) => this.shader = shader;
+        public Material(Material source) { shader = source.shader; foreach (var p in source.sheet.values) sheet.values[p.Key] = p.Value; }
+        public Shader shader { get; set; }
         public int renderQueue { get; set; } = 2000;
         /// <summary>The main colour property, "_Color".</summary>
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
@@ -32,6 +41,7 @@ namespace UnityEngine
         public void SetTexture(string name, Texture value) => sheet.SetTexture(name, value);
         public float GetFloat(string name) => sheet.GetFloat(name);
         public Color GetColor(string name) => sheet.GetColor(name);
+        public Vector4 GetVector(string name) => sheet.GetVector(name);
     }
 
     public sealed class MaterialPropertyBlock : PropertySheet

@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Threading.Tasks;
 using Assets.Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline;
+using Assets.Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline.LocomotionFilter;
 using Entities;
 using Entities.Components;
 using Entities.Components.LiveInput;
@@ -54,6 +55,21 @@ namespace Studio.Tests.Timeline
             row.FootGizmosButtonClicked();
             PlayerLoop.Tick();
             Assert.Empty(CurrentGizmos);
+        }
+
+        [Fact]
+        public async Task A_take_whose_foot_locks_have_no_actor_to_stand_on_draws_no_gizmos_and_raises_no_error()
+        {
+            var errors = 0;
+            Application.LogCallback count = (_, stack, type) => { if (type == LogType.Exception && stack.Contains(nameof(LocomotionFootGizmosDrawerController))) errors++; };
+            Application.logMessageReceived += count;
+            await RecordTake(() => Timeline()); // a layer with foot locks but no actor as its target
+            FootLocks.isConstraintActive = true;
+            PlayerLoop.RunFrames(2);
+            Application.logMessageReceived -= count;
+
+            Assert.Empty(CurrentGizmos);
+            Assert.Equal(0, errors);
         }
     }
 }

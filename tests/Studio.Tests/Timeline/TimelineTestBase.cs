@@ -61,6 +61,7 @@ namespace Studio.Tests.Timeline
             scroll.viewport.sizeDelta = new Vector2(400, 100);
             scroll.content = View.Create<RectTransform>();
             Scene.Set(t.GetComponentInChildren<ScrollBarZoomHandlesController>(true), "scrollRectsHorizontal", new[] { scroll });
+            Scene.Set(t.GetComponentInChildren<TimelineGridDrawHelper>(true), "timelineMaterial", new Material(Shader.Find("Timeline/Grid")));
             foreach (var bar in t.GetComponentsInChildren<LayerBarTransformController>(true))
             {
                 Scene.Get<RectTransform>(bar, "barRectTransform").pivot = new Vector2(0, 0.5f); // bars grow rightwards from their start

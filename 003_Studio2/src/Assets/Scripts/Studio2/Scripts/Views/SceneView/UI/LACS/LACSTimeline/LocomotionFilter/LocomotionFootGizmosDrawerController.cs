@@ -90,7 +90,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline.Locomotion
 
         public void AddGizmoDrawerForLayer(Guid layerGuid, LayerLocomotionFootGizmosDrawer layerDrawer)
         {
-            if (!_gizmosEnabledDictionary.ContainsKey(layerGuid))
+            if (layerDrawer != null && !_gizmosEnabledDictionary.ContainsKey(layerGuid))
             {
                 _gizmosEnabledDictionary.Add(layerGuid, layerDrawer);
             }
