@@ -1,5 +1,5 @@
-// Stand-in for the hardware behind the Jalvorix device service: a Smartsuit Pro, a Smartglove, a Coil Pro or the phone
-// app, as the service sees it. It answers the calls Studio makes (rename, Wi-Fi settings, firmware, boost mode, ring
+// Stand-in for the hardware behind the Jalvorix device service: a Smartsuit Pro, a Smartglove, a Coil Pro, the phone
+// app or a Sony motion sensor set (Golem), as the service sees it. It answers the calls Studio makes (rename, Wi-Fi settings, firmware, boost mode, ring
 // LED, pairing) as the device would: it checks the input, keeps the new state and reports the change.
 using System;
 using System.Collections.Generic;
@@ -14,6 +14,7 @@ namespace Stubs.DeviceService
         GloveRight,
         CoilPro,
         PhoneApp,
+        Golem,
     }
 
     public class SimulatedDevice

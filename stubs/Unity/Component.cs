@@ -30,6 +30,7 @@ namespace UnityEngine
         /// <summary>The object became active in the hierarchy: Awake once, then OnEnable.</summary>
         internal void Activate()
         {
+            if (destroyed) return; // a destroyed object's components never run again
             if (!awoken) { awoken = true; Send("Awake"); if (destroyed || !gameObject.activeInHierarchy) return; }
             if (Runs) { PlayerLoop.Register(this); Send("OnEnable"); }
         }

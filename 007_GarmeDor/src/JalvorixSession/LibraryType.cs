@@ -10,6 +10,6 @@ namespace JalvorixSession
         Team,
         TEAM = Team,
         TEAM_LIBRARY = Team,
-        User,
+        User = Motion,
     }
 }

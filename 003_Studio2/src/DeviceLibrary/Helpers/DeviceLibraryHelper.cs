@@ -23,6 +23,8 @@ namespace DeviceLibrary.Helpers
                     return GetInputDevice(liveAction.GetLiveInputComponent<BaseLiveInputComponent>());
                 case SmartglovesComponent glove:
                     return glove.IsRight ? InputDevices.SmartgloveRight : InputDevices.SmartgloveLeft;
+                case GolemComponent:
+                    return InputDevices.Golem;
                 case BodyCaptureComponent:
                     return InputDevices.SMART_SUIT_PRO;
                 case CoilProComponent:
@@ -38,7 +40,7 @@ namespace DeviceLibrary.Helpers
 
         public static InputDeviceTypes GetInputDeviceType(InputDevices inputDevice)
         {
-            if (IsSmartsuitPro(inputDevice))
+            if (IsSmartsuitPro(inputDevice) || inputDevice == InputDevices.Golem)
                 return InputDeviceTypes.SUIT;
             if (IsSmartglove(inputDevice))
                 return IsRightHand(inputDevice) ? InputDeviceTypes.RIGHT_HAND : InputDeviceTypes.LEFT_HAND;

@@ -65,6 +65,7 @@ namespace StudioRuntimes.JalvorixDevices
             SimulatedDeviceKind.GloveLeft => InputDevices.SmartgloveLeft,
             SimulatedDeviceKind.GloveRight => InputDevices.SmartgloveRight,
             SimulatedDeviceKind.CoilPro => InputDevices.COIL_PRO,
+            SimulatedDeviceKind.Golem => InputDevices.Golem,
             _ => InputDevices.MetaPeripheral_Face,
         };
         /// <summary>The device's family, whatever its side or version.</summary>
@@ -73,11 +74,12 @@ namespace StudioRuntimes.JalvorixDevices
             SimulatedDeviceKind.Suit => InputDevices.SmartSuit,
             SimulatedDeviceKind.GloveLeft or SimulatedDeviceKind.GloveRight => InputDevices.SmartGloves,
             SimulatedDeviceKind.CoilPro => InputDevices.CoilPro,
+            SimulatedDeviceKind.Golem => InputDevices.Golem,
             _ => InputDevices.MetaPeripheral_Face,
         };
         public InputDeviceTypes InputDeviceType => device.Kind switch
         {
-            SimulatedDeviceKind.Suit => InputDeviceTypes.SUIT,
+            SimulatedDeviceKind.Suit or SimulatedDeviceKind.Golem => InputDeviceTypes.SUIT,
             SimulatedDeviceKind.GloveLeft => InputDeviceTypes.LEFT_HAND,
             SimulatedDeviceKind.GloveRight => InputDeviceTypes.RIGHT_HAND,
             SimulatedDeviceKind.CoilPro => InputDeviceTypes.COIL_PRO,

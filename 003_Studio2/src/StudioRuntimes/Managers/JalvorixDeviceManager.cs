@@ -138,6 +138,7 @@ namespace StudioRuntimes.Managers
                     SimulatedDeviceKind.GloveLeft => entity.AddComponent<SmartglovesComponent>(),
                     SimulatedDeviceKind.GloveRight => entity.AddComponent<SmartglovesComponent>(),
                     SimulatedDeviceKind.CoilPro => entity.AddComponent<CoilProComponent>(),
+                    SimulatedDeviceKind.Golem => entity.AddComponent<GolemComponent>(),
                     _ => entity.AddComponent<FaceCaptureComponent>(),
                 };
                 if (input is SmartglovesComponent glove)

@@ -482,7 +482,7 @@ namespace Studio2.Scripts.Views.LibraryView
             {
                 fullscreenViewController.SetIsActionInProgress(true);
                 
-                await MotionLibraryManager.DownloadAssetFbx(asset.molibAssetMetaData.asset_id, fileDownloadPath, asset.name, OpenDownloadFolderPath);
+                await MotionLibraryManager.DownloadAssetFbx(asset.molibAssetMetaData.asset_id, GetDownloadFolderPath(), Path.GetFileNameWithoutExtension(fileDownloadPath), OpenDownloadFolderPath);
                 
                 fullscreenViewController.SetIsActionInProgress(false);
                 MixPanelTrackingManager.TrackLibraryAssetDownloaded(asset.molibAssetMetaData);

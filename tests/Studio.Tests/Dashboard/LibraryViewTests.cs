@@ -1,0 +1,180 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Algolia.Search.Clients;
+using Newtonsoft.Json.Linq;
+using Studio2.Scripts.FilteredEventLists;
+using Studio2.Scripts.Models;
+using Studio2.Scripts.Views.DashboardView.UI.NewDashboard;
+using Studio2.Scripts.Views.LibraryView;
+using Studio2.Scripts.Views.LibraryView.AssetVisualisation;
+using Studio2.Scripts.Views.LibraryView.DashboardView;
+using Studio2.Scripts.Views.LibraryView.FullScreenView;
+using Studio2.Scripts.Views.LibraryView.LibraryAssetEntry;
+using Studio2.Scripts.Views.LibraryView.Search;
+using Studio2.Scripts.Views.LibraryView.TileManagement;
+using StudioRuntimes;
+using Studio2.Scripts.Views.DashboardView.UI;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Studio.Tests.Dashboard
+{
+    public class LibraryViewTests : DashboardTestBase
+    {
+        Studio2.Scripts.UI.MessageBox.ErrorPopupPanel errors;
+        MotionLibraryDashboardUIManager home;
+        LibraryUISearchResultsManager results;
+        MotionLibraryUiFullscreenViewController fullscreen;
+
+        /// <summary>The library's index (two dance motions and a walk of one publisher) and its publisher on the stand-ins.</summary>
+        void Catalogue()
+        {
+            JObject Motion(string id, string title, string category, string tier) => JObject.FromObject(new
+                { objectID = id, title, categories = new[] { category }, publisher = "org1", price_tier = tier, price_usd = 2f, fps = 30, start_frame = 0, end_frame = 60 });
+            AlgoliaIndices.Save(LibraryIndex, new[] { Motion("m1", "Salsa", "Dance", "Free"), Motion("m2", "Tango", "Dance", "Paid"), Motion("m3", "Walk", "locomotion", "Paid") }, null, false);
+            Server.Organizations.Add(JObject.FromObject(new { id = "org1", name = "Mocap House", website = "mocap.example" }));
+            foreach (var id in new[] { "m1", "m2" })
+                Server.MotionAssets.Add(JObject.Parse($"{{\"id\":\"{id}\",\"title\":\"{id}\",\"price_category\":{{\"id\":\"{(id == "m1" ? "FREE" : "P1")}\",\"price_usd\":2}}}}"));
+        }
+
+        /// <summary>The free motion's file on the stand-in's file store.</summary>
+        async Task MotionFile(string id)
+        {
+            using var http = new System.Net.Http.HttpClient();
+            (await http.PutAsync($"{Server.BaseUrl}/files/motion/{id}", new System.Net.Http.ByteArrayContent(new byte[] { 7, 7 }))).EnsureSuccessStatusCode();
+        }
+
+        /// <summary>A row of tiles as the library's scene holds it: the instancer filtered by its rule, room for three 100 wide tiles.</summary>
+        T Row<T>(RuleType rule, Component tile) where T : ObjectGenericInstancer => View.Create<T>(m =>
+        {
+            m.filterRuleType = rule;
+            Scene.Set(m, "prefabSource", tile.gameObject);
+            Scene.Set(m, "container", m.transform);
+            m.gameObject.AddComponent<HorizontalLayoutGroup>();
+            ((RectTransform)m.transform).sizeDelta = new Vector2(300, 100);
+        });
+
+        T Tile<T>() where T : Component => View.Prefab<T>(t => t.gameObject.AddComponent<LayoutElement>().minWidth = 100);
+
+        LibraryTileEntry AssetTile()
+        {
+            var preview = View.Prefab<LibraryTilePreviewView>(p => Scene.Set(p, "allowHoverEvents", true));
+            preview.gameObject.AddComponent<LayoutElement>().minWidth = 100;
+            preview.gameObject.AddComponent<Studio2.Scripts.Views.ContextMenuView.RightClickContextMenu>();
+            return preview.gameObject.AddComponent<LibraryTileEntry>();
+        }
+
+        /// <summary>Sets a serialized reference to a part built as its own scene object holds it, under the object (the part the helper made for it goes).</summary>
+        static void Put(Component target, string field, Component part)
+        {
+            if (Scene.Get<object>(target, field) is Component made) Object.DestroyImmediate(made.gameObject);
+            Scene.Set(target, field, part);
+            part.transform.SetParent(target.transform, false);
+        }
+
+        /// <summary>The motion library tab as its scene holds it: home (search bar, newest row, categories, publishers), search results,
+        /// the full-screen view and the two preview renderers, each renderer with its playback and render-texture camera.</summary>
+        MotionLibraryUIManager Library()
+        {
+            errors = View.Create<Studio2.Scripts.UI.MessageBox.ErrorPopupPanel>();
+            View.Create<Assets.Studio2.Scripts.Views.UserRatingView.UserRatingPanel>();
+            View.Create<Assets.Studio2.Scripts.Views.Entities3DView.EntityVisualizer>(v => Scene.Set(v, "outlineLayers", new SerializedDictionary<string, string>
+                { ["FULLBODY"] = "OutlineFull", ["HANDS"] = "OutlineHandsOnly", ["FACE"] = "OutlineFace", ["HANDSFACE"] = "OutlineHandsFace" }));
+            T Renderer<T, C>() where T : PreviewRendererBase where C : RenderTextureCameraBase => View.Create<T>(r => Put(r, "rendererComposite", View.Create<AnimationPreviewRendererComposite>(c =>
+            {
+                Scene.Set(Scene.Get<EntitiesPlayback>(c, "playback"), "isAnimationPlaying", new EventVariable<bool>(false));
+                Put(c, "renderTextureCamera", View.Create<C>());
+            })));
+            Renderer<LibraryTilesPreviewRenderer, RenderTextureCameraWithInitializingRenderTexture>();
+            Renderer<LibraryFullscreenPreviewRenderer, RenderTextureCameraWithInjectedRenderTexture>();
+            home = View.Create<MotionLibraryDashboardUIManager>(h =>
+            {
+                Put(h, "dashboardSearchBar", View.Create<MotionLibrarySearchBarUiController>());
+                Put(h, "recentlyAddedAssetsManager", Row<MotionLibraryTilesManager>(RuleType.LimitInstancedLibraryAssetElements, AssetTile()));
+                Put(h, "featuredCategoriesManager", Row<LibraryFeaturedCategoriesManager>(RuleType.MaxInstancedLibrarySearchParameterElements, Tile<LibraryFeaturedCategoryEntry>()));
+                Put(h, "publisherTilesManager", Row<LibraryPublishersManager>(RuleType.MaxInstancedLibraryPublisherElements, Tile<PublisherTileEntry>()));
+            });
+            results = View.Create<LibraryUISearchResultsManager>(s =>
+            {
+                Put(s, "searchResultsTileManager", Row<MotionLibraryTilesManager>(RuleType.None, AssetTile()));
+                Put(s, "searchBarController", View.Create<MotionLibrarySearchBarUiController>());
+                Put(s, "facetedFiltersManager", Row<Studio2.Scripts.Views.MotionLibrary.FacetedChecklistsFilter.FacetedFiltersManager>(RuleType.None,
+                    View.Prefab<Studio2.Scripts.Views.MotionLibrary.FacetedChecklistsFilter.FacetedFilterCategoryViewEntry>()));
+                Scene.Get<ScrollRect>(s, "resultsScrollRect").content = (RectTransform)s.transform;
+                Put(s, "paginationController", View.Create<Studio2.Scripts.Views.MotionLibrary.Pagination.PaginationController>());
+                Put(s, "_sortingController", View.Create<SortingController>(c => Put(c, "_sortingTypeDropdown", View.Create<Assets.Studio2.Scripts.UI.Dropdowns.GenericDropdown.GenericDropdownField>())));
+            });
+            fullscreen = View.Create<MotionLibraryUiFullscreenViewController>(f =>
+            {
+                Put(f, "instancer", Row<ObjectGenericInstancer>(RuleType.None, View.Prefab<Studio2.Scripts.UI.Tags.GenericTagEntry>()));
+                Scene.Get<Slider>(f, "playbackSlider").gameObject.AddComponent<Studio2.Scripts.UI.MouseBehaviours.MouseClickDragBehaviour>();
+                Put(f, "fullScreenPreviewRenderTextureController", View.Create<Studio2.Scripts.UI.UiElementRenderTextureController>(c => ((RectTransform)c.transform).sizeDelta = new Vector2(160, 90)));
+            });
+            return View.Create<MotionLibraryUIManager>(m =>
+            {
+                Put(m, "dashboardUIManager", home);
+                Put(m, "searchResultsManager", results);
+                Put(m, "fullscreenViewController", fullscreen);
+            });
+        }
+
+        /// <summary>The library tab opened with the user's click on it, once its home shows.</summary>
+        async Task<MotionLibraryUIManager> OpenLibrary()
+        {
+            var library = Library();
+            View.Create<DashboardPanelManager>().SetSelectedPanel(DashboardPanelsEnum.MotionLibrary);
+            await Until(() => home.GetComponentsInChildren<PublisherTileEntry>().Any() && Runtime.teamAPI.progressors.Count == 0); // its "Loading library data" task done
+            return library;
+        }
+
+        LibraryTileEntry HomeTile(string title) => home.GetComponentsInChildren<LibraryTileEntry>().Single(t => t.Title == title);
+
+        [Fact]
+        public async Task Library_home_shows_the_newest_motions_the_featured_categories_and_the_publishers_and_a_category_tile_searches_it()
+        {
+            Catalogue();
+            await Boot(motionLibrary: true);
+            var library = await OpenLibrary();
+
+            Assert.Null(errors.ErrorTitle);
+            Assert.Equal(new[] { "Salsa", "Tango", "Walk" }, home.GetComponentsInChildren<LibraryTileEntry>().Select(t => t.Title).OrderBy(t => t));
+            var dance = home.GetComponentsInChildren<LibraryFeaturedCategoryEntry>().Single(); // "locomotion" is not a featured category
+            Assert.Equal(("Dance", "2 assets"), (dance.CategoryName, dance.CategoryCount));
+            Assert.Equal("Mocap House", home.GetComponentsInChildren<PublisherTileEntry>().Single().PublisherName);
+
+            dance.OnSelected();
+            await Until(() => results.SearchResultsCount == 2);
+            Assert.Equal(LibraryUiManager.LibraryViews.SearchResults, StudioUIManager.uiContextManager.selectedMotionLibraryScreen.Value);
+            library.GoBack();
+            Assert.Equal(LibraryUiManager.LibraryViews.MotionLibraryDashboard, StudioUIManager.uiContextManager.selectedMotionLibraryScreen.Value);
+        }
+    
+        [Fact]
+        public async Task A_tile_click_opens_the_full_screen_view_whose_space_key_plays_and_stops_and_which_downloads_the_free_motion_but_not_a_paid_one()
+        {
+            Catalogue();
+            await MotionFile("m1");
+            await Boot(motionLibrary: true);
+            await OpenLibrary();
+
+            Scene.Click(HomeTile("Salsa"));
+            Assert.Equal(LibraryUiManager.LibraryViews.FullScreenPreview, StudioUIManager.uiContextManager.selectedMotionLibraryScreen.Value);
+            Assert.Equal(("Salsa", "2.00s", "30", "Free", "Dance"), (fullscreen.Title, fullscreen.Duration, fullscreen.FPS, fullscreen.AssetCost,
+                fullscreen.GetComponentInChildren<Studio2.Scripts.UI.Tags.GenericTagEntry>().value));
+            await Until(() => !fullscreen.IsLoading);
+            Press(UnityEngine.InputSystem.Key.Space); // play / stop
+            Assert.True(fullscreen.IsAnimationPlaying);
+            Press(UnityEngine.InputSystem.Key.Space);
+            Assert.False(fullscreen.IsAnimationPlaying);
+            fullscreen.DownloadAssetFbx();
+            await Until(() => fullscreen.IsFileDownloaded);
+
+            fullscreen.GoBack();
+            Scene.Click(HomeTile("Tango"));
+            fullscreen.DownloadAssetFbx(); // not owned: the store gives no file
+            await Task.Delay(500);
+            Assert.Equal(("$2.00", false), (fullscreen.AssetCost, fullscreen.IsFileDownloaded));
+        }
+    }
+}
