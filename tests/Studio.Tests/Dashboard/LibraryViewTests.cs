@@ -38,11 +38,11 @@ namespace Studio.Tests.Dashboard
                 Server.MotionAssets.Add(JObject.Parse($"{{\"id\":\"{id}\",\"title\":\"{id}\",\"price_category\":{{\"id\":\"{(id == "m1" ? "FREE" : "P1")}\",\"price_usd\":2}}}}"));
         }
 
-        /// <summary>The free motion's file on the stand-in's file store.</summary>
-        async Task MotionFile(string id)
+        /// <summary>A file on the stand-in's file store (the CDN).</summary>
+        async Task StoreFile(string key)
         {
             using var http = new System.Net.Http.HttpClient();
-            (await http.PutAsync($"{Server.BaseUrl}/files/motion/{id}", new System.Net.Http.ByteArrayContent(new byte[] { 7, 7 }))).EnsureSuccessStatusCode();
+            (await http.PutAsync($"{Server.BaseUrl}/files/{key}", new System.Net.Http.ByteArrayContent(new byte[] { 7, 7 }))).EnsureSuccessStatusCode();
         }
 
         /// <summary>A row of tiles as the library's scene holds it: the instancer filtered by its rule, room for three 100 wide tiles.</summary>
@@ -73,18 +73,18 @@ namespace Studio.Tests.Dashboard
             part.transform.SetParent(target.transform, false);
         }
 
-        /// <summary>The motion library tab as its scene holds it: home (search bar, newest row, categories, publishers), search results,
-        /// the full-screen view and the two preview renderers, each renderer with its playback and render-texture camera.</summary>
-        MotionLibraryUIManager Library()
+        /// <summary>A library tab (motion or team library) as its scene holds it: the motion library's home (search bar, newest row, categories,
+        /// publishers), search results, the full-screen view and the two preview renderers, each with its playback and render-texture camera.</summary>
+        T Library<T>() where T : LibraryUiManager
         {
             errors = View.Create<Studio2.Scripts.UI.MessageBox.ErrorPopupPanel>();
             View.Create<Assets.Studio2.Scripts.Views.UserRatingView.UserRatingPanel>();
             View.Create<Assets.Studio2.Scripts.Views.Entities3DView.EntityVisualizer>(v => Scene.Set(v, "outlineLayers", new SerializedDictionary<string, string>
                 { ["FULLBODY"] = "OutlineFull", ["HANDS"] = "OutlineHandsOnly", ["FACE"] = "OutlineFace", ["HANDSFACE"] = "OutlineHandsFace" }));
-            T Renderer<T, C>() where T : PreviewRendererBase where C : RenderTextureCameraBase => View.Create<T>(r => Put(r, "rendererComposite", View.Create<AnimationPreviewRendererComposite>(c =>
+            R Renderer<R, C>() where R : PreviewRendererBase where C : RenderTextureCameraBase => View.Create<R>(r => Put(r, "rendererComposite", View.Create<AnimationPreviewRendererComposite>(c =>
             {
                 Scene.Set(Scene.Get<EntitiesPlayback>(c, "playback"), "isAnimationPlaying", new EventVariable<bool>(false));
-                Put(c, "renderTextureCamera", View.Create<C>());
+                Put(c, "renderTextureCamera", View.Create<C>(k => { Scene.Set(k, "mouseSensitivity", 1f); Scene.Set(k, "cameraSensitivity", 0.5f); }));
             })));
             Renderer<LibraryTilesPreviewRenderer, RenderTextureCameraWithInitializingRenderTexture>();
             Renderer<LibraryFullscreenPreviewRenderer, RenderTextureCameraWithInjectedRenderTexture>();
@@ -111,9 +111,9 @@ namespace Studio.Tests.Dashboard
                 Scene.Get<Slider>(f, "playbackSlider").gameObject.AddComponent<Studio2.Scripts.UI.MouseBehaviours.MouseClickDragBehaviour>();
                 Put(f, "fullScreenPreviewRenderTextureController", View.Create<Studio2.Scripts.UI.UiElementRenderTextureController>(c => ((RectTransform)c.transform).sizeDelta = new Vector2(160, 90)));
             });
-            return View.Create<MotionLibraryUIManager>(m =>
+            return View.Create<T>(m =>
             {
-                Put(m, "dashboardUIManager", home);
+                if (m is MotionLibraryUIManager) Put(m, "dashboardUIManager", home);
                 Put(m, "searchResultsManager", results);
                 Put(m, "fullscreenViewController", fullscreen);
             });
@@ -122,9 +122,9 @@ namespace Studio.Tests.Dashboard
         /// <summary>The library tab opened with the user's click on it, once its home shows.</summary>
         async Task<MotionLibraryUIManager> OpenLibrary()
         {
-            var library = Library();
+            var library = Library<MotionLibraryUIManager>();
             View.Create<DashboardPanelManager>().SetSelectedPanel(DashboardPanelsEnum.MotionLibrary);
-            await Until(() => home.GetComponentsInChildren<PublisherTileEntry>().Any() && Runtime.teamAPI.progressors.Count == 0); // its "Loading library data" task done
+            await Until(() => Runtime.teamAPI.progressors.Count == 0 && home.GetComponentsInChildren<PublisherTileEntry>().Any()); // its "Loading library data" task done
             return library;
         }
 
@@ -154,7 +154,7 @@ namespace Studio.Tests.Dashboard
         public async Task A_tile_click_opens_the_full_screen_view_whose_space_key_plays_and_stops_and_which_downloads_the_free_motion_but_not_a_paid_one()
         {
             Catalogue();
-            await MotionFile("m1");
+            await StoreFile("motion/m1");
             await Boot(motionLibrary: true);
             await OpenLibrary();
 
@@ -173,8 +173,49 @@ namespace Studio.Tests.Dashboard
             fullscreen.GoBack();
             Scene.Click(HomeTile("Tango"));
             fullscreen.DownloadAssetFbx(); // not owned: the store gives no file
-            await Task.Delay(500);
+            await Until(() => !fullscreen.IsActionInProgress);
             Assert.Equal(("$2.00", false), (fullscreen.AssetCost, fullscreen.IsFileDownloaded));
+        }
+    
+        [Fact]
+        public async Task Hovering_a_tile_asks_for_its_preview_shows_the_failure_when_none_can_be_had_and_dragging_turns_the_preview_camera_kept_for_the_tile()
+        {
+            Catalogue();
+            await StoreFile("motion/thumbnail/m1");
+            await Boot(motionLibrary: true);
+            await OpenLibrary();
+            var tile = HomeTile("Salsa");
+            await Until(() => tile.IsThumbnailSet);
+            Assert.False(tile.PreviewDownloadFailed);
+
+            var preview = tile.GetComponent<LibraryTilePreviewView>();
+            var pointer = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { delta = new Vector2(40, 0), fullyExited = true };
+            preview.OnPointerEnter(pointer);
+            Assert.True(tile.IsHovering);
+            await Until(() => tile.PreviewDownloadFailed); // the stand-in's CDN holds no preview clip of it
+            var drag = Scene.Get<Studio2.Scripts.UI.MouseBehaviours.MouseClickDragBehaviour>(preview, "dragBehaviour");
+            drag.OnBeginDrag(pointer);
+            drag.OnDrag(pointer);
+            drag.OnEndDrag(pointer);
+            preview.OnPointerExit(pointer);
+
+            Assert.False(tile.IsHovering);
+            var kept = home.GetComponentInChildren<MotionLibraryTilesManager>().tilePreviewAttributes[tile];
+            Assert.Equal(20, kept.cameraPivotOuterObjectRotation.y, 3); // 40 px at a sensitivity of 0.5
+        }
+    
+        [Fact]
+        public async Task The_team_library_tab_opens_on_a_search_of_the_teams_purchases_and_says_it_has_none_yet()
+        {
+            Catalogue();
+            await Boot(motionLibrary: true);
+            Library<TeamLibraryUIManager>();
+            View.Create<DashboardPanelManager>().SetSelectedPanel(DashboardPanelsEnum.TeamLibrary);
+            await Until(() => Runtime.teamAPI.progressors.Count == 0 && !results.IsSearchOngoing);
+
+            Assert.Equal(LibraryUiManager.LibraryViews.SearchResults, StudioUIManager.uiContextManager.selectedTeamLibraryScreen.Value);
+            Assert.True(results.IsTeamLibrarySearch && results.IsZeroResultsSearch);
+            Assert.Equal(("Your team doesn't have any assets yet", "Purchase assets in Motion Library to get started"), (results.NoResultsTitle, results.NoResultsDescription));
         }
     }
 }
