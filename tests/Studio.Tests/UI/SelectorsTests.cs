@@ -68,7 +68,7 @@ namespace Studio.Tests.UI
         }
 
         [Fact]
-        public async Task Add_component_list_offers_the_addable_components_and_an_actor_neither_live_nor_in_the_take_gets_none()
+        public async Task Add_component_list_offers_the_addable_components_and_with_no_actor_selected_none_gets_one()
         {
             await OpenScene();
             var popup = View.Create<AddComponentPopupPanel>(p => Child<AddComponentPopupInstancer>(p, i => Scene.Set(i, "prefabSource",
@@ -80,7 +80,6 @@ namespace Studio.Tests.UI
             Assert.Contains("Coil Pro", offered);
             Assert.DoesNotContain("Transform", offered);
             var light = popup.GetComponentsInChildren<AddComponentTypeEntry>().Single(e => e.Name == "Light");
-            Presenter.SelectSceneItem(actor);
 
             light.AddComponentToEntity();
             Assert.Null(actor.GetComponent<LightComponent>());

@@ -10,7 +10,9 @@ namespace Entities.Extensions {
         public static string GetDescription(this Enum value) {
             var name = value.ToString();
             var field = value.GetType().GetField(name, BindingFlags.Public | BindingFlags.Static);
-            return field?.GetCustomAttribute<DescriptionAttribute>()?.Description ?? name;
+            return field?.GetCustomAttribute<DescriptionAttribute>()?.Description
+                ?? value.GetType().GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => f.GetValue(null).Equals(value)) // the spelling that carries it, of the value's several
+                    .Select(f => f.GetCustomAttribute<DescriptionAttribute>()?.Description).FirstOrDefault(d => d != null) ?? name;
         }
 
         /// <summary>The value whose description (or name) is the given text.</summary>

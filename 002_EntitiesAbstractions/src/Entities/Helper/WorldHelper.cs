@@ -10,8 +10,8 @@ namespace Entities.Helper {
             if (actorEntity?.world is not World world || actorEntity.GetComponentInChildren<NewtonComponent>() is not { } actor) return false;
             if (world.activeClip != null && world.activeClip.IsEntityWithGuidInClip(actorEntity.guid, out var clip) && clip is ActorClip recorded)
                 actorClip = recorded;
-            else if (actor.GetPairedDevices().Count > 0)
-                actorClip = world.CreateLiveClip(actor);
+            else
+                actorClip = world.CreateLiveClip(actor); // an actor with no device paired has its live clip too, resting
             return actorClip != null;
         }
     }

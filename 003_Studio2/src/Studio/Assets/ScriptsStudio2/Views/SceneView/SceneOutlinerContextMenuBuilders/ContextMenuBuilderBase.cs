@@ -35,7 +35,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.SceneOutlinerContextMenuBuilder
             var contextMenuActorStates = new EventList<IContextMenuItem>();
             if (actorAnimatableComponent != null)
             {
-                foreach (MeshVisibilityState state in Enum.GetValues(typeof(MeshVisibilityState)))
+                foreach (MeshVisibilityState state in System.Linq.Enumerable.Distinct(Enum.GetValues<MeshVisibilityState>()))
                 {
                     if (state == MeshVisibilityState.DontOverride)
                     {
@@ -56,7 +56,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.SceneOutlinerContextMenuBuilder
                 }
             }
 
-            foreach (EntityVisibilityState state in Enum.GetValues(typeof(EntityVisibilityState)))
+            foreach (EntityVisibilityState state in System.Linq.Enumerable.Distinct(Enum.GetValues<EntityVisibilityState>()))
             {
                 if (actorAnimatableComponent != null)
                 {
