@@ -145,6 +145,12 @@ namespace StudioRuntimes.Managers
                 if (input is CoilProComponent)
                     entity.AddComponent<AnimatableComponent>(); // the outliner's Coil Pro row finds its live action and visibility through it
                 input.DeviceID = device.DeviceID;
+                for (var sensor = 0; sensor < device.device.SensorCount; sensor++) // its sensors, kept with the scene for the diagnostics of its takes
+                {
+                    var sensorEntity = new Entity($"Sensor {sensor}");
+                    sensorEntity.AddComponent<MCUSensorComponent>().sensorType = (byte)sensor;
+                    entity.AddChild(sensorEntity);
+                }
                 scene.world.AddEntityAsRoot(entity);
             }
             input.IsLive = true;
