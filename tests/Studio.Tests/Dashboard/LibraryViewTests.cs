@@ -163,6 +163,8 @@ namespace Studio.Tests.Dashboard
             Assert.Equal(("Salsa", "2.00s", "30", "Free", "Dance"), (fullscreen.Title, fullscreen.Duration, fullscreen.FPS, fullscreen.AssetCost,
                 fullscreen.GetComponentInChildren<Studio2.Scripts.UI.Tags.GenericTagEntry>().value));
             await Until(() => !fullscreen.IsLoading);
+            int Downloads() => JObject.FromObject(StudioRuntimeUnity.playerPrefs.studioRatingOptions).Value<int>("_trackedActionsPerformed");
+            int before = Downloads();
             Press(UnityEngine.InputSystem.Key.Space); // play / stop
             Assert.True(fullscreen.IsAnimationPlaying);
             Press(UnityEngine.InputSystem.Key.Space);
@@ -173,7 +175,7 @@ namespace Studio.Tests.Dashboard
             fullscreen.GoBack();
             Scene.Click(HomeTile("Tango"));
             fullscreen.DownloadAssetFbx(); // not owned: the store gives no file
-            await Until(() => !fullscreen.IsActionInProgress);
+            await Until(() => Downloads() == before + 2); // each download counts towards the rating survey, done or not
             Assert.Equal(("$2.00", false), (fullscreen.AssetCost, fullscreen.IsFileDownloaded));
         }
     
