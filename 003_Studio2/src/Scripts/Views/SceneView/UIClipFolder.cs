@@ -9,7 +9,7 @@ using UnityEngine;
 
 namespace Assets.Studio2.Scripts.Views.SceneView
 {
-    public class UIClipFolder : BaseSceneOutlinerItem, ISceneOutlinerFolder
+    public class UIClipFolder : BaseSceneOutlinerItem, ISceneOutlinerFolder, IHasMetadata
     {
         public override Sprite Icon => StudioIconManager.Config.folderIcons[HasClipsInFolder];
         // We use ISceneOutlinerItem here so we can group both Clips and Folders in this list
@@ -52,6 +52,8 @@ namespace Assets.Studio2.Scripts.Views.SceneView
             var additionalInfo = $"\nClips in folder: <b>{FolderItems.Count}</b>";
             return $"{baseValues}{additionalInfo}";
         }
+
+        public void UpdateMetadata(SceneItemMetadata metadata) => UpdateModifiableMetadata(metadata);
 
         public void UpdateModifiableMetadata(SceneItemMetadata metadata)
         {
