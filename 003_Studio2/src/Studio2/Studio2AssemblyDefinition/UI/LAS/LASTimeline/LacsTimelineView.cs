@@ -373,6 +373,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline
             headerPlayheadManager.UpdateTime(currentTime);
             _currentTime = currentTime;
             NormalizedTimeWithStartOffset = math.remap(_viewStartTime, _viewEndTime, 0, 1, currentTime.GetSeconds());
+            headerPlayheadManager.SetNormalizedTime(NormalizedTimeWithStartOffset);
             RaiseOnValueChanged();
         }
         

@@ -54,5 +54,8 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline
         {
             playHead.UpdateTime(currentTime);
         }
+
+        /// <summary>Puts the playhead at the player's time, as a fraction of the shown time.</summary>
+        public void SetNormalizedTime(float normalizedTime) => playHead.SetSliderValue(normalizedTime);
     }
 }
