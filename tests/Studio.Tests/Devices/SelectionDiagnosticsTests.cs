@@ -89,6 +89,21 @@ namespace Studio.Tests.Devices
         }
 
         [Fact]
+        public async Task The_selected_actors_suit_diagram_switches_its_boost_mode_but_not_while_recording()
+        {
+            var (_, suit) = await PairedSelectedActor();
+            Assert.True(body.HasDeviceBoostMode && body.IsBoostModeToggleable);
+            Assert.Equal("100 fps", body.DeviceFpsCount);
+            body.ToggleBoostMode();
+            Assert.True(await Until(() => suit.BoostMode));
+            Assert.Equal("200 fps", body.DeviceFpsCount);
+
+            StudioUIManager.uiContextManager.SetIsRecording(true);
+            try { Assert.False(body.IsBoostModeToggleable); }
+            finally { StudioUIManager.uiContextManager.SetIsRecording(false); }
+        }
+
+        [Fact]
         public async Task Clicking_a_take_shows_the_sensors_of_the_suit_it_was_recorded_with_as_the_playhead_finds_them()
         {
             await Start(openScene: true);
