@@ -50,5 +50,17 @@ namespace Studio.Tests.Devices
             Assert.Equal((255, 255), (firstSuit.RingLed.g, secondSuit.RingLed.g));
             Assert.False(Jalvorix.Smartsuit.Studio.FloatingPanel.Get<Studio2.Scripts.UI.MessageBox.ErrorPopupPanel>(Jalvorix.Smartsuit.Studio.FloatingPanelIdentity.MESSAGE_BOX).IsVisible); // the bare actor is left out, not refused
         }
+
+        [Fact]
+        public async Task Escape_during_the_countdown_cancels_the_calibration()
+        {
+            var (_, suit) = await PairedSelectedActor();
+            var paired = suit.RingLed;
+            ((StudioScene)ActiveScene).RaiseCalibrateCommand(new CommandAPICalibrationInput { countdownDelay = 3 });
+            Assert.True(await Until(() => overlay.IsVisible));
+            Press(UnityEngine.InputSystem.Key.Escape);
+            Assert.True(await Until(() => !overlay.IsVisible && !Runtime.isCalibrating));
+            Assert.Equal(paired, suit.RingLed);
+        }
     }
 }
