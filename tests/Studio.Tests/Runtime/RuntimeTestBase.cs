@@ -53,6 +53,17 @@ namespace Studio.Tests.Runtime
             return (runtime, email);
         }
 
+        /// <summary>A new scene of a new project, opened (and active) in a signed-in runtime.</summary>
+        protected async Task<(StudioRuntime runtime, IStudioScene scene)> OpenNewScene()
+        {
+            var (runtime, _) = await SignedInRuntime();
+            var project = await runtime.dashboardAPI.CreateProject(runtime.teamAPI.selectedTeamId, "P");
+            var rmpScene = await runtime.dashboardAPI.CreateScene(runtime.teamAPI.selectedTeamId, project.project_id, "S");
+            var scene = await runtime.OpenScene(rmpScene.team_id, project.project_id, rmpScene.scene_id, null, true, true);
+            Assert.Same(scene, runtime.sceneManager.GetActiveIStudioScene());
+            return (runtime, scene);
+        }
+
         public override void Dispose()
         {
             // The errors of the test's run: work that the disposal below cuts short (a dashboard still loading) fails by design.

@@ -28,16 +28,6 @@ namespace Studio.Tests.Runtime
     {
         private static readonly HttpClient Http = new HttpClient();
 
-        private async Task<(StudioRuntimes.StudioRuntime runtime, IStudioScene scene)> OpenNewScene()
-        {
-            var (runtime, _) = await SignedInRuntime();
-            var project = await runtime.dashboardAPI.CreateProject(runtime.teamAPI.selectedTeamId, "P");
-            var rmpScene = await runtime.dashboardAPI.CreateScene(runtime.teamAPI.selectedTeamId, project.project_id, "S");
-            var scene = await runtime.OpenScene(rmpScene.team_id, project.project_id, rmpScene.scene_id, null, true, true);
-            Assert.Same(scene, runtime.sceneManager.GetActiveIStudioScene());
-            return (runtime, scene);
-        }
-
         [Fact]
         public async Task Actor_paired_to_a_suit_records_a_take_that_exports_when_the_plan_allows()
         {

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Runtime.Serialization;
 using Entities.Abstractions.Generics;
 using Entities.Animation.Layers;
 using Entities.Helper;
@@ -22,9 +23,15 @@ namespace Entities.Animation {
 
         public void AddLayer(BaseLayer layer) {
             _layers.Add(layer);
-            layer.onChangeRequested += (s, range) => RaiseChangeRequested(range);
+            Listen(layer);
             RaiseChangeRequested(layer.range);
         }
+
+        private void Listen(BaseLayer layer) => layer.onChangeRequested += (s, range) => RaiseChangeRequested(range);
+
+        /// <summary>A clip read from a world file: its layers' changes are its changes, as for the layers added to it.</summary>
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context) => _layers.ForEach(Listen);
 
         public TimeLong GetLayersMinTime() => _layers.Count == 0 ? TimeLong.zero : new TimeLong(_layers.Min(l => l.range.start.ticks));
 

@@ -74,6 +74,14 @@ namespace Entities.Persistence {
             clipPlayers.Add(clip);
         }
 
+        /// <summary>Run once the world was read or took takes made elsewhere: its components, then the animatables its takes'
+        /// actions play on, find what they refer to by id in this world.</summary>
+        public override void OnDeserialize() {
+            base.OnDeserialize();
+            foreach (var target in clipPlayers.SelectMany(p => p.GetClips()).SelectMany(c => c.GetLayers()).SelectMany(l => l.action?.animatables ?? new()))
+                target.target.Resolve(this);
+        }
+
         public IClipPlayer GetClipPlayerByID(Guid guid) => clipPlayers.FirstOrDefault(c => c.guid == guid);
 
         public IClipPlayer activeClip { get; private set; }

@@ -115,7 +115,7 @@ namespace Entities.Persistence {
         }
 
         /// <summary>Run once the world was read: components that keep references by id resolve them here.</summary>
-        public void OnDeserialize() {
+        public virtual void OnDeserialize() {
             foreach (var component in Entities.SelectMany(e => e.components).OfType<IDeserializationCallback>().ToList())
                 component.OnDeserialization(this);
         }

@@ -3,14 +3,19 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
+using Entities.Animation.ClipPlayer;
 using Entities.Components;
+using Entities.Helper;
+using Entities.Persistence.IWorld;
+using EntityTypes;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 
 namespace Entities.Persistence.Serializer {
     /// <summary>Writes a world to JSON and reads it back: every entity (parents before children) with its
-    /// components, each component as its fields under its type name.</summary>
+    /// components, each component as its fields under its type name; then the world's takes, as their fields.</summary>
     public static class WorldSerializer {
         private static readonly JsonSerializerSettings s_settings = new() {
             TypeNameHandling = TypeNameHandling.Auto,
@@ -21,6 +26,7 @@ namespace Entities.Persistence.Serializer {
         private class WorldData {
             public string name;
             public List<EntityData> entities = new();
+            public List<IClipPlayer> takes = new();
         }
 
         private class EntityData {
@@ -31,7 +37,7 @@ namespace Entities.Persistence.Serializer {
         }
 
         public static string Serialize(WorldBase world) {
-            var data = new WorldData { name = world.Name };
+            var data = new WorldData { name = world.Name, takes = (world as World)?.clipPlayers.ToList() ?? new() };
             foreach (var entity in world.Entities)
                 data.entities.Add(new EntityData {
                     guid = entity.guid, name = entity.name, parent = entity.parent?.guid, components = entity.components.ToList()
@@ -55,6 +61,8 @@ namespace Entities.Persistence.Serializer {
                 else
                     world.AddEntityAsRoot(entity);
             }
+            foreach (var take in data.takes ?? new List<IClipPlayer>())
+                world.AddClipPlayer(take);
             world.OnDeserialize();
             return world;
         }
@@ -88,22 +96,35 @@ namespace Entities.Persistence.Serializer {
 
         public static World LoadFromFileWorld(string path) => Deserialize(File.ReadAllText(path));
 
-        /// <summary>Components are saved as their fields (public or not, of the whole class chain), never their
-        /// events nor their entity, as Unity saves serialized fields.</summary>
+        /// <summary>Components and takes (the animation model and its times) are saved as their fields (public or not, of
+        /// the whole class chain), never their events nor their links to the world, its entities and components (a take
+        /// keeps those by id, found again in <see cref="World.OnDeserialize"/>), as Unity saves serialized fields. A take's
+        /// object is made without its constructor: its saved fields are all it holds.</summary>
         private class ComponentFieldsResolver : DefaultContractResolver {
+            private static bool IsSavedAsFields(Type type) => typeof(EntityComponent).IsAssignableFrom(type) ||
+                type.Namespace?.StartsWith("Entities.Animation") == true || type == typeof(TimeLong) || type == typeof(TimeRangeLong);
+
+            protected override JsonObjectContract CreateObjectContract(Type objectType) {
+                var contract = base.CreateObjectContract(objectType);
+                if (IsSavedAsFields(objectType) && contract.DefaultCreator == null)
+                    contract.DefaultCreator = () => RuntimeHelpers.GetUninitializedObject(objectType);
+                return contract;
+            }
+
             protected override List<MemberInfo> GetSerializableMembers(Type objectType) {
-                if (!typeof(EntityComponent).IsAssignableFrom(objectType))
+                if (!IsSavedAsFields(objectType))
                     return base.GetSerializableMembers(objectType);
                 var members = new List<MemberInfo>();
-                for (var t = objectType; t != typeof(object); t = t.BaseType)
+                for (var t = objectType; t != null && t != typeof(object); t = t.BaseType)
                     members.AddRange(t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                        .Where(f => !typeof(Delegate).IsAssignableFrom(f.FieldType) && f.FieldType != typeof(Entity) && !f.IsNotSerialized));
+                        .Where(f => !typeof(Delegate).IsAssignableFrom(f.FieldType) && f.FieldType != typeof(Entity) && !f.IsNotSerialized
+                                    && !typeof(EntityComponent).IsAssignableFrom(f.FieldType) && !typeof(IWorldOfEntities).IsAssignableFrom(f.FieldType)));
                 return members;
             }
 
             protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization) {
                 var property = base.CreateProperty(member, memberSerialization);
-                if (member is FieldInfo field && typeof(EntityComponent).IsAssignableFrom(field.DeclaringType)) {
+                if (member is FieldInfo field && IsSavedAsFields(field.DeclaringType)) {
                     property.Readable = true;
                     property.Writable = true;
                     property.PropertyName = field.Name.Replace("<", "").Replace(">k__BackingField", "");
