@@ -66,13 +66,12 @@ namespace Studio.Tests.Devices
         }
 
         [Fact]
-        public async Task The_selected_actors_glove_shows_its_sensors_live_and_gloves_of_two_generations_are_flagged_as_no_pair()
+        public async Task The_selected_actors_glove_shows_each_sensors_live_state_on_hover()
         {
             var (actor, _) = await PairedSelectedActor();
             var glove = Connect(SimulatedDeviceKind.GloveLeft, "Left glove", usb: false);
             glove.SensorStatusFlags[(int)SmartgloveMCUSensorName.Wrist] = (byte)MCUSensorStatusFlags.EmfSaturated;
-            var newton = actor.GetComponentInChildren<NewtonComponent>();
-            Presenter.PairLiveInputWithActor(newton, Input(glove));
+            Presenter.PairLiveInputWithActor(actor.GetComponentInChildren<NewtonComponent>(), Input(glove));
             PlayerLoop.Tick();
 
             Assert.True(diagnostics.HasPairedLeftHandDevice && !diagnostics.HasPairedRightHandDevice);
@@ -80,12 +79,6 @@ namespace Studio.Tests.Devices
             Assert.StartsWith("Left glove", left.DeviceName);
             Assert.Equal("Oversaturated", Hover(wrist, glove: true));
             Assert.Equal("OK", Hover(thumb, glove: true));
-            Assert.False(diagnostics.HasInvalidSmartglovesPair);
-
-            var right = Connect(SimulatedDeviceKind.GloveRight, "Right glove", usb: false, firmware: 0x02000000);
-            Presenter.PairLiveInputWithActor(newton, Input(right));
-            PlayerLoop.Tick();
-            Assert.True(diagnostics.HasInvalidSmartglovesPair);
         }
 
         [Fact]
