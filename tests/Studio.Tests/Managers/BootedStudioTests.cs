@@ -66,7 +66,12 @@ namespace Studio.Tests.Managers
 
         /// <summary>Runs frames a while, for the runtime's work started by a sign-in or team change (the dashboard, the device access) to end
         /// before the test does (xunit waits for the async handlers it started).</summary>
-        internal void Settle() => boot.RunUntil(() => false, TimeSpan.FromSeconds(1));
+        internal void Settle()
+        {
+            var context = System.Threading.SynchronizationContext.Current; // xunit's, counting the async handlers started under it
+            var pending = context?.GetType().GetField("operationCount", BindingFlags.NonPublic | BindingFlags.Instance);
+            boot.RunUntil(() => pending != null && (int)pending.GetValue(context) == 0, TimeSpan.FromSeconds(pending == null ? 1 : 20));
+        }
 
         internal const string PASSWORD = "Passw0rdOne";
 

@@ -99,6 +99,7 @@ namespace Studio.Tests.Managers
 
             StudioRuntimeUnity.loginAPI.SignOut();
             Assert.True(booted.boot.RunUntil(() => StudioUIManager.config.loggedInUser.Value == null, TimeSpan.FromSeconds(10)));
+            booted.Settle();
         }
     }
 }

@@ -31,6 +31,7 @@ namespace Studio.Tests.Managers
             Assert.True(booted.boot.RunUntil(() => Tracked("undo"), TimeSpan.FromSeconds(15))); // the stored events are posted every 5 s
             Assert.False(Tracked("close-popup"));
             StudioRuntimeUnity.shortcutsManager.UnsubscribeFrom(undo);
+            booted.Settle();
         }
     }
 }
