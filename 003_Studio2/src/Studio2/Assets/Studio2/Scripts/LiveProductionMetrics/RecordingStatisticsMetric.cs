@@ -276,7 +276,7 @@ namespace Studio2.Scripts.LiveProductionMetrics
             {
                 if (isStarted)
                 {
-                    timer.DisposeAsync();
+                    timer.DisposeAsync().AsTask().Wait(); // a tick in flight reads the profiler, let go of below
                     timer = null;
                     StudioRuntimeUnity.jalvorixProfiler.Unsubscribe(fpsProfiler);
                     fpsProfiler = null;
