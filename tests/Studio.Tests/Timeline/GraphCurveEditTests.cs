@@ -23,6 +23,7 @@ namespace Studio.Tests.Timeline
         (GraphElementsManager graphs, GameObject assets) GraphOf(FloatCurve curve)
         {
             View.Create<UIScaler>().scaleFactor.Value = 1f;
+            StudioUIManager.config.isGraphKeysVisible.Value = true; // keys shown
             var assets = new GameObject("assets");
             assets.SetActive(false);
             var key = new GameObject("key", typeof(RectTransform));

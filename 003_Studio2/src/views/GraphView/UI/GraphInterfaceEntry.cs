@@ -90,6 +90,7 @@ namespace Studio2.Scripts.Views.GraphView.UI
             {
                 areGraphKeysVisible.onValueChanged -= GlobalKeysVisible_onValueChanged;
             }
+            if (value?.curve is FloatCurve curve) curve.onChangeRequested -= Curve_onChangeRequested;
 
             // If the prefab didn't set references up yet, we just return (prevents null ref exceptions)
             if (graphKeysManager is null)
@@ -134,9 +135,11 @@ namespace Studio2.Scripts.Views.GraphView.UI
             graphKeysManager.onKeyEndedDragging += GraphKeysManager_onKeyEndedDragging;
             graphKeysManager.onKeyDragging += GraphKeysManager_onKeyDragging;
             graphKeysManager.SetDataSource(Keys);
+            if (value.curve is FloatCurve curve) curve.onChangeRequested += Curve_onChangeRequested;
 
             // Do any first-time start updates
             graphCurvesDrawer.SetGraphVisibility(value.visible);
+            ChangeKeyVisibility(value.visible, areGraphKeysVisible.Value);
 
             // Create keys for anything we find
             InitializeKeys();
@@ -375,6 +378,14 @@ namespace Studio2.Scripts.Views.GraphView.UI
             }
 
             RaiseOnValueChanged();
+        }
+
+        /// <summary>A key added to or taken from the curve (a double-click, an undo) gets or loses its point.</summary>
+        private void Curve_onChangeRequested(object sender, TimeLong time)
+        {
+            if (value.curve.keyCount == Keys.Count) return;
+            Keys.Clear();
+            InitializeKeys();
         }
 
         private void GraphKeysManager_onKeyAddedToSelectedList(object sender, GraphKey e)
