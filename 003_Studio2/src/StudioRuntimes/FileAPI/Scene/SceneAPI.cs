@@ -11,7 +11,7 @@ namespace StudioRuntimes.FileAPI.Scene
     public class SceneAPI : IDisposable
     {
         private readonly TeamApi _teamApi;
-        private readonly HashSet<AssetId> _localChanges = new HashSet<AssetId>();
+        private readonly Dictionary<AssetId, int> _localChanges = new Dictionary<AssetId, int>(); // each write echoes once
 
         public event EventHandler RemoteChangesDetected;
         /// <summary>The asset another user changed.</summary>
@@ -33,7 +33,7 @@ namespace StudioRuntimes.FileAPI.Scene
         public void MarkLocalChange(AssetId assetId)
         {
             lock (_localChanges)
-                _localChanges.Add(assetId);
+                _localChanges[assetId] = _localChanges.GetValueOrDefault(assetId) + 1;
         }
 
         /// <summary>Listens to the scene's asset events; an event for an asset this program did not write raises
@@ -43,7 +43,13 @@ namespace StudioRuntimes.FileAPI.Scene
             {
                 bool local;
                 lock (_localChanges)
-                    local = _localChanges.Remove(asset.asset_id);
+                {
+                    local = _localChanges.TryGetValue(asset.asset_id, out int writes);
+                    if (writes > 1)
+                        _localChanges[asset.asset_id] = writes - 1;
+                    else
+                        _localChanges.Remove(asset.asset_id);
+                }
                 if (local)
                     return;
                 onRemoteAssetChanged?.Invoke(this, asset);
