@@ -40,9 +40,13 @@ namespace Example
             Backend = new AppSyncStandIn();
             UpdateServer = new UpdateServerStandIn();
             string streamingAssets = Path.Combine(runFolder, "StreamingAssets");
-            Directory.CreateDirectory(streamingAssets);
-            foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "StreamingAssets")))
-                File.Copy(file, Path.Combine(streamingAssets, Path.GetFileName(file)), true);
+            foreach (string folder in new[] { "StreamingAssets", "Resources" })
+            foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, folder), "*", SearchOption.AllDirectories))
+            {
+                string copy = Path.Combine(runFolder, Path.GetRelativePath(AppContext.BaseDirectory, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy, true);
+            }
             JObject localSettings = JObject.Parse(Backend.SettingsJson);
             localSettings["DebugSettings"] = new JObject { ["Environment"] = "LocalHost" };
             localSettings["StudioUpdater"] = new JObject { ["Url"] = UpdateServer.BaseUrl };
