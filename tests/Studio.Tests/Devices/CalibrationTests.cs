@@ -12,6 +12,8 @@ using Studio2.Scripts.Utilities;
 using Studio2.Scripts.Views.SceneView.UI.SceneHeader;
 using Stubs.DeviceService;
 using Xunit;
+using EntityTypes.CommandApiTypes;
+using StudioRuntimes.Managers;
 
 namespace Studio.Tests.Devices
 {
@@ -99,6 +101,39 @@ namespace Studio.Tests.Devices
             try { header.ToggleCameraFollow(); }
             finally { StudioUIManager.uiContextManager.SetIsInCalibrationMode(false); }
             Assert.False(header.IsCameraFollowActive);
+        }
+
+        [Fact]
+        public async Task The_command_api_calibrates_every_actor_with_a_suit_after_its_countdown_and_leaves_an_actor_without_one()
+        {
+            var (_, firstSuit) = await PairedSelectedActor();
+            var second = await ActiveScene.CreateDefaultAsset(RmpAssetType.Person);
+            var secondSuit = Connect(SimulatedDeviceKind.Suit, "Suit 2", usb: false);
+            Runtime.InputPairingManager.PairLiveInputWithActor(ActiveScene, second.GetComponentInChildren<NewtonComponent>(),
+                System.Linq.Enumerable.Single(ActiveScene.world.GetComponents<Entities.Components.LiveInput.BodyCaptureComponent>(), c => c.DeviceID == secondSuit.DeviceId), true);
+            await ActiveScene.CreateDefaultAsset(RmpAssetType.Person); // no device
+            UnityEngine.PlayerLoop.Tick();
+
+            ((StudioScene)ActiveScene).RaiseCalibrateCommand(new CommandAPICalibrationInput { countdownDelay = 1 });
+            Assert.True(await Until(() => overlay.IsVisible));
+            Assert.Equal("1", overlay.CountdownText);
+            Assert.Equal("Calibrating all Actors", overlay.SuperText);
+            Assert.True(await Until(() => !overlay.IsVisible && !Runtime.isCalibrating));
+
+            Assert.Equal((255, 255), (firstSuit.RingLed.g, secondSuit.RingLed.g));
+            Assert.False(Jalvorix.Smartsuit.Studio.FloatingPanel.Get<Studio2.Scripts.UI.MessageBox.ErrorPopupPanel>(Jalvorix.Smartsuit.Studio.FloatingPanelIdentity.MESSAGE_BOX).IsVisible); // the bare actor is left out, not refused
+        }
+
+        [Fact]
+        public async Task Escape_during_the_countdown_cancels_the_calibration()
+        {
+            var (_, suit) = await PairedSelectedActor();
+            var paired = suit.RingLed;
+            ((StudioScene)ActiveScene).RaiseCalibrateCommand(new CommandAPICalibrationInput { countdownDelay = 3 });
+            Assert.True(await Until(() => overlay.IsVisible));
+            Press(UnityEngine.InputSystem.Key.Escape);
+            Assert.True(await Until(() => !overlay.IsVisible && !Runtime.isCalibrating));
+            Assert.Equal(paired, suit.RingLed);
         }
     }
 }
