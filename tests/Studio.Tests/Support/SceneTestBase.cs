@@ -1,8 +1,10 @@
 using System.Threading.Tasks;
+using Assets.Studio2.Scripts.UI.Dropdowns.GenericDropdown;
 using Assets.Studio2.Scripts.Views.Entities3DView;
 using Assets.Studio2.Scripts.Views.SceneView;
 using Studio.Tests.Dashboard;
 using StudioRuntimes;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Studio.Tests.Support
@@ -14,6 +16,16 @@ namespace Studio.Tests.Support
     {
         protected ScenePresenter Presenter;
         protected IStudioScene ActiveScene;
+
+        /// <summary>The generic dropdown panel as the Studio canvas holds it: a scrolled list of selection entries.</summary>
+        protected GenericDropdownPanel DropdownPanel() => View.Create<GenericDropdownPanel>(p =>
+        {
+            p.gameObject.AddComponent<LayoutElement>();
+            p.gameObject.AddComponent<ScrollRect>();
+            var entries = p.GetComponentInChildren<GenericDropdownManager>(true);
+            entries.gameObject.AddComponent<VerticalLayoutGroup>();
+            Scene.Set(entries, "prefabSource", View.Create<DropdownSelectionEntry>(e => e.transform.SetParent(entries.transform.parent)).gameObject);
+        });
 
         /// <param name="beforeOpen">Builds what the scene holds before a scene opens (views listening for it).</param>
         protected async Task OpenScene(System.Action beforeOpen = null)

@@ -26,14 +26,7 @@ namespace Studio.Tests.Timeline
             LacsTimelineView timeline = null;
             await RecordTake(() =>
             {
-                dropdown = View.Create<GenericDropdownPanel>(p =>
-                {
-                    p.gameObject.AddComponent<LayoutElement>();
-                    p.gameObject.AddComponent<ScrollRect>();
-                    var entries = p.GetComponentInChildren<GenericDropdownManager>(true);
-                    entries.gameObject.AddComponent<VerticalLayoutGroup>();
-                    Scene.Set(entries, "prefabSource", View.Create<DropdownSelectionEntry>(e => e.transform.SetParent(entries.transform.parent)).gameObject);
-                });
+                dropdown = DropdownPanel();
                 timeline = Timeline();
                 var field = Scene.Get<GenericDropdownField>(timeline, "_clipSelectionDropdown");
                 field.hookRequest = field.gameObject.AddComponent<FloatingPanelHookOnRequest>();

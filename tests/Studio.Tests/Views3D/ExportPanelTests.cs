@@ -26,14 +26,7 @@ namespace Studio.Tests.Views3D
         protected override void BeforeSceneOpens()
         {
             base.BeforeSceneOpens();
-            dropdown = View.Create<GenericDropdownPanel>(p =>
-            {
-                p.gameObject.AddComponent<LayoutElement>();
-                p.gameObject.AddComponent<ScrollRect>();
-                var entries = p.GetComponentInChildren<GenericDropdownManager>(true);
-                entries.gameObject.AddComponent<VerticalLayoutGroup>();
-                Scene.Set(entries, "prefabSource", View.Create<DropdownSelectionEntry>(e => e.transform.SetParent(entries.transform.parent)).gameObject);
-            });
+            dropdown = DropdownPanel();
             formats = View.Create<GenericDropdownField>(f =>
             {
                 f.hookRequest = f.gameObject.AddComponent<FloatingPanelHookOnRequest>();
