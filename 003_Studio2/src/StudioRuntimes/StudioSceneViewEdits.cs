@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Numerics;
 using Entities;
 using Entities.Animation;
@@ -37,7 +38,7 @@ namespace StudioRuntimes
         /// <summary>The outliner shows a take of one clip under the take's name: the take is renamed with its clip, in the same undoable change.</summary>
         public static void RenameClip(this IStudioScene scene, BaseClip clip, string name)
         {
-            ClipGroup take = System.Linq.Enumerable.FirstOrDefault(System.Linq.Enumerable.OfType<ClipGroup>(scene.world.clipPlayers), t => t.clipType == ClipType.Default && t.GetClips().Contains(clip as AnimationClip));
+            ClipGroup take = scene.world.clipPlayers.OfType<ClipGroup>().FirstOrDefault(t => t.clipType == ClipType.Default && t.GetClips().Contains(clip as AnimationClip));
             Set(scene, () => (clip.name, take?.name), v => { clip.name = v.Item1; if (take != null) take.name = v.Item2; }, (name, name));
         }
 
