@@ -2,8 +2,9 @@
 // [0xDC, version 1, header size 8, payload type, uint32 LE length] then UTF-8 JSON). The real server is not
 // in the first commit. This one listens on loopback only and answers from each command's arguments:
 //   Echo                       OK, with Data = the arguments
-//   Subscribe / DeviceSubscribe OK, and the connection receives the publishers' topics from then on
-//   Publish                    OK, and {Publisher, Topic, EventData} goes as an event (type 4) to each subscriber
+//   Subscribe / DeviceSubscribe OK, and the connection receives the publishers' topics (of that device) from then on
+//   Publish                    OK, and {Publisher, Topic, EventData} goes unchanged as an event (type 4) to each
+//                              subscriber of the topic, or of the topic for the device named by EventData.DeviceId
 //   anything else              an error reply (type 3) with Code "UnknownCommand"
 using System;
 using System.Collections.Concurrent;
@@ -80,18 +81,14 @@ namespace Stubs.CommandServer
                 case "DeviceSubscribe":
                     foreach (var publisher in arguments["Publishers"] ?? new JArray())
                     foreach (var topic in publisher["Topics"])
-                        connection.Topics[$"{publisher["Publisher"]}:{topic}"] = (string)arguments["DeviceId"];
+                        connection.Topics[arguments["DeviceId"] == null ? $"{publisher["Publisher"]}:{topic}" : $"{publisher["Publisher"]}:{topic}:{arguments["DeviceId"]}"] = 0;
                     break;
                 case "Publish":
                     var topicKey = $"{arguments["Publisher"]}:{arguments["Topic"]}";
                     var evt = new JObject { ["Publisher"] = arguments["Publisher"], ["Topic"] = arguments["Topic"], ["EventData"] = arguments["EventData"] ?? new JObject() };
-                    foreach (var subscriber in _connections.Keys.Where(c => c.Topics.ContainsKey(topicKey)).ToList())
-                    {
-                        var deviceId = subscriber.Topics[topicKey];
-                        var data = (JObject)evt.DeepClone();
-                        if (deviceId != null) data["EventData"]["DeviceId"] = deviceId;
-                        await subscriber.Send(4, data);
-                    }
+                    var deviceKey = $"{topicKey}:{(evt["EventData"] as JObject)?["DeviceId"]}";
+                    foreach (var subscriber in _connections.Keys.Where(c => c.Topics.ContainsKey(topicKey) || c.Topics.ContainsKey(deviceKey)).ToList())
+                        await subscriber.Send(4, evt);
                     break;
                 default:
                     reply["Status"] = "Error";
@@ -113,7 +110,7 @@ namespace Stubs.CommandServer
             private readonly SemaphoreSlim _writeLock = new SemaphoreSlim(1, 1);
             public TcpClient Client { get; }
             public NetworkStream Stream { get; }
-            public ConcurrentDictionary<string, string> Topics { get; } = new ConcurrentDictionary<string, string>();
+            public ConcurrentDictionary<string, byte> Topics { get; } = new ConcurrentDictionary<string, byte>();
 
             public Connection(TcpClient client)
             {

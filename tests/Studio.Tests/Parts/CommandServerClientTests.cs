@@ -33,20 +33,29 @@ namespace Studio.Tests.Parts
             using var server = new CommandServerStandIn();
             using var client = new CommandServerClient(Logger.GetLogger(), server.EndPoint);
             var topicEvent = new TaskCompletionSource<JObject>();
-            var deviceEvent = new TaskCompletionSource<JObject>();
+            var deviceEvents = new Dictionary<long, List<JObject>> { [42] = new List<JObject>(), [43] = new List<JObject>() };
+            var bothDevices = new TaskCompletionSource();
             var topicEvents = 0;
 
             var battery = await client.Subscribe<JObject>("Suit", new[] { "Battery" }, e => { topicEvents++; topicEvent.TrySetResult(e); return Task.CompletedTask; });
-            await client.DeviceSubscribe<JObject>(7, "Glove", new[] { "Pose" }, e => { deviceEvent.TrySetResult(e); return Task.CompletedTask; });
+            foreach (var id in deviceEvents.Keys)
+                await client.DeviceSubscribe<JObject>(id, "Glove", new[] { "Fingers" }, e =>
+                {
+                    lock (deviceEvents) { deviceEvents[id].Add(e); if (deviceEvents[43].Count > 0) bothDevices.TrySetResult(); }
+                    return Task.CompletedTask;
+                });
             await client.SendCommand(Publish("Suit", "Battery", new JObject { ["Level"] = 80 }));
             Assert.Equal(80, (int)(await topicEvent.Task.WaitAsync(TimeSpan.FromSeconds(10)))["EventData"]["Level"]);
 
-            // Once disposed, the topic's events are dropped; the device event after it shows they were read.
+            // Once disposed, the topic's events are dropped; the device events after it show they were read.
             battery.Dispose();
             await client.SendCommand(Publish("Suit", "Battery", new JObject { ["Level"] = 70 }));
-            await client.SendCommand(Publish("Glove", "Pose", new JObject()));
-            Assert.Equal("7", (string)(await deviceEvent.Task.WaitAsync(TimeSpan.FromSeconds(10)))["EventData"]["DeviceId"]);
+            await client.SendCommand(Publish("Glove", "Fingers", new JObject { ["DeviceId"] = 42, ["Curl"] = 30 }));
+            await client.SendCommand(Publish("Glove", "Fingers", new JObject { ["DeviceId"] = 43, ["Curl"] = 80 }));
+            await bothDevices.Task.WaitAsync(TimeSpan.FromSeconds(10));
             Assert.Equal(1, topicEvents);
+            Assert.Equal(new[] { "42:30" }, deviceEvents[42].ConvertAll(e => $"{e["EventData"]["DeviceId"]}:{e["EventData"]["Curl"]}"));
+            Assert.Equal(new[] { "43:80" }, deviceEvents[43].ConvertAll(e => $"{e["EventData"]["DeviceId"]}:{e["EventData"]["Curl"]}"));
         }
 
         private static Command Publish(string publisher, string topic, JObject data) => new Command("Publish", new[]
