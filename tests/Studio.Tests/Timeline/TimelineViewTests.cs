@@ -98,11 +98,16 @@ namespace Studio.Tests.Timeline
 
             Drag(entry.GetComponentInChildren<TimelineBarRectDragableObject>(), 100);
             Assert.Equal(0.5, layer.range.start.GetSeconds(), 2);
-            Drag(entry.GetComponentsInChildren<TimelineBarRectResizeHandlerBase>().Single(h => h.type == ResizeType.Right), -100);
+            Assert.Equal(0, layer.ToActionTime(layer.range.start).GetSeconds(), 2);
+            Drag(entry.GetComponentsInChildren<TimelineBarRectResizeHandlerBase>().Single(h => h.type == ResizeType.Right), -50);
 
-            Assert.Equal(2.0, ((BaseTimeActionLayer)layer).range.end.GetSeconds(), 2);
+            Assert.Equal(2.25, ((BaseTimeActionLayer)layer).range.end.GetSeconds(), 2);
             ActiveScene.Undo();
             Assert.Equal(2.5, layer.range.end.GetSeconds(), 2);
+            ActiveScene.Undo();
+            Assert.Equal((0f, 0.5f), (layer.range.start.GetSeconds(), layer.ToActionTime(new TimeLong(0.5)).GetSeconds()));
+            ActiveScene.Redo();
+            Assert.Equal(0, layer.ToActionTime(layer.range.start).GetSeconds(), 2);
         }
     
         [Fact]

@@ -4,7 +4,8 @@ using Entities.Helper;
 using EntityTypes;
 
 namespace EntitiesUserFunctions.Commands {
-    /// <summary>Sets the range of clip time a layer plays over; the change touches both the old and the new range.</summary>
+    /// <summary>Moves the range of clip time a layer plays over, its motion with it (a time-action layer's timeOffset
+    /// shifts as its range start does); the change touches both the old and the new range.</summary>
     public class RangeChangeCommand : ICommand {
         private readonly BaseLayer _layer;
         private readonly TimeRangeLong _range;
@@ -23,6 +24,7 @@ namespace EntitiesUserFunctions.Commands {
         public void Undo() => SetRange(_previous, _range);
 
         private void SetRange(TimeRangeLong range, TimeRangeLong replaced) {
+            if (_layer is BaseTimeActionLayer timeActionLayer) timeActionLayer.timeOffset += range.start - _layer.range.start;
             _layer.range = range;
             _layer.RequestChange(new TimeRangeLong(TimeLong.Min(range.start, replaced.start), TimeLong.Max(range.end, replaced.end)));
         }
