@@ -702,6 +702,10 @@ namespace GarmeDor
                             {
                                 _session.familyName = attr.Value;
                             }
+                            else if (attr.Name == "email")
+                            {
+                                _session.email = attr.Value;
+                            }
                         }
                     }
                 });

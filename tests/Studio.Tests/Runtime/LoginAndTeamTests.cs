@@ -17,8 +17,9 @@ namespace Studio.Tests.Runtime
         [Fact]
         public async Task Sign_in_loads_team_and_dashboard_and_the_next_run_signs_in_by_refresh_token()
         {
-            var (runtime, email) = await SignedInRuntime();
-            Assert.Equal(email, runtime.loginAPI.user.email);
+            var (runtime, email) = await SignedInRuntime("Ines", "Okafor");
+            var user = runtime.loginAPI.user;
+            Assert.Equal((email, "Ines Okafor"), (user.email, user.displayName));
             var team = Assert.Single(runtime.teamAPI.rootData.teams);
             Assert.Equal(team.team_id, runtime.teamAPI.selectedTeamId);
             Assert.Equal(runtime.loginAPI.user.userId, Assert.Single(runtime.teamAPI.teamData.teamMembers).userId);
@@ -26,7 +27,7 @@ namespace Studio.Tests.Runtime
 
             var next = await NewRuntime();
             Assert.True(await next.loginAPI.SignInWithRefreshToken());
-            Assert.Equal(runtime.loginAPI.user.userId, next.loginAPI.user.userId);
+            Assert.Equal((user.userId, email, "Ines Okafor"), (next.loginAPI.user.userId, next.loginAPI.user.email, next.loginAPI.user.displayName));
 
             // Signing out forgets the token: the run after that shows the login form.
             next.loginAPI.SignOut();

@@ -39,11 +39,11 @@ namespace Studio.Tests.Runtime
         }
 
         /// <summary>A new user signed in through the runtime, with the dashboard of their team loaded.</summary>
-        protected async Task<(StudioRuntime runtime, string email)> SignedInRuntime()
+        protected async Task<(StudioRuntime runtime, string email)> SignedInRuntime(string givenName = null, string familyName = null)
         {
             var email = NewEmail();
             var auth = NewAuth();
-            await auth.SignUp(new SignUpParams { email = email, password = PASSWORD }, Ct);
+            await auth.SignUp(new SignUpParams { email = email, password = PASSWORD, givenName = givenName, familyName = familyName }, Ct);
             await auth.VerifyEmail(email, UserPoolStore.LastIssuedCode, Ct);
             var runtime = await NewRuntime();
             var loaded = new TaskCompletionSource<bool>();

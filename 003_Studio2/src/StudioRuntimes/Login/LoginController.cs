@@ -151,6 +151,7 @@ namespace StudioRuntimes.Login
                 return false;
             }
 
+            await _authentication.RefreshUserDetails(CancellationToken.None);
             UserSession session = _authentication.Session;
             _keyValueStore.SetValue(REFRESH_TOKEN_KEY, session.refreshToken);
             _keyValueStore.SetValue(USER_ID_KEY, session.userId?.Value);
