@@ -64,7 +64,7 @@ namespace StudioRuntimes
                 incidentManager = new IncidentManager(teamApiClient),
                 ConnectivityManager = connectivityManager,
                 JalvorixDeviceManager = deviceManager,
-                InputPairingManager = new InputPairingManager(commercialManager),
+                InputPairingManager = new InputPairingManager(commercialManager, deviceManager),
                 remoteApiDeviceManager = new RemoteApiDeviceManager(DeviceService.Instance),
                 ReceiversManager = new ReceiversManager(usbManager, wifiManager),
                 sceneAssetDownloader = new SceneAssetDownloader(teamApiClient, Path.Combine(dataPath, "thumbnails")),

@@ -25,7 +25,7 @@ namespace Studio.Tests.SceneView
             await OpenScene();
             var actor = await ActiveScene.CreateDefaultAsset(RmpAssetType.Person);
             Connect(SimulatedDeviceKind.Suit, "Suit A");
-            Choose(Rows<SceneOutlinerActorEntry>(SceneElementType.Actor).Single(), "Pair with live input", "Suit A");
+            Choose(Rows<SceneOutlinerActorEntry>(SceneElementType.Actor).Single(), "Pair with live input", Rows<SceneOutlinerLiveInputEntry>(SceneElementType.LiveInput).Single().displayName);
             Presenter.SelectSceneItem(actor);
 
             filters.UpdateContent();

@@ -20,8 +20,10 @@ namespace Studio.Tests.SceneView
             var suit = Connect(SimulatedDeviceKind.Suit, "Suit A");
             var row = Rows<SceneOutlinerActorEntry>(SceneElementType.Actor).Single();
             var input = Rows<SceneOutlinerLiveInputEntry>(SceneElementType.LiveInput).Single();
+            input.RequestRename("Stage");
+            await Until(() => suit.Name == "Stage");
 
-            Choose(row, "Pair with live input", "Suit A");
+            Choose(row, "Pair with live input", input.displayName);
             Assert.True(row.IsBodyPaired);
             Assert.Equal(input.displayName, row.PairedBodyName);
             var colour = actor.GetComponent<NewtonComponent>().actorProfileComponent.color;
@@ -41,7 +43,7 @@ namespace Studio.Tests.SceneView
             Connect(SimulatedDeviceKind.PhoneApp, "Phone");
             var row = Rows<SceneOutlinerActorEntry>(SceneElementType.Actor).Single();
 
-            Choose(row, "Pair with live input", "Phone");
+            Choose(row, "Pair with live input", Rows<SceneOutlinerLiveInputEntry>(SceneElementType.LiveInput).Single().displayName);
             Assert.True(paywall.IsVisible);
             Assert.Equal("You don't have access to face capture", paywall.GetTitleText(), ignoreCase: true);
             Assert.False(row.IsFacePaired);

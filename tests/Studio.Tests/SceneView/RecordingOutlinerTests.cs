@@ -24,7 +24,7 @@ namespace Studio.Tests.SceneView
 
             Connect(SimulatedDeviceKind.Suit, "Suit A");
             var row = Rows<SceneOutlinerActorEntry>(SceneElementType.Actor).Single();
-            Choose(row, "Pair with live input", "Suit A");
+            Choose(row, "Pair with live input", Rows<SceneOutlinerLiveInputEntry>(SceneElementType.LiveInput).Single().displayName);
             Assert.Equal(RecordingAllowedStates.ALLOWED, Presenter.RecordingAllowedState);
             Presenter.SetEntityVisibilityState(actor.GetComponent<AnimatableComponent>(), EntityVisibilityState.Hide);
             Assert.Equal(RecordingAllowedStates.NO_VISIBLE_PAIRED_ENTITY, Presenter.RecordingAllowedState);

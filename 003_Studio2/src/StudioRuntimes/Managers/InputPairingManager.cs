@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using DeviceLibrary;
+using DeviceLibrary.Helpers;
 using Entities.Components;
 using Entities.Components.LiveInput;
 using Entities.Persistence;
@@ -14,10 +15,12 @@ namespace StudioRuntimes.Managers
     public class InputPairingManager : IInputPairingManager
     {
         private readonly ICommercialManager _commercialManager;
+        private readonly IJalvorixDeviceManager _deviceManager;
 
-        public InputPairingManager(ICommercialManager commercialManager)
+        public InputPairingManager(ICommercialManager commercialManager, IJalvorixDeviceManager deviceManager)
         {
             _commercialManager = commercialManager;
+            _deviceManager = deviceManager;
         }
 
         public static InputDeviceTypes GetInputDeviceType(BaseLiveInputComponent input) => input switch
@@ -35,9 +38,10 @@ namespace StudioRuntimes.Managers
             var pairable = new SortedDictionary<string, BaseLiveInputComponent>();
             foreach (BaseLiveInputComponent input in Pairable(world).Where(i => GetInputDeviceType(i) == deviceType))
             {
-                string name = input.entity.name;
+                string shown = JalvorixDeviceHelper.GetDisplayName(input, _deviceManager, true);
+                string name = shown;
                 for (int n = 2; pairable.ContainsKey(name); n++)
-                    name = $"{input.entity.name} ({n})";
+                    name = $"{shown} ({n})";
                 pairable[name] = input;
             }
             return pairable;
