@@ -54,6 +54,7 @@ namespace Studio.Tests.SceneView
             SettingsManager.AddJson("{\"FeatureFlags\":{\"ShowGenericEntities\":true}}"); // the settings go at the test's end
             await OpenScene();
             await ActiveScene.CreateSceneElementEntity(new Entity("Box"), RmpAssetType.Prop);
+            Connect(Stubs.DeviceService.SimulatedDeviceKind.Suit, "Suit A"); // a device is listed under live inputs only
             Sections[SceneElementType.Clip].RaiseOnAddButtonPressed();
             await Until(() => Rows<SceneOutlinerClipFolderEntry>(SceneElementType.ClipFolder).SingleOrDefault()?.IsBeingRenamed == true);
             var folderRow = Rows<SceneOutlinerClipFolderEntry>(SceneElementType.ClipFolder).Single();

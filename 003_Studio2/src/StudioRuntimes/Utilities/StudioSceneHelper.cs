@@ -2,6 +2,7 @@ using Entities;
 using Entities.Animation;
 using Entities.Animation.Actions.LiveActions;
 using Entities.Animation.ClipPlayer;
+using Entities.Components.LiveInput;
 using Entities.Helper;
 using EntityTypes.Enums;
 
@@ -27,7 +28,7 @@ namespace StudioRuntimes.Utilities
                         case EntityType.Actor: return SceneElementType.ACTOR;
                         case EntityType.Character: return SceneElementType.CHARACTER;
                         case EntityType.CoilPro: return SceneElementType.COIL;
-                        default: return SceneElementType.ENTITY;
+                        default: return entity.root.GetComponentInChildren<BaseLiveInputComponent>() == null ? SceneElementType.ENTITY : SceneElementType.NONE; // a device's entity shows as its live input
                     }
                 default:
                     return SceneElementType.NONE;
