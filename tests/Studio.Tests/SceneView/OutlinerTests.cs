@@ -119,7 +119,8 @@ namespace Studio.Tests.SceneView
             Click(row.GetComponentInChildren<DoubleClickUIBehaviour>());
             Press(UnityEngine.InputSystem.Key.Delete);
             Assert.True(Confirmation.IsVisible);
-            Assert.Contains(actor.name, Confirmation.Description);
+            Assert.Equal("Delete actor", Confirmation.Title);
+            Assert.Contains($"delete the actor <b>{actor.name}</b>", Confirmation.Description);
             Confirmation.OnCancel();
             Assert.Contains(actor, ActiveScene.world.RootEntities);
 

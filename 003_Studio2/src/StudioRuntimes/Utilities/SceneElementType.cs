@@ -1,30 +1,32 @@
+using System.ComponentModel;
+
 namespace StudioRuntimes.Utilities
 {
     /// <summary>Kinds of scene elements in the outliner; the other spellings the code uses are the same values.</summary>
     public enum SceneElementType
     {
         NONE,
-        ACTOR,
+        [Description("actor")] ACTOR,
         Actor = ACTOR,
-        CHARACTER,
+        [Description("character")] CHARACTER,
         Character = CHARACTER,
         ImportedCharacter = CHARACTER,
-        CLIP,
+        [Description("clip")] CLIP,
         Clip = CLIP,
         ClipSimple = CLIP,
         RecordedClip = CLIP,
-        ClipFolder,
+        [Description("folder")] ClipFolder,
         CLIP_FOLDER = ClipFolder,
-        COIL,
+        [Description("Coil Pro")] COIL,
         CoilPro = COIL,
         COIL_PRO = COIL,
-        ENTITY,
+        [Description("entity")] ENTITY,
         Generic = ENTITY,
         GenericEntity = ENTITY,
-        LIVE,
+        [Description("live input")] LIVE,
         LiveInput = LIVE,
         LIVE_INPUT = LIVE,
-        GUIDED,
+        [Description("guided actor")] GUIDED,
         GUIDED_ACTOR = GUIDED,
         Action = LIVE,
     }
