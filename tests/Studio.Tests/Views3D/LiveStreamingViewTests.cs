@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading.Tasks;
 using Assets.Studio2.Scripts.UI.Dropdowns.GenericDropdown;
 using Assets.Studio2.Scripts.Views.LiveStreamingView.UI;
@@ -101,7 +102,8 @@ namespace Studio.Tests.Views3D
             using var receiver = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
             receiver.Client.ReceiveTimeout = 3000;
             var unity = Row(LiveStreamingTarget.UNITY);
-            unity.value.liveStreamingConnectionItems.Add(new LiveStreamingConnectionItem("127.0.0.1", ((IPEndPoint)receiver.Client.LocalEndPoint).Port) { isIncluded = true });
+            var port = ((IPEndPoint)receiver.Client.LocalEndPoint).Port;
+            unity.value.liveStreamingConnectionItems.Add(new LiveStreamingConnectionItem("127.0.0.1", port, LiveStreamingDataFormat.JSON_V3) { isIncluded = true });
 
             unity.ToggleStreamingStatus();
             Assert.True(paywall.IsVisible);
@@ -111,8 +113,19 @@ namespace Studio.Tests.Views3D
             await ((StudioRuntimes.FileAPI.Team.TeamAPI)Runtime.teamAPI).LoadTeams();
             unity.ToggleStreamingStatus();
             IPEndPoint from = null;
-            Assert.NotEmpty(receiver.Receive(ref from));
+            bool Streams(string actor) => JObject.Parse(Encoding.UTF8.GetString(receiver.Receive(ref from)))["scene"]["actors"].Any(a => (string)a["name"] == actor);
+            Assert.False(Streams("Cy"));
             Assert.Contains(unity.value, StudioUIManager.config.liveForwardItems);
+            Assert.Equal($"IP 127.0.0.1 Port {port}", unity.ActiveStreamingTargets);
+
+            var cy = Entities.Pipeline.EntityFactory.CreateEntityWithActorProfile(); // the next frames follow the scene
+            cy.Rename("Cy");
+            ActiveScene.world.AddEntityAsRoot(cy);
+            UnityEngine.PlayerLoop.Tick();
+            Assert.Contains(Enumerable.Range(0, 30), _ => Streams("Cy"));
+            manager.ToggleStreamOnlyPairedLiveInput(); // Cy has no suit paired
+            UnityEngine.PlayerLoop.Tick();
+            Assert.Contains(Enumerable.Range(0, 30), _ => !Streams("Cy"));
             unity.ToggleStreamingStatus();
             Assert.Empty(StudioUIManager.config.liveForwardItems);
 

@@ -104,15 +104,14 @@ namespace Entities.Animator {
 
         public void GoToPreviousFrame() => GoTo(currentTime - new TimeLong(1, frameRate));
 
-        /// <summary>Advances playback or recording by a frame's time.</summary>
+        /// <summary>Advances playback or recording by a frame's time, then the world tells its listeners it was updated.</summary>
         public void Update(float deltaTime) {
             if (_disposed) return;
             if (isRecording) {
                 _recordTime += new TimeLong((double)deltaTime);
                 KeyRecordings(_recordTime);
-                return;
             }
-            if (isPlaying) {
+            else if (isPlaying) {
                 var next = currentTime + new TimeLong((double)deltaTime);
                 var duration = (maxTime - minTime).ticks;
                 if (next > maxTime) {
@@ -125,6 +124,7 @@ namespace Entities.Animator {
                 GoTo(next);
             }
             else if (isIdlingUpdate) Pose();
+            _world.FireCurrentEventQueue();
         }
 
         /// <summary>Poses the world at the current time and carries actors' motion onto their characters.</summary>

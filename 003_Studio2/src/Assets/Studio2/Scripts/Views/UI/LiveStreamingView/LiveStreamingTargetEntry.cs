@@ -164,8 +164,8 @@ namespace Assets.Studio2.Scripts.Views.UI.LiveStreamingView
             };
             _mixPanelTrackingManager.TrackLiveStreamStart(data);
             IsStreaming = true;
-            ActiveStreamingTargets = StudioUIManager.config.GetTextForLiveStreamingItem(value);
             onLiveStreamingStart?.Invoke(this, value);
+            ActiveStreamingTargets = StudioUIManager.config.GetTextForLiveStreamingItem(value);
             RaiseOnValueChanged();
         }
 
