@@ -85,8 +85,9 @@ namespace Studio.Tests.Runtime
             Assert.Empty(mixpanel.processor.ReadStored());
             Assert.Contains(Server.TrackedEvents, e => (string)e["event_name"] == "studio_started");
             mixpanel.processor.StopListeningForNewMixpanelEvents();
-            await mixpanel.publisher.SendMixPanelEvent(new RmpMixpanelInput { event_name = "late" });
-            Assert.Empty(mixpanel.processor.ReadStored());
+            await mixpanel.publisher.SendMixPanelEvent(new RmpMixpanelInput { event_name = "late" }); // as the quit sequence does
+            await mixpanel.TryPostAllStoredEvents(default);
+            Assert.Contains(Server.TrackedEvents, e => (string)e["event_name"] == "late");
             mixpanel.Dispose();
         }
 

@@ -37,7 +37,7 @@ namespace StudioRuntimes.Mixpanel
 
         public Task SetupInstance()
         {
-            _timer = new Timer(_ => TryPostAllStoredEvents(CancellationToken.None).ContinueWith(t => t.Exception), null,
+            _timer = new Timer(_ => (processor.listening ? TryPostAllStoredEvents(CancellationToken.None) : Task.CompletedTask).ContinueWith(t => t.Exception), null,
                 TimeSpan.FromMilliseconds(_intervalMs), TimeSpan.FromMilliseconds(_intervalMs));
             return Task.CompletedTask;
         }

@@ -12,7 +12,9 @@ namespace StudioRuntimes.Mixpanel
     {
         private readonly string _filePath;
         private readonly object _lock = new object();
-        private bool _listening = true;
+
+        /// <summary>Whether the stored events are still posted at an interval (until the program starts quitting).</summary>
+        public bool listening { get; private set; } = true;
 
         public MixpanelEventProcessor(string folder)
         {
@@ -23,19 +25,12 @@ namespace StudioRuntimes.Mixpanel
         public Task SendMixPanelEvent(RmpMixpanelInput input)
         {
             lock (_lock)
-            {
-                if (_listening)
-                    File.AppendAllLines(_filePath, new[] { JsonConvert.SerializeObject(input) });
-            }
+                File.AppendAllLines(_filePath, new[] { JsonConvert.SerializeObject(input) });
             return Task.CompletedTask;
         }
 
-        /// <summary>From now on events are dropped (the program is quitting).</summary>
-        public void StopListeningForNewMixpanelEvents()
-        {
-            lock (_lock)
-                _listening = false;
-        }
+        /// <summary>Ends the posting at an interval (the program is quitting): events are still stored, for the quit sequence to post.</summary>
+        public void StopListeningForNewMixpanelEvents() => listening = false;
 
         public List<RmpMixpanelInput> ReadStored()
         {
