@@ -30,11 +30,11 @@ namespace StudioRuntimes.Receivers
 
         public async Task Start(bool send, bool receive, int triggerPort)
         {
-            await _listener.Stop();
+            await _listener.Stop().ConfigureAwait(false); // StudioRuntime waits on this from the main thread
             _send = send;
             port = triggerPort;
             if (receive)
-                await _listener.Start(triggerPort);
+                await _listener.Start(triggerPort).ConfigureAwait(false);
         }
 
         public Task Stop()

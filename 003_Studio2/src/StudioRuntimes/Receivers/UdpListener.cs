@@ -22,7 +22,7 @@ namespace StudioRuntimes.Receivers
 
         public async Task Start(int listenPort)
         {
-            await Stop();
+            await Stop().ConfigureAwait(false);
             _client = new UdpClient(new IPEndPoint(IPAddress.Loopback, listenPort));
             port = ((IPEndPoint)_client.Client.LocalEndPoint).Port;
             UdpClient client = _client;
