@@ -169,7 +169,8 @@ namespace Studio.Tests.UI
                 Assert.Equal("Jalvorix Studio update failed", box.ErrorTitle);
                 Assert.True(panel.CanClose);
                 panel.CloseFloatingPanel();
-                Assert.True(StudioRuntimeUnity.playerPrefs.StudioVersionChecks.WasVersionSkipped(new Version(2, 2)));
+                var checks = StudioRuntimeUnity.playerPrefs.StudioVersionChecks;
+                Assert.Equal((true, false), (checks.WasVersionSkipped(new Version(2, 2)), checks.WasVersionSkipped(new Version(2, 5))));
             }
             finally { typeof(StudioUpdateManager).GetProperty("Instance").SetValue(null, null); server.Dispose(); }
         }

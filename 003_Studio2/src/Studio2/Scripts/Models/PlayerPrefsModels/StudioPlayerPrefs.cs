@@ -333,7 +333,7 @@ namespace Studio2.Scripts.Managers
 		{
 			if (LastVersionSkipped == null)
 				return false;
-			return LastVersionSkipped <= versionToCheck;
+			return versionToCheck <= LastVersionSkipped;
 		}
 
 		public void SetOpenedVersion(Version versionOpened)
