@@ -41,6 +41,7 @@ namespace Studio.Tests.Managers
             StudioRuntimeUnity.mixPanelTrackingManager = null; // its events folder goes with the run folder
             typeof(AsyncThread).GetField("s_mainThreadId", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, -1);
             typeof(Application).GetProperty(nameof(Application.HasQuit)).SetValue(null, false);
+            ((System.Collections.IList)typeof(Studio2.Scripts.UI.MessageBox.ErrorPopupPanel).GetField("s_errorsInAwake", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear(); // a signed-in run's motion library load reports one
             Directory.Delete(runFolder, true);
         }
 
@@ -83,19 +84,31 @@ namespace Studio.Tests.Managers
         }
 
         [Fact]
-        public void Changing_the_command_api_port_or_adding_a_golem_port_in_the_settings_restarts_those_listeners()
+        public void Changing_the_command_api_or_trigger_port_or_adding_a_golem_port_in_the_settings_restarts_those_listeners()
         {
+            var ui = new GameObject("ui");
+            SignIn(ui);
+            boot.Backend.TeamEntitlements[StudioRuntimeUnity.selectedTeamId.Value] = Newtonsoft.Json.Linq.JObject.Parse("{\"plan\":\"STARTER\",\"access_recording_trigger_messages\":true}");
+            var teams = ((StudioRuntimes.FileAPI.Team.TeamAPI)StudioRuntimeUnity.teamAPI).LoadTeams();
+            Assert.True(boot.RunUntil(() => teams.IsCompleted, TimeSpan.FromSeconds(10)));
             var settings = StudioRuntimeUnity.studioSettingsOptions;
-            int oldPort = settings.commandApiPort.Value, newPort = FreePort(), golemPort = FreePort(udp: true);
+            int oldPort = settings.commandApiPort.Value, newPort = FreePort(), golemPort = FreePort(udp: true), oldTrigger = FreePort(udp: true), newTrigger = FreePort(udp: true);
+            settings.UDPTriggerMessagesPort.Value = oldTrigger;
+            settings.IsReceiveUDPTriggerMessagesEnabled.Value = true;
 
+            settings.UDPTriggerMessagesPort.Value = newTrigger; // froze the main thread: the new port was never bound
             settings.commandApiPort.Value = newPort;
             settings.sonyGolemListenPorts.Add(golemPort);
+            new UdpClient(new IPEndPoint(IPAddress.Loopback, oldTrigger)).Dispose();
+            Assert.Throws<SocketException>(() => new UdpClient(new IPEndPoint(IPAddress.Loopback, newTrigger)));
 
             using var http = new HttpClient();
             var answer = http.PostAsync($"http://127.0.0.1:{newPort}/v1/wrong-key/recording/start", new StringContent("{}")).Result;
             Assert.Equal(HttpStatusCode.Unauthorized, answer.StatusCode);
             Assert.ThrowsAny<Exception>(() => http.PostAsync($"http://127.0.0.1:{oldPort}/v1/wrong-key/recording/start", new StringContent("{}")).Result);
             Assert.Throws<SocketException>(() => new UdpClient(new IPEndPoint(IPAddress.Loopback, golemPort)));
+            UnityEngine.Object.DestroyImmediate(ui);
+            Settle();
         }
 
         [Fact]
@@ -117,8 +130,11 @@ namespace Studio.Tests.Managers
         }
 
         [Fact]
-        public void Closing_the_window_waits_for_the_exit_work_then_quits()
+        public void Closing_the_window_waits_for_the_exit_work_then_posts_the_quit_analytics_and_quits()
         {
+            var ui = new GameObject("ui");
+            SignIn(ui);
+            StudioRuntimeUnity.mixPanelTrackingManager.TrackSessionStart(); // nothing in the program starts a session yet
             var exitWork = new TaskCompletionSource();
             Func<object, EventArgs, Task> onExit = (_, _) => exitWork.Task;
             StudioRuntimeUnity.onApplicationExit += onExit;
@@ -130,8 +146,10 @@ namespace Studio.Tests.Managers
 
                 exitWork.SetResult();
                 Assert.True(boot.RunUntil(() => Application.HasQuit, TimeSpan.FromSeconds(10)));
+                foreach (string name in new[] { "logcount_event", "internetconnectivity_drops", "session_end" })
+                    Assert.Contains(boot.Backend.TrackedEvents.ToArray(), e => (string)e["event_name"] == name);
             }
-            finally { StudioRuntimeUnity.onApplicationExit -= onExit; }
+            finally { StudioRuntimeUnity.onApplicationExit -= onExit; UnityEngine.Object.DestroyImmediate(ui); }
         }
     }
 }
