@@ -134,7 +134,6 @@ namespace Studio.Tests.Managers
         {
             var ui = new GameObject("ui");
             SignIn(ui);
-            StudioRuntimeUnity.mixPanelTrackingManager.TrackSessionStart(); // nothing in the program starts a session yet
             var exitWork = new TaskCompletionSource();
             Func<object, EventArgs, Task> onExit = (_, _) => exitWork.Task;
             StudioRuntimeUnity.onApplicationExit += onExit;

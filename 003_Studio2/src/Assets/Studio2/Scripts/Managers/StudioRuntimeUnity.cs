@@ -1165,6 +1165,7 @@ public class StudioRuntimeUnity : MonoBehaviour, ILogMessageReceiver
     {
         StudioUIManager.UpdateLoggedInUser(e);
         FilteredEventListRuleManager.UpdateUser(e);
+        mixPanelTrackingManager.TrackSessionStart();
     }
     
     void DeviceLimitManager_onRevokeDeviceRequest(object sender, RmpRevokeDeviceRequest e)
