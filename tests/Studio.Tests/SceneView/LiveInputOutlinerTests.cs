@@ -4,7 +4,9 @@ using Assets.Studio2.Scripts.Views.SceneView.Entries;
 using Assets.Studio2.Scripts.Views.SceneView.UI.CommercialFlows;
 using Entities.Components;
 using GarmeDor.models.assets;
+using Jalvorix.Smartsuit.Studio;
 using Stubs.DeviceService;
+using Studio2.Scripts.UI.MessageBox;
 using StudioRuntimes.Utilities;
 using Xunit;
 
@@ -50,6 +52,7 @@ namespace Studio.Tests.SceneView
         [Fact]
         public async Task A_suit_row_is_live_renames_the_suit_refusing_a_too_long_name_switches_boost_mode_and_goes_dark_when_the_suit_goes()
         {
+            var events = TrackEvents();
             await OpenScene();
             var suit = Connect(SimulatedDeviceKind.Suit, "Suit A");
             var row = Rows<SceneOutlinerLiveInputEntry>(SceneElementType.LiveInput).Single();
@@ -60,10 +63,13 @@ namespace Studio.Tests.SceneView
             row.RequestRename("A name far too long for a suit");
             await Until(() => !row.IsSavingNewName);
             Assert.Equal("Suit A", suit.Name);
+            var error = FloatingPanel.Get<ErrorPopupPanel>(FloatingPanelIdentity.MESSAGE_BOX);
+            Assert.Equal((true, "Failed to update the device name"), (error.IsVisible, error.ErrorTitle));
             Choose(row, "Rename");
             row.RequestRename("Stage");
             await Until(() => row.displayName.StartsWith("Stage"));
             Assert.Equal("Stage", suit.Name);
+            Assert.Single(events.ReadStored(), e => e.event_name == "device_renamed");
 
             Choose(row, "Enable boost mode");
             await Until(() => suit.BoostMode);

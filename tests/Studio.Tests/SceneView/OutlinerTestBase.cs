@@ -37,6 +37,14 @@ namespace Studio.Tests.SceneView
         /// <summary>The analytics the start sets up, its dummy here.</summary>
         protected OutlinerTestBase() => StudioRuntimeUnity.mixPanelTrackingManager = new Assets.Studio2.Scripts.Managers.Dummy.StudioMixPanelTrackingManagerDummy();
 
+        /// <summary>The analytics manager the program starts instead of the dummy (before the scene opens), with the events it sends.</summary>
+        protected static StudioRuntimes.Mixpanel.MixpanelEventProcessor TrackEvents()
+        {
+            var events = new StudioRuntimes.Mixpanel.MixpanelEventProcessor(System.IO.Directory.CreateTempSubdirectory().FullName);
+            (StudioRuntimeUnity.mixpanelEventPublisher, StudioRuntimeUnity.mixPanelTrackingManager) = (events, new Studio2.Scripts.Managers.StudioMixPanelTrackingManager("test"));
+            return events;
+        }
+
         static GameObject Inactive() { var a = new GameObject("assets"); a.SetActive(false); return a; }
 
         /// <summary>An entry prefab: built with its references, kept under an inactive object so it never runs.</summary>
@@ -166,7 +174,7 @@ namespace Studio.Tests.SceneView
             foreach (var device in devices) DeviceService.Instance.Disconnect(device.DeviceId);
             base.Dispose();
             Object.DestroyImmediate(assets);
-            StudioRuntimeUnity.mixPanelTrackingManager = tracking;
+            (StudioRuntimeUnity.mixPanelTrackingManager, StudioRuntimeUnity.mixpanelEventPublisher) = (tracking, null);
             Profiler.SetValue(null, null);
         }
     }

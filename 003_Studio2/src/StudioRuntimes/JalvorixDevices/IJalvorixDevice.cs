@@ -75,8 +75,8 @@ namespace StudioRuntimes.JalvorixDevices
         bool IsSANESmartglove();
         IEnumerable<SecurityType> GetSupportedSecurityTypes();
 
-        Task<bool> RenameDevice(string name);
-        Task<bool> SetBoostModeEnabled(bool enabled);
+        Task RenameDevice(string name);
+        Task SetBoostModeEnabled(bool enabled);
         Task ScanForWifiNetworks(CancellationToken cancellationToken);
         Task<WifiConnectResult> ConnectToWifiNetwork(NetworkConfiguration configuration, Action onConnectedToDevice, CancellationToken cancellationToken);
         Task<WifiConnectResult> AutoConnectToWifiNetwork(AutoWifiConnectInput input, Action<AutoWifiConnectStatus> onStatusChanged, CancellationToken cancellationToken);

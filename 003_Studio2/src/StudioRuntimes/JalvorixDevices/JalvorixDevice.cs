@@ -175,9 +175,12 @@ namespace StudioRuntimes.JalvorixDevices
 
         public IEnumerable<SecurityType> GetSupportedSecurityTypes() => Enum.GetValues(typeof(SecurityType)).Cast<SecurityType>();
 
-        public Task<bool> RenameDevice(string name) => Task.FromResult(device.Rename(name));
+        /// <summary>A name the device refuses fails the call, as the caller awaits it.</summary>
+        public Task RenameDevice(string name) => device.Rename(name) ? Task.CompletedTask
+            : Task.FromException(new ArgumentException($"{DisplayName} takes a name of 1 to {SimulatedDevice.MAX_NAME_LENGTH} printable characters, not '{name}'"));
 
-        public Task<bool> SetBoostModeEnabled(bool enabled) => Task.FromResult(device.SetBoostMode(enabled));
+        public Task SetBoostModeEnabled(bool enabled) => device.SetBoostMode(enabled) ? Task.CompletedTask
+            : Task.FromException(new InvalidOperationException($"{DeviceName} has no boost mode"));
 
         public Task<bool> SetWifiSettings(string ssid, string password, bool secured, bool dhcp, string staticIp) =>
             Task.FromResult(device.SetWifi(ssid, password, secured, dhcp, staticIp));
