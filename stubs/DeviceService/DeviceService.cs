@@ -69,6 +69,11 @@ namespace Stubs.DeviceService
             DeviceDisconnected?.Invoke(device);
         }
 
+        /// <summary>The coil residual a glove's live data carries: only while a Coil Pro is on (its field reaches the glove), else null.</summary>
+        public float? GloveCoilResidual(SimulatedDevice glove) =>
+            glove.Kind is SimulatedDeviceKind.GloveLeft or SimulatedDeviceKind.GloveRight && Devices.Any(d => d.Kind == SimulatedDeviceKind.CoilPro)
+                ? glove.CoilResidual : null;
+
         public void StartDriver() => IsDriverRunning = true;
 
         public void StopDriver()

@@ -47,6 +47,8 @@ namespace Stubs.DeviceService
         /// <summary>Each sensor's status bits (magnetometer off 1, EMF saturated 2, gyro 4, accelerometer 8) as it last sent them.</summary>
         public byte[] SensorStatusFlags { get; }
         public bool SensorsInBootloader { get; private set; }
+        /// <summary>A glove's residual of its last location solve against a Coil Pro's field (0 best, 1 the worst usable), set by whoever runs it.</summary>
+        public float CoilResidual { get; set; }
 
         public SimulatedDevice(SimulatedDeviceKind kind, string deviceId, string name, uint hubFirmware, uint sensorFirmware)
         {

@@ -20,15 +20,16 @@ namespace Studio.Tests.Devices
             SceneView.CoilProOutlinerTests.WireCoilPrefabs(() => View.Create<MeshRenderer>());
         }
 
-        /// <summary>The entry as its prefab holds it: its references and theirs, three levels down.</summary>
-        static void Deep(Component entry)
+        /// <summary>The entry as its prefab holds it: its references and theirs, three levels down, and the prefab of its glove rows.</summary>
+        void Deep(Component entry)
         {
             for (var level = 0; level < 3; level++)
                 foreach (var part in entry.GetComponentsInChildren<MonoBehaviour>(true)) Fill(part);
+            Scene.Set(entry.GetComponentInChildren<CoilProDiagnosticsPairedDevicesInstancer>(true), "prefabSource", Prefab<CoilProDiagnosticsPairedDeviceEntry>(e => Fill(e)).gameObject);
         }
 
         [Fact]
-        public async Task Clicking_the_coil_pro_row_shows_its_diagnostics_with_no_coil_signal_while_no_glove_uses_it()
+        public async Task Clicking_a_coil_pro_row_shows_its_diagnostics_with_no_coil_signal_while_no_glove_uses_it_then_the_live_glove_with_its_signal()
         {
             await Start(openScene: true);
             var (entry, inline) = (View.Create<CoilProDiagnosticsEntry>(Deep), View.Create<CoilProDiagnosticsInlineEntry>(Deep)); // the panel's two Coil Pro entries
@@ -43,6 +44,14 @@ namespace Studio.Tests.Devices
 
             Assert.True(section.IsSectionVisible && diagnostics.HasSelectedCoilProDevice);
             Assert.Equal("No Coil Pro detected", entry.ConnectionStatus);
+
+            Connect(SimulatedDeviceKind.GloveLeft, "Glove", usb: false).CoilResidual = 0.2f; // its live data, once a coil's field reaches it
+            Connect(SimulatedDeviceKind.CoilPro, "Coil B", usb: false);
+            PlayerLoop.Tick();
+            Click(Rows<SceneOutlinerGlobalPositionDeviceEntry>(SceneElementType.CoilPro).Single(r => r.displayName.StartsWith("Coil B")).GetComponentInChildren<Studio2.Scripts.UI.MouseBehaviours.DoubleClickUIBehaviour>());
+            PlayerLoop.Tick();
+            Assert.Equal("Connected", entry.ConnectionStatus);
+            Assert.Equal("Good (80%)", entry.GetComponentsInChildren<CoilProDiagnosticsPairedDeviceEntry>().Single().StatusText);
         }
     }
 }

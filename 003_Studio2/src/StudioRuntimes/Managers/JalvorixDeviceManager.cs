@@ -11,6 +11,7 @@ using Entities;
 using Entities.Animation.Actions.LiveActions;
 using Entities.Components.Animation;
 using Entities.Components.LiveInput;
+using Entities.Helper;
 using EntityTypes;
 using Stubs.DeviceService;
 using StudioRuntimes.JalvorixDevices;
@@ -98,6 +99,8 @@ namespace StudioRuntimes.Managers
             _deviceList.Add(device);
             foreach (IStudioScene scene in OpenScenes())
                 AddLiveInput(scene, device);
+            foreach (IStudioScene scene in OpenScenes())
+                UpdateGloveCoilViews(scene);
             onAnyDeviceAddedOrRemoved?.Invoke(this, new DeviceAddedRemovedArgs(device, true, connectionType));
         }
 
@@ -113,6 +116,8 @@ namespace StudioRuntimes.Managers
             foreach (IStudioScene scene in OpenScenes())
             foreach (BaseLiveInputComponent input in scene.world.GetComponents<BaseLiveInputComponent>().Where(c => c.DeviceID == device.DeviceID))
                 input.IsLive = false;
+            foreach (IStudioScene scene in OpenScenes())
+                UpdateGloveCoilViews(scene);
             onAnyDeviceAddedOrRemoved?.Invoke(this, new DeviceAddedRemovedArgs(device, false, connectionType));
         }
 
@@ -123,6 +128,22 @@ namespace StudioRuntimes.Managers
         {
             foreach (JalvorixDevice device in Devices.Cast<JalvorixDevice>())
                 AddLiveInput(scene, device);
+            UpdateGloveCoilViews(scene);
+        }
+
+        /// <summary>Ties each live glove of the scene to a live Coil Pro (its own while live, else the scene's first) and passes
+        /// on what the glove's live data says of the coil field: the signal, and the residual of its location solve.</summary>
+        private void UpdateGloveCoilViews(IStudioScene scene)
+        {
+            CoilProComponent coilPro = scene.world.GetComponents<CoilProComponent>().FirstOrDefault(c => c.IsLive);
+            foreach (SmartglovesComponent glove in scene.world.GetComponents<SmartglovesComponent>().Where(g => g.IsLive))
+            {
+                if (coilPro != null && !glove.IsCoilProAvailable())
+                    glove.AssignCoilPro(coilPro);
+                float? residual = TryGetDevice(glove.DeviceID, out IJalvorixDevice device) ? DeviceService.Instance.GloveCoilResidual(((JalvorixDevice)device).device) : null;
+                glove.CoilSignalStatus = residual != null && glove.IsCoilProAvailable() ? CoilSignalStatus.SignalFound : CoilSignalStatus.SignalNone;
+                glove.CoilResidual = residual.GetValueOrDefault(glove.CoilResidual);
+            }
         }
 
         /// <summary>Makes the device's live input entity live in the scene, adding it when the scene has none.</summary>
