@@ -50,8 +50,10 @@ namespace Studio.Tests.Devices
             StudioRuntimeUnity.studioSettingsOptions.calibrationCountdown.Value = 1;
             Assert.Equal(newton.entity.name, header.SelectedEntityName);
             Assert.True(header.IsCalibrateButtonEnabled);
+            string Keys(string action) => StudioRuntimeUnity.shortcutsManager.GetShortcutNiceString(action);
+            Assert.Equal(("C", "L Shift + C"), (Keys(header.CalibrateButtonTooltipKeyboardShortcut), Keys("calibrate-all")));
 
-            header.CalibrateSelectedActor();
+            Press(UnityEngine.InputSystem.Key.C);
             Assert.True(overlay.IsVisible);
             Assert.Equal($"Calibrating {newton.entity.name}", overlay.SuperText);
             Assert.Equal("1", overlay.CountdownText);
@@ -125,11 +127,13 @@ namespace Studio.Tests.Devices
         }
 
         [Fact]
-        public async Task Escape_during_the_countdown_cancels_the_calibration()
+        public async Task Escape_during_the_countdown_of_calibrate_all_from_the_keyboard_cancels_the_calibration()
         {
             var (_, suit) = await PairedSelectedActor();
             var paired = suit.RingLed;
-            ((StudioScene)ActiveScene).RaiseCalibrateCommand(new CommandAPICalibrationInput { countdownDelay = 3 });
+            StudioRuntimeUnity.studioSettingsOptions.calibrationCountdown.Value = 3;
+            Presenter.ClearSceneItemSelection(); // no selected actor to calibrate: the keys calibrate all
+            Press(UnityEngine.InputSystem.Key.LeftShift, UnityEngine.InputSystem.Key.C);
             Assert.True(await Until(() => overlay.IsVisible));
             Press(UnityEngine.InputSystem.Key.Escape);
             Assert.True(await Until(() => !overlay.IsVisible && !Runtime.isCalibrating));
