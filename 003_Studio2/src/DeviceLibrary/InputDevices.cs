@@ -18,8 +18,6 @@ namespace DeviceLibrary
         Smartgloves,
         SmartgloveLeft,
         SmartgloveRight,
-        Smartgloves_Left,
-        Smartgloves_Right,
         Smartgloves_Left_Lite,
         Smartgloves_Right_Lite,
         SmartgloveV2Left,
@@ -42,5 +40,7 @@ namespace DeviceLibrary
         MocapHandGlove = SmartGloves,
         MocapHandGloveLeft = SmartgloveLeft,
         MocapHandGloveRight = SmartgloveRight,
+        Smartgloves_Left = SmartgloveLeft,
+        Smartgloves_Right = SmartgloveRight,
     }
 }

@@ -65,10 +65,18 @@ namespace Studio.Tests.Timeline
         }
 
         [Fact]
-        public async Task Gloves_of_different_hub_versions_on_the_selected_actor_are_flagged_as_an_invalid_pair()
+        public async Task Gloves_of_different_hub_versions_on_the_selected_actor_are_flagged_as_an_invalid_pair_and_reported()
         {
+            var events = TrackEvents();
             var (diagnostics, _) = await ActorWithGloves(0x02000000);
             Assert.True(diagnostics.HasInvalidSmartglovesPair);
+            Assert.Contains(events.ReadStored(), e => e.event_name == "invalid_smartglove_pair");
+
+            var suit = Connect(SimulatedDeviceKind.Suit, "Suit 2", usb: false); // a later pairing with the actor
+            PlayerLoop.Tick();
+            var actor = ActiveScene.world.GetComponents<NewtonComponent>().Single();
+            Presenter.PairLiveInputWithActor(actor, ActiveScene.world.GetComponents<BodyCaptureComponent>().Single(c => c.DeviceID == suit.DeviceId));
+            Assert.True(actor.TryGetPairedBodyCapture(out var body, false, false) && body.device.DeviceID == suit.DeviceId);
         }
     }
 }
