@@ -22,6 +22,7 @@ using Entities.Helper.Enums;
 using Entities.Persistence;
 using Entities.Persistence.Serializer;
 using Entities.Pipeline;
+using EntitiesExporters.Importers.FBX;
 using EntitiesUserFunctions;
 using EntitiesUserFunctions.Commands;
 using EntitiesUserFunctions.Commands.ExposedDetailCommands;
@@ -37,6 +38,7 @@ using GarmeDor.models.ValueObjects;
 using Serilog;
 using Studio.LiveStreamFrames;
 using StudioRuntimes.FileAPI.Scene;
+using StudioRuntimes.TransformHandles;
 using StudioRuntimes.Utilities;
 
 namespace StudioRuntimes.Managers
@@ -276,6 +278,18 @@ namespace StudioRuntimes.Managers
             if (!world.RootEntities.Contains(entity))
                 world.AddEntityAsRoot(entity);
             return CreateAsset(entity, assetType, progress, awaitFullUpload);
+        }
+
+        /// <summary>Reads an FBX file (as Studio exports them) and adds its root entity, characterized, as a scene element of the
+        /// asset type: one change on the command stack, whose undo takes the element out again. The file's take is left out:
+        /// the outliner's takes are takes of actors.</summary>
+        public async Task<bool> ImportFBXFile(string fbxFilePath, FbxImporterOptions fbxImporterOptions, RmpAssetType assetType)
+        {
+            Entity entity = (await new FbxImporter().ReadWorldAsync(fbxFilePath, fbxImporterOptions)).RootEntities[0];
+            new CharacterizeCommand(entity).Do();
+            Task<bool> synced = null;
+            Do(new ValueChangeCommand<bool>(added => synced = added ? CreateSceneElementEntity(entity, assetType) : DeleteSceneElementEntity(entity), false, true));
+            return await synced;
         }
 
         public SceneElementMetadata GetSceneElementMetadata(ISceneElement sceneElement)
