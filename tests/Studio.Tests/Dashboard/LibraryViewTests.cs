@@ -1,6 +1,12 @@
 using System.Linq;
 using System.Threading.Tasks;
 using Algolia.Search.Clients;
+using Entities.Animation;
+using Entities.Animation.Actions;
+using Entities.Animation.Layers;
+using Entities.Components.Animation;
+using Entities.Persistence;
+using EntityTypes;
 using Newtonsoft.Json.Linq;
 using Studio2.Scripts.FilteredEventLists;
 using Studio2.Scripts.Models;
@@ -39,10 +45,24 @@ namespace Studio.Tests.Dashboard
         }
 
         /// <summary>A file on the stand-in's file store (the CDN).</summary>
-        async Task StoreFile(string key)
+        async Task StoreFile(string key, byte[] bytes = null)
         {
             using var http = new System.Net.Http.HttpClient();
-            (await http.PutAsync($"{Server.BaseUrl}/files/{key}", new System.Net.Http.ByteArrayContent(new byte[] { 7, 7 }))).EnsureSuccessStatusCode();
+            (await http.PutAsync($"{Server.BaseUrl}/files/{key}", new System.Net.Http.ByteArrayContent(bytes ?? new byte[] { 7, 7 }))).EnsureSuccessStatusCode();
+        }
+
+        /// <summary>A preview world: the Newton character and a clip moving its hips.</summary>
+        static byte[] PreviewWorld()
+        {
+            var world = Entities.Pipeline.EntityFactory.LoadNewtonWorld(false);
+            var hips = world.RootEntities[0].GetComponentInChildren<AnimatableComponent>();
+            var action = new TimeAction();
+            action.SetAnimatableTarget(BaseLayer.MAIN_TARGET, hips);
+            action.fCurves.GetOrAdd(TimeAction.CurvePath(hips.entity.guid, "localPosition.x")).AddKey(new TimeLong(2.0), 1f);
+            var clip = new CharacterClip("Spin Kick", world.RootEntities[0].guid);
+            clip.AddLayer(new TimeActionInstanceLayer(action, TimeLong.zero, null, "Body"));
+            world.AddClipPlayer(clip);
+            return Entities.Persistence.Serializer.WorldSerializer.SerializeToBytes(world);
         }
 
         /// <summary>A row of tiles as the library's scene holds it: the instancer filtered by its rule, room for three 100 wide tiles.</summary>
@@ -184,6 +204,8 @@ namespace Studio.Tests.Dashboard
         {
             Catalogue();
             await StoreFile("motion/thumbnail/m1");
+            await StoreFile("motion/thumbnail/m2");
+            await StoreFile("motion/preview/m2", PreviewWorld());
             await Boot(motionLibrary: true);
             await OpenLibrary();
             var tile = HomeTile("Salsa");
@@ -204,6 +226,17 @@ namespace Studio.Tests.Dashboard
             Assert.False(tile.IsHovering);
             var kept = home.GetComponentInChildren<MotionLibraryTilesManager>().tilePreviewAttributes[tile];
             Assert.Equal(20, kept.cameraPivotOuterObjectRotation.y, 3); // 40 px at a sensitivity of 0.5
+
+            var tango = HomeTile("Tango"); // its preview world is on the CDN: it plays, hovered again too
+            var composite = Scene.Get<AnimationPreviewRendererComposite>(LibraryTilesPreviewRenderer.Instance, "rendererComposite");
+            await Until(() => tango.IsThumbnailSet);
+            for (int i = 0; i < 2; i++)
+            {
+                tango.GetComponent<LibraryTilePreviewView>().OnPointerEnter(pointer);
+                await Until(() => composite.IsRenderEnabled() || tango.PreviewDownloadFailed);
+                Assert.True(!tango.PreviewDownloadFailed && composite.isAnimationPlaying.Value);
+                tango.GetComponent<LibraryTilePreviewView>().OnPointerExit(pointer);
+            }
         }
     
         [Fact]

@@ -52,13 +52,9 @@ namespace Entities.Persistence {
             RootEntities.Add(entity);
         }
 
-        /// <summary>Removes a root (and its hierarchy) from the world, or detaches a child from its parent.</summary>
+        /// <summary>Removes a root (and its hierarchy) from the world; a child stays with its root.</summary>
         public bool Remove(Entity entity) {
-            if (entity == null || entity.world != this)
-                return false;
-            if (entity.parent != null)
-                entity.SetParent(null);
-            else if (!RootEntities.Remove(entity))
+            if (entity == null || entity.parent != null || entity.world != this || !RootEntities.Remove(entity))
                 return false;
             entity.world = null;
             onEntityRemoved?.Invoke(this, entity);
