@@ -45,6 +45,9 @@ namespace Studio.Tests.Dashboard
             Assert.False(whatsNew.IsVisible || terms.IsVisible);
 
             var project = await Runtime.dashboardAPI.CreateProject(Runtime.teamAPI.selectedTeamId, "P");
+            var ana = await Runtime.dashboardAPI.CreateScene(Runtime.teamAPI.selectedTeamId, project.project_id, "Ana");
+            _ = StudioRuntimeUnity.OpenScene(ana, SceneOpenSources.PROJECTS_VIEW);
+            await SceneOpened(ana);
             var scene = await Runtime.dashboardAPI.CreateScene(Runtime.teamAPI.selectedTeamId, project.project_id, "Walk");
             _ = StudioRuntimeUnity.OpenScene(scene, SceneOpenSources.PROJECTS_VIEW);
             await SceneOpened(scene);
@@ -55,6 +58,9 @@ namespace Studio.Tests.Dashboard
             Assert.True(header.IsDashboardCanvasShown);
             header.GoToSceneCanvas();
             Assert.True(header.IsSceneCanvasShown);
+            header.CloseActiveScene();
+            PlayerLoop.Tick();
+            Assert.Equal((true, "Ana"), (header.IsSceneLoaded, header.SecondaryName)); // the scene still open is shown
             header.CloseActiveScene();
             PlayerLoop.Tick();
             Assert.False(header.IsSceneLoaded);

@@ -82,17 +82,21 @@ namespace StudioRuntimes.Managers
             return scene;
         }
 
-        /// <summary>Closes the scene: saves it locally and to the file store, then lets it go.</summary>
+        /// <summary>Closes the scene: saves it locally and to the file store, then lets it go; when it was the active
+        /// scene, another open one becomes active.</summary>
         public void UnloadScene(SceneId sceneId)
         {
             if (!_scenes.TryGetValue(sceneId, out StudioScene scene))
                 return;
             onSceneUnloaded?.Invoke(this, sceneId.Value);
             _scenes.Remove(sceneId);
-            if (activeSceneId == sceneId)
-                activeSceneId = _scenes.Keys.FirstOrDefault();
             _sceneSyncing.Upload(scene.teamId, scene.projectId, scene.sceneId, scene.world).FireAndForgetExecute();
             scene.Dispose();
+            if (activeSceneId != sceneId)
+                return;
+            activeSceneId = null;
+            if (_scenes.Values.FirstOrDefault() is StudioScene next)
+                SetActive(next); // the scene still open is shown
         }
 
         public IStudioScene GetActiveIStudioScene() => GetActiveStudioScene();
@@ -111,6 +115,7 @@ namespace StudioRuntimes.Managers
 
         public void Dispose()
         {
+            activeSceneId = null; // none is shown in turn while all close
             foreach (SceneId sceneId in _scenes.Keys.ToList())
                 UnloadScene(sceneId);
         }
