@@ -17,15 +17,17 @@ namespace Studio.Tests.Dashboard
         public async Task Sync_icon_says_up_to_date_opens_its_popup_on_click_and_pops_it_up_by_itself_the_first_time_offline()
         {
             await Boot();
-            T Items<T>(RuleType rule) where T : Studio2.Scripts.Models.ObjectGenericInstancer => View.Create<T>(m =>
+            T Items<T>(RuleType rule, UnityEngine.Component entry) where T : Studio2.Scripts.Models.ObjectGenericInstancer => View.Create<T>(m =>
             {
                 m.filterRuleType = rule;
-                Scene.Set(m, "prefabSource", View.Prefab<SceneSyncingSceneEntry>().gameObject);
+                Scene.Set(m, "prefabSource", entry.gameObject);
             });
+            var sceneEntry = View.Prefab<SceneSyncingSceneEntry>(e => Scene.Set(e, "sceneItemsManager",
+                Items<SceneSyncingSceneItemsManager>(RuleType.SyncPanelRemainingSceneItems, View.Prefab<SceneSyncingSceneItemEntry>())));
             var popup = OnCanvas<SyncStatusPopUpPanel>(p =>
             {
-                Scene.Set(p, "syncingScenesManager", Items<SceneSyncingScenesManager>(RuleType.SyncPanelSceneItems));
-                Scene.Set(p, "syncingDashboardItemsManager", Items<DashboardSyncingItemsManager>(RuleType.SyncPanelDashboardItems));
+                Scene.Set(p, "syncingScenesManager", Items<SceneSyncingScenesManager>(RuleType.SyncPanelSceneItems, sceneEntry));
+                Scene.Set(p, "syncingDashboardItemsManager", Items<DashboardSyncingItemsManager>(RuleType.SyncPanelDashboardItems, View.Prefab<DashboardSyncingItemEntry>()));
             });
             var icon = View.Create<OnlineStatusIconController>(c => Scene.Get<FloatingPanelHookOnRequest>(c, "syncStatusHook").identity = FloatingPanelIdentity.SYNC_STATUS_PANEL);
             Assert.Equal("Up to date", icon.TooltipText);
@@ -45,6 +47,14 @@ namespace Studio.Tests.Dashboard
 
             url.SetValue(probe, online);
             await Until(() => icon.TooltipText == "Up to date");
+
+            var seen = new System.Collections.Generic.List<string>(); // a closed scene uploads: syncing, then up to date
+            icon.onValueChanged += (_, _) => seen.Add(icon.TooltipText);
+            var project = await Runtime.dashboardAPI.CreateProject(Runtime.teamAPI.selectedTeamId, "P");
+            var scene = await Runtime.dashboardAPI.CreateScene(Runtime.teamAPI.selectedTeamId, project.project_id, "Walk");
+            await Runtime.OpenScene(scene.team_id, scene.project_id, scene.scene_id, null, false, true);
+            Runtime.UnloadScene(scene.scene_id);
+            await Until(() => seen.Contains("Syncing data") && icon.TooltipText == "Up to date");
         }
     }
 }

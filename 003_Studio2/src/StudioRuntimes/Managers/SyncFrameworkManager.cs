@@ -40,6 +40,7 @@ namespace StudioRuntimes.Managers
             _total++;
             _scenes.Add(scene);
             onSyncProgressUpdated?.Invoke(this, new SyncProgressChangedEventArgs(_done, _total, 0f));
+            onConnectionStateChanged?.Invoke(this, new ConnectionStatusChangedEventArgs(syncStatus));
         }
 
         private void SceneSyncing_onSyncingCompleted(object sender, SyncingCompletedArgs e)
