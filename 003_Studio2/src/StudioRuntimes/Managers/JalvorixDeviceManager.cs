@@ -98,9 +98,10 @@ namespace StudioRuntimes.Managers
             }
             _deviceList.Add(device);
             foreach (IStudioScene scene in OpenScenes())
+            {
                 AddLiveInput(scene, device);
-            foreach (IStudioScene scene in OpenScenes())
                 UpdateGloveCoilViews(scene);
+            }
             onAnyDeviceAddedOrRemoved?.Invoke(this, new DeviceAddedRemovedArgs(device, true, connectionType));
         }
 
@@ -114,10 +115,11 @@ namespace StudioRuntimes.Managers
             }
             _deviceList.Remove(device);
             foreach (IStudioScene scene in OpenScenes())
-            foreach (BaseLiveInputComponent input in scene.world.GetComponents<BaseLiveInputComponent>().Where(c => c.DeviceID == device.DeviceID))
-                input.IsLive = false;
-            foreach (IStudioScene scene in OpenScenes())
+            {
+                foreach (BaseLiveInputComponent input in scene.world.GetComponents<BaseLiveInputComponent>().Where(c => c.DeviceID == device.DeviceID))
+                    input.IsLive = false;
                 UpdateGloveCoilViews(scene);
+            }
             onAnyDeviceAddedOrRemoved?.Invoke(this, new DeviceAddedRemovedArgs(device, false, connectionType));
         }
 
