@@ -160,7 +160,7 @@ namespace StudioRuntimes
         {
             if (!newtonComponent.IsCalibrationAllowed(out string reason))
                 throw new InvalidOperationException(reason);
-            newtonComponent.SetCalibrationState(true, calibrationInput);
+            newtonComponent.MarkCalibrated();
             foreach (var input in newtonComponent.GetPairedDevices())
             {
                 if (input.DeviceID != null && JalvorixDeviceManager.TryGetDevice(input.DeviceID, out IJalvorixDevice device))

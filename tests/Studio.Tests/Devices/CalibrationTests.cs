@@ -17,7 +17,7 @@ using StudioRuntimes.Managers;
 
 namespace Studio.Tests.Devices
 {
-    /// <summary>The scene header's bar for the selected actor, and calibration from it through the calibration handler and its overlay, on an actor paired to a suit.</summary>
+    /// <summary>The scene header's bar for the selected actor, and calibration from it through the calibration handler and its overlay, on an actor paired to a suit (or to gloves on a Coil Pro).</summary>
     public class CalibrationTests : DevicesTestBase
     {
         CalibrationHandler handler;
@@ -40,6 +40,7 @@ namespace Studio.Tests.Devices
             handler = View.Create<CalibrationHandler>();
             video = View.Create<CalibrationVideoPanel>();
             header = View.Create<SceneHeaderContextualMenuController>();
+            SceneView.CoilProOutlinerTests.WireCoilPrefabs(() => View.Create<UnityEngine.MeshRenderer>());
         }
 
         [Fact]
@@ -52,6 +53,7 @@ namespace Studio.Tests.Devices
             Assert.True(header.IsCalibrateButtonEnabled);
             string Keys(string action) => StudioRuntimeUnity.shortcutsManager.GetShortcutNiceString(action);
             Assert.Equal(("C", "L Shift + C"), (Keys(header.CalibrateButtonTooltipKeyboardShortcut), Keys("calibrate-all")));
+            Assert.True(Presenter.SceneActorsRequireCalibration());
 
             Press(UnityEngine.InputSystem.Key.C);
             Assert.True(overlay.IsVisible);
@@ -62,6 +64,8 @@ namespace Studio.Tests.Devices
             Assert.True(await Until(() => video.IsVisible && !Runtime.isCalibrating));
             Assert.False(overlay.IsVisible);
             Assert.Equal((byte)255, suit.RingLed.g);
+            Assert.True(newton.isCalibrated && !newton.isInCalibrationState);
+            Assert.False(Presenter.SceneActorsRequireCalibration()); // Record no longer recommends calibrating
             Assert.False(StudioRuntimeUnity.playerPrefs.showCalibrationTutorialVideo.Value);
             Assert.Contains(HelpArticles.CALIBRATION_GUIDE.GetUrl(), Browsed(video.OnVideoPlayClicked));
             Assert.False(video.IsVisible);
@@ -77,6 +81,7 @@ namespace Studio.Tests.Devices
             handler.CancelCalibrationOperation();
             Assert.True(await Until(() => !overlay.IsVisible && !Runtime.isCalibrating));
             Assert.Equal(paired, suit.RingLed);
+            Assert.True(Presenter.SceneActorsRequireCalibration());
 
             StudioUIManager.uiContextManager.SetIsRecording(true);
             try
@@ -123,7 +128,27 @@ namespace Studio.Tests.Devices
             Assert.True(await Until(() => !overlay.IsVisible && !Runtime.isCalibrating));
 
             Assert.Equal((255, 255), (firstSuit.RingLed.g, secondSuit.RingLed.g));
+            Assert.False(Presenter.SceneActorsRequireCalibration());
             Assert.False(Jalvorix.Smartsuit.Studio.FloatingPanel.Get<Studio2.Scripts.UI.MessageBox.ErrorPopupPanel>(Jalvorix.Smartsuit.Studio.FloatingPanelIdentity.MESSAGE_BOX).IsVisible); // the bare actor is left out, not refused
+        }
+
+        [Fact]
+        public async Task A_Coil_Pro_calibration_leaves_the_actor_with_both_gloves_on_the_live_coil_calibrated()
+        {
+            await Start(openScene: true);
+            var newton = (await ActiveScene.CreateDefaultAsset(RmpAssetType.Person)).GetComponentInChildren<NewtonComponent>();
+            Connect(SimulatedDeviceKind.CoilPro, "Coil", usb: false);
+            foreach (var glove in new[] { Connect(SimulatedDeviceKind.GloveLeft, "Left", usb: false), Connect(SimulatedDeviceKind.GloveRight, "Right", usb: false) })
+                Runtime.InputPairingManager.PairLiveInputWithActor(ActiveScene, newton, ActiveScene.world.GetComponents<SmartglovesComponent>().Single(c => c.DeviceID == glove.DeviceId), true);
+            Presenter.SelectSceneItem(newton.entity);
+            StudioRuntimeUnity.studioSettingsOptions.calibrationCountdown.Value = 1;
+            UnityEngine.PlayerLoop.Tick();
+            Assert.True(newton.IsCoilProCalibrationAllowed(out _, out _) && Presenter.SceneActorsRequireCalibration());
+
+            header.CalibrateSelectedActor();
+            Assert.True(await Until(() => overlay.IsVisible));
+            Assert.True(await Until(() => !overlay.IsVisible && !Runtime.isCalibrating));
+            Assert.True(newton.isCalibrated && !Presenter.SceneActorsRequireCalibration());
         }
 
         [Fact]

@@ -22,6 +22,7 @@ namespace Entities.Components {
         private Guid _smartgloveRightGuid;
         private Guid _faceCaptureGuid;
         private bool _isCalibrated;
+        [NonSerialized] private bool _isInCalibrationState;
         private bool _showNewtonFace = true;
 
         public HumanoidComponent humanoidComponent => entity?.GetComponentInChildren<HumanoidComponent>();
@@ -152,7 +153,11 @@ namespace Entities.Components {
 
         #region Calibration
 
+        /// <summary>Calibrated since its devices were paired.</summary>
         public bool isCalibrated => _isCalibrated;
+
+        /// <summary>Held in the calibration pose while a calibration flow runs.</summary>
+        public bool isInCalibrationState => _isInCalibrationState;
 
         /// <summary>Calibration needs a live body capture or live gloves.</summary>
         public bool IsCalibrationAllowed(out string reason) {
@@ -210,8 +215,11 @@ namespace Entities.Components {
         }
 
         public void SetCalibrationState(bool state, CommandAPICalibrationInput input = null) {
-            SetProperty(ref _isCalibrated, state, nameof(isCalibrated));
+            SetProperty(ref _isInCalibrationState, state, nameof(isInCalibrationState));
         }
+
+        /// <summary>Marks the actor calibrated with its paired devices, until a device is paired again.</summary>
+        public void MarkCalibrated() => SetProperty(ref _isCalibrated, true, nameof(isCalibrated));
 
         /// <summary>Sets the calibration state and puts the skeleton's bones in the given pose.</summary>
         public void SetCalibrationState(bool state, BalancedNewtonPose input) {
