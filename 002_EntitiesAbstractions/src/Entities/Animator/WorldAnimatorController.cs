@@ -5,10 +5,14 @@ using System.Threading.Tasks;
 using Entities.Animation;
 using Entities.Animation.Actions;
 using Entities.Animation.AnimatablePaths;
+using Entities.Animation.AnimXCurves;
 using Entities.Animation.ClipPlayer;
 using Entities.Animation.Constraints;
 using Entities.Animation.Layers;
 using Entities.Components;
+using Entities.Components.Animation;
+using Entities.Components.LiveInput;
+using Entities.Helper;
 using Entities.Persistence;
 using EntityTypes;
 using EntityTypes.Animation;
@@ -19,9 +23,12 @@ namespace Entities.Animator {
     /// <see cref="Update"/> once a frame; time events are raised from there and from the transport calls.</summary>
     public class WorldAnimatorController : IDisposable {
         public const float DEFAULT_FRAME_RATE = 60f;
+        /// <summary>The key a glove layer's action knows the glove's animatable by, as its coil sensor curves name it.</summary>
+        public const string SMARTGLOVE_TARGET = "Smartglove";
 
         private readonly World _world;
         private readonly Dictionary<NewtonComponent, TimeAction> _recordings = new Dictionary<NewtonComponent, TimeAction>();
+        private readonly Dictionary<SmartglovesComponent, TimeAction> _gloveRecordings = new Dictionary<SmartglovesComponent, TimeAction>();
         private TimeLong _recordStart;
         private TimeLong _recordTime;
         private string _recordName;
@@ -142,6 +149,11 @@ namespace Entities.Animator {
             isPlaying = false;
             _recordings.Clear();
             foreach (var actor in actors) _recordings[actor] = new TimeAction { name = actor.entity.root.name };
+            _gloveRecordings.Clear();
+            foreach (var glove in actors.SelectMany(GetRecordedGloves)) {
+                var action = _gloveRecordings[glove] = new TimeAction { name = glove.entity.name };
+                action.SetAnimatableTarget(SMARTGLOVE_TARGET, glove.entity.AddComponentIfNotExist<AnimatableComponent>());
+            }
             _recordStart = time;
             _recordTime = TimeLong.zero;
             _recordName = string.IsNullOrWhiteSpace(context?.CustomClipName) ? clipName : context.CustomClipName;
@@ -173,14 +185,21 @@ namespace Entities.Animator {
                 var roles = GetRecordedRoles(pair.Key);
                 // Which devices the motion came from, for the recording and export metrics.
                 pair.Value.constraints.Add(new SmartsuitProConstraint());
-                if ((roles & (ActorClip.LayerRole.GloveL | ActorClip.LayerRole.GloveR)) != 0) pair.Value.constraints.Add(new SmartglovesConstraint());
+                var gloves = GetRecordedGloves(pair.Key).Where(_gloveRecordings.ContainsKey).ToList();
+                if (gloves.Count > 0) pair.Value.constraints.Add(new SmartglovesConstraint());
                 var layer = new TimeActionInstanceLayer(pair.Value, TimeLong.zero, null, "Body") { role = roles };
                 AddFootLockShortcuts(layer, pair.Key);
                 clip.AddLayer(layer);
+                // Each glove's own layer, with its coil sensor as recorded, over the body's range.
+                foreach (var glove in gloves)
+                    clip.AddLayer(new TimeActionInstanceLayer(_gloveRecordings[glove], TimeLong.zero, layer.range, glove.IsRight ? "Right Hand" : "Left Hand") {
+                        role = glove.IsRight ? ActorClip.LayerRole.GloveR : ActorClip.LayerRole.GloveL
+                    });
                 clips.Add(clip);
                 progress?.Report(clips.Count / (float)_recordings.Count);
             }
             _recordings.Clear();
+            _gloveRecordings.Clear();
 
             var take = new ClipGroup(string.IsNullOrWhiteSpace(_recordName) ? $"Take {++_takeCount}" : _recordName, clips);
             _world.AddClipPlayer(take);
@@ -214,13 +233,32 @@ namespace Entities.Animator {
             foreach (var pair in _recordings)
                 foreach (var entity in pair.Key.entity.root.GetHierarchy())
                     pair.Value.KeyTransform(entity, time);
+            foreach (var pair in _gloveRecordings) KeyCoilSensor(pair.Value, pair.Key, time);
+        }
+
+        /// <summary>Keys the glove's coil sensor as its live data gives it, under the paths of the sensor's properties: the
+        /// residual of its location solve, its position against the coil, its EMF saturation and whether the coil signal is lost.</summary>
+        private static void KeyCoilSensor(TimeAction action, SmartglovesComponent glove, TimeLong time) {
+            var sensor = glove.GetMCUComponentForSensorType((byte)SensorType.ABSOLUTE_ORIENTATION);
+            var animatable = action.animatables.Find(t => t.key == SMARTGLOVE_TARGET).target.component;
+            glove.TryGetArmSensorPosition(out var position, out _);
+            Curve("RelativeEmfResidual", path => new FloatCurve(path)).AddKey(time, glove.CoilResidual);
+            Curve("position", path => new Vector3Curve(path)).AddKey(time, position);
+            Curve("IsEMFSaturated", path => new FloatCurve(path, CurveKeyType.Constant)).AddKey(time, sensor.IsEMFSaturated);
+            Curve("isOffline", path => new FloatCurve(path, CurveKeyType.Constant)).AddKey(time, glove.CoilSignalStatus != CoilSignalStatus.SignalFound);
+
+            T Curve<T>(string property, Func<string, T> create) where T : IAnimationCurve {
+                var path = SMARTGLOVE_TARGET + "|" + animatable.GetPathForAnimationAttributeInComponentByPropertyName(sensor, property);
+                if (!(action.baseFCurves.GetBaseCurve(path) is T curve)) action.baseFCurves.SetBaseCurve(path, curve = create(path));
+                return curve;
+            }
         }
 
         private static ActorClip.LayerRole GetRecordedRoles(NewtonComponent actor) =>
-            ActorClip.LayerRole.Suit
-            | (actor.TryGetPairedSmartgloveLeft(out _) ? ActorClip.LayerRole.GloveL : 0)
-            | (actor.TryGetPairedSmartgloveRight(out _) ? ActorClip.LayerRole.GloveR : 0)
-            | (actor.TryGetPairedFaceCapture(out _) ? ActorClip.LayerRole.FaceCapture : 0);
+            ActorClip.LayerRole.Suit | (actor.TryGetPairedFaceCapture(out _) ? ActorClip.LayerRole.FaceCapture : 0);
+
+        private static IEnumerable<SmartglovesComponent> GetRecordedGloves(NewtonComponent actor) =>
+            new[] { actor.GetPairedSmartgloveLeft()?.device, actor.GetPairedSmartgloveRight()?.device }.Where(g => g != null);
 
         /// <summary>The actor as the layer's main target and, when it has both feet, their lock states as the "Left Foot" and
         /// "Right Foot" curves.</summary>

@@ -362,7 +362,7 @@ namespace Studio2.Scripts.Managers
                     "isOffline").ToString();
             var isEmfSignalLost =
                 ((FloatCurve)layer.action.baseFCurves.GetBaseCurve($"Smartglove|{isOfflinePath}")).Select((x, index) => x.GetKeyBoolValue(index))
-                    .ToList().Any();
+                    .ToList().Any(lost => lost);
             return new KeyValuePair<string, object>($"{prefix}_signal_lost", isEmfSignalLost);
         }
         
