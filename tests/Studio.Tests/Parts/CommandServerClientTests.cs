@@ -28,6 +28,18 @@ namespace Studio.Tests.Parts
         }
 
         [Fact]
+        public async Task A_reply_larger_than_the_read_buffer_arrives_whole()
+        {
+            using var server = new CommandServerStandIn();
+            using var client = new CommandServerClient(Logger.GetLogger(), server.EndPoint);
+            var text = new string('x', 40000);
+
+            var reply = await client.SendCommand<Dictionary<string, string>>(
+                new Command("Echo", new[] { new Command.CommandArgument("Text", text) }), CancellationToken.None);
+            Assert.Equal(text, reply.Data["Text"]);
+        }
+
+        [Fact]
         public async Task Subscribers_get_the_events_of_their_topics_and_devices_until_they_dispose()
         {
             using var server = new CommandServerStandIn();

@@ -307,6 +307,12 @@ namespace Jalvorix.CommandServerClient
 
                         // Read the payload
                         var payloadSize = (int)header.PayloadSize;
+                        if (payloadSize > buffer.Length)
+                        {
+                            var largerBuffer = ArrayPool<byte>.Shared.Rent(payloadSize);
+                            ArrayPool<byte>.Shared.Return(buffer);
+                            buffer = largerBuffer;
+                        }
                         await ReadAtLeastAsyncCore(_networkClient, buffer.AsMemory(0, payloadSize), payloadSize, true, cancellationToken);
 
                         var json = Encoding.UTF8.GetString(buffer, 0, payloadSize);
