@@ -36,8 +36,8 @@ namespace Studio.Tests.Parts
 
             Assert.True(stack.Remove(2));
             Assert.False(stack.Remove(9));
-            Assert.Equal(new[] { 3 }, removed);
-            Assert.Equal(2, stack.Pop());
+            Assert.Equal(new[] { 3, 2 }, removed);
+            Assert.Equal(1, stack.Pop());
         }
     }
 }

@@ -82,6 +82,7 @@ namespace Entities.Abstractions.Generics {
             while (!item.Equals(Peek())) {
                 Pop();
             }
+            Pop();
             onMultipleItemSyncing?.Invoke(this, false);
             return true;
         }
