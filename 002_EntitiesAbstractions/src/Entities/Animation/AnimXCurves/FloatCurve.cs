@@ -73,10 +73,11 @@ namespace Entities.Animation.AnimXCurves {
         /// <summary>Moves a key in time; keys keep their time order.</summary>
         public void MoveKey(int index, TimeLong time) {
             var key = _keys[index];
+            var from = key.time <= time ? key.time : time;
             _keys.RemoveAt(index);
             key.time = time;
             _keys.Insert(FindInsertIndex(time), key);
-            onChangeRequested?.Invoke(this, time);
+            onChangeRequested?.Invoke(this, from);
         }
 
         /// <summary>The index of the key closest in time, or -1 when there are none.</summary>
