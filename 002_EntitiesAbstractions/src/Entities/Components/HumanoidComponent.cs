@@ -36,7 +36,7 @@ namespace Entities.Components {
         public Entity GetBoneEntity(HumanBodyBone bone) {
             if (_boneCache == null)
                 OnDeserialization(this);
-            return _boneCache.TryGetValue(bone, out var boneEntity) ? boneEntity : null;
+            return _boneCache != null && _boneCache.TryGetValue(bone, out var boneEntity) ? boneEntity : null;
         }
 
         /// <summary>The local pose of each bound bone when <see cref="SetAsReferencePose"/> was last called.</summary>
@@ -66,7 +66,7 @@ namespace Entities.Components {
 
         /// <summary>Rebuilds the bone lookup from the bound ids.</summary>
         public void OnDeserialization(object sender) {
-            _boneCache = new Dictionary<HumanBodyBone, Entity>();
+            _boneCache = entity == null ? null : new Dictionary<HumanBodyBone, Entity>();
             if (entity == null)
                 return;
             foreach (var pair in _boneGuids) {
