@@ -20,6 +20,7 @@ namespace Entities.Persistence.Serializer {
         private static readonly JsonSerializerSettings s_settings = new() {
             TypeNameHandling = TypeNameHandling.Auto,
             ContractResolver = new ComponentFieldsResolver(),
+            SerializationBinder = new ComponentFieldsResolver.SavedTypesBinder(),
             Formatting = Formatting.Indented,
         };
 
@@ -74,6 +75,7 @@ namespace Entities.Persistence.Serializer {
         public static void PopulateComponent(string json, EntityComponent component) =>
             JsonConvert.PopulateObject(json, component, new JsonSerializerSettings {
                 TypeNameHandling = TypeNameHandling.Auto, ContractResolver = s_settings.ContractResolver,
+                SerializationBinder = s_settings.SerializationBinder,
                 ObjectCreationHandling = ObjectCreationHandling.Replace
             });
 
@@ -130,6 +132,24 @@ namespace Entities.Persistence.Serializer {
                     property.PropertyName = field.Name.Replace("<", "").Replace(">k__BackingField", "");
                 }
                 return property;
+            }
+
+            /// <summary>Resolves embedded type names only to the types a world file holds.</summary>
+            internal sealed class SavedTypesBinder : DefaultSerializationBinder {
+                public override Type BindToType(string assemblyName, string typeName) {
+                    var type = base.BindToType(assemblyName, typeName);
+                    if (!IsAllowed(type))
+                        throw new JsonSerializationException($"Type '{typeName}' is not allowed in world data.");
+                    return type;
+                }
+
+                private static bool IsAllowed(Type type) {
+                    if (type.IsArray) return IsAllowed(type.GetElementType());
+                    if (type.IsGenericType && type.Namespace == "System.Collections.Generic")
+                        return type.GetGenericArguments().All(IsAllowed);
+                    return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(Guid)
+                           || IsSavedAsFields(type) || typeof(IClipPlayer).IsAssignableFrom(type);
+                }
             }
         }
     }
