@@ -137,7 +137,6 @@ namespace Assets.Studio2.Scripts.Views.DeviceManagerView
             //If we are about to switch devices, reset some things
             if (!isSameDevice)
             {
-                SelectedDevice = null;
                 foreach (var panel in _panels.Values)
                 {
                     panel.ResetPanel();
