@@ -64,6 +64,7 @@ namespace Assets.Studio2.Scripts.UI.DragAndDrop
         public void SetReceiverValidTypes(DragAndDropObjectType validTypes)
         {
             validType = validTypes;
+            validTypeIntArray = DragAndDropUtilities.GetValueIntArrayFromEnum(validType);
         }
         public void ToggleReceiverFlags(DragAndDropObjectType flagsToToggle)
         {
