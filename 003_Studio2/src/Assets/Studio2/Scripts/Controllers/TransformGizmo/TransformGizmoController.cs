@@ -328,17 +328,17 @@ namespace Studio2.Scripts.Controllers.TransformGizmo
 					break;
 				case TransformGizmoActionAxis.TransformGizmoActionAxisEnum.SCALE_X:
 					scale = localScale;
-					scale.x += (localScale.x * Vector3.Project(delta, EntityHelper.ConvertToUnity(_currentTransformComponent.right)).x);
+					scale.x += (localScale.x * Vector3.Dot(delta, EntityHelper.ConvertToUnity(_currentTransformComponent.right).normalized));
 					localScale = scale;
 					break;
 				case TransformGizmoActionAxis.TransformGizmoActionAxisEnum.SCALE_Y:
 					scale = localScale;
-					scale.y += (localScale.y * Vector3.Project(delta, EntityHelper.ConvertToUnity(_currentTransformComponent.up)).y);
+					scale.y += (localScale.y * Vector3.Dot(delta, EntityHelper.ConvertToUnity(_currentTransformComponent.up).normalized));
 					localScale = scale;
 					break;
 				case TransformGizmoActionAxis.TransformGizmoActionAxisEnum.SCALE_Z:
 					scale = localScale;
-					scale.z += (localScale.z * Vector3.Project(delta, EntityHelper.ConvertToUnity(_currentTransformComponent.forward)).z);
+					scale.z += (localScale.z * Vector3.Dot(delta, EntityHelper.ConvertToUnity(_currentTransformComponent.forward).normalized));
 					localScale = scale;
 					break;
 			}
