@@ -51,6 +51,7 @@ namespace Studio2.Scripts.Managers
         {
             _environment = PlayerPrefsToStudioEnvironment();
             
+            developmentFeatures.Clear();
             developmentFeatures.Add(DevelopmentFeatureItemsEnum.Characterize, characterize);
             developmentFeatures.Add(DevelopmentFeatureItemsEnum.ConvertToTeamAsset, convertToTeamAsset);
             developmentFeatures.Add(DevelopmentFeatureItemsEnum.RetargetBake, retargetBake);
