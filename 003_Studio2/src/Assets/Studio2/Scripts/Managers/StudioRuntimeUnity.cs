@@ -944,7 +944,7 @@ public class StudioRuntimeUnity : MonoBehaviour, ILogMessageReceiver
 
             mixPanelTrackingManager.TrackDashboardSceneOpened(scene.project_id, scene.scene_id, source);
 
-            StudioUIManager.uiContextManager.SetSceneReadOnlyMode(scene.created_by != loginAPI.user.userId);
+            StudioUIManager.uiContextManager.SetSceneReadOnlyMode((scene.created_by ?? dashboardAPI.GetSceneFromId(scene.project_id, scene.scene_id)?.created_by) != loginAPI.user.userId);
             StudioUIManager.uiContextManager.SetMainStudioCanvas(MainStudioCanvas.Scene);
             
             openSceneMetric.Succeeded(iScene);
