@@ -179,7 +179,7 @@ public class TransformGizmoBehaviour : SerializedPropertyBase
     private Vector3 GetPointOnPlane(Vector2 point)
     {
         Ray ray = _gizmoCamera.ScreenPointToRay(point);
-        var result = Vector3.zero;
+        var result = _thisPosOnPlane;
         if (_manipulationPlane.Raycast(ray, out var distance))
         {
             result = ray.GetPoint(distance);
@@ -258,6 +258,7 @@ public class TransformGizmoBehaviour : SerializedPropertyBase
         PointerEventData eventData = (PointerEventData)bea;
 
         SetManipulationPlane(eventData.pointerPressRaycast.worldPosition);
+        _thisPosOnPlane = GetPointOnPlane(eventData.pressPosition);
         _lastFrameMousePosition = eventData.pressPosition;
         IsDragging = true;
 
