@@ -152,6 +152,23 @@ namespace Studio.Tests.Devices
         }
 
         [Fact]
+        public async Task A_network_on_both_bands_can_be_chosen_and_typing_the_address_it_has_clears_a_mistyped_one()
+        {
+            var suit = await Open();
+            suit.NearbyNetworks.AddRange(new[] { ("Studio", "password1", true, 80), ("Studio", "password1", false, 60) });
+            wifi.ScanWifiNetworks();
+            UnityEngine.PlayerLoop.Tick();
+            options.GetComponentsInChildren<DropdownSelectionEntry>().First().RequestSelect();
+            Assert.Equal("Studio", wifi.SelectedWifiNetwork);
+            wifi.SetWifiPassword("password1");
+            wifi.SetReceiverPort("14041");
+            var address = wifi.SelectedReceiverIP;
+            wifi.SetReceiverIp("300.1.2.3");
+            wifi.SetReceiverIp(address);
+            Assert.Null(wifi.ConnectButtonTooltipText);
+        }
+
+        [Fact]
         public async Task Sensors_set_to_boot_reopen_the_device_on_the_firmware_tab_and_a_reinstall_clears_the_error()
         {
             var suit = await Open();

@@ -127,7 +127,7 @@ namespace Assets.Studio2.Scripts.Views.DeviceManagerView.Panels
 
         private void WifiNetworkDropdown_onDropdownOptionSelected(object sender, GenericDropdownOption networkName)
         {
-            var networkInfo = SelectedDevice.ScannedWifiNetworks.SingleOrDefault(x => x.SSID == networkName.ObjectId);
+            var networkInfo = SelectedDevice.ScannedWifiNetworks.FirstOrDefault(x => x.SSID == networkName.ObjectId);
             if (networkInfo.SSID == this.SelectedDevice?.NetworkConfiguration.ssid)
             {
                 PopulateFields(this.SelectedDevice);
@@ -443,6 +443,7 @@ namespace Assets.Studio2.Scripts.Views.DeviceManagerView.Panels
             var isUnexpectedValue = string.IsNullOrWhiteSpace(newValue) || newValue == (existingValue?.ToString());
             if (isUnexpectedValue)
             {
+                setErrorMessage(null);
                 return existingValue;
             }
 
