@@ -149,8 +149,8 @@ namespace Studio2.Scripts.Views.Entities3DView
                 foreach (BlendshapeChannel blendshapeChannel in blendshape.blendshapeChannels)
                 {
                     blendshapeChannel.onDeformValueChanged += c_updateBlendshapeChannelDeformValue;
-                    _uniqueOnDeformValueChangedActionString.Add(blendshapeChannel.name, "changeBlendshapeDeformValue:" + _gameObjectId + ":" + blendshapeChannel.name);
-                    _cachedBlendshapeChannelIndex.Add(blendshapeChannel.name, _cachedSkinnedMeshRenderer.sharedMesh.GetBlendShapeIndex(blendshapeChannel.name));
+                    _uniqueOnDeformValueChangedActionString[blendshapeChannel.name] = "changeBlendshapeDeformValue:" + _gameObjectId + ":" + blendshapeChannel.name;
+                    _cachedBlendshapeChannelIndex[blendshapeChannel.name] = _cachedSkinnedMeshRenderer.sharedMesh.GetBlendShapeIndex(blendshapeChannel.name);
                 }
             }
         }
@@ -351,7 +351,7 @@ namespace Studio2.Scripts.Views.Entities3DView
                 Material[] materials = _cachedSkinnedMeshRenderer.materials;
 
                 bool showHandsOnly = (state == MeshVisibilityState.HandsOnly || state == MeshVisibilityState.OnlyHandsShowFace);
-                bool showFaceOnly = (state == MeshVisibilityState.HandsOnly || state == MeshVisibilityState.OnlyFaceShowHands);
+                bool showFaceOnly = (state == MeshVisibilityState.FaceOnly || state == MeshVisibilityState.OnlyFaceShowHands);
                 
                 for (int i = 0; i < materials.Length; i++)
                 {
