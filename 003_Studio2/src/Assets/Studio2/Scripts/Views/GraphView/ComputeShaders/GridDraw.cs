@@ -76,6 +76,8 @@ namespace Studio2.Scripts.Views.GraphView.ComputeShaders
         protected override void OnResizeMyTransform(Rect prevSize, Rect currSize)
         {
             float scaleFactor = this.uiScaler.GetScaleFactor();
+            if ((UnityEngine.Object) this.texture != (UnityEngine.Object) null)
+                this.texture.Release();
             this.texture = new RenderTexture((int) Mathf.Abs(this.currentSize.width * scaleFactor), (int) Mathf.Abs(this.currentSize.height * scaleFactor), 1)
             {
                 format = RenderTextureFormat.ARGB32,
