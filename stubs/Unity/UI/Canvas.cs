@@ -10,7 +10,11 @@ namespace UnityEngine
         public int sortingOrder { get; set; }
         public bool overrideSorting { get; set; }
         public float scaleFactor { get; set; } = 1;
+        public RenderMode renderMode { get; set; }
+        public Camera worldCamera { get; set; }
     }
+
+    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
 
     public sealed class CanvasGroup : Behaviour
     {

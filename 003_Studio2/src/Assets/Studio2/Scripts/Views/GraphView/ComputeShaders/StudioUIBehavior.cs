@@ -54,7 +54,11 @@ namespace Studio2.Scripts.Views.GraphView.ComputeShaders
 
         protected float GetMouseX()
         {
-            return Input.mousePosition.x - this.myRectTransform.rect.xMin;
+            Canvas canvas = this.myRectTransform.GetComponentInParent<Canvas>();
+            Camera cam = canvas != null && canvas.renderMode != RenderMode.ScreenSpaceOverlay ? canvas.worldCamera : null;
+            Vector2 localPoint;
+            RectTransformUtility.ScreenPointToLocalPointInRectangle(this.myRectTransform, Input.mousePosition, cam, out localPoint);
+            return localPoint.x - this.myRectTransform.rect.xMin;
         }
 
         protected float GetMouseXPercentage()
