@@ -64,7 +64,7 @@ namespace Studio2.Scripts.Views.HeaderView.SyncingItemsInstancing
       {
         case SyncItemStatus.SYNCED:
         {
-          Task.Run(() => FilterAndFireEvent());
+          FilterAndFireEvent().ContinueWith(t => Debug.LogException(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
           break;
         }
         case SyncItemStatus.FAILED:
