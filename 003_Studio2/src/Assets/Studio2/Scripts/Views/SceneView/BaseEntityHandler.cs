@@ -39,6 +39,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
 			K item = base.CreateSceneItem(sceneElement);
 			IWorldOfEntities world = ActiveScene.world;
 
+			world.OnComponentPropertyValueChanged -= World_OnComponentPropertyValueChanged;
 			world.OnComponentPropertyValueChanged += World_OnComponentPropertyValueChanged;
 
 			foreach (var id in RegisterComponentPropertyValueChanges(world, sceneElement))
@@ -58,12 +59,15 @@ namespace Assets.Studio2.Scripts.Views.SceneView
 			base.RemoveSceneItem(item);
 
 			IWorldOfEntities world = ActiveScene.world;
-			world.OnComponentPropertyValueChanged -= World_OnComponentPropertyValueChanged;
-
 			foreach (var pair in _componentPropertyChangeIds.Where(x => x.Value == item.Guid).ToList())
 			{
 				world.UnRegisterComponentPropertyValueChange(pair.Key);
 				_componentPropertyChangeIds.Remove(pair.Key);
+			}
+
+			if (_componentPropertyChangeIds.Count == 0)
+			{
+				world.OnComponentPropertyValueChanged -= World_OnComponentPropertyValueChanged;
 			}
 		}
 
