@@ -133,6 +133,9 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline
             pad.z = edges.y;
 
             rectMask2D.padding = pad;
+
+            TrimmedLeftValue = edges.x;
+            TrimmedRightValue = edges.y;
             
             RaiseOnValueChanged();
         }
