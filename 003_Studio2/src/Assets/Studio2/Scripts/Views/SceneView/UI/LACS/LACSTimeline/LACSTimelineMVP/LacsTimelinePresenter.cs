@@ -752,7 +752,12 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline.LACSTimeli
                 return;
             }
 
-            AnimationClip animationClip = _activeScene.world?.activeClip?.GetFirstValidClip();
+            AnimationClip animationClip = _activeMotion;
+            if (animationClip == null)
+            {
+                return;
+            }
+
             UpdateLocomotionCache(animationClip, eventArgs.Range);
 
             _activeScene.TrimLayerCommand(animationClip, baseTimeActionLayer, eventArgs.Range);
