@@ -286,7 +286,7 @@ namespace Assets.Studio2.Scripts.Views.UI.DashboardView.UI
 
             try
             {
-                if (projectId == null || !_dashboardAPI.GetProjectFromId(projectId, userModifiable: true).IsUserModifiable())
+                if (projectId == null || _dashboardAPI.GetProjectFromId(projectId, userModifiable: true)?.IsUserModifiable() != true)
                 {
                     if (!_dashboardAPI.TryGetFirstValidProject(_currentUser.userId, out var project))
                     {
