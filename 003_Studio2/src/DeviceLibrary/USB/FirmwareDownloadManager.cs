@@ -41,7 +41,7 @@ namespace DeviceLibrary.USB
             {
                 string baseUrl = $"{url.TrimEnd('/')}/{driverVersion}";
                 string[] files = JsonConvert.DeserializeObject<string[]>(await s_httpClient.GetStringAsync(baseUrl + "/index.json")) ?? Array.Empty<string>();
-                foreach (string file in files.Where(f => FirmwareFile.TryRead(f) != null && !File.Exists(Path.Combine(userFolder, f))))
+                foreach (string file in files.Where(f => Path.GetFileName(f) == f && FirmwareFile.TryRead(f) != null && !File.Exists(Path.Combine(userFolder, f))))
                 {
                     await File.WriteAllBytesAsync(Path.Combine(userFolder, file), await s_httpClient.GetByteArrayAsync($"{baseUrl}/{file}"));
                     logger.Information("Downloaded firmware {File}", file);
