@@ -32,7 +32,7 @@ namespace Studio2.Scripts.Views.GraphView.UI
 
             for (int i = 1; i <= maxNumberOfSamples; i++)
             {
-                float keyValue = graphKeyData.Evaluate(new TimeLong((double)(startTime + duration / i)));
+                float keyValue = graphKeyData.Evaluate(new TimeLong((double)(startTime + duration * (i - 1) / (maxNumberOfSamples - 1))));
                 if (keyValue < min)
                     min = keyValue;
                 if (keyValue > max)
