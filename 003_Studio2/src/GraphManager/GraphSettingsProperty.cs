@@ -46,7 +46,7 @@ namespace Studio2.Scripts.Views.GraphView.UI
 
         public void SetMaxY(string val)
         {
-            if (float.TryParse(val, out var result))
+            if (float.TryParse(val, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var result))
             {
                 graphSettings.SetHeightValues(graphSettings.minHeight, result);
             }
@@ -58,7 +58,7 @@ namespace Studio2.Scripts.Views.GraphView.UI
 
         public void SetMinY(string val)
         {
-            if (float.TryParse(val, out var result))
+            if (float.TryParse(val, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var result))
             {
                 graphSettings.SetHeightValues(result, graphSettings.maxHeight);
             }

@@ -12,6 +12,7 @@ namespace Studio.Tests.Timeline
         public async Task Typing_the_graph_s_min_and_max_Y_sets_its_height_range_and_a_non_number_leaves_it()
         {
             await OpenScene();
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE"); // the fields show "3.50" in any locale
             var settings = StudioUIManager.config.graphSettings; // -2..2
             var fields = View.Create<GraphSettingsProperty>();
             TMP_InputField min = View.Create<TMP_InputField>(), max = View.Create<TMP_InputField>();
