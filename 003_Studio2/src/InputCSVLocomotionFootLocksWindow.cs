@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Globalization;
 using Entities.Abstractions.Helper.IO;
 using Entities.Animation.ClipPlayer;
 using Entities.Animation.Layers;
@@ -85,7 +86,7 @@ namespace Studio2.Scripts.TemporaryScripts
                 _activeScene = _sceneManager.GetActiveIStudioScene();
                 _activeClip = _activeScene?.world?.activeClip;
 
-                if (_activeClip.clipType == ClipType.MULTI)
+                if (_activeClip?.clipType == ClipType.MULTI)
                 {
                     _uiEnabled = false;
                     _mainMessage = MULTICLIP_DETECTED_MESSAGE;
@@ -184,8 +185,8 @@ namespace Studio2.Scripts.TemporaryScripts
 
                 int id = int.Parse(values[0]);
 
-                EntityTypes.TimeLong segmentOn = EntityTypes.TimeLong.Seconds(float.Parse(values[1]));
-                EntityTypes.TimeLong segmentOff = EntityTypes.TimeLong.Seconds(float.Parse(values[2]));
+                EntityTypes.TimeLong segmentOn = EntityTypes.TimeLong.Seconds(float.Parse(values[1], CultureInfo.InvariantCulture));
+                EntityTypes.TimeLong segmentOff = EntityTypes.TimeLong.Seconds(float.Parse(values[2], CultureInfo.InvariantCulture));
 
                 floatCurve.AddKey(segmentOn, true);
                 floatCurve.AddKey(segmentOff, false);
@@ -205,6 +206,8 @@ namespace Studio2.Scripts.TemporaryScripts
 
         private void PrepareLocomotionLayerForCopy()
         {
+            _newtonComponent = null;
+            _timeAction = null;
             if (_activeClip is Entities.Animation.ActorClip aClip)
             {
                 foreach (var layer in aClip.GetLayers())
@@ -224,6 +227,10 @@ namespace Studio2.Scripts.TemporaryScripts
 
         void CopyCurvesToLocomotionLayer()
         {
+            if (_newtonComponent == null || _timeAction == null)
+            {
+                return;
+            }
             _newtonComponent.CopyFootLocksCurves(_timeAction, true, false, _footCurves[0], _footCurves[1]);
 
             var footGaitAnalyzerComponent = _newtonComponent.footGaitAnalyzerComponent;
