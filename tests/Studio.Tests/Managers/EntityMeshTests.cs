@@ -1,6 +1,7 @@
 using System.Numerics;
 using Entities;
 using Entities.Components;
+using EntityTypes.BlendShapes;
 using Studio2.Scripts.Utilities;
 using Xunit;
 
@@ -26,6 +27,16 @@ namespace Studio.Tests.Managers
             Assert.Equal(2, unityMesh.subMeshCount);
             Assert.Equal(6, unityMesh.vertexCount);
             Assert.Equal(new UnityEngine.Vector3(1, 1, 0), unityMesh.vertices[2]);
+            Assert.Equal(6, unityMesh.boneWeights.Length); // one a vertex, in the submeshes' order
+        }
+
+        [Fact]
+        public void AMeshWithBlendShapesAndNoNormalsGetsThemAll()
+        {
+            var quad = Quad(null);
+            BlendshapeChannel Channel(string name, bool absolute) => new() { name = name, Shapes = new[] { new BlendshapeShape { isAbsolute = absolute, vertices = new[] { Vector3.One }, vertexIndices = new[] { 3 } } } };
+            quad.blendshapes = new[] { new Blendshape { blendshapeChannels = new[] { Channel("Smile", true), Channel("Blink", false) } } };
+            Assert.Equal(1, EntityHelper.ConvertToUnity("quad", quad).GetBlendShapeIndex("Blink"));
         }
 
         [Fact]

@@ -148,7 +148,7 @@ namespace Studio2.Scripts.Utilities
 
                 if (meshComponent.blendshapes != null)
                 {
-                    AddBlendShapes(singleMaterialMesh, meshComponent, meshComponent.vertices, meshComponent.normals,
+                    AddBlendShapes(singleMaterialMesh, meshComponent, singleMaterialMesh.vertices.Select(v => v.ConvertToEntity()).ToArray(), meshComponent.normals,
                         meshComponent.triangles);
                 }
 
@@ -302,6 +302,7 @@ namespace Studio2.Scripts.Utilities
             UnityEngine.Vector3[] unityNormals = null;
 
             var cachedReorderMap = reorderMap;
+            var wedgeMap = reorderMap != null ? MapWedgesToFinalIndices(entityMeshComponent) : null;
 
             var vertexLength = vertices.Length;
             var triangleLength = indices?.Length ?? vertexLength;
@@ -362,12 +363,12 @@ namespace Studio2.Scripts.Utilities
                                 }
                             }
 
-                            if (entityMeshComponent.normals.Length == triangleLength)
+                            if (entityMeshComponent.normals?.Length == triangleLength)
                             {
                                 for (var k = 0; k < blendshapeShape.numberOfDiffNormals; k++)
                                 {
                                     var index = blendshapeShape.GetDiffIndexToNormalIndex(k);
-                                    unityNormals[index] = blendshapeShape.normals[k].ConvertToUnity();
+                                    unityNormals[wedgeMap?[index] ?? index] = blendshapeShape.normals[k].ConvertToUnity();
                                 }
                             }
                             else
@@ -388,6 +389,23 @@ namespace Studio2.Scripts.Utilities
                     }
                 }
             }
+        }
+
+        private static int[] MapWedgesToFinalIndices(IMeshComponent meshComponent)
+        {
+            var materialIndices = meshComponent.materialIndices;
+            var map = new int[meshComponent.triangles.Length];
+            var materialCount = materialIndices.Max() + 1;
+            var finalIndex = 0;
+            for (var m = 0; m < materialCount; m++)
+            {
+                for (var t = 0; t < materialIndices.Length; t++)
+                {
+                    if (materialIndices[t] != m) continue;
+                    for (var j = t * 3; j < t * 3 + 3; j++) map[j] = finalIndex++;
+                }
+            }
+            return map;
         }
 
         [ItemCanBeNull]
@@ -439,7 +457,7 @@ namespace Studio2.Scripts.Utilities
                 }
                 else
                 {
-                    orderHelper.mesh.boneWeights = meshComponent.boneWeights?.Select(ConvertToUnity).ToArray();
+                    orderHelper.mesh.boneWeights = orderHelper.boneWeights?.Select(ConvertToUnity).ToArray();
                 }
 
                 orderHelper.mesh.RecalculateTangents();
