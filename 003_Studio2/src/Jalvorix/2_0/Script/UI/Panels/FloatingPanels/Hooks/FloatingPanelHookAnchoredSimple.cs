@@ -52,7 +52,7 @@ namespace Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels.Hooks
                 offset.y = Screen.height - maxCorners.y;
             if (maxCorners.x > Screen.width)
                 offset.x = Screen.width - maxCorners.x;
-            hookTransform.localPosition += offset;
+            hookTransform.position += offset;
         }
 
         private static Vector3 BottomLeft(IReadOnlyList<Vector3> corners) => corners[0];
