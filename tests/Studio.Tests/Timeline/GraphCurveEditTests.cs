@@ -98,6 +98,9 @@ namespace Studio.Tests.Timeline
             PlayerLoop.Tick();
             var last = handles.Single(h => h.GetComponentInParent<GraphKeyEntry>().value.keyInfo.index == 2);
             Assert.Equal(last.transform.parent.position.y, last.transform.position.y);
+            last.OnDrag(new PointerEventData(EventSystem.current) { position = new Vector2(80, 85) }); // no key after it: weighed over a second
+            curve.GetKeyInfo(2, ref key);
+            Assert.Equal((1f, 1.4f), (key.tanOut.x, key.tanOut.y), new Near());
             UIScaler.instance = null;
             Object.DestroyImmediate(assets);
         }

@@ -186,7 +186,7 @@ namespace Studio2.Scripts.Views.GraphView.UI
 
             Vector2 origin = neighbour != null
                 ? new Vector2(neighbour.keyInfo.time.GetSeconds(), neighbour.keyInfo.value)
-                : parentPosition;
+                : parentPosition + new Vector2(isInWeight ? -1f : 1f, 0f);
 
             Vector2 target = inputData;
             target.x = isInWeight ? Mathf.Min(target.x, parentPosition.x) : Mathf.Max(target.x, parentPosition.x);
