@@ -122,7 +122,7 @@ namespace Studio2.Scripts.Views.ContextMenuView
 
         public void OpenContextMenu()
         {
-            OpenContextMenu(invoker => { onContextMenuOpen?.Invoke(invoker, EventArgs.Empty); });
+            OpenContextMenu(invoker => { OnContextMenuOpen(); onContextMenuOpen?.Invoke(invoker, EventArgs.Empty); });
         }
 
         public bool IsOpen => panel.IsVisible;
