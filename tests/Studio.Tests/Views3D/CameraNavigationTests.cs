@@ -29,7 +29,10 @@ namespace Studio.Tests.Views3D
                 Assert.Equal(5f, camera.transform.position.magnitude, 3);
                 Assert.Equal(-1f, Vector3.Dot(camera.transform.forward, camera.transform.position.normalized), 3);
                 Assert.NotEqual(0f, camera.transform.position.x, 3);
-                Assert.Equal(new[] { CameraNavigationOperationType.Pan, CameraNavigationOperationType.Pan, CameraNavigationOperationType.Orbit }, reported);
+                camera.transform.position = new Vector3(5, 0, 0); // seen from the side, a vertical drag orbits up too
+                camera.RotateCameraAroundPosition(Vector3.zero, new Vector2(0, 100));
+                Assert.NotEqual(0f, camera.transform.position.y, 3);
+                Assert.Equal(new[] { CameraNavigationOperationType.Pan, CameraNavigationOperationType.Pan, CameraNavigationOperationType.Orbit, CameraNavigationOperationType.Orbit }, reported);
             }
             finally { ViewPortEvents.OnViewPortChanged -= track; }
         }

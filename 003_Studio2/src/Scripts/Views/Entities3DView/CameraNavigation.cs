@@ -65,8 +65,7 @@ namespace Studio2.Scripts.Views.Entities3DView
                     Vector3 currentPosition = transform.position;
                     transform.Translate(cameraMovement);
                     //Restore x,z so only height i changed
-                    currentPosition.x = transform.position.x;
-                    currentPosition.z = transform.position.z;
+                    currentPosition.y = transform.position.y;
 
                     transform.position = currentPosition;
                 }
@@ -141,7 +140,7 @@ namespace Studio2.Scripts.Views.Entities3DView
         public void RotateCameraAroundPosition(Vector3 positionToRotateAround, Vector2 movementDelta)
         {
             transform.RotateAround(positionToRotateAround, UnityEngine.Vector3.up, movementDelta.x * CAMERA_ORBIT_SPEED * cameraSensitivity * GetHorizontallyMirroredFactor());
-            transform.RotateAround(positionToRotateAround, UnityEngine.Vector3.right, movementDelta.y * CAMERA_ORBIT_SPEED * cameraSensitivity);
+            transform.RotateAround(positionToRotateAround, transform.right, movementDelta.y * CAMERA_ORBIT_SPEED * cameraSensitivity);
 
             transform.LookAt(positionToRotateAround, Vector3.up);
 
