@@ -633,10 +633,20 @@ namespace Studio2.Scripts.Views.Entities3DView
         public Bounds GetBoundingBox()
         {
             var box = new Bounds();
+            var isFirstBox = true;
             
             foreach (var updateEntityComponent in _entityToUpdateEntityComponentDictionary.Values)
             {
-                box.Encapsulate(updateEntityComponent.GetColliderBoundingBox());
+                var colliderBox = updateEntityComponent.GetColliderBoundingBox();
+                if (isFirstBox)
+                {
+                    box = colliderBox;
+                    isFirstBox = false;
+                }
+                else
+                {
+                    box.Encapsulate(colliderBox);
+                }
             }
 
             return box;
