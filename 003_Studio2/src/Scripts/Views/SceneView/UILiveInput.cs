@@ -64,6 +64,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
 				return;
 			}
 
+			AttachedCoil?.AffectedInputDevices.Remove(this);
 			AttachedCoil = coil;
 			AttachedCoil.AffectedInputDevices.Add(this);
 			RaiseOnValueUpdated();
