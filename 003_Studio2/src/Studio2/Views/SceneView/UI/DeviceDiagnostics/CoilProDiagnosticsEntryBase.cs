@@ -68,6 +68,8 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.DeviceDiagnostics
             StudioUIManager.uiContextManager.IsInClipIsolationMode.onValueChanged -=
                 IsInClipIsolationMode_onValueChanged;
             HideFeaturesManager.liveInputDebugInfo.isVisible.onValueChanged -= LiveInputDebugInfo_onValueChanged;
+            if (StudioRuntimeUnity.worldAnimator.Value != null)
+                StudioRuntimeUnity.worldAnimator.Value.onTimeUpdated -= Value_onTimeUpdated;
         }
 
         private void IsInClipIsolationMode_onValueChanged(object sender, bool isInIsolationMode)

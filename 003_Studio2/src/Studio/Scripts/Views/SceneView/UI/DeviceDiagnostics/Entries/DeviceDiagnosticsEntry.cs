@@ -71,6 +71,9 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.DeviceDiagnostics
             deviceNetworkHealthTooltipHook.onPanelOpened -= DeviceNetworkHealthTooltipHook_onPanelOpened;
             deviceNetworkHealthTooltipHook.onPanelClosed -= DeviceNetworkHealthTooltipHook_onPanelClosed;
             HideFeaturesManager.liveInputDebugInfo.isVisible.onValueChanged -= LiveInputDebugInfo_onValueChanged;
+            if (StudioRuntimeUnity.worldAnimator.Value != null)
+                StudioRuntimeUnity.worldAnimator.Value.onTimeUpdated -= Value_onTimeUpdated;
+            SetJalvorixDevice(null);
         }
 
         private void IsInClipIsolationMode_onValueChanged(object sender, bool isInIsolationMode)
