@@ -104,8 +104,8 @@ namespace Studio2.Scripts.Views.GraphView.ComputeShaders
                         }
                         finally
                         {
-                            currentlyProcessing = false;
                             servedTasks.Clear();
+                            Volatile.Write(ref currentlyProcessing, false);
                         }
                     }
                 });
