@@ -279,7 +279,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.StudioSettings
                 CommandApiKey = newValue;
             }
             
-            _mixPanelTrackingManager.TrackSettingChanged(setting, newValue);
+            _mixPanelTrackingManager.TrackSettingChanged(setting, setting == StudioSettingsEnum.COMMAND_API_KEY ? "changed" : newValue);
 
             RaiseOnValueChanged();
         }
