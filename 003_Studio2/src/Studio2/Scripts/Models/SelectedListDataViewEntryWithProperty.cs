@@ -26,7 +26,7 @@ namespace Studio2.Scripts.Models
             T selectedValue)
         {
             onSelectEntryValue?.Invoke(sender, selectedValue);
-            onSelectEntryObject?.Invoke(sender, value);
+            onSelectEntryObject?.Invoke(sender, selectedValue);
         }
     }
 }
