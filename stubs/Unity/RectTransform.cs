@@ -6,6 +6,7 @@ namespace UnityEngine
     public sealed class RectTransform : Transform
     {
         public enum Edge { Left, Right, Top, Bottom }
+        public enum Axis { Horizontal, Vertical }
 
         Vector2 anchorMinValue = new Vector2(0.5f, 0.5f), anchorMaxValue = new Vector2(0.5f, 0.5f);
         Vector2 sizeDeltaValue = new Vector2(100, 100), pivotValue = new Vector2(0.5f, 0.5f);
@@ -43,6 +44,14 @@ namespace UnityEngine
         {
             get => anchoredPosition + sizeDeltaValue * (Vector2.one - pivotValue);
             set { var d = value - offsetMax; sizeDelta += d; anchoredPosition += d * pivotValue; }
+        }
+
+        /// <summary>Sizes the rect along one axis to the given size, keeping its anchors.</summary>
+        public void SetSizeWithCurrentAnchors(Axis axis, float size)
+        {
+            int i = (int)axis;
+            float value = size - ParentRect.size[i] * (anchorMaxValue[i] - anchorMinValue[i]);
+            sizeDelta = axis == Axis.Horizontal ? new Vector2(value, sizeDeltaValue.y) : new Vector2(sizeDeltaValue.x, value);
         }
 
         public void GetWorldCorners(Vector3[] corners)

@@ -67,6 +67,15 @@ namespace Studio.Tests.UI
         }
 
         [Fact]
+        public void Scroll_rect_without_a_layout_element_takes_its_content_height_itself()
+        {
+            var content = (RectTransform)new GameObject("content", typeof(RectTransform)).transform;
+            var scroll = Create<ScrollRectWithMinMaxSize>(s => { s.content = content; content.SetParent(s.transform, false); s.m_hasVerticalConstrain = true; });
+            content.sizeDelta = new Vector2(100, 300);
+            Assert.Equal(300, ((RectTransform)scroll.transform).rect.height);
+        }
+
+        [Fact]
         public void Loading_ellipsis_grows_every_half_second_and_starts_over()
         {
             PlayerLoop.FrameSeconds = 0.25f;

@@ -190,8 +190,8 @@ namespace Assets.Studio2.Scripts.UI
             }
             else
             {
-                var rect = _rectTransform.rect;
-                rect.Set(_rectTransform.rect.x, _rectTransform.rect.y, width, height);
+                _rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, width);
+                _rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, height);
             }
 
             SetDirty();
