@@ -94,6 +94,7 @@ namespace Studio.Tests.Views3D
             Assert.True(await ActiveScene.CreateSceneElementEntity(actor, RmpAssetType.Person));
             Assert.Same(preview, visualizer.GetEntityGameObject(actor));
             Assert.Equal("Ada", preview.name);
+            Assert.NotNull(preview.GetComponent<EntityMouseBehaviours>()); // clickable as any added actor
 
             LayerMask.Layers.Add("LibraryPreview");
             try

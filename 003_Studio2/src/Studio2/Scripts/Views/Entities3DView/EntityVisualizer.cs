@@ -488,7 +488,7 @@ namespace Assets.Studio2.Scripts.Views.Entities3DView
         private void DrawBoundingBoxGizmo(float lineLength = 0.5f)
         {
             Color boundingBoxColor = StudioColorManager.GetColor(StudioColorTags.SignalYellow500);
-            Bounds boundingBox = default;
+            Bounds boundingBox = _selectedCoilColliders.Concat(_selectedActorColliders).Select(c => c.bounds).FirstOrDefault();
 
             foreach (BoxCollider boxCollider in _selectedCoilColliders)
             {
@@ -647,7 +647,7 @@ namespace Assets.Studio2.Scripts.Views.Entities3DView
                 visualizedActor.MirrorEntityInUnity(entity, true);
             }
 
-            _actors.Add(entity, visualizedActor);
+            _actors[entity] = visualizedActor;
             visualizedActor.ApplyActionToEachEntityInHierarchy(SetUpMouseBehavioursForEntity);
             visualizedActor.ChangeEntityMaterialColor(entity, actorProfile.color.ConvertToUnity(), false);
         }
