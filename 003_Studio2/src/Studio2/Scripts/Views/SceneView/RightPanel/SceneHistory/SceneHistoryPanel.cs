@@ -27,6 +27,17 @@ namespace Assets.Studio2.Scripts.Views.SceneView.RightPanel.SceneHistory
 
         private void OnDestroy()
         {
+            if(_activeScene != null)
+            {
+                _activeScene.onSceneCommandUpdated -= _activeScene_onSceneCommandUpdated;
+
+                _sceneCommands.onItemAdded -= _sceneCommands_onItemAdded;
+                _sceneCommands.onItemRemoved -= _sceneCommands_onItemRemoved;
+
+                _sceneCommands.UnLinkAndClear();
+                _activeScene = null;
+            }
+
             _sceneHistoryInstancer.Dispose(false);
             
             ScenePresenter.instance.onSceneLoaded -= ScenePresenter_onSceneLoaded;
