@@ -12,7 +12,7 @@ namespace Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline.DragResizeBarLogi
         IPointerDownHandler, IPointerUpHandler
     {
         public Vector2 minimumDimmensions { protected set; get; } = new Vector2(50f, 50f);
-        public Vector2 maximumDimmensions { protected set; get; } = new Vector2(Screen.width, 100f);
+        public Vector2 maximumDimmensions { protected set; get; } = new Vector2(0f, 100f);
 
         protected bool canBeResized = true;
         protected bool hoverEnter = false;
@@ -28,6 +28,7 @@ namespace Studio2.Scripts.Views.SceneView.UI.LACS.LACSTimeline.DragResizeBarLogi
 
         private void Awake()
         {
+            maximumDimmensions = new Vector2(Screen.width, maximumDimmensions.y);
             if (type == ResizeType.Left)
                 handlerSide = ResizeHandlerSide.LEFT;
             else
