@@ -40,6 +40,9 @@ namespace Studio.Tests.Views3D
             PlayerLoop.Tick();
             Assert.True(arrow.IsOffScreenTargetIndicatorVisible);
             Assert.Equal(1900f, arrow.transform.position.x, 0); // 20 px inside the right edge
+            actor.transform.localPosition = new System.Numerics.Vector3(3, 0, -10); // behind the camera, to the right
+            PlayerLoop.Tick();
+            Assert.Equal(1900f, arrow.transform.position.x, 0);
 
             Presenter.SelectSceneItem((Assets.Studio2.Scripts.Views.SceneView.ISceneOutlinerItem)null);
             Assert.False(arrow.IsTargetIndicatorVisible);

@@ -96,7 +96,8 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.OffsetTargetIndicators
             }
 
             _target = EntityHelper.ConvertToUnity(newtonComponent.GetCenterOfMass());
-            offScreenTargetIndicator.color = EntityHelper.ConvertToUnity(actorProfileComponent.color);
+            if (actorProfileComponent != null)
+                offScreenTargetIndicator.color = EntityHelper.ConvertToUnity(actorProfileComponent.color);
             this.mainCamera = mainCamera;
             this.mainCanvasRect = mainCanvasRect;
             viewArea3DContainer = RectToCalculate;
@@ -143,7 +144,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.OffsetTargetIndicators
             }
 
 
-            _indicatorPosition *= -1; // Invert the position to show the indicator on the opposite direction.
+            _indicatorPosition = 2f * viewArea3dPosition - _indicatorPosition; // Mirror the position around the viewport centre to show the indicator on the opposite direction.
             UpdateIndicatorGameObject(true, _indicatorPosition);
             return;
         }
