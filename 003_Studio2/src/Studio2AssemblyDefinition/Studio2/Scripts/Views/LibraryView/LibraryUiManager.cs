@@ -489,6 +489,7 @@ namespace Studio2.Scripts.Views.LibraryView
             }
             catch (Exception e)
             {
+                fullscreenViewController.SetIsActionInProgress(false);
                 ErrorPopupPanel.ShowMessage(ErrorCode.MOTION_LIBRARY_DOWNLOAD_FBX_ASSET_FAILED, e, transform);
             }
             finally
