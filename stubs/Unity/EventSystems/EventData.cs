@@ -45,5 +45,6 @@ namespace UnityEngine.EventSystems
         public RaycastResult pointerPressRaycast { get; set; }
         public GameObject pointerDrag { get; set; }
         public bool fullyExited { get; set; }
+        public System.Collections.Generic.List<GameObject> hovered { get; } = new System.Collections.Generic.List<GameObject>();
     }
 }

@@ -46,6 +46,7 @@ namespace Studio2.Scripts.Views.LibraryView
             if (arePreviewMouseBehavioursActive)
             {
                 draggingObject = null;
+                isHovering = eventData.hovered.Contains(gameObject);
                 if (!isHovering)
                 {
                     previewCamera.StopRender();
