@@ -8,6 +8,7 @@ namespace Studio2.Scripts.Views.LibraryView
     {
         private bool _isFullScreen;
         private RectTransform _rectTransform;
+        private Coroutine _animation;
 
         [SerializeField] private RectTransform _exitFullscreenButton;
 
@@ -19,6 +20,12 @@ namespace Studio2.Scripts.Views.LibraryView
 
         public void ToggleFullScreen()
         {
+            if (_animation != null)
+            {
+                StopCoroutine(_animation);
+                _animation = null;
+            }
+
             _isFullScreen = !_isFullScreen;
 
             _exitFullscreenButton.gameObject.SetActive(_isFullScreen);
@@ -28,20 +35,23 @@ namespace Studio2.Scripts.Views.LibraryView
                 _rectTransform.anchorMin = Vector2.zero;
                 _rectTransform.anchorMax = Vector2.zero;
                 
-                Canvas canvas = gameObject.AddComponent<Canvas>();
-                gameObject.AddComponent<GraphicRaycaster>();
+                Canvas canvas = gameObject.GetComponent<Canvas>();
+                if (canvas == null)
+                    canvas = gameObject.AddComponent<Canvas>();
+                if (gameObject.GetComponent<GraphicRaycaster>() == null)
+                    gameObject.AddComponent<GraphicRaycaster>();
         
                 canvas.overrideSorting = true;
                 canvas.sortingOrder = 200;
 
-                StartCoroutine(AnimateFullScreen());
+                _animation = StartCoroutine(AnimateFullScreen());
             }
             else
             {
                 _rectTransform.anchorMin = Vector2.zero;
                 _rectTransform.anchorMax = Vector2.one;
                 
-                StartCoroutine(AnimateNormalScreen());
+                _animation = StartCoroutine(AnimateNormalScreen());
             }
         }
 
