@@ -42,6 +42,7 @@ namespace Studio.Tests.UI
 
                 StudioRuntimeUnity.playerPrefs.studioSettingsOptions.MeasurementMetric.Value = MeasurementMetrics.IMPERIAL;
                 Assert.Equal(("7", "2.6"), (fields[1].text, fields[2].text));
+                Assert.Equal("6' 0\"", GetCurrentSettingMeasurementString(1.82f)); // 71.7 inches
                 fields[2].text = "";
                 Assert.True(height.IsIncomplete && height.HasError);
                 Type(fields[1], "6");

@@ -61,7 +61,13 @@ namespace Studio2.Scripts.Utilities
             if (StudioRuntimeUnity.playerPrefs.studioSettingsOptions.MeasurementMetric.Value == MeasurementMetrics.METRIC)
                 return $"{GetMetricMeasurementString(meters)} cm";
             MetersToFeetAndInches(meters, out int feet, out float inches);
-            return $"{feet}' {GetMeasurementString(inches, 0)}\"";
+            int wholeInches = (int)Math.Round(inches);
+            if (wholeInches >= INCHES_PER_FOOT)
+            {
+                feet++;
+                wholeInches -= INCHES_PER_FOOT;
+            }
+            return $"{feet}' {wholeInches}\"";
         }
 
         public static EventList<GenericDropdownOption> GetDropdownOptions<T>() where T : struct, Enum
