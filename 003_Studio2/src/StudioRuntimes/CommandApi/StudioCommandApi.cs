@@ -106,10 +106,17 @@ namespace StudioRuntimes.CommandApi
         private static void Respond(HttpListenerResponse response, int status, string code)
         {
             byte[] bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { response_code = code }));
-            response.StatusCode = status;
-            response.ContentType = "application/json";
-            response.OutputStream.Write(bytes, 0, bytes.Length);
-            response.Close();
+            try
+            {
+                response.StatusCode = status;
+                response.ContentType = "application/json";
+                response.OutputStream.Write(bytes, 0, bytes.Length);
+                response.Close();
+            }
+            catch (Exception e) when (e is HttpListenerException || e is IOException || e is ObjectDisposedException)
+            {
+                response.Abort();
+            }
         }
 
         public void Dispose()
