@@ -25,6 +25,7 @@ namespace StudioRuntimes.Managers
         private readonly USBManager _usbManager;
         private readonly ISceneManager _sceneManager;
         private readonly Dictionary<string, JalvorixDevice> _devices = new Dictionary<string, JalvorixDevice>();
+        private readonly Dictionary<string, HashSet<ConnectionType>> _connections = new Dictionary<string, HashSet<ConnectionType>>();
         private readonly object _lock = new object();
 
         public event EventHandler<DeviceAddedRemovedArgs> onAnyDeviceAddedOrRemoved;
@@ -89,6 +90,9 @@ namespace StudioRuntimes.Managers
             JalvorixDevice device;
             lock (_lock)
             {
+                if (!_connections.TryGetValue(simulated.DeviceId, out HashSet<ConnectionType> links))
+                    _connections[simulated.DeviceId] = links = new HashSet<ConnectionType>();
+                links.Add(connectionType);
                 if (_devices.TryGetValue(simulated.DeviceId, out device))
                 {
                     device.RaiseDeviceTypeChanged(connectionType, true);
@@ -110,6 +114,17 @@ namespace StudioRuntimes.Managers
             JalvorixDevice device;
             lock (_lock)
             {
+                if (_connections.TryGetValue(simulated.DeviceId, out HashSet<ConnectionType> links))
+                {
+                    links.Remove(connectionType);
+                    if (links.Count > 0)
+                    {
+                        if (_devices.TryGetValue(simulated.DeviceId, out device))
+                            device.RaiseDeviceTypeChanged(connectionType, false);
+                        return;
+                    }
+                    _connections.Remove(simulated.DeviceId);
+                }
                 if (!_devices.Remove(simulated.DeviceId, out device))
                     return;
             }
