@@ -140,6 +140,25 @@ namespace Studio.Tests.Runtime
             Assert.Equal(0, actor.transform.localPosition.X);
         }
 
+        [Fact]
+        public async Task An_undone_rename_reaches_another_run_of_the_scene()
+        {
+            var (_, scene) = await OpenNewScene();
+            var actor = await scene.CreateDefaultAsset(RmpAssetType.Person);
+            var name = actor.name;
+            var other = await NewRuntime();
+            Assert.True(await other.loginAPI.SignInWithRefreshToken());
+            var otherScene = await other.OpenScene(scene.teamId, scene.projectId, scene.sceneId, null, false, false);
+            var applied = new TaskCompletionSource<SerializedPropertyChange>();
+            scene.onRemoteChangesApplied += (_, change) => applied.TrySetResult(change);
+            otherScene.RenameEntity(otherScene.world.RootEntities.Single(e => e.guid == actor.guid), "Bo");
+            await Within(applied);
+            applied = new TaskCompletionSource<SerializedPropertyChange>();
+            otherScene.Undo();
+            await Within(applied);
+            Assert.Equal(name, actor.name);
+        }
+
         private static int FreePort()
         {
             var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);

@@ -103,10 +103,22 @@ namespace StudioRuntimes.Managers
             if (!Guid.TryParse(asset.asset_id?.Value, out Guid guid))
                 return;
             _assets[guid] = asset;
+            ISceneElement element = ClipFolders.SelectMany(f => f.elements).FirstOrDefault(e => e.guid == guid)
+                ?? world.RootEntities.FirstOrDefault<ISceneElement>(e => e.guid == guid)
+                ?? world.clipPlayers.SelectMany(p => p.GetClips()).FirstOrDefault(c => c.guid == guid);
+            StudioFolder previous = _assetFolders.TryGetValue(guid, out FolderId previousId) && previousId != null ? FindFolderById(previousId) : null;
             if (asset.folder_id != null)
                 _assetFolders[guid] = asset.folder_id;
             else
                 _assetFolders.Remove(guid);
+            StudioFolder folder = asset.folder_id != null ? FindFolderById(asset.folder_id) : null;
+            if (element != null && previous != folder)
+            {
+                previous?.RemoveElementFromFolder(element);
+                folder?.AddElementToFolder(element);
+                StudioSceneFolderOperation operation = previous == null ? StudioSceneFolderOperation.Add : StudioSceneFolderOperation.Move;
+                onSceneElementFolderChangeArgs?.Invoke(this, new SceneElementFolderChangeArgs(element, folder, operation));
+            }
             Entity entity = world.RootEntities.FirstOrDefault(e => e.guid == guid);
             if (entity != null && asset.name != null && entity.name != asset.name)
                 entity.Rename(asset.name);
@@ -190,6 +202,9 @@ namespace StudioRuntimes.Managers
                 return;
             ICommand command = stack.Peek();
             step();
+            if (command is RenameEntityCommand)
+                foreach (Entity renamed in world.RootEntities.Where(e => _assets.TryGetValue(e.guid, out RmpAsset a) && a.name != e.name).ToList())
+                    UpdateAssetName(renamed);
             if (_historyEntries.TryGetValue(command, out StudioSceneCommand entry))
             {
                 entry.IsRedoable = undoing;
