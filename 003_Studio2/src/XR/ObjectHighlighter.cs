@@ -10,6 +10,7 @@ public class ObjectHighlighter : MonoBehaviour, IPointerEnterHandler, IPointerEx
     private Material[] _objectMaterials;
 
     private Color _originalColor;
+    private Color[] _originalColors;
     private bool _isHighlighted;
 
     public bool IsHighlighted => _isHighlighted;
@@ -19,6 +20,7 @@ public class ObjectHighlighter : MonoBehaviour, IPointerEnterHandler, IPointerEx
         _objectMaterials = GetComponent<Renderer>().materials;
 
         _originalColor = _objectMaterials.FirstOrDefault()?.GetColor("_BaseColor") ?? Color.magenta;
+        _originalColors = _objectMaterials.Select(m => m.GetColor("_BaseColor")).ToArray();
     }
 
     public void OnPointerEnter(PointerEventData eventData)
@@ -47,7 +49,7 @@ public class ObjectHighlighter : MonoBehaviour, IPointerEnterHandler, IPointerEx
     {
         foreach (var mat in _objectMaterials)
         {
-            mat.SetColor("_BaseColor", _originalColor);
+            mat.SetColor("_BaseColor", _originalColors[System.Array.IndexOf(_objectMaterials, mat)]);
 
         }
 
