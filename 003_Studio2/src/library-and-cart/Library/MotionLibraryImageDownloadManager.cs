@@ -88,6 +88,10 @@ namespace Studio2.Scripts.Views.LibraryView
             }
 
             byte[]? bytes = await libraryAssetDownloader.DownloadFileFromUrlAsync(imageUrl, useAuthentication);
+            if (bytes == null)
+            {
+                return null!;
+            }
 
             Texture2D tmpTexture = new Texture2D(1, 1) { wrapMode = TextureWrapMode.Clamp } ;
             ImageConversion.LoadImage(tmpTexture, bytes);

@@ -22,7 +22,7 @@ namespace Studio2.Scripts.Views.LibraryView.DashboardView
             loadingIndicator.SetActive(false);
 
             // Match the aspect ratio to the texture
-            if (imageTexture.width != 0 && imageTexture.height != 0)
+            if (imageTexture != null && imageTexture.width != 0 && imageTexture.height != 0)
             {
               publisherImageAspectFitter.aspectRatio  =  (float)(imageTexture.width) / (float)(imageTexture.height);
             }
