@@ -114,6 +114,11 @@ namespace Studio2.Scripts.Views.LibraryView.TileManagement
             entry.onToggleAddAssetToCart -= Entry_onToggleAddAssetToCart;
             entry.onItemDownloadRequest -= TeamAssetEntry_onItemDownloadRequest;
 
+            if (currentlyHoveringTile == entry)
+            {
+                Entry_onAssetEntryStopHovering(this, entry);
+            }
+
             if (generatedStaticThumbnails.ContainsKey(entry))
             {
                 Destroy(generatedStaticThumbnails[entry]);
