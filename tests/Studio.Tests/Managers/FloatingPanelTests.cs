@@ -70,6 +70,12 @@ namespace Studio.Tests.Managers
             Click(progress);
             Assert.True(back.GetThisCanvasOrder() > front.GetThisCanvasOrder());
             Assert.True(whatsNew.IsVisible && progress.IsVisible);
+            whatsNew.ConvertToNonBlocking(); // open: a click outside closes it now; blocking again (while closed), it has none
+            Assert.NotNull(front.GetComponentInChildren<BlockerClickingBehaviour>());
+            whatsNew.CloseFloatingPanel();
+            whatsNew.ConvertToBlocking();
+            whatsNew.OpenFloatingPanel();
+            Assert.Null(front.GetComponentInChildren<BlockerClickingBehaviour>());
             whatsNew.CloseFloatingPanel();
         }
     }

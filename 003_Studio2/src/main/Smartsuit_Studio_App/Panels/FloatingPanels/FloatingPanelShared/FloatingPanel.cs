@@ -286,17 +286,17 @@ namespace Jalvorix.Smartsuit.Studio
         public void ConvertToBlocking()
         {
             _isBlocking = true;
+            if (_blocker != null && _blocker.TryGetComponent<BlockerClickingBehaviour>(out var blockerClicking))
+                DestroyImmediate(blockerClicking);
             if (!IsVisible) return; 
-            IsVisible = false;
-            IsVisible = true;
+            SetupAsPopup();
         }
         
         public void ConvertToNonBlocking()
         {
             _isBlocking = false;
             if (!IsVisible) return; 
-            IsVisible = false;
-            IsVisible = true;
+            SetupAsPopup();
         }
         
         [ContextMenu("Bring to top")]
