@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -241,10 +242,34 @@ namespace GarmeDor.clients
 			}
 			finally
 			{
+				var active = _subscriptions.Where(p => p.Value.Acknowledged.Task.IsCompleted && p.Value.Acknowledged.Task.Result).ToList();
 				foreach (var subscription in _subscriptions.Values)
 				{
 					subscription.Acknowledged.TrySetResult(false);
 				}
+				if (active.Count > 0)
+				{
+					_ = Resubscribe(active);
+				}
+			}
+		}
+
+		private async Task Resubscribe(List<KeyValuePair<string, Subscription>> active)
+		{
+			try
+			{
+				var socket = await Connect();
+				foreach (var pair in active)
+				{
+					if (_subscriptions.TryGetValue(pair.Key, out var current) && current == pair.Value)
+					{
+						await SendMessage(socket, new JObject { ["type"] = "start", ["id"] = pair.Value.Id, ["query"] = pair.Key, ["token"] = AuthToken?.Invoke() });
+					}
+				}
+			}
+			catch (Exception e)
+			{
+				_logger.Warning(e, "Resubscribing failed");
 			}
 		}
 
