@@ -294,6 +294,7 @@ namespace GarmeDor
             {
                 _tokens = new RmpRequestTokenInfo();
                 _loginProcess = new Process();
+                _requestId = null;
                 
                 try
                 {
@@ -338,6 +339,8 @@ namespace GarmeDor
                 catch (Exception err)
                 {
                     logger.Information("An error occurred trying to open the login tab:" + err.ToString());
+                    if (_requestId == null)
+                        return (CognitoResult.UnknownError, null);
                 }
 
 

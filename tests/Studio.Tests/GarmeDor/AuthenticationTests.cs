@@ -72,6 +72,15 @@ namespace Studio.Tests.GarmeDor
         }
 
         [Fact]
+        public async Task Browser_sign_in_fails_instead_of_waiting_when_the_backend_is_down()
+        {
+            Server.Dispose();
+            var (result, session) = await NewAuth().SignInSSO().WaitAsync(TimeSpan.FromSeconds(10));
+            Assert.Equal(CognitoResult.UnknownError, result);
+            Assert.Null(session);
+        }
+
+        [Fact]
         public async Task Analytics_opt_in_and_names_are_user_attributes()
         {
             var auth = await SignedIn("Ada");
