@@ -57,8 +57,9 @@ namespace Stubs.AppSync
         public ConcurrentDictionary<string, string> TeamAvatars { get; } = new ConcurrentDictionary<string, string>();
         /// <summary>Entitlements a test gives a team (by team id), with the licence's expires_at when they hold one; other teams have the free plan's.</summary>
         public ConcurrentDictionary<string, JObject> TeamEntitlements { get; } = new ConcurrentDictionary<string, JObject>();
-        /// <summary>Analytics events received (trackEvents, trackInMixpanel).</summary>
-        public JArray TrackedEvents { get; } = new JArray();
+        readonly JArray _trackedEvents = new JArray();
+        /// <summary>A copy of the analytics events received (trackEvents, trackInMixpanel).</summary>
+        public JArray TrackedEvents { get { lock (_trackedEvents) return new JArray(_trackedEvents); } }
 
         /// <summary>The request id of the last browser sign-in started (what the browser page would be opened with).</summary>
         public string LastRequestId { get; private set; }
@@ -448,7 +449,7 @@ namespace Stubs.AppSync
                 case "listMaintenances": return Maintenances;
                 case "trackEvents":
                 case "trackInMixpanel":
-                    TrackedEvents.Add(input.DeepClone());
+                    lock (_trackedEvents) _trackedEvents.Add(input.DeepClone());
                     return true;
 
                 // Motion library and marketplace (MotionLibrarySchema): no purchase is ever made.
