@@ -37,9 +37,9 @@ namespace Jalvorix.Configuration
                 throw new FileNotFoundException(settingsFilePath);
             }
 
-            using (var rasierFileStream = File.OpenRead(settingsFilePath))
+            using (var fileStream = File.OpenRead(settingsFilePath))
             {
-                using (var streamReader = new StreamReader(rasierFileStream))
+                using (var streamReader = new StreamReader(fileStream))
                 {
                     var json = streamReader.ReadToEnd();
                     AddJson(json);
