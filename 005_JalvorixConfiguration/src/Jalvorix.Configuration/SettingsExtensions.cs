@@ -16,8 +16,8 @@ namespace Jalvorix.Configuration
                 { sectionName, settings.GetValue<JToken>(sectionName, null) }
             };       
          
-            var str = new MemoryStream (Encoding.UTF8.GetBytes (json.ToString ()));
-            var configuration = new ConfigurationBuilder ().AddJsonStream (str).Build ();
+            var stream = new MemoryStream (Encoding.UTF8.GetBytes (json.ToString ()));
+            var configuration = new ConfigurationBuilder ().AddJsonStream (stream).Build ();
             return configuration;
         }
     }
