@@ -17,8 +17,7 @@ namespace Jalvorix.Configuration
             };       
          
             var stream = new MemoryStream (Encoding.UTF8.GetBytes (json.ToString ()));
-            var configuration = new ConfigurationBuilder ().AddJsonStream (stream).Build ();
-            return configuration;
+            return new ConfigurationBuilder ().AddJsonStream (stream).Build ();
         }
     }
 }
