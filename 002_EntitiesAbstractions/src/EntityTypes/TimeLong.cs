@@ -28,7 +28,7 @@ namespace EntityTypes {
         public double GetSecondsDouble() => ticks / (double)TICKS_PER_SECOND;
 
         /// <summary>The frame the time falls in at a frame rate (the animator's 60 by default); a time between frames rounds to the nearer.</summary>
-        public int GetFrame(double frameRate = 60) => (int)Math.Round(GetSecondsDouble() * frameRate);
+        public int GetFrame(double frameRate = Entities.Animator.WorldAnimatorController.DEFAULT_FRAME_RATE) => (int)Math.Round(GetSecondsDouble() * frameRate);
 
         public static TimeLong operator +(TimeLong a, TimeLong b) => new TimeLong(a.ticks + b.ticks);
         public static TimeLong operator -(TimeLong a, TimeLong b) => new TimeLong(a.ticks - b.ticks);
