@@ -55,17 +55,17 @@ namespace Studio2.Scripts.Views.GraphView.ComputeShaders
             }
             else
             {
-                this.SetHorizontalZoomStart((float) this.graphSettings.minTime);
-                this.SetHorizontalZoomEnd((float) this.graphSettings.maxTime);
-                if ((double) Math.Abs(this.horizontalZoomStart - this.horizontalZoomEnd) < 0.00001f)
+                this.SetHorizontalZoomStart(this.graphSettings.minTime);
+                this.SetHorizontalZoomEnd(this.graphSettings.maxTime);
+                if (Math.Abs(this.horizontalZoomStart - this.horizontalZoomEnd) < 0.00001f)
                     return;
-                if ((bool)(UnityEngine.Object) this.computePaint)
+                if (this.computePaint)
                 {
-                    float zero = (0f - (float) this.graphSettings.minHeight) / ((float)this.graphSettings.maxHeight - (float)this.graphSettings.minHeight);
+                    float zero = (0f - this.graphSettings.minHeight) / (this.graphSettings.maxHeight - this.graphSettings.minHeight);
                     float offsetX = this.horizontalZoomStart / (this.horizontalZoomEnd - this.horizontalZoomStart);
                     computePaint.SetVector("Vector2_4aceac896a684a0d8059b7e069d0a47b", new Vector2(offsetX, -zero));
                     float zoomScale = this.horizontalZoomEnd - this.horizontalZoomStart;
-                    float zoomScaleHeight = (float)this.graphSettings.maxHeight - (float)this.graphSettings.minHeight;
+                    float zoomScaleHeight = this.graphSettings.maxHeight - this.graphSettings.minHeight;
                     computePaint.SetVector("Vector2_05bb08af765a4b7880a16d4a7373ba05", new Vector2(zoomScale, zoomScaleHeight));
                     this.shouldRefresh = false;
                     this.hasDrawnThisFrame = true;
@@ -76,7 +76,7 @@ namespace Studio2.Scripts.Views.GraphView.ComputeShaders
         protected override void OnResizeMyTransform(Rect prevSize, Rect currSize)
         {
             float scaleFactor = this.uiScaler.GetScaleFactor();
-            if ((UnityEngine.Object) this.texture != (UnityEngine.Object) null)
+            if (this.texture != null)
                 this.texture.Release();
             this.texture = new RenderTexture((int) Mathf.Abs(this.currentSize.width * scaleFactor), (int) Mathf.Abs(this.currentSize.height * scaleFactor), 1)
             {
@@ -84,7 +84,7 @@ namespace Studio2.Scripts.Views.GraphView.ComputeShaders
                 filterMode = FilterMode.Point
             };
             this.texture.Create();
-            this.rawImage.texture = (Texture) this.texture;
+            this.rawImage.texture = this.texture;
             this.shouldRefresh = true;
         }
     }
