@@ -62,11 +62,11 @@ namespace Studio2.Scripts.Views.GraphView.ComputeShaders
             }
             else
             {
-                this.SetHorizontalZoomStart((float) this.graphSettings.minTime);
-                this.SetHorizontalZoomEnd((float) this.graphSettings.maxTime);
-                if ((double) Math.Abs(this.horizontalZoomStart - this.horizontalZoomEnd) < 0.000100000002118904)
+                this.SetHorizontalZoomStart(this.graphSettings.minTime);
+                this.SetHorizontalZoomEnd(this.graphSettings.maxTime);
+                if (Math.Abs(this.horizontalZoomStart - this.horizontalZoomEnd) < 0.000100000002118904)
                     return;
-                if ((bool) (UnityEngine.Object) this.computePaint)
+                if (this.computePaint)
                     this.InvokeDrawingTask(this.horizontalZoomStart, this.horizontalZoomEnd);
             }
         }
@@ -78,7 +78,7 @@ namespace Studio2.Scripts.Views.GraphView.ComputeShaders
             var keys = new bool[this.texture.width];
             ThreadedTask task1 = new ThreadedTask();
             int textureWidth = this.texture.width;
-            float zeroHeight = (0f - (float)this.graphSettings.minHeight) / ((float)this.graphSettings.maxHeight - (float)this.graphSettings.minHeight);
+            float zeroHeight = (0f - this.graphSettings.minHeight) / (this.graphSettings.maxHeight - this.graphSettings.minHeight);
             task1.action = () =>
             {
                 this.brush.UpdateKeyTimes();
@@ -86,15 +86,15 @@ namespace Studio2.Scripts.Views.GraphView.ComputeShaders
                 {
                     float relativeColumnTime = index1 * 1f / textureWidth;
                     float columnTime = zoomedStart + relativeColumnTime * (zoomedEnd - zoomedStart);
-                    colors[index1] = (UnityEngine.Color) this.brush.GetColumnColor(this.index, columnTime);
+                    colors[index1] = this.brush.GetColumnColor(this.index, columnTime);
                     heights[index1] = this.brush.GetColumnHeight(this.index, columnTime);
-                    heights[index1] = (heights[index1] - (float)this.graphSettings.minHeight) / ((float)this.graphSettings.maxHeight - (float)this.graphSettings.minHeight);
+                    heights[index1] = (heights[index1] - this.graphSettings.minHeight) / (this.graphSettings.maxHeight - this.graphSettings.minHeight);
                     keys[index1] = false;
                 }
             };
             task1.callback = () =>
             {
-                this.computePaint.PaintColumnTexture(this.texture, colors, heights, keys, (UnityEngine.Color) this.backgroundColor, (UnityEngine.Color) this.keyColor, this.brush.UseFilling(), 0, zeroHeight);
+                this.computePaint.PaintColumnTexture(this.texture, colors, heights, keys, this.backgroundColor, this.keyColor, this.brush.UseFilling(), 0, zeroHeight);
             };
             this.pool.ClearUnserved();
             this.pool.AssignTask(task1);
@@ -120,7 +120,7 @@ namespace Studio2.Scripts.Views.GraphView.ComputeShaders
                 enableRandomWrite = true
             };
             this.texture.Create();
-            this.rawImage.texture = (Texture) this.texture;
+            this.rawImage.texture = this.texture;
             this.shouldRefresh = true;
         }
     }
