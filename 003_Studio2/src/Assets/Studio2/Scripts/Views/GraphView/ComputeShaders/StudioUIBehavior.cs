@@ -47,9 +47,9 @@ namespace Studio2.Scripts.Views.GraphView.ComputeShaders
 
         private bool HasUISizeChanged()
         {
-            if ((double) this.myRectTransform.rect.width != 0.0 && (double) this.myRectTransform.rect.height != 0.0 && ((double) currentSize.width != (double) this.myRectTransform.rect.width))
+            if (this.myRectTransform.rect.width != 0.0 && this.myRectTransform.rect.height != 0.0 && (currentSize.width != this.myRectTransform.rect.width))
                 return true;
-            return (double) currentSize.height != (double) this.myRectTransform.rect.height;
+            return currentSize.height != this.myRectTransform.rect.height;
         }
 
         protected float GetMouseX()
