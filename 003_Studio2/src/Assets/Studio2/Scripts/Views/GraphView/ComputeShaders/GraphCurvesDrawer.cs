@@ -25,7 +25,7 @@ namespace Studio2.Scripts.Views.GraphView.ComputeShaders
         protected override void Awake()
         {
             base.Awake();
-            this._logger = Entities.Abstractions.Helper.Logger.GetLogger<GraphCurvesDrawer>().WithUnityContext(this);
+            _logger = Entities.Abstractions.Helper.Logger.GetLogger<GraphCurvesDrawer>().WithUnityContext(this);
         }
 
         protected override void Start()
@@ -33,95 +33,95 @@ namespace Studio2.Scripts.Views.GraphView.ComputeShaders
             base.Start();
             try
             {
-                this.pool = ThreadQueue.Create(this);
-                this.OnResizeMyTransform(this.currentSize, this.currentSize);
-                this.RefreshPainting();
+                pool = ThreadQueue.Create(this);
+                OnResizeMyTransform(currentSize, currentSize);
+                RefreshPainting();
             }
             catch (Exception ex)
             {
-                this._logger.Error(ex, "Failed to start curves drawer");
+                _logger.Error(ex, "Failed to start curves drawer");
             }
         }
 
         protected override void OnDestroy()
         {
-            if (this.pool)
-                this.pool.Dispose();
-            this.isAlive = false;
+            if (pool)
+                pool.Dispose();
+            isAlive = false;
         }
 
         public override void RefreshPainting()
         {
-            if (!this.ReadyToPaint())
+            if (!ReadyToPaint())
                 return;
-            if (!this.shouldRefresh)
+            if (!shouldRefresh)
                 return;
-            if (this.hasDrawnThisFrame)
+            if (hasDrawnThisFrame)
             {
-                this.shouldRefresh = true;
+                shouldRefresh = true;
             }
             else
             {
-                this.SetHorizontalZoomStart(this.graphSettings.minTime);
-                this.SetHorizontalZoomEnd(this.graphSettings.maxTime);
-                if (Math.Abs(this.horizontalZoomStart - this.horizontalZoomEnd) < 0.000100000002118904)
+                SetHorizontalZoomStart(graphSettings.minTime);
+                SetHorizontalZoomEnd(graphSettings.maxTime);
+                if (Math.Abs(horizontalZoomStart - horizontalZoomEnd) < 0.000100000002118904)
                     return;
-                if (this.computePaint)
-                    this.InvokeDrawingTask(this.horizontalZoomStart, this.horizontalZoomEnd);
+                if (computePaint)
+                    InvokeDrawingTask(horizontalZoomStart, horizontalZoomEnd);
             }
         }
         
         private void InvokeDrawingTask(float zoomedStart, float zoomedEnd)
         {
-            var colors = new UnityEngine.Color[this.texture.width];
-            var heights = new float[this.texture.width];
-            var keys = new bool[this.texture.width];
+            var colors = new UnityEngine.Color[texture.width];
+            var heights = new float[texture.width];
+            var keys = new bool[texture.width];
             ThreadedTask task1 = new ThreadedTask();
-            int textureWidth = this.texture.width;
-            float zeroHeight = (0f - this.graphSettings.minHeight) / (this.graphSettings.maxHeight - this.graphSettings.minHeight);
+            int textureWidth = texture.width;
+            float zeroHeight = (0f - graphSettings.minHeight) / (graphSettings.maxHeight - graphSettings.minHeight);
             task1.action = () =>
             {
-                this.brush.UpdateKeyTimes();
+                brush.UpdateKeyTimes();
                 for (int index1 = 0; index1 < textureWidth; ++index1)
                 {
                     float relativeColumnTime = index1 * 1f / textureWidth;
                     float columnTime = zoomedStart + relativeColumnTime * (zoomedEnd - zoomedStart);
-                    colors[index1] = this.brush.GetColumnColor(this.index, columnTime);
-                    heights[index1] = this.brush.GetColumnHeight(this.index, columnTime);
-                    heights[index1] = (heights[index1] - this.graphSettings.minHeight) / (this.graphSettings.maxHeight - this.graphSettings.minHeight);
+                    colors[index1] = brush.GetColumnColor(index, columnTime);
+                    heights[index1] = brush.GetColumnHeight(index, columnTime);
+                    heights[index1] = (heights[index1] - graphSettings.minHeight) / (graphSettings.maxHeight - graphSettings.minHeight);
                     keys[index1] = false;
                 }
             };
             task1.callback = () =>
             {
-                this.computePaint.PaintColumnTexture(this.texture, colors, heights, keys, this.backgroundColor, this.keyColor, this.brush.UseFilling(), 0, zeroHeight);
+                computePaint.PaintColumnTexture(texture, colors, heights, keys, backgroundColor, keyColor, brush.UseFilling(), 0, zeroHeight);
             };
-            this.pool.ClearUnserved();
-            this.pool.AssignTask(task1);
-            this.brushIDDraw = this.brush.RefreshID();
-            this.shouldRefresh = false;
-            this.hasDrawnThisFrame = true;
+            pool.ClearUnserved();
+            pool.AssignTask(task1);
+            brushIDDraw = brush.RefreshID();
+            shouldRefresh = false;
+            hasDrawnThisFrame = true;
         }
 
         public void SetGraphVisibility(bool visibility)
         {
-            this.rawImage.gameObject.SetActive(visibility);
+            rawImage.gameObject.SetActive(visibility);
         }
 
         protected override void OnResizeMyTransform(Rect prevSize, Rect currSize)
         {
-            float scaleFactor = this.uiScaler.GetScaleFactor();
-            if (this.texture != null)
-                this.texture.Release();
-            this.texture = new RenderTexture((int) Mathf.Abs(this.currentSize.width * scaleFactor), (int) Mathf.Abs(this.currentSize.height * scaleFactor), 1)
+            float scaleFactor = uiScaler.GetScaleFactor();
+            if (texture != null)
+                texture.Release();
+            texture = new RenderTexture((int) Mathf.Abs(currentSize.width * scaleFactor), (int) Mathf.Abs(currentSize.height * scaleFactor), 1)
             {
                 format = RenderTextureFormat.ARGB32,
                 filterMode = FilterMode.Bilinear,
                 enableRandomWrite = true
             };
-            this.texture.Create();
-            this.rawImage.texture = this.texture;
-            this.shouldRefresh = true;
+            texture.Create();
+            rawImage.texture = texture;
+            shouldRefresh = true;
         }
     }
 }

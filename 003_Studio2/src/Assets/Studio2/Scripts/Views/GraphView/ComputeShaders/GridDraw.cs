@@ -19,9 +19,9 @@ namespace Studio2.Scripts.Views.GraphView.ComputeShaders
         protected override void Awake()
         {
             base.Awake();
-            this._logger = Entities.Abstractions.Helper.Logger.GetLogger<GridDraw>().WithUnityContext(this);
+            _logger = Entities.Abstractions.Helper.Logger.GetLogger<GridDraw>().WithUnityContext(this);
             computePaint = new Material(computePaint);
-            this.rawImage.material = computePaint;
+            rawImage.material = computePaint;
         }
 
         protected override void Start()
@@ -29,63 +29,63 @@ namespace Studio2.Scripts.Views.GraphView.ComputeShaders
             base.Start();
             try
             {
-                this.OnResizeMyTransform(this.currentSize, this.currentSize);
-                this.RefreshPainting();
+                OnResizeMyTransform(currentSize, currentSize);
+                RefreshPainting();
             }
             catch (Exception ex)
             {
-                this._logger.Error(ex, "Failed to start GridDraw");
+                _logger.Error(ex, "Failed to start GridDraw");
             }
         }
 
         protected override void OnDestroy()
         {
-            this.isAlive = false;
+            isAlive = false;
         }
 
         public override void RefreshPainting()
         {
-            if (!this.ReadyToPaint())
+            if (!ReadyToPaint())
                 return;
-            if (!this.shouldRefresh)
+            if (!shouldRefresh)
                 return;
-            if (this.hasDrawnThisFrame)
+            if (hasDrawnThisFrame)
             {
-                this.shouldRefresh = true;
+                shouldRefresh = true;
             }
             else
             {
-                this.SetHorizontalZoomStart(this.graphSettings.minTime);
-                this.SetHorizontalZoomEnd(this.graphSettings.maxTime);
-                if (Math.Abs(this.horizontalZoomStart - this.horizontalZoomEnd) < 0.00001f)
+                SetHorizontalZoomStart(graphSettings.minTime);
+                SetHorizontalZoomEnd(graphSettings.maxTime);
+                if (Math.Abs(horizontalZoomStart - horizontalZoomEnd) < 0.00001f)
                     return;
-                if (this.computePaint)
+                if (computePaint)
                 {
-                    float zero = (0f - this.graphSettings.minHeight) / (this.graphSettings.maxHeight - this.graphSettings.minHeight);
-                    float offsetX = this.horizontalZoomStart / (this.horizontalZoomEnd - this.horizontalZoomStart);
+                    float zero = (0f - graphSettings.minHeight) / (graphSettings.maxHeight - graphSettings.minHeight);
+                    float offsetX = horizontalZoomStart / (horizontalZoomEnd - horizontalZoomStart);
                     computePaint.SetVector("Vector2_4aceac896a684a0d8059b7e069d0a47b", new Vector2(offsetX, -zero));
-                    float zoomScale = this.horizontalZoomEnd - this.horizontalZoomStart;
-                    float zoomScaleHeight = this.graphSettings.maxHeight - this.graphSettings.minHeight;
+                    float zoomScale = horizontalZoomEnd - horizontalZoomStart;
+                    float zoomScaleHeight = graphSettings.maxHeight - graphSettings.minHeight;
                     computePaint.SetVector("Vector2_05bb08af765a4b7880a16d4a7373ba05", new Vector2(zoomScale, zoomScaleHeight));
-                    this.shouldRefresh = false;
-                    this.hasDrawnThisFrame = true;
+                    shouldRefresh = false;
+                    hasDrawnThisFrame = true;
                 }
             }
         }
 
         protected override void OnResizeMyTransform(Rect prevSize, Rect currSize)
         {
-            float scaleFactor = this.uiScaler.GetScaleFactor();
-            if (this.texture != null)
-                this.texture.Release();
-            this.texture = new RenderTexture((int) Mathf.Abs(this.currentSize.width * scaleFactor), (int) Mathf.Abs(this.currentSize.height * scaleFactor), 1)
+            float scaleFactor = uiScaler.GetScaleFactor();
+            if (texture != null)
+                texture.Release();
+            texture = new RenderTexture((int) Mathf.Abs(currentSize.width * scaleFactor), (int) Mathf.Abs(currentSize.height * scaleFactor), 1)
             {
                 format = RenderTextureFormat.ARGB32,
                 filterMode = FilterMode.Point
             };
-            this.texture.Create();
-            this.rawImage.texture = this.texture;
-            this.shouldRefresh = true;
+            texture.Create();
+            rawImage.texture = texture;
+            shouldRefresh = true;
         }
     }
 }

@@ -17,7 +17,7 @@ namespace Studio2.Scripts.Views.GraphView.ComputeShaders
         [HideInInspector]
         public RectTransform myRectTransform;
 
-        public event StudioUIBehavior.OnStudioUIBehaviorSizeEvent OnResize;
+        public event OnStudioUIBehaviorSizeEvent OnResize;
 
         protected virtual void OnResizeMyTransform(Rect prevSize, Rect currSize)
         {
@@ -29,41 +29,41 @@ namespace Studio2.Scripts.Views.GraphView.ComputeShaders
 
         protected virtual void Start()
         {
-            this.myRectTransform = UnityHelper.GetRectTransform(this);
-            this.currentSize = this.myRectTransform.rect;
+            myRectTransform = UnityHelper.GetRectTransform(this);
+            currentSize = myRectTransform.rect;
         }
 
         protected void LateUpdate()
         {
-            if (!this.HasUISizeChanged())
+            if (!HasUISizeChanged())
                 return;
             Rect currentSize = this.currentSize;
-            this.currentSize = this.myRectTransform.rect;
-            this.OnResizeMyTransform(currentSize, this.currentSize);
-            if (this.OnResize != null)
-                this.OnResize(currentSize, this.myRectTransform.rect);
-            this.OnLateResizeMyTransform(currentSize, this.currentSize);
+            this.currentSize = myRectTransform.rect;
+            OnResizeMyTransform(currentSize, this.currentSize);
+            if (OnResize != null)
+                OnResize(currentSize, myRectTransform.rect);
+            OnLateResizeMyTransform(currentSize, this.currentSize);
         }
 
         private bool HasUISizeChanged()
         {
-            if (this.myRectTransform.rect.width != 0.0 && this.myRectTransform.rect.height != 0.0 && (currentSize.width != this.myRectTransform.rect.width))
+            if (myRectTransform.rect.width != 0.0 && myRectTransform.rect.height != 0.0 && (currentSize.width != myRectTransform.rect.width))
                 return true;
-            return currentSize.height != this.myRectTransform.rect.height;
+            return currentSize.height != myRectTransform.rect.height;
         }
 
         protected float GetMouseX()
         {
-            Canvas canvas = this.myRectTransform.GetComponentInParent<Canvas>();
+            Canvas canvas = myRectTransform.GetComponentInParent<Canvas>();
             Camera cam = canvas != null && canvas.renderMode != RenderMode.ScreenSpaceOverlay ? canvas.worldCamera : null;
             Vector2 localPoint;
-            RectTransformUtility.ScreenPointToLocalPointInRectangle(this.myRectTransform, Input.mousePosition, cam, out localPoint);
-            return localPoint.x - this.myRectTransform.rect.xMin;
+            RectTransformUtility.ScreenPointToLocalPointInRectangle(myRectTransform, Input.mousePosition, cam, out localPoint);
+            return localPoint.x - myRectTransform.rect.xMin;
         }
 
         protected float GetMouseXPercentage()
         {
-            return this.GetMouseX() / this.currentSize.width;
+            return GetMouseX() / currentSize.width;
         }
     }
 }
