@@ -76,28 +76,28 @@ namespace Studio2.Scripts.Views.GraphView.ComputeShaders
             var colors = new UnityEngine.Color[texture.width];
             var heights = new float[texture.width];
             var keys = new bool[texture.width];
-            ThreadedTask task1 = new ThreadedTask();
+            ThreadedTask task = new ThreadedTask();
             int textureWidth = texture.width;
             float zeroHeight = (0f - graphSettings.minHeight) / (graphSettings.maxHeight - graphSettings.minHeight);
-            task1.action = () =>
+            task.action = () =>
             {
                 brush.UpdateKeyTimes();
-                for (int index1 = 0; index1 < textureWidth; ++index1)
+                for (int column = 0; column < textureWidth; ++column)
                 {
-                    float relativeColumnTime = index1 * 1f / textureWidth;
+                    float relativeColumnTime = column * 1f / textureWidth;
                     float columnTime = zoomedStart + relativeColumnTime * (zoomedEnd - zoomedStart);
-                    colors[index1] = brush.GetColumnColor(index, columnTime);
-                    heights[index1] = brush.GetColumnHeight(index, columnTime);
-                    heights[index1] = (heights[index1] - graphSettings.minHeight) / (graphSettings.maxHeight - graphSettings.minHeight);
-                    keys[index1] = false;
+                    colors[column] = brush.GetColumnColor(index, columnTime);
+                    heights[column] = brush.GetColumnHeight(index, columnTime);
+                    heights[column] = (heights[column] - graphSettings.minHeight) / (graphSettings.maxHeight - graphSettings.minHeight);
+                    keys[column] = false;
                 }
             };
-            task1.callback = () =>
+            task.callback = () =>
             {
                 computePaint.PaintColumnTexture(texture, colors, heights, keys, backgroundColor, keyColor, brush.UseFilling(), 0, zeroHeight);
             };
             pool.ClearUnserved();
-            pool.AssignTask(task1);
+            pool.AssignTask(task);
             brushIDDraw = brush.RefreshID();
             shouldRefresh = false;
             hasDrawnThisFrame = true;
