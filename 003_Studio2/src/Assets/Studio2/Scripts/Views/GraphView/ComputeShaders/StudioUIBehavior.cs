@@ -37,12 +37,12 @@ namespace Studio2.Scripts.Views.GraphView.ComputeShaders
         {
             if (!HasUISizeChanged())
                 return;
-            Rect currentSize = this.currentSize;
-            this.currentSize = myRectTransform.rect;
-            OnResizeMyTransform(currentSize, this.currentSize);
+            Rect prevSize = currentSize;
+            currentSize = myRectTransform.rect;
+            OnResizeMyTransform(prevSize, currentSize);
             if (OnResize != null)
-                OnResize(currentSize, myRectTransform.rect);
-            OnLateResizeMyTransform(currentSize, this.currentSize);
+                OnResize(prevSize, myRectTransform.rect);
+            OnLateResizeMyTransform(prevSize, currentSize);
         }
 
         private bool HasUISizeChanged()
