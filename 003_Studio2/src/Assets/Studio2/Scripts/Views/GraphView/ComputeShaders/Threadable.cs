@@ -14,16 +14,16 @@ namespace Studio2.Scripts.Views.GraphView.ComputeShaders
 
         protected virtual void Awake()
         {
-            this._logger = Entities.Abstractions.Helper.Logger.GetLogger<Threadable>().WithUnityContext(this);
+            _logger = Entities.Abstractions.Helper.Logger.GetLogger<Threadable>().WithUnityContext(this);
         }
 
         protected void Update()
         {
-            if (this.tasks.Count <= 0)
+            if (tasks.Count <= 0)
                 return;
-            lock (this.thisLock)
+            lock (thisLock)
             {
-                foreach (Action task in this.tasks)
+                foreach (Action task in tasks)
                 {
                     try
                     {
@@ -31,23 +31,23 @@ namespace Studio2.Scripts.Views.GraphView.ComputeShaders
                     }
                     catch (Exception ex)
                     {
-                        this._logger.Error(ex, "Failed to execute task");
+                        _logger.Error(ex, "Failed to execute task");
                     }
                 }
 
-                this.tasks.Clear();
+                tasks.Clear();
             }
         }
 
         protected void AddTaskToMainThread(Action task)
         {
-            lock (this.thisLock)
-                this.tasks.Add(task);
+            lock (thisLock)
+                tasks.Add(task);
         }
 
         protected void OnDestroy()
         {
-            this.tasks.Clear();
+            tasks.Clear();
         }
     }
 }
