@@ -115,8 +115,8 @@ namespace Studio2.Scripts.Views.GraphView.UI
             Rect parentRect = GetParentRectTransform().rect;
             float width = parentRect.width;
             float height = parentRect.height;
-            float timeInSeconds = (position.x / width) * (float)graphSettings.totalDuration + (float)graphSettings.minTime;
-            float valuePosition = (position.y / height) * (float)graphSettings.totalHeight + (float)graphSettings.minHeight;
+            float timeInSeconds = (position.x / width) * graphSettings.totalDuration + graphSettings.minTime;
+            float valuePosition = (position.y / height) * graphSettings.totalHeight + graphSettings.minHeight;
             return (timeInSeconds, valuePosition);
         }
 
@@ -131,7 +131,7 @@ namespace Studio2.Scripts.Views.GraphView.UI
 
         private bool IsVisible()
         {
-            if (value.keyInfo.value > (float)graphSettings.minHeight && value.keyInfo.value < (float)graphSettings.maxHeight)
+            if (value.keyInfo.value > graphSettings.minHeight && value.keyInfo.value < graphSettings.maxHeight)
             {
                 if (value.keyInfo.time < (double)(float)graphSettings.maxTime && value.keyInfo.time > (double)(float)graphSettings.minTime)
                 {
@@ -167,7 +167,7 @@ namespace Studio2.Scripts.Views.GraphView.UI
             float verticalPosition = 0;
             if (graphSettings.totalHeight != 0)
             {
-                verticalPosition = (value.keyInfo.value - (float)graphSettings.minHeight) / graphSettings.totalHeight;
+                verticalPosition = (value.keyInfo.value - graphSettings.minHeight) / graphSettings.totalHeight;
             }
             transform.localPosition = new Vector3(horizontalPosition * width, verticalPosition * height, 0);
         }
