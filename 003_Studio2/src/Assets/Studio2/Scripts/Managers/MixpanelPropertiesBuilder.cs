@@ -666,24 +666,24 @@ namespace Studio2.Scripts.Managers
             return new Dictionary<string, object>
             {
                 { "asset_id", assetMetaData.asset_id },
-                { "asset_name", (object)assetMetaData.title },
-                { "asset_publisher", (object)assetMetaData.publisher },
-                { "asset_actor_gender", (object)assetMetaData.actor_gender },
-                { "asset_price_tier", (object)assetMetaData.price_tier.ToMixpanelFormat() },
-                { "asset_price_usd", (object)assetMetaData.price_usd },
-                { "asset_price_eur", (object)assetMetaData.price_eur },
-                { "asset_is_looping", (object)assetMetaData.is_looping },
-                { "asset_fps", (object)assetMetaData.fps },
-                { "asset_start_frame", (object)assetMetaData.start_frame },
-                { "asset_end_frame", (object)assetMetaData.end_frame },
-                { "asset_loop_frame_start", (object)assetMetaData.loop_frame_start },
-                { "asset_loop_frame_end", (object)assetMetaData.loop_frame_end },
-                { "asset_created_at", (object)assetMetaData.created_at },
-                { "asset_updated_at", (object)assetMetaData.updated_at },
-                { "asset_categories", (object)StringUtils.StringBuildListElements(assetMetaData.categories)},
-                { "asset_sub_Categories", (object)StringUtils.StringBuildListElements(assetMetaData.sub_categories)},
-                { "asset_basic_Motions", (object)StringUtils.StringBuildListElements(assetMetaData.basic_motions)},
-                { "asset_custom_Tags", (object)StringUtils.StringBuildListElements(assetMetaData.custom_tags)}
+                { "asset_name", assetMetaData.title },
+                { "asset_publisher", assetMetaData.publisher },
+                { "asset_actor_gender", assetMetaData.actor_gender },
+                { "asset_price_tier", assetMetaData.price_tier.ToMixpanelFormat() },
+                { "asset_price_usd", assetMetaData.price_usd },
+                { "asset_price_eur", assetMetaData.price_eur },
+                { "asset_is_looping", assetMetaData.is_looping },
+                { "asset_fps", assetMetaData.fps },
+                { "asset_start_frame", assetMetaData.start_frame },
+                { "asset_end_frame", assetMetaData.end_frame },
+                { "asset_loop_frame_start", assetMetaData.loop_frame_start },
+                { "asset_loop_frame_end", assetMetaData.loop_frame_end },
+                { "asset_created_at", assetMetaData.created_at },
+                { "asset_updated_at", assetMetaData.updated_at },
+                { "asset_categories", StringUtils.StringBuildListElements(assetMetaData.categories)},
+                { "asset_sub_Categories", StringUtils.StringBuildListElements(assetMetaData.sub_categories)},
+                { "asset_basic_Motions", StringUtils.StringBuildListElements(assetMetaData.basic_motions)},
+                { "asset_custom_Tags", StringUtils.StringBuildListElements(assetMetaData.custom_tags)}
             };
         }
 
