@@ -19,7 +19,7 @@ namespace Studio2.Scripts.Views.GraphView.ComputeShaders
         {
             if (tex.enableRandomWrite == false)
             {
-                throw new UnityException("RenderTexture must have enableRandomWrtong set to true");
+                throw new UnityException("RenderTexture must have enableRandomWrite set to true");
             }
 
             if (colors.Length != heights.Length)
