@@ -180,7 +180,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView
 
         private float GetSectionsLayoutGroupTotalSpacing()
         {
-            return _sectionsLayoutGroupTotalSpacing ??= _sectionsLayoutGroup.spacing * 2;
+            return _sectionsLayoutGroupTotalSpacing ??= _sectionsLayoutGroup.spacing * SECTIONS_SPACING_ELEMENTS;
         }
 
         public void SelectItem(ISceneOutlinerItem item)
