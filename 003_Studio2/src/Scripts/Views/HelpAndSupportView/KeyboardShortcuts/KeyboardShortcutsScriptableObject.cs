@@ -303,7 +303,7 @@ namespace Assets.Studio2.Scripts.Views.HelpAndSupportView.KeyboardShortcuts
         protected override void OnEntryToBeCreated(ShortcutContextEntry entry)
         {
             base.OnEntryToBeCreated(entry);
-            entry.SetSelected((object)entry.value == (object)shortcutContexts[0]);
+            entry.SetSelected(entry.value == shortcutContexts[0]);
         }
 
         public void SetShortcutContexts(List<ShortcutContext> shortcutContexts)

@@ -168,7 +168,7 @@ namespace Studio2.Scripts.StudioApplicationLayer.Presenters.SceneViewPresenters.
         public void RequestCommitThumbMirrorMode(ThumbMirrorMode mode)
         {
             if (Apply(c => c.thumbMirrorMode = mode, nameof(RetargetedSkinConfigurationsComponent.thumbMirrorMode)))
-                _mixPanelTrackingManager?.TrackRetargetingOptionConfigured(RetargetingConfigurations.THUMB_ADJUSTMENTS_MIRRORMODE, (Enum)mode);
+                _mixPanelTrackingManager?.TrackRetargetingOptionConfigured(RetargetingConfigurations.THUMB_ADJUSTMENTS_MIRRORMODE, mode);
         }
     }
 }

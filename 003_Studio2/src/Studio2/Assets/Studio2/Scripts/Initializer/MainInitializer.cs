@@ -321,7 +321,7 @@ public class MainInitializer : MonoBehaviour
         
         Studio2Environment.ConfigureStudioEnvironment(SettingsManager.Current);
         
-        var persistentDataPath = Path.Combine(Application.persistentDataPath, $"{(AuthEnvironment)Studio2Environment.Environment}");
+        var persistentDataPath = Path.Combine(Application.persistentDataPath, $"{Studio2Environment.Environment}");
         SettingsManager.AddFile(Path.Combine(persistentDataPath, "settings.local.json"), true);
         
         FeatureFlags.NewSyncingFramework.SetEnabled(SettingsManager.Current);

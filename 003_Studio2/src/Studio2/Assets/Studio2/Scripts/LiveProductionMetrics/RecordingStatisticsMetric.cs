@@ -262,7 +262,7 @@ namespace Studio2.Scripts.LiveProductionMetrics
 
             private void TickTimer(object a)
             {
-                ticks.Add(((float)fpsProfiler.AverageFPS, (float)fpsProfiler.OnePercentFPS, (float)fpsProfiler.Zero1PercentFps));
+                ticks.Add((fpsProfiler.AverageFPS, fpsProfiler.OnePercentFPS, fpsProfiler.Zero1PercentFps));
             }
 
             public void StartProfiler()

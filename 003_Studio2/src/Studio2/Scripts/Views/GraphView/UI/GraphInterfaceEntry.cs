@@ -218,7 +218,7 @@ namespace Studio2.Scripts.Views.GraphView.UI
 
         public void AddKey(float time, float height)
         {
-            ((IStudioSceneCommands)activeScene).AddKey((BaseAction)null, value.curve as FloatCurve, new TimeLong(time), height);
+            activeScene.AddKey(null, value.curve as FloatCurve, new TimeLong(time), height);
         }
 
         public void DeleteSelectedKeys()

@@ -27,7 +27,7 @@ namespace Studio2.Scripts.Views.LibraryView.Hero
         public void SetHeroImage(Texture2D publisherHeroImage)
         {
             if(publisherHeroImage.width != 0 && publisherHeroImage.height != 0) 
-                aspectRatioFitter.aspectRatio = (float)publisherHeroImage.width / (float)publisherHeroImage.height;
+                aspectRatioFitter.aspectRatio = (float)publisherHeroImage.width / publisherHeroImage.height;
             
             heroImage.texture = publisherHeroImage;
         }

@@ -391,7 +391,7 @@ namespace Assets.Studio2.Scripts.Managers.Dummy
         public async Task<bool> ImportFBXFile(string fbxFilePath, FbxImporterOptions fbxImporterOptions, RmpAssetType assetType)
         {
             var importer = new FbxImporter();
-            var result = (World)await importer.ReadWorldAsync(fbxFilePath, fbxImporterOptions);
+            var result = await importer.ReadWorldAsync(fbxFilePath, fbxImporterOptions);
             var entity = result.RootEntities[0];
             
             var clipPlayers = result.animation.sceneAnimationClips.ToList();
