@@ -9,7 +9,7 @@ namespace Assets.Studio2.Scripts.UI
         private const float HANDLE_MIN_VALUE = 0f;
         private const float HANDLE_MAX_VALUE = 1f;
         
-        public float MinZoomLevelPercentage { get; private set; } = 0.01f;
+        public float MinZoomLevelPercentage { get; private set; } = MIN_ZOOM_LEVEL;
         public float MaxZoomLevelPercentage { get; private set; } = 1f; 
         public float ZoomLevelPercentage { get; private set; }
 
