@@ -3,7 +3,7 @@ using System;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Value = Studio2.CustomInspector.ReadOnlyAttribute;
+using ReadOnly = Studio2.CustomInspector.ReadOnlyAttribute;
 
 namespace Studio2.Scripts.UI.ColorManagement
 {
@@ -11,13 +11,13 @@ namespace Studio2.Scripts.UI.ColorManagement
     [ExecuteAlways]
     public class ColorChooser : MonoBehaviour
     {
-        [Value]
+        [ReadOnly]
         public Graphic targetGraphic;
 
-        [Value]
+        [ReadOnly]
         public Selectable targetSelectable;
 
-        [Value]
+        [ReadOnly]
         public TMP_InputField targetInputField;
 
         [HideInInspector]
