@@ -42,7 +42,7 @@ namespace Studio.Scripts.Jalvorix.UI.Panels.StudioEvents {
 
         public void OnBeginDrag(PointerEventData eventData)
         {
-            if ((inputButton != InputButton.ANY) && eventData.button != (PointerEventData.InputButton)(int)inputButton)
+            if ((inputButton != InputButton.ANY) && eventData.button != (PointerEventData.InputButton)inputButton)
             {
                 return;
             }
@@ -53,7 +53,7 @@ namespace Studio.Scripts.Jalvorix.UI.Panels.StudioEvents {
 
         public void OnDrag(PointerEventData eventData)
         {
-            if ((inputButton != InputButton.ANY) && eventData.button != (PointerEventData.InputButton)(int)inputButton)
+            if ((inputButton != InputButton.ANY) && eventData.button != (PointerEventData.InputButton)inputButton)
             {
                 return;
             }
@@ -62,7 +62,7 @@ namespace Studio.Scripts.Jalvorix.UI.Panels.StudioEvents {
         }
 
         public void OnEndDrag(PointerEventData eventData) {
-            if ((inputButton != InputButton.ANY) && eventData.button != (PointerEventData.InputButton)(int)inputButton)
+            if ((inputButton != InputButton.ANY) && eventData.button != (PointerEventData.InputButton)inputButton)
             {
                 return;
             }
