@@ -77,8 +77,7 @@ public class StudioUpdateManager : MonoBehaviour
             // No internet connection, use cached version number
             if (_updater.LatestVersionInfo.Version == null)
             {
-                const string errorVersion = "There is no internet connection.";
-                onStatusUpdate(errorVersion);
+                onStatusUpdate("There is no internet connection.");
             }
             overallReleaseNotes = "...so can't download the version number. Or the release notes.";
         }
