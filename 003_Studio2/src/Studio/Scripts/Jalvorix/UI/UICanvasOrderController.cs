@@ -53,9 +53,7 @@ namespace Studio.Scripts.Jalvorix.UI
 
         List<Canvas> GetCanvases()
         {
-            var canvases = uICanvasRegister.canvasesUnity;
-            canvases = QuickSortCanvasesBySortOrder(canvases);
-            return canvases;
+            return QuickSortCanvasesBySortOrder(uICanvasRegister.canvasesUnity);
         }
 
         private List<Canvas> QuickSortCanvasesBySortOrder(List<Canvas> canvases)
