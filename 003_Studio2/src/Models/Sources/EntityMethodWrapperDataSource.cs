@@ -12,8 +12,7 @@ namespace Studio2.Scripts.Models.Sources
 			using var enumerator = enumerable.GetEnumerator();
 			while (enumerator.MoveNext())
 			{
-				EntityMethod entityMethod = enumerator.Current;
-				Add(entityMethod);
+				Add(enumerator.Current);
 			}
 		}
     }
