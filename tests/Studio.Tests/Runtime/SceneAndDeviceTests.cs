@@ -118,32 +118,9 @@ namespace Studio.Tests.Runtime
         }
 
         [Fact]
-        public async Task Another_run_renaming_an_actor_reaches_the_open_scene_and_a_handle_commits_one_undoable_change()
+        public async Task Another_run_renaming_an_actor_and_undoing_it_reaches_the_open_scene_and_a_handle_commits_one_undoable_change()
         {
             var (runtime, scene) = await OpenNewScene();
-            var actor = await scene.CreateDefaultAsset(RmpAssetType.Person);
-            var other = await NewRuntime();
-            Assert.True(await other.loginAPI.SignInWithRefreshToken());
-            var otherScene = await other.OpenScene(scene.teamId, scene.projectId, scene.sceneId, null, false, false);
-            var applied = new TaskCompletionSource<SerializedPropertyChange>();
-            scene.onRemoteChangesApplied += (_, change) => applied.TrySetResult(change);
-            otherScene.RenameEntity(otherScene.world.RootEntities.Single(e => e.guid == actor.guid), "Bo");
-            Assert.Equal(PropertyChangeObjectType.Edit, (await Within(applied)).GetChangeType());
-            Assert.Equal("Bo", actor.name);
-
-            Assert.True(StudioRuntimes.TransformHandles.TransformHandleFactory.TryRequestTransformHandle(actor, EntityTypes.Enums.TransformType.Position, scene, out var handle, out _));
-            handle.UpdateContinuous(new System.Numerics.Vector3(1, 0, 0));
-            handle.UpdateContinuous(new System.Numerics.Vector3(2, 0, 0));
-            handle.Commit();
-            Assert.Equal(2, actor.transform.localPosition.X);
-            scene.Undo();
-            Assert.Equal(0, actor.transform.localPosition.X);
-        }
-
-        [Fact]
-        public async Task An_undone_rename_reaches_another_run_of_the_scene()
-        {
-            var (_, scene) = await OpenNewScene();
             var actor = await scene.CreateDefaultAsset(RmpAssetType.Person);
             var name = actor.name;
             var other = await NewRuntime();
@@ -152,11 +129,20 @@ namespace Studio.Tests.Runtime
             var applied = new TaskCompletionSource<SerializedPropertyChange>();
             scene.onRemoteChangesApplied += (_, change) => applied.TrySetResult(change);
             otherScene.RenameEntity(otherScene.world.RootEntities.Single(e => e.guid == actor.guid), "Bo");
-            await Within(applied);
+            Assert.Equal(PropertyChangeObjectType.Edit, (await Within(applied)).GetChangeType());
+            Assert.Equal("Bo", actor.name);
             applied = new TaskCompletionSource<SerializedPropertyChange>();
             otherScene.Undo();
             await Within(applied);
             Assert.Equal(name, actor.name);
+
+            Assert.True(StudioRuntimes.TransformHandles.TransformHandleFactory.TryRequestTransformHandle(actor, EntityTypes.Enums.TransformType.Position, scene, out var handle, out _));
+            handle.UpdateContinuous(new System.Numerics.Vector3(1, 0, 0));
+            handle.UpdateContinuous(new System.Numerics.Vector3(2, 0, 0));
+            handle.Commit();
+            Assert.Equal(2, actor.transform.localPosition.X);
+            scene.Undo();
+            Assert.Equal(0, actor.transform.localPosition.X);
         }
 
         private static int FreePort()
