@@ -9,7 +9,6 @@ public class ObjectHighlighter : MonoBehaviour, IPointerEnterHandler, IPointerEx
 
     private Material[] _objectMaterials;
 
-    private Color _originalColor;
     private Color[] _originalColors;
     private bool _isHighlighted;
 
@@ -19,7 +18,6 @@ public class ObjectHighlighter : MonoBehaviour, IPointerEnterHandler, IPointerEx
     {
         _objectMaterials = GetComponent<Renderer>().materials;
 
-        _originalColor = _objectMaterials.FirstOrDefault()?.GetColor("_BaseColor") ?? Color.magenta;
         _originalColors = _objectMaterials.Select(m => m.GetColor("_BaseColor")).ToArray();
     }
 
@@ -47,9 +45,9 @@ public class ObjectHighlighter : MonoBehaviour, IPointerEnterHandler, IPointerEx
 
     public void StopHighlight()
     {
-        foreach (var mat in _objectMaterials)
+        for (int i = 0; i < _objectMaterials.Length; i++)
         {
-            mat.SetColor("_BaseColor", _originalColors[System.Array.IndexOf(_objectMaterials, mat)]);
+            _objectMaterials[i].SetColor("_BaseColor", _originalColors[i]);
 
         }
 
