@@ -73,6 +73,11 @@ namespace Studio.Tests.Unity
             Assert.Equal(0.25f, zoom.ZoomLevelPercentage);
             Assert.Equal(1f / 3, scroll.horizontalNormalizedPosition, 3);
             Assert.Equal(0.5f, zoom.transform.Find("maxSlider").GetComponent<Slider>().value);
+
+            zoom.transform.Find("scrollBar").GetComponent<Scrollbar>().size = 0.25f;
+            zoom.HandleScrollBarMoved(1f); // the scrollbar dragged fully to the right
+            Assert.Equal(1f, zoom.transform.Find("maxSlider").GetComponent<Slider>().value);
+            Assert.Equal(1f, scroll.horizontalNormalizedPosition, 3);
             Object.DestroyImmediate(scroll.gameObject);
         }
     }

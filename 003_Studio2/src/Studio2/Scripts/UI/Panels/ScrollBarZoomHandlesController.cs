@@ -108,7 +108,7 @@ namespace Assets.Studio2.Scripts.UI
             var newMin = pos - (ZoomLevelPercentage / 2);
             var newMax = pos + (ZoomLevelPercentage / 2);
 
-            if (newMin >= HANDLE_MIN_VALUE && newMax < HANDLE_MAX_VALUE)
+            if (newMin >= HANDLE_MIN_VALUE && newMax <= HANDLE_MAX_VALUE)
             {
                 CheckAndSetNewMinMax(newMin, newMax);
             }
