@@ -52,9 +52,12 @@ namespace Studio.Tests.Timeline
         {
             await ActiveTake();
             var whole = timeline.ZoomLevelPercentage;
+            Assert.True(timeline.CanZoomIn);
+            Assert.False(timeline.CanZoomOut);
 
             Press(Key.Equals);
             Assert.True(timeline.ZoomLevelPercentage < whole);
+            Assert.True(timeline.CanZoomOut);
             Press(Key.Minus);
 
             Assert.Equal(whole, timeline.ZoomLevelPercentage, 3);

@@ -241,11 +241,11 @@ namespace Assets.Studio2.Scripts.UI
 
         public bool CanZoomIn()
         {
-            return ZoomLevelPercentage < MaxZoomLevelPercentage;
+            return ZoomLevelPercentage > MinZoomLevelPercentage;
         }
         public bool CanZoomOut()
         {
-            return ZoomLevelPercentage > MinZoomLevelPercentage;
+            return ZoomLevelPercentage < MaxZoomLevelPercentage;
         }
         
         /// <summary>
