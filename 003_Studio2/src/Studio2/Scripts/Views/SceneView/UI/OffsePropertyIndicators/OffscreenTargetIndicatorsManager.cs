@@ -51,7 +51,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.OffsetTargetIndicators
             targetIndicator.UpdateVisibility(true);
             targetIndicator.InitialiseTargetIndicator(entity, mainCamera, mainCanvasRect, ViewArea3dContainer,
                 outOfSightOffset);
-            targetIndicators.Add(targetIndicator);
+            if (targetIndicator.IsTargetIndicatorVisible) targetIndicators.Add(targetIndicator);
         }
 
         private void ClearTargetIndicators()

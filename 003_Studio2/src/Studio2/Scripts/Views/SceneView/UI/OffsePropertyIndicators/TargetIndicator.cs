@@ -92,6 +92,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.OffsetTargetIndicators
             if (newtonComponent == null)
             {
                 _logger.Error("NewtonComponent is null - cannot initialize target indicator");
+                UpdateVisibility(false);
                 return;
             }
 
