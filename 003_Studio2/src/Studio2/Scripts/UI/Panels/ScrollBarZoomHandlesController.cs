@@ -108,7 +108,7 @@ namespace Assets.Studio2.Scripts.UI
             var newMin = pos - (ZoomLevelPercentage / 2);
             var newMax = pos + (ZoomLevelPercentage / 2);
 
-            if (newMin >= HANDLE_MIN_VALUE && newMax < HANDLE_MAX_VALUE)
+            if (newMin >= HANDLE_MIN_VALUE && newMax <= HANDLE_MAX_VALUE)
             {
                 CheckAndSetNewMinMax(newMin, newMax);
             }
@@ -241,11 +241,11 @@ namespace Assets.Studio2.Scripts.UI
 
         public bool CanZoomIn()
         {
-            return ZoomLevelPercentage < MaxZoomLevelPercentage;
+            return ZoomLevelPercentage > MinZoomLevelPercentage;
         }
         public bool CanZoomOut()
         {
-            return ZoomLevelPercentage > MinZoomLevelPercentage;
+            return ZoomLevelPercentage < MaxZoomLevelPercentage;
         }
         
         /// <summary>
