@@ -23,7 +23,7 @@ namespace EntitiesResources
         private const string STICKTON_HEAD_FACE_4_MESH_RESOURCE_PATH = "Resources.SticktonHeadFace4Mesh.entities";
 
         private const string RELAX_TPOSE_RESOURCE_PATH = "Resources.RelaxTPose.entities";
-        private const string BIPED_TPOSE_RESOURCE_PATH = "Resources.RelaxTPose.entities";
+        private const string BIPED_TPOSE_RESOURCE_PATH = "Resources.BipedTPose.entities";
 
         private static byte[] s_cachedWorld3Bytes = null;
         private static byte[] s_cachedWorld4Bytes = null;
