@@ -15,7 +15,15 @@ namespace Autodesk.Fbx
     public class FbxManager
     {
         public static FbxManager Create() => new FbxManager();
+        public FbxIOPluginRegistry GetIOPluginRegistry() => new FbxIOPluginRegistry();
         public void Destroy() { }
+    }
+
+    /// <summary>The file writers: a writer's id is the file format an exporter is initialized with.</summary>
+    public class FbxIOPluginRegistry
+    {
+        internal static readonly string[] Writers = { "FBX binary (*.fbx)", "FBX ascii (*.fbx)" };
+        public int FindWriterIDByDescription(string description) => Array.IndexOf(Writers, description);
     }
 
     public abstract class FbxObject
@@ -160,17 +168,26 @@ namespace Autodesk.Fbx
 
     public class FbxExporter
     {
+        private static readonly Dictionary<string, int> s_fileVersions = new() { ["FBX201400"] = 7400, ["FBX201600"] = 7500, ["FBX202000"] = 7700 };
         private string _path;
-        private int _version;
+        private int _version = 7700;
 
         public static FbxExporter Create(FbxManager manager, string name) => new FbxExporter();
 
-        /// <summary>Opens the file to write; the version is the FBX file version number (such as 7400).</summary>
-        public bool Initialize(string path, int version)
+        /// <summary>Opens the file to write in a file format: a writer id of the plugin registry, -1 for the native (binary) one.</summary>
+        public bool Initialize(string path, int fileFormat = -1)
         {
             _path = path;
-            _version = version;
-            return !string.IsNullOrEmpty(path) && Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(path)));
+            return fileFormat >= -1 && fileFormat < FbxIOPluginRegistry.Writers.Length
+                && !string.IsNullOrEmpty(path) && Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(path)));
+        }
+
+        /// <summary>Sets the file version to write by its SDK name, such as "FBX201400" (FBX file version 7400).</summary>
+        public bool SetFileExportVersion(string version)
+        {
+            if (!s_fileVersions.TryGetValue(version, out var number)) return false;
+            _version = number;
+            return true;
         }
 
         public bool Export(FbxScene scene)

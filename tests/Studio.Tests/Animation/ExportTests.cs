@@ -14,6 +14,7 @@ using Entities.Exporters;
 using Entities.Exporters.FBX;
 using Entities.Exporters.FBX.Enumerables;
 using EntitiesExporters.Export;
+using EntitiesExporters.FbxSdkWrapper;
 using EntitiesExporters.Helper;
 using StudioRuntimes.Utilities;
 using EntityTypes;
@@ -94,6 +95,7 @@ namespace Studio.Tests.Animation
 
             Assert.Contains("\"Model::Leg\"", fbx);
             Assert.Contains("KeyTime: *11", fbx);
+            Assert.Contains("FBXVersion: 7400", File.ReadAllText(Export(ExportFormats.FBX, new ExportOptions { FbxFileFormat = FbxFileFormat.Ascii, FbxFileVersion = FbxFileVersion.FBX_2014 })));
             Assert.Equal(new[] { "Actor", "Leg" }, gltf.LogicalNodes.Select(n => n.Name));
             Assert.Equal(4, gltf.LogicalAnimations[0].Channels.Count());
         }

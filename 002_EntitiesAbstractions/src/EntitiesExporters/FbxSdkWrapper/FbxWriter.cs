@@ -31,7 +31,8 @@ namespace EntitiesExporters.FbxSdkWrapper {
                 }
 
                 var exporter = FbxExporter.Create(manager, "");
-                if (!exporter.Initialize(path, (int)version) || !exporter.Export(scene))
+                var fileFormat = format == FbxFileFormat.Ascii ? manager.GetIOPluginRegistry().FindWriterIDByDescription("FBX ascii (*.fbx)") : -1;
+                if (!exporter.Initialize(path, fileFormat) || !exporter.SetFileExportVersion($"{version.ToString().Replace("_", "")}00") || !exporter.Export(scene))
                     throw new InvalidOperationException($"The FBX SDK could not write '{path}' ({format}).");
                 exporter.Destroy();
             }
