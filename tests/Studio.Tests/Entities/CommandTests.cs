@@ -9,6 +9,7 @@ using EntitiesUserFunctions;
 using EntitiesUserFunctions.Commands;
 using EntitiesUserFunctions.Commands.ExposedDetailCommands;
 using EntitiesUserFunctions.Commands.LiveInputPairing;
+using EntityTypes.Animation;
 using Xunit;
 
 namespace Studio.Tests.EntityModel
@@ -37,6 +38,26 @@ namespace Studio.Tests.EntityModel
             Assert.False(commands.CanUndo); // the initial command stays
             commands.Redo();
             Assert.Same(glove, b.GetPairedSmartgloveLeft().device);
+        }
+
+        [Fact]
+        public void Undo_of_characterizing_a_humanoid_puts_its_bones_and_reference_pose_back()
+        {
+            var root = new Entity("Robot");
+            var (pelvis, hips) = (new Entity("Pelvis"), new Entity("Hips"));
+            pelvis.SetParent(root);
+            hips.SetParent(root);
+            pelvis.transform.localPosition = new System.Numerics.Vector3(0, 1, 0);
+            var humanoid = root.AddComponent<HumanoidComponent>();
+            humanoid.SetBoneEntity(HumanBodyBone.Hips, pelvis);
+            humanoid.SetAsReferencePose();
+            var commands = new EntitiesCommandManager(true);
+
+            commands.Do(new CharacterizeCommand(root));
+            Assert.Same(hips, humanoid.GetBoneEntity(HumanBodyBone.Hips));
+            commands.Undo();
+            Assert.Same(pelvis, humanoid.GetBoneEntity(HumanBodyBone.Hips));
+            Assert.Equal(1f, humanoid.referencePose[HumanBodyBone.Hips].position.Y);
         }
 
         [Fact]

@@ -62,6 +62,13 @@ namespace Entities.Components {
                 .ToDictionary(p => p.bone, p => (p.entity.transform.localPosition, p.entity.transform.localRotation));
         }
 
+        /// <summary>Puts back bone bindings and a reference pose kept from before (an undo).</summary>
+        public void Restore(IReadOnlyDictionary<HumanBodyBone, Guid> boneGuids, IReadOnlyDictionary<HumanBodyBone, (Vector3 position, Quaternion rotation)> referencePose) {
+            _boneGuids = new Dictionary<HumanBodyBone, Guid>(boneGuids);
+            _referencePose = new Dictionary<HumanBodyBone, (Vector3 position, Quaternion rotation)>(referencePose);
+            _boneCache = null;
+        }
+
         public bool IsEntityBinded(Entity boneEntity) => boneEntity != null && _boneGuids.ContainsValue(boneEntity.guid);
 
         /// <summary>Rebuilds the bone lookup from the bound ids.</summary>
