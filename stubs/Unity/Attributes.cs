@@ -1,11 +1,18 @@
 // Stands in for the UnityEngine (and UnityEngine.Serialization) attributes the code carries. Inspector
 // and menu attributes only hold their arguments; SerializeField, HideInInspector and RequireComponent
-// take part in Instantiate's copy and in AddComponent.
+// take part in Instantiate's copy and in AddComponent. ISerializationCallbackReceiver is declared for the
+// code's serializable dictionary; its callbacks are not called, as the stand-in copies and reads dictionaries itself.
 using System;
 
 namespace UnityEngine
 {
     public sealed class SerializeField : Attribute { }
+
+    public interface ISerializationCallbackReceiver
+    {
+        void OnBeforeSerialize();
+        void OnAfterDeserialize();
+    }
 
     public sealed class HideInInspector : Attribute { }
 
