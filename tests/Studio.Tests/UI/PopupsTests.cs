@@ -53,6 +53,10 @@ namespace Studio.Tests.UI
             Assert.Null(box.ErrorTitle);
             box.OpenErrorLogFile();
             Assert.Equal(2, Tracked.FindAll(e => e.event_name == "error_popup_button_pressed").Count);
+
+            ErrorPopupPanel.ShowMessage(ErrorCode.MULTI_ACTOR_CALIBRATION_FAILED, new Exception("Actor moved"));
+            Assert.Equal(("Failed to calibrate multiple Actors", "Learn more"), (box.ErrorTitle, box.ErrorPopupButtonText));
+            box.CloseFloatingPanel();
         }
 
         [Fact]

@@ -151,7 +151,7 @@ namespace Studio2.Scripts.UI.MessageBox
             new()
             {
                 ErrorTitle = "Failed to edit Actor profile",
-                ErrorCode = MessageBox.ErrorCode.MULTI_ACTOR_CALIBRATION_FAILED
+                ErrorCode = MessageBox.ErrorCode.SCENE_EDIT_ACTOR_FAILED
             },
             new()
             {

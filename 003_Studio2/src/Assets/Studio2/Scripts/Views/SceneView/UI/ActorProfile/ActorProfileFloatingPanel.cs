@@ -304,7 +304,7 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.ActorProfile
             }
             catch (Exception e)
             {
-                ErrorPopupPanel.ShowMessage(ErrorCode.MULTI_ACTOR_CALIBRATION_FAILED, e, transform);
+                ErrorPopupPanel.ShowMessage(ErrorCode.SCENE_EDIT_ACTOR_FAILED, e, transform);
             }
         }
 
