@@ -57,6 +57,17 @@ namespace Studio.Tests.UI
             ErrorPopupPanel.ShowMessage(ErrorCode.MULTI_ACTOR_CALIBRATION_FAILED, new Exception("Actor moved"));
             Assert.Equal(("Failed to calibrate multiple Actors", "Learn more"), (box.ErrorTitle, box.ErrorPopupButtonText));
             box.CloseFloatingPanel();
+
+            // A failure reported off the main thread reaches the queue (and the box's listeners) on the main thread.
+            var threads = new HashSet<int>();
+            box.onValueChanged += (_, _) => threads.Add(Environment.CurrentManagedThreadId);
+            AsyncThread.ForceRunOnSameThreadForDebugging = false;
+            AsyncThread.Initialize();
+            Task.Run(() => ErrorPopupPanel.ShowMessage(ErrorCode.LOGIN_FAILED, new Exception("Offline"))).Wait();
+            UnityEngine.PlayerLoop.Tick();
+            AsyncThread.ForceRunOnSameThreadForDebugging = true;
+            Assert.Equal("Failed to login", box.ErrorTitle);
+            Assert.Equal(new[] { Environment.CurrentManagedThreadId }, threads);
         }
 
         [Fact]

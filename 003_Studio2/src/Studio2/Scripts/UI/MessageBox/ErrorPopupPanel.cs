@@ -553,10 +553,9 @@ namespace Studio2.Scripts.UI.MessageBox
         
         public static void ShowMessage(ErrorMessageData messageData)
         {
-            s_instance.EnqueueMessage(messageData);
-
             AsyncThread.RunOnMainThread(() =>
             {
+                s_instance.EnqueueMessage(messageData);
                 s_instance.ShowNextAvailableMessage();
             });
 
