@@ -285,8 +285,9 @@ namespace GarmeDor
             }
         }
         private readonly RmpPublicApi _pubApi;
+        private const int SSO_TIMEOUT_MINUTES = 10;
 
-        public async Task<(CognitoResult, UserSession)> SignInSSO(bool testContext = false)
+        public async Task<(CognitoResult, UserSession)> SignInSSO(bool testContext = false, CancellationToken ct = default)
         {
             var logger = Logger.GetLogger<Authentication>();
             logger.Information("Entering sign-in SSO method in TeamAppsync/Auth..");
@@ -352,7 +353,8 @@ namespace GarmeDor
                         subscribeTask.SetResult(subscription);
                     });
                 });
-              
+                // The browser may be closed without signing in: no token change comes then.
+                await subscribeTask.Task.WaitAsync(TimeSpan.FromMinutes(SSO_TIMEOUT_MINUTES), ct);
                 await subscribeTask.Task.ContinueWith(t =>
                 {
                     _tokens.access_token = subscribeTask.Task.Result.access_token;

@@ -69,6 +69,12 @@ namespace Studio.Tests.GarmeDor
             Assert.Equal(CognitoResult.Success, result);
             Assert.Equal(user.userId, session.userId);
             Assert.Equal("Bo", session.givenName);
+
+            // A browser closed without signing in: the sign-in gives up instead of waiting for ever.
+            using var closed = new System.Threading.CancellationTokenSource(TimeSpan.FromSeconds(1));
+            var (unfinished, none) = await NewAuth().SignInSSO(ct: closed.Token).WaitAsync(TimeSpan.FromSeconds(10));
+            Assert.Equal(CognitoResult.UnknownError, unfinished);
+            Assert.Null(none);
         }
 
         [Fact]
