@@ -40,10 +40,12 @@ namespace Studio.Tests.SceneView
         public async Task A_coil_pro_switched_on_while_a_scene_is_open_shows_its_row_in_the_coil_pro_section()
         {
             await OpenScene();
+            StudioRuntimeUnity.playerPrefs.ShowOnboardingContent = false;
             Connect(SimulatedDeviceKind.CoilPro, "Coil A");
             var row = Rows<SceneOutlinerGlobalPositionDeviceEntry>(SceneElementType.CoilPro).Single();
             Assert.Equal("Coil A", row.displayName);
             Assert.True(Presenter.CoilProHandler.GetAllSceneItems().Single().IsLive);
+            Assert.True(StudioRuntimeUnity.playerPrefs.HasDetectedCoilPro); // without onboarding too: its later connections check the firmware
         }
 
         [Fact]

@@ -42,11 +42,11 @@ namespace Assets.Studio2.Scripts.Views.SceneView
                 }
                 else
                 {
+                    StudioRuntimeUnity.playerPrefs.HasDetectedCoilPro = true;
+                    StudioRuntimeUnity.playerPrefs.Save();
+
                     if (StudioRuntimeUnity.playerPrefs.ShowOnboardingContent)
                     {
-                        StudioRuntimeUnity.playerPrefs.HasDetectedCoilPro = true;
-                        StudioRuntimeUnity.playerPrefs.Save();
-
                         FloatingPanel.Open(FloatingPanelIdentity.COIL_PRO_ONBOARDING);
                     }
                 }
