@@ -144,10 +144,15 @@ namespace Studio.Tests.Devices
             StudioRuntimeUnity.studioSettingsOptions.calibrationCountdown.Value = 1;
             UnityEngine.PlayerLoop.Tick();
             Assert.True(newton.IsCoilProCalibrationAllowed(out _, out _) && Presenter.SceneActorsRequireCalibration());
+            var left = newton.GetPairedSmartgloveLeft().device;
+            left.SetArmSensorPose(new System.Numerics.Vector3(5f, 0, 0), System.Numerics.Quaternion.Identity); // beyond the coil's range
 
             header.CalibrateSelectedActor();
             Assert.True(await Until(() => overlay.IsVisible));
+            var toldToMoveCloser = await Until(() => UnityEngine.Object.FindObjectOfType<CoilCalibratingActorEntry>()?.CalibrationErrorCallout == "Move closer");
+            left.SetArmSensorPose(new System.Numerics.Vector3(1f, 0, 0), System.Numerics.Quaternion.Identity);
             Assert.True(await Until(() => !overlay.IsVisible && !Runtime.isCalibrating));
+            Assert.True(toldToMoveCloser);
             Assert.True(newton.isCalibrated && !Presenter.SceneActorsRequireCalibration());
         }
 

@@ -59,9 +59,9 @@ namespace Assets.Studio2.Scripts.Views.SceneView.UI.Calibration
                     case Entities.Helper.CoilCalibrationState.BadSignalQuality:
                         return "Move closer (bad signal quality)";
                     case Entities.Helper.CoilCalibrationState.TooFar:
-                        return "Move away";
-                    case Entities.Helper.CoilCalibrationState.TooClose:
                         return "Move closer";
+                    case Entities.Helper.CoilCalibrationState.TooClose:
+                        return "Move away";
                     case Entities.Helper.CoilCalibrationState.LocationSensorSaturation:
                         return "Avoid sensor saturation";
                     case Entities.Helper.CoilCalibrationState.HandsOccluded:
