@@ -5,6 +5,7 @@ using Entities.Abstractions.Generics;
 using Entities.Components;
 using Entities.Components.LiveInput;
 using Entities.Enumerators;
+using Entities.ExposedDetails;
 using EntityTypes.Animation;
 using Studio2.Scripts.Views.EntityMethodView.UI;
 using Studio2.Scripts.Views.EntitySelectorView.UI;
@@ -14,7 +15,9 @@ using Jalvorix.Smartsuit.Studio;
 using Studio.Scripts.Jalvorix.UI.Panels.FloatingPanels;
 using Studio2.Scripts.Views.AddComponentPopupView.UI;
 using Studio2.Scripts.Views.ComponentSelectorView.UI;
+using Studio2.Scripts.Views.DetailsView.UI;
 using Studio2.Scripts.Views.DetailsView.UI.PropertyTypes;
+using Studio2.Scripts.Views.DetailsView.UI.StudioComponentPropertyEntry;
 using Studio2.Scripts.Views.EnumSelectorView;
 using Studio2.Scripts.Views.EnumSelectorView.UI;
 using Xunit;
@@ -65,6 +68,29 @@ namespace Studio.Tests.UI
             selector.SetValueToNone();
 
             Assert.Equal(new object[] { lamps[1], null }, reported);
+        }
+
+        public class LampHolder { public Entities.Components.Reference.ComponentReference<LightComponent> Lamp = new(); }
+
+        [Fact]
+        public async Task Component_reference_row_offers_the_scenes_components_of_the_referenced_type_and_names_the_referenced_one()
+        {
+            await OpenScene();
+            var selector = View.Create<ComponentSelectorPanel>(p => Scene.Set(p.GetComponentInChildren<ComponentSelectorPopUpManager>(true), "prefabSource", Template<ComponentSelectorPopUpEntry>()));
+            var field = View.Prefab<ComponentComponentPropertyTypeViewEntry>(f => f.GetComponentInChildren<FloatingPanelHookOnRequest>(true).identity = FloatingPanelIdentity.COMPONENT_SELECTOR_VIEW);
+            var row = View.Create<StudioComponentPropertyEntry>(r => Scene.Set(r, "propertyTypePrefabs", new SerializedDictionary<ExposedPropertyType, ComponentPropertyTypeViewEntry> { [ExposedPropertyType.ComponentReference] = field }));
+            var lamp = new Entities.Entity("Key light").AddComponent<LightComponent>();
+            ActiveScene.world.AddEntityAsRoot(lamp.entity);
+            var holder = new LampHolder();
+            holder.Lamp.Set(lamp);
+
+            row.InitializeData(ExposedPropertyFactory.GetDetails(holder).Single());
+            row.UpdateActiveScene(ActiveScene);
+            UnityEngine.PlayerLoop.Tick(); // the row's editor starts
+            row.GetComponentInChildren<ComponentComponentPropertyTypeViewEntry>().GetComponentInChildren<FloatingPanelHookOnRequest>().GrabControl();
+
+            Assert.Equal(ActiveScene.world.GetComponents<LightComponent>(), selector.GetComponentsInChildren<ComponentSelectorPopUpEntry>().Select(e => e.value));
+            Assert.Equal("Key light", row.ComponentName);
         }
 
         [Fact]

@@ -94,7 +94,7 @@ namespace Studio2.Scripts.Views.DetailsView.UI.StudioComponentPropertyEntry
 
             if (value.propertyType == ExposedPropertyType.ComponentReference && _activeScene != null)
             {
-                var e = new ComponentsOfATypeInWorldEnumerable(_activeScene.world, value.GetType());
+                var e = new ComponentsOfATypeInWorldEnumerable(_activeScene.world, ((ExposedLeaf)value).valueType.GetGenericArguments()[0]);
 
                 EventList<EntityComponent> components = new();
                 foreach (var item in e)
@@ -135,7 +135,7 @@ namespace Studio2.Scripts.Views.DetailsView.UI.StudioComponentPropertyEntry
             RaiseOnValueChanged();
         }
 
-        public string ComponentName => (value as IComponentReference)?.BaseComponent?.entity?.name ?? "-not set-";
+        public string ComponentName => (value?.GetValue() as IComponentReference)?.BaseComponent?.entity?.name ?? "-not set-";
         public string Propertyname => value?.GetFriendlyName() ?? "-not set-";
         public bool IsReadonly => value.IsReadOnly();
         public bool IsRemovable { get; private set; }
