@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Assets.Studio2.Scripts.UIComponents.Elements;
 using Assets.Studio2.Scripts.Views.SceneView.Entries;
@@ -46,11 +47,28 @@ namespace Studio.Tests.Timeline
             return button;
         }
 
+        /// <summary>Types and presses Enter, then waits for the field's submit handler (async void: it deselects a moment later, off this thread),
+        /// which would otherwise outlive the test and fail on the torn-down statics, ending the test process.</summary>
         static void Type(TMP_InputField field, string text)
         {
-            Scene.Click(field);
-            Input.TypeText(text + "\n");
-            PlayerLoop.RunFrames(2);
+            var (was, handlers) = (SynchronizationContext.Current, new PendingHandlers());
+            SynchronizationContext.SetSynchronizationContext(handlers);
+            try
+            {
+                Scene.Click(field);
+                Input.TypeText(text + "\n");
+                PlayerLoop.RunFrames(2);
+            }
+            finally { SynchronizationContext.SetSynchronizationContext(was); }
+            Assert.True(SpinWait.SpinUntil(() => handlers.Count == 0, 5000));
+        }
+
+        /// <summary>Counts the async void handlers started under it until they end.</summary>
+        sealed class PendingHandlers : SynchronizationContext
+        {
+            public int Count;
+            public override void OperationStarted() => Interlocked.Increment(ref Count);
+            public override void OperationCompleted() => Interlocked.Decrement(ref Count);
         }
 
         [Fact]
