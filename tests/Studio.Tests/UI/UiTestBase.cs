@@ -85,6 +85,7 @@ namespace Studio.Tests.UI
             GUIUtility.systemCopyBuffer = "";
             StudioRuntimeUnity.mixpanelEventPublisher = null;
             AsyncThread.ForceRunOnSameThreadForDebugging = false;
+            typeof(AsyncThread).GetField("s_mainThreadId", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, -1); // a test that made its thread the main one
         }
     }
 }
